@@ -1,0 +1,75 @@
+using System.Drawing;
+using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Attributes;
+
+namespace NorriNex
+{
+    public class AttributesTextOutlines : GH_ComponentAttributes
+    {
+
+        public AttributesTextOutlines(GH_Component owner) : base(owner)
+        {
+        }
+
+        protected override void Layout()
+        {
+            base.Layout();
+        }
+
+        protected override void Render(GH_Canvas canvas, System.Drawing.Graphics graphics, GH_CanvasChannel channel)
+        {
+            GH_PaletteStyle gH_PaletteStyle = null;
+            GH_PaletteStyle gH_PaletteStyle2 = null;
+            GH_PaletteStyle gH_PaletteStyle3 = null;
+            GH_PaletteStyle gH_PaletteStyle4 = null;
+            GH_PaletteStyle gH_PaletteStyle5 = null;
+            GH_PaletteStyle gH_PaletteStyle6 = null;
+            GH_PaletteStyle gH_PaletteStyle7 = null;
+            GH_PaletteStyle gH_PaletteStyle8 = null;
+            GH_PaletteStyle gH_PaletteStyle9 = null;
+            GH_PaletteStyle gH_PaletteStyle10 = null;
+            if (channel == GH_CanvasChannel.Wires)
+            {
+                gH_PaletteStyle = GH_Skin.palette_normal_standard;
+                gH_PaletteStyle2 = GH_Skin.palette_normal_selected;
+                gH_PaletteStyle3 = GH_Skin.palette_hidden_standard;
+                gH_PaletteStyle4 = GH_Skin.palette_hidden_selected;
+                gH_PaletteStyle5 = GH_Skin.palette_locked_standard;
+                gH_PaletteStyle6 = GH_Skin.palette_locked_selected;
+                gH_PaletteStyle7 = GH_Skin.palette_error_standard;
+                gH_PaletteStyle8 = GH_Skin.palette_error_selected;
+                gH_PaletteStyle9 = GH_Skin.palette_warning_standard;
+                gH_PaletteStyle10 = GH_Skin.palette_warning_selected;
+                GH_Skin.palette_normal_standard = new GH_PaletteStyle(Color.FromArgb(80, 200, 200, 200), Color.FromArgb(240, 50, 70, 100), Color.Black);
+                GH_Skin.palette_normal_selected = new GH_PaletteStyle(Color.FromArgb(150, 80, 255, 0), Color.FromArgb(240, 40, 100, 100), Color.Black);
+                GH_Skin.palette_hidden_standard = new GH_PaletteStyle(Color.FromArgb(140, 160, 160, 160), Color.FromArgb(240, 80, 80, 80), Color.FromArgb(200, 80, 80, 80));
+                GH_Skin.palette_hidden_selected = new GH_PaletteStyle(Color.FromArgb(140, 220, 250, 0), Color.FromArgb(240, 40, 100, 100), Color.FromArgb(200, 80, 80, 80));
+                GH_Skin.palette_locked_standard = new GH_PaletteStyle(Color.FromArgb(210, 120, 120, 120), Color.FromArgb(240, 80, 80, 80), Color.FromArgb(210, 100, 100, 100));
+                GH_Skin.palette_locked_selected = new GH_PaletteStyle(Color.FromArgb(210, 140, 160, 140), Color.FromArgb(240, 30, 100, 100), Color.FromArgb(210, 100, 100, 100));
+                GH_Skin.palette_error_standard = new GH_PaletteStyle(Color.FromArgb(210, 255, 10, 10), Color.FromArgb(240, 80, 100, 100), Color.FromArgb(210, 50, 50, 50));
+                GH_Skin.palette_error_selected = new GH_PaletteStyle(Color.FromArgb(200, 255, 30, 150), Color.FromArgb(240, 80, 100, 100), Color.FromArgb(210, 50, 50, 50));
+                GH_Skin.palette_warning_standard = new GH_PaletteStyle(Color.FromArgb(210, 255, 160, 20), Color.FromArgb(240, 80, 100, 100), Color.FromArgb(210, 50, 50, 50));
+                GH_Skin.palette_warning_selected = new GH_PaletteStyle(Color.FromArgb(200, 150, 255, 150), Color.FromArgb(240, 80, 100, 100), Color.FromArgb(210, 50, 50, 50));
+            }
+            base.Render(canvas, graphics, channel);
+            if (channel == GH_CanvasChannel.Wires)
+            {
+                GH_Skin.palette_normal_standard = gH_PaletteStyle;
+                GH_Skin.palette_normal_selected = gH_PaletteStyle2;
+                GH_Skin.palette_hidden_standard = gH_PaletteStyle3;
+                GH_Skin.palette_hidden_selected = gH_PaletteStyle4;
+                GH_Skin.palette_locked_standard = gH_PaletteStyle5;
+                GH_Skin.palette_locked_selected = gH_PaletteStyle6;
+                GH_Skin.palette_error_standard = gH_PaletteStyle7;
+                GH_Skin.palette_error_selected = gH_PaletteStyle8;
+                GH_Skin.palette_warning_standard = gH_PaletteStyle9;
+                GH_Skin.palette_warning_selected = gH_PaletteStyle10;
+                GH_PaletteStyle gH_PaletteStyle11 = new GH_PaletteStyle(Color.Transparent, Color.FromArgb(200, 50, 50, 50), Color.Transparent);
+                RectangleF rec = new RectangleF(Bounds.Location, new SizeF(Bounds.Width + 4, Bounds.Height));
+                GH_Capsule gH_Capsule = GH_Capsule.CreateCapsule(rec, GH_Palette.Normal, 0, 0);
+            }
+        }
+    }
+}
