@@ -81,6 +81,7 @@ namespace NorriNex.Properties
         internal static Bitmap groups => (Bitmap)ResourceManager.GetObject("groups", resourceCulture);
         internal static Bitmap grp => (Bitmap)ResourceManager.GetObject("grp", resourceCulture);
         internal static Bitmap gshapes => (Bitmap)ResourceManager.GetObject("gshapes", resourceCulture);
+        internal static Bitmap hatch => (Bitmap)ResourceManager.GetObject("hatch", resourceCulture);
         internal static Bitmap hide1 => (Bitmap)ResourceManager.GetObject("hide1", resourceCulture);
         internal static Bitmap homeaddress => (Bitmap)ResourceManager.GetObject("homeaddress", resourceCulture);
         internal static Bitmap hourglass => (Bitmap)ResourceManager.GetObject("hourglass", resourceCulture);
@@ -106,6 +107,7 @@ namespace NorriNex.Properties
         internal static Bitmap meshoffset => (Bitmap)ResourceManager.GetObject("meshoffset", resourceCulture);
         internal static Bitmap minsum => (Bitmap)ResourceManager.GetObject("minsum", resourceCulture);
         internal static Bitmap mslider => (Bitmap)ResourceManager.GetObject("mslider", resourceCulture);
+        internal static Bitmap multi_hatch => (Bitmap)ResourceManager.GetObject("multi_hatch", resourceCulture);
         internal static Bitmap names => (Bitmap)ResourceManager.GetObject("names", resourceCulture);
         internal static Bitmap ocr => (Bitmap)ResourceManager.GetObject("ocr", resourceCulture);
         internal static Bitmap oll2 => (Bitmap)ResourceManager.GetObject("oll2", resourceCulture);

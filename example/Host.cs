@@ -1,0 +1,264 @@
+// The host's part of Grasshopper for the example and the tests: load the plug-in, place an object on a canvas,
+// feed its inputs, solve, run due scheduled solutions, click, open menus and paint.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Grasshopper;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Parameters;
+using Grasshopper.Kernel.Special;
+using Grasshopper.Kernel.Types;
+using Rhino.Geometry;
+
+namespace NorriNex.Example
+{
+    public class Host
+    {
+        private static readonly object LoadLock = new object();
+        private static GH_AssemblyInfo _info;
+
+        public GH_Canvas Canvas { get; }
+        public GH_Document Document { get; }
+        public IGH_DocumentObject Object { get; private set; }
+
+        public static GH_AssemblyInfo Info => Load();
+
+        /// <summary>Loads NorriNex.gha from beside this program, once.</summary>
+        public static GH_AssemblyInfo Load()
+        {
+            lock (LoadLock)
+            {
+                if (_info == null)
+                {
+                    var dir = Path.GetDirectoryName(new Uri(typeof(Host).Assembly.CodeBase).LocalPath);
+                    _info = Instances.ComponentServer.LoadAssembly(Path.Combine(dir, "NorriNex.gha"));
+                }
+                return _info;
+            }
+        }
+
+        public Host()
+        {
+            Load();
+            Canvas = new GH_Canvas();
+            Document = new GH_Document();
+            Canvas.Document = Document;
+        }
+
+        /// <summary>Creates an object by name or nickname and places it on the canvas.</summary>
+        public IGH_DocumentObject Create(string name)
+        {
+            var proxy = Instances.ComponentServer.FindObjectByName(name) ?? throw new ArgumentException("No object named " + name);
+            Object = proxy.CreateInstance();
+            Object.Attributes.Pivot = new PointF(100, 100);
+            Document.AddObject(Object, false);
+            return Object;
+        }
+
+        public IGH_Param Input(string name) => FindParam((Object as IGH_Component)?.Params.Input, name);
+        public IGH_Param Output(string name) => FindParam((Object as IGH_Component)?.Params.Output, name);
+
+        private static IGH_Param FindParam(List<IGH_Param> list, string name)
+        {
+            if (list == null) return null;
+            return list.FirstOrDefault(p => p.Name == name) ?? list.FirstOrDefault(p => p.NickName == name)
+                ?? list.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>Wires a source holding the given values into an input (';' separates items, '|' branches).</summary>
+        public void SetInput(string name, string text)
+        {
+            var input = Input(name) ?? throw new ArgumentException("No input named " + name);
+            var source = new Param_GenericObject { NickName = name };
+            var branches = text.Split('|');
+            for (int b = 0; b < branches.Length; b++)
+                foreach (var item in SplitItems(branches[b]))
+                    source.PersistentData.Append(GH_Convert.ToGoo(Parse(item)), new GH_Path(b));
+            foreach (var old in input.Sources.ToList())
+            {
+                input.RemoveSource(old);
+                Document.RemoveObject(old, false);
+            }
+            Document.AddObject(source, false);
+            input.AddSource(source);
+            (Object as IGH_ActiveObject)?.ExpireSolution(false);
+        }
+
+        private static IEnumerable<string> SplitItems(string text)
+        {
+            return text.Length == 0 ? new string[0] : text.Split(';');
+        }
+
+        /// <summary>Reads a value as the example's syntax gives it: numbers, booleans, x,y,z points, text.</summary>
+        public static object Parse(string text)
+        {
+            var inv = CultureInfo.InvariantCulture;
+            var t = text.Trim();
+            if (int.TryParse(t, NumberStyles.Integer, inv, out int i)) return i;
+            if (double.TryParse(t, NumberStyles.Float, inv, out double d)) return d;
+            if (bool.TryParse(t, out bool b)) return b;
+            var parts = t.Split(',');
+            if (parts.Length == 3 && parts.All(p => double.TryParse(p, NumberStyles.Float, inv, out _)))
+                return new Point3d(double.Parse(parts[0], inv), double.Parse(parts[1], inv), double.Parse(parts[2], inv));
+            return text;
+        }
+
+        public void Solve() => Document.NewSolution(false);
+
+        /// <summary>Runs the document's scheduled solutions as they fall due, for the given time.</summary>
+        public void Run(int milliseconds)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (DateTime.UtcNow < end)
+            {
+                if (!Document.RunDueSchedules()) Thread.Sleep(1);
+            }
+        }
+
+        private PointF CanvasPoint(string xy)
+        {
+            var parts = xy.Split(',').Select(p => float.Parse(p, CultureInfo.InvariantCulture)).ToArray();
+            var bounds = Object.Attributes.Bounds;
+            return new PointF(bounds.X + parts[0], bounds.Y + parts[1]);
+        }
+
+        /// <summary>A click at X,Y relative to the object's bounds; X,Y,2 double-clicks; X1,Y1>X2,Y2 drags.</summary>
+        public void Click(string spec)
+        {
+            var ends = spec.Split('>');
+            var parts = ends[0].Split(',');
+            var from = CanvasPoint(parts[0] + "," + parts[1]);
+            if (parts.Length > 2 && parts[2].Trim() == "2")
+            {
+                Canvas.SendMouseDown(from);
+                Canvas.SendMouseUp(from);
+                Canvas.SendMouseDoubleClick(from);
+            }
+            else if (ends.Length > 1)
+            {
+                var to = CanvasPoint(ends[1]);
+                Canvas.SendMouseDown(from);
+                for (int s = 1; s <= 10; s++)
+                    Canvas.SendMouseMove(new PointF(from.X + (to.X - from.X) * s / 10, from.Y + (to.Y - from.Y) * s / 10), MouseButtons.Left);
+                Canvas.SendMouseUp(to);
+            }
+            else
+            {
+                Canvas.SendMouseDown(from);
+                Canvas.SendMouseUp(from);
+            }
+            Solve();
+        }
+
+        /// <summary>Opens the object's context menu and clicks the item with the given text.</summary>
+        public void Menu(string text)
+        {
+            using (var menu = new ContextMenuStrip())
+            {
+                Object.AppendMenuItems(menu);
+                var item = FindItem(menu.Items, text, true) ?? FindItem(menu.Items, text, false)
+                    ?? throw new ArgumentException("No menu item " + text + "; the menu has: " + string.Join(", ", MenuTexts(menu.Items)));
+                item.PerformClick();
+            }
+            Solve();
+        }
+
+        private static ToolStripItem FindItem(ToolStripItemCollection items, string text, bool exact)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                var t = item.Text?.Trim() ?? "";
+                if (exact ? t == text : t.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) return item;
+                if (item is ToolStripDropDownItem drop)
+                {
+                    var found = FindItem(drop.DropDownItems, text, exact);
+                    if (found != null) return found;
+                }
+            }
+            return null;
+        }
+
+        private static IEnumerable<string> MenuTexts(ToolStripItemCollection items)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                if (!string.IsNullOrWhiteSpace(item.Text)) yield return item.Text.Trim();
+                if (item is ToolStripDropDownItem drop)
+                    foreach (var t in MenuTexts(drop.DropDownItems)) yield return t;
+            }
+        }
+
+        /// <summary>Puts the object into a new group with the given nickname.</summary>
+        public GH_Group Group(string nickname)
+        {
+            var group = new GH_Group { NickName = nickname };
+            group.AddObject(Object.InstanceGuid);
+            Document.AddObject(group, false, 0);
+            return group;
+        }
+
+        /// <summary>Paints the canvas around the object into a PNG file.</summary>
+        public void Png(string file)
+        {
+            var bounds = Object.Attributes.Bounds;
+            int margin = 20;
+            using (var bitmap = new Bitmap((int)Math.Max(1, bounds.Width) + 2 * margin, (int)Math.Max(1, bounds.Height) + 2 * margin + 20))
+            using (var g = Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.FromArgb(210, 210, 210));
+                g.TranslateTransform(margin - bounds.X, margin - bounds.Y);
+                Canvas.Render(g);
+                bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+            }
+        }
+
+        public static string Describe(IGH_Goo goo) => goo == null ? "<null>" : goo.ToString();
+
+        /// <summary>Every output's data tree, then the runtime messages.</summary>
+        public string Report()
+        {
+            var sb = new StringBuilder();
+            var outputs = Object is IGH_Component component ? component.Params.Output : new List<IGH_Param> { Object as IGH_Param };
+            foreach (var p in outputs.Where(p => p != null))
+            {
+                sb.AppendLine($"{p.Name} ({p.NickName}):");
+                foreach (var path in p.VolatileData.Paths)
+                {
+                    var branch = p.VolatileData.get_Branch(path);
+                    for (int i = 0; i < branch.Count; i++)
+                        sb.AppendLine($"  {path} [{i}] {Describe(branch[i] as IGH_Goo)}");
+                }
+            }
+            if (Object is IGH_ActiveObject active)
+                foreach (var level in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
+                    foreach (var m in active.RuntimeMessages(level))
+                        sb.AppendLine($"{level}: {m}");
+            if (Object is IGH_Component c && !string.IsNullOrEmpty(c.Message)) sb.AppendLine("Message: " + c.Message);
+            return sb.ToString();
+        }
+
+        /// <summary>The objects the plug-in offers, with their inputs and outputs.</summary>
+        public static string List()
+        {
+            Load();
+            var sb = new StringBuilder();
+            foreach (var proxy in Instances.ComponentServer.ObjectProxies.OrderBy(p => p.Desc.Category).ThenBy(p => p.Desc.SubCategory).ThenBy(p => p.Desc.Name))
+            {
+                var d = proxy.Desc;
+                sb.Append($"{d.Name} ({d.NickName}) [{d.Category} / {d.SubCategory}]");
+                if (d is IGH_Component c)
+                    sb.Append($"  in: {string.Join(", ", c.Params.Input.Select(p => p.Name))}  out: {string.Join(", ", c.Params.Output.Select(p => p.Name))}");
+                sb.AppendLine();
+            }
+            return sb.ToString();
+        }
+    }
+}

@@ -1,0 +1,51 @@
+// Example host: `Example` lists the plug-in's objects; `Example NAME [Input=value ...] [--run-ms N] [--click X,Y]
+// [--menu "Item"] [--group NAME] [--png FILE]` creates one on a canvas, solves it and prints what it gives.
+// Inputs given after an action are set, in order, once the actions before them have run.
+using System;
+using System.Collections.Generic;
+
+namespace NorriNex.Example
+{
+    public static class Program
+    {
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                var info = Host.Info;
+                Console.WriteLine($"{info?.Name} {info?.Version} by {info?.AuthorName}");
+                Console.Write(Host.List());
+                return 0;
+            }
+            var host = new Host();
+            host.Create(args[0]);
+            var actions = new List<Action>();
+            string png = null;
+            for (int i = 1; i < args.Length; i++)
+            {
+                var a = args[i];
+                switch (a)
+                {
+                    case "--run-ms": { int ms = int.Parse(args[++i]); actions.Add(() => host.Run(ms)); break; }
+                    case "--click": { var spec = args[++i]; actions.Add(() => host.Click(spec)); break; }
+                    case "--menu": { var text = args[++i]; actions.Add(() => host.Menu(text)); break; }
+                    case "--group": { var name = args[++i]; actions.Add(() => host.Group(name)); break; }
+                    case "--png": png = args[++i]; break;
+                    default:
+                        int eq = a.IndexOf('=');
+                        if (eq <= 0) throw new ArgumentException("Expected Name=value, got " + a);
+                        string input = a.Substring(0, eq), value = a.Substring(eq + 1);
+                        if (actions.Count == 0) host.SetInput(input, value);
+                        else actions.Add(() => { host.SetInput(input, value); host.Solve(); });
+                        break;
+                }
+            }
+            host.Solve();
+            foreach (var action in actions) action();
+            Console.Write(host.Report());
+            if (png != null) host.Png(png);
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,118 @@
+// Stand-in for Grasshopper (a CAD host's visual-programming plug-in): the loading of a .gha and the host's singletons.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.Kernel;
+
+namespace Grasshopper
+{
+    public delegate void CanvasCreatedEventHandler(GH_Canvas canvas);
+
+    public static class Instances
+    {
+        public static GH_Canvas ActiveCanvas { get; internal set; }
+
+        public static event CanvasCreatedEventHandler CanvasCreated;
+
+        public static GH_ComponentServer ComponentServer { get; } = new GH_ComponentServer();
+
+        internal static void OnCanvasCreated(GH_Canvas canvas)
+        {
+            ActiveCanvas = canvas;
+            CanvasCreated?.Invoke(canvas);
+        }
+    }
+}
+
+namespace Grasshopper.Kernel
+{
+    public enum GH_LoadingInstruction { Proceed, Abort }
+
+    public abstract class GH_AssemblyInfo
+    {
+        public virtual string Name => null;
+        public virtual Bitmap Icon => null;
+        public virtual string Description => null;
+        public virtual Guid Id => Guid.Empty;
+        public virtual string AuthorName => null;
+        public virtual string AuthorContact => null;
+        public virtual string Version => null;
+    }
+
+    public abstract class GH_AssemblyPriority
+    {
+        public abstract GH_LoadingInstruction PriorityLoad();
+    }
+
+    /// <summary>One creatable document object of a loaded library.</summary>
+    public class GH_ObjectProxy
+    {
+        internal GH_ObjectProxy(Type type, IGH_DocumentObject sample)
+        {
+            Type = type;
+            Desc = sample;
+            Guid = sample.ComponentGuid;
+        }
+
+        public Type Type { get; }
+        public IGH_InstanceDescription Desc { get; }
+        public Guid Guid { get; }
+        public IGH_DocumentObject CreateInstance() => (IGH_DocumentObject)Activator.CreateInstance(Type);
+    }
+
+    public class GH_ComponentServer
+    {
+        private readonly List<GH_ObjectProxy> _proxies = new List<GH_ObjectProxy>();
+        private readonly Dictionary<string, Bitmap> _categoryIcons = new Dictionary<string, Bitmap>();
+        private readonly Dictionary<string, char> _categorySymbols = new Dictionary<string, char>();
+        private readonly List<GH_AssemblyInfo> _libraries = new List<GH_AssemblyInfo>();
+
+        public IList<GH_ObjectProxy> ObjectProxies => _proxies;
+        public IList<GH_AssemblyInfo> Libraries => _libraries;
+
+        public void AddCategoryIcon(string category, Bitmap icon) => _categoryIcons[category] = icon;
+        public void AddCategorySymbolName(string category, char symbol) => _categorySymbols[category] = symbol;
+        public Bitmap GetCategoryIcon(string category) => _categoryIcons.TryGetValue(category, out var b) ? b : null;
+        public char GetCategorySymbol(string category) => _categorySymbols.TryGetValue(category, out var c) ? c : '\0';
+
+        /// <summary>Loads a .gha as the host does: its assembly info, its priority loads, then every public document object.</summary>
+        public GH_AssemblyInfo LoadAssembly(string path)
+        {
+            var asm = Assembly.LoadFrom(path);
+            Type[] types;
+            try { types = asm.GetTypes(); }
+            catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
+            var info = types.Where(t => typeof(GH_AssemblyInfo).IsAssignableFrom(t) && !t.IsAbstract)
+                .Select(t => (GH_AssemblyInfo)Activator.CreateInstance(t)).FirstOrDefault();
+            if (info != null) _libraries.Add(info);
+            foreach (var t in types.Where(t => typeof(GH_AssemblyPriority).IsAssignableFrom(t) && !t.IsAbstract))
+            {
+                var priority = (GH_AssemblyPriority)Activator.CreateInstance(t);
+                if (priority.PriorityLoad() == GH_LoadingInstruction.Abort) return info;
+            }
+            foreach (var t in types.Where(t => t.IsPublic && !t.IsAbstract && typeof(IGH_DocumentObject).IsAssignableFrom(t)
+                                               && t.GetConstructor(Type.EmptyTypes) != null).OrderBy(t => t.FullName))
+            {
+                IGH_DocumentObject sample;
+                try { sample = (IGH_DocumentObject)Activator.CreateInstance(t); }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine($"Could not create {t.FullName}: {ex.GetBaseException().Message}");
+                    continue;
+                }
+                _proxies.Add(new GH_ObjectProxy(t, sample));
+            }
+            return info;
+        }
+
+        public GH_ObjectProxy FindObjectByName(string name)
+        {
+            return _proxies.FirstOrDefault(p => string.Equals(p.Desc.Name, name, StringComparison.OrdinalIgnoreCase))
+                ?? _proxies.FirstOrDefault(p => string.Equals(p.Desc.NickName, name, StringComparison.OrdinalIgnoreCase))
+                ?? _proxies.FirstOrDefault(p => string.Equals(p.Type.Name, name, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+}

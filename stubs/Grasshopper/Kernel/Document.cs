@@ -1,0 +1,133 @@
+// Stand-in for Grasshopper's document: its objects, solving in dependency order, expiring and scheduled solutions.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Grasshopper.Kernel.Undo;
+
+namespace Grasshopper.Kernel
+{
+    public enum GH_ProcessStep { Prepare, PreProcess, Process, PostProcess }
+
+    public class GH_Document
+    {
+        public delegate void GH_ScheduleDelegate(GH_Document doc);
+
+        private readonly List<IGH_DocumentObject> _objects = new List<IGH_DocumentObject>();
+        private readonly List<KeyValuePair<DateTime, GH_ScheduleDelegate>> _schedules = new List<KeyValuePair<DateTime, GH_ScheduleDelegate>>();
+        private bool _solveAgain;
+
+        public Guid DocumentID { get; } = Guid.NewGuid();
+        public List<IGH_DocumentObject> Objects => _objects;
+        public int ObjectCount => _objects.Count;
+        public GH_ProcessStep SolutionState { get; private set; } = GH_ProcessStep.Prepare;
+        public GH_UndoUtil UndoUtil { get; } = new GH_UndoUtil();
+        public bool Enabled { get; set; } = true;
+
+        public bool AddObject(IGH_DocumentObject obj, bool update) => AddObject(obj, update, _objects.Count);
+
+        public bool AddObject(IGH_DocumentObject obj, bool update, int index)
+        {
+            if (obj == null || _objects.Contains(obj)) return false;
+            _objects.Insert(Math.Min(Math.Max(index, 0), _objects.Count), obj);
+            if (obj is GH_DocumentObject d) d.m_document = this;
+            obj.Attributes?.PerformLayout();
+            obj.AddedToDocument(this);
+            if (update) NewSolution(false);
+            return true;
+        }
+
+        public bool RemoveObject(IGH_DocumentObject obj, bool update)
+        {
+            if (!_objects.Remove(obj)) return false;
+            obj.RemovedFromDocument(this);
+            if (obj is GH_DocumentObject d) d.m_document = null;
+            if (update) NewSolution(false);
+            return true;
+        }
+
+        public IGH_DocumentObject FindObject(Guid id, bool topLevelOnly)
+        {
+            foreach (var obj in _objects)
+            {
+                if (obj.InstanceGuid == id) return obj;
+                if (!topLevelOnly && obj is IGH_Component c)
+                    foreach (var p in c.Params.Input.Concat(c.Params.Output))
+                        if (p.InstanceGuid == id) return p;
+            }
+            return null;
+        }
+
+        /// <summary>Solves every object that is not computed, upstream objects first.</summary>
+        public void NewSolution(bool expireAllObjects)
+        {
+            if (SolutionState == GH_ProcessStep.Process)
+            {
+                _solveAgain = true;
+                return;
+            }
+            if (!Enabled) return;
+            if (expireAllObjects)
+                foreach (var a in _objects.OfType<GH_ActiveObject>()) a.ClearData();
+            SolutionState = GH_ProcessStep.Process;
+            try
+            {
+                var done = new HashSet<IGH_ActiveObject>();
+                foreach (var a in _objects.OfType<IGH_ActiveObject>()) Solve(a, done);
+            }
+            finally
+            {
+                SolutionState = GH_ProcessStep.PostProcess;
+            }
+            if (_solveAgain)
+            {
+                _solveAgain = false;
+                NewSolution(false);
+            }
+        }
+
+        private void Solve(IGH_ActiveObject obj, HashSet<IGH_ActiveObject> done)
+        {
+            if (!done.Add(obj)) return;
+            if (obj is GH_ActiveObject active)
+                foreach (var up in active.UpStreamObjects()) Solve(up, done);
+            if (obj.Phase == GH_SolutionPhase.Computed) return;
+            obj.CollectData();
+            obj.ComputeData();
+        }
+
+        public void ScheduleSolution(int delay) => ScheduleSolution(delay, null);
+
+        public void ScheduleSolution(int delay, GH_ScheduleDelegate callback)
+        {
+            _schedules.Add(new KeyValuePair<DateTime, GH_ScheduleDelegate>(DateTime.UtcNow.AddMilliseconds(Math.Max(0, delay)), callback));
+        }
+
+        /// <summary>The host's timer: runs the callbacks that are due, then a new solution. False when none was due.</summary>
+        public bool RunDueSchedules()
+        {
+            var now = DateTime.UtcNow;
+            var due = _schedules.Where(s => s.Key <= now).ToList();
+            if (due.Count == 0) return false;
+            foreach (var s in due) _schedules.Remove(s);
+            foreach (var s in due) s.Value?.Invoke(this);
+            NewSolution(false);
+            return true;
+        }
+
+        public bool HasScheduledSolutions => _schedules.Count > 0;
+    }
+}
+
+namespace Grasshopper.Kernel.Undo
+{
+    public class GH_UndoUtil
+    {
+        public List<string> Events { get; } = new List<string>();
+
+        public Guid RecordEvent(string name)
+        {
+            Events.Add(name);
+            return Guid.NewGuid();
+        }
+    }
+}

@@ -1,0 +1,226 @@
+// Stand-in for Grasshopper's goo: the wrappers that carry values through parameters, with their casts.
+using System;
+using System.Drawing;
+using System.Globalization;
+using Rhino.Geometry;
+
+namespace Grasshopper.Kernel.Types
+{
+    public interface IGH_Goo
+    {
+        bool IsValid { get; }
+        string TypeName { get; }
+        string TypeDescription { get; }
+        IGH_Goo Duplicate();
+        bool CastFrom(object source);
+        bool CastTo<Q>(out Q target);
+        object ScriptVariable();
+    }
+
+    public abstract class GH_Goo<T> : IGH_Goo
+    {
+        public T m_value;
+
+        protected GH_Goo() { }
+        protected GH_Goo(T value) { m_value = value; }
+
+        public virtual T Value { get => m_value; set => m_value = value; }
+        public virtual bool IsValid => m_value != null;
+        public abstract string TypeName { get; }
+        public abstract string TypeDescription { get; }
+        public abstract IGH_Goo Duplicate();
+        public virtual object ScriptVariable() => m_value;
+
+        public virtual bool CastFrom(object source)
+        {
+            if (source is IGH_Goo goo && !(source is GH_Goo<T>)) source = goo.ScriptVariable();
+            if (source is GH_Goo<T> same) source = same.m_value;
+            if (source is T value) { m_value = value; return true; }
+            if (GH_Convert.TryConvert(source, out T converted)) { m_value = converted; return true; }
+            return false;
+        }
+
+        public virtual bool CastTo<Q>(out Q target)
+        {
+            if (m_value is Q q) { target = q; return true; }
+            return GH_Convert.TryConvert(m_value, out target);
+        }
+
+        public override string ToString() => Convert.ToString(m_value, CultureInfo.InvariantCulture);
+    }
+
+    public class GH_Boolean : GH_Goo<bool>
+    {
+        public GH_Boolean() { }
+        public GH_Boolean(bool value) : base(value) { }
+        public override bool IsValid => true;
+        public override string TypeName => "Boolean";
+        public override string TypeDescription => "A boolean value";
+        public override IGH_Goo Duplicate() => new GH_Boolean(m_value);
+        public override string ToString() => m_value ? "True" : "False";
+    }
+
+    public class GH_Integer : GH_Goo<int>
+    {
+        public GH_Integer() { }
+        public GH_Integer(int value) : base(value) { }
+        public override bool IsValid => true;
+        public override string TypeName => "Integer";
+        public override string TypeDescription => "A whole number";
+        public override IGH_Goo Duplicate() => new GH_Integer(m_value);
+    }
+
+    public class GH_Number : GH_Goo<double>
+    {
+        public GH_Number() { }
+        public GH_Number(double value) : base(value) { }
+        public override bool IsValid => !double.IsNaN(m_value);
+        public override string TypeName => "Number";
+        public override string TypeDescription => "A double precision number";
+        public override IGH_Goo Duplicate() => new GH_Number(m_value);
+    }
+
+    public class GH_String : GH_Goo<string>
+    {
+        public GH_String() { }
+        public GH_String(string value) : base(value) { }
+        public override string TypeName => "Text";
+        public override string TypeDescription => "A text string";
+        public override IGH_Goo Duplicate() => new GH_String(m_value);
+    }
+
+    public class GH_Time : GH_Goo<DateTime>
+    {
+        public GH_Time() { }
+        public GH_Time(DateTime value) : base(value) { }
+        public override bool IsValid => true;
+        public override string TypeName => "Time";
+        public override string TypeDescription => "A date and time";
+        public override IGH_Goo Duplicate() => new GH_Time(m_value);
+        public override string ToString() => m_value.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+    }
+
+    public class GH_Colour : GH_Goo<Color>
+    {
+        public GH_Colour() { }
+        public GH_Colour(Color value) : base(value) { }
+        public override bool IsValid => true;
+        public override string TypeName => "Colour";
+        public override string TypeDescription => "An ARGB colour";
+        public override IGH_Goo Duplicate() => new GH_Colour(m_value);
+        public override string ToString() => $"{m_value.A},{m_value.R},{m_value.G},{m_value.B}";
+    }
+
+    public class GH_Point : GH_Goo<Point3d>
+    {
+        public GH_Point() { }
+        public GH_Point(Point3d value) : base(value) { }
+        public override bool IsValid => m_value.IsValid;
+        public override string TypeName => "Point";
+        public override string TypeDescription => "A 3D point";
+        public override IGH_Goo Duplicate() => new GH_Point(m_value);
+        public override string ToString() => "{" + m_value + "}";
+    }
+
+    public class GH_Vector : GH_Goo<Vector3d>
+    {
+        public GH_Vector() { }
+        public GH_Vector(Vector3d value) : base(value) { }
+        public override bool IsValid => true;
+        public override string TypeName => "Vector";
+        public override string TypeDescription => "A 3D vector";
+        public override IGH_Goo Duplicate() => new GH_Vector(m_value);
+        public override string ToString() => "{" + m_value + "}";
+    }
+
+    public class GH_ObjectWrapper : GH_Goo<object>
+    {
+        public GH_ObjectWrapper() { }
+        public GH_ObjectWrapper(object value) : base(value) { }
+        public override string TypeName => m_value?.GetType().Name ?? "Null";
+        public override string TypeDescription => "A wrapped object";
+        public override IGH_Goo Duplicate() => new GH_ObjectWrapper(m_value);
+        public override bool CastFrom(object source)
+        {
+            m_value = source is IGH_Goo goo ? goo.ScriptVariable() : source;
+            return true;
+        }
+    }
+}
+
+namespace Grasshopper.Kernel
+{
+    using Grasshopper.Kernel.Types;
+
+    public static class GH_Convert
+    {
+        /// <summary>Wraps a plain value in the goo that carries it.</summary>
+        public static IGH_Goo ToGoo(object data)
+        {
+            switch (data)
+            {
+                case null: return null;
+                case IGH_Goo goo: return goo;
+                case bool b: return new GH_Boolean(b);
+                case int i: return new GH_Integer(i);
+                case double d: return new GH_Number(d);
+                case float f: return new GH_Number(f);
+                case string s: return new GH_String(s);
+                case DateTime t: return new GH_Time(t);
+                case Color c: return new GH_Colour(c);
+                case Point3d p: return new GH_Point(p);
+                case Vector3d v: return new GH_Vector(v);
+                default: return new GH_ObjectWrapper(data);
+            }
+        }
+
+        /// <summary>The conversions that Grasshopper makes between the common value types.</summary>
+        public static bool TryConvert<Q>(object source, out Q target)
+        {
+            target = default;
+            if (source is IGH_Goo goo) source = goo.ScriptVariable();
+            if (source == null) return false;
+            if (source is Q q) { target = q; return true; }
+            var to = typeof(Q);
+            var inv = CultureInfo.InvariantCulture;
+            try
+            {
+                if (to == typeof(string)) { target = (Q)(object)(ToGoo(source)?.ToString() ?? Convert.ToString(source, inv)); return true; }
+                if (to == typeof(double) || to == typeof(float) || to == typeof(int) || to == typeof(long))
+                {
+                    double d;
+                    if (source is string s) { if (!double.TryParse(s, NumberStyles.Float, inv, out d)) return false; }
+                    else if (source is bool b) d = b ? 1 : 0;
+                    else if (source is IConvertible) d = Convert.ToDouble(source, inv);
+                    else return false;
+                    if (to == typeof(int) || to == typeof(long)) d = Math.Round(d);
+                    target = (Q)Convert.ChangeType(d, to, inv);
+                    return true;
+                }
+                if (to == typeof(bool))
+                {
+                    if (source is string s)
+                    {
+                        s = s.Trim().ToLowerInvariant();
+                        if (s == "true" || s == "yes" || s == "1") { target = (Q)(object)true; return true; }
+                        if (s == "false" || s == "no" || s == "0") { target = (Q)(object)false; return true; }
+                        return false;
+                    }
+                    if (source is IConvertible) { target = (Q)(object)(Convert.ToDouble(source, inv) != 0); return true; }
+                    return false;
+                }
+                if (to == typeof(DateTime) && source is string ts && DateTime.TryParse(ts, inv, DateTimeStyles.None, out var time))
+                {
+                    target = (Q)(object)time;
+                    return true;
+                }
+                if (to == typeof(Point3d) && source is Vector3d v) { target = (Q)(object)new Point3d(v); return true; }
+                if (to == typeof(Vector3d) && source is Point3d p) { target = (Q)(object)new Vector3d(p); return true; }
+            }
+            catch (Exception) { }
+            return false;
+        }
+
+        public static Rectangle ToRectangle(RectangleF rectangle) => Rectangle.Round(rectangle);
+    }
+}
