@@ -28,6 +28,7 @@ namespace NorriNex.Example
         public GH_Canvas Canvas { get; }
         public GH_Document Document { get; }
         public IGH_DocumentObject Object { get; private set; }
+        public List<IGH_DocumentObject> Added { get; } = new List<IGH_DocumentObject>();
 
         public static GH_AssemblyInfo Info => Load();
 
@@ -61,6 +62,20 @@ namespace NorriNex.Example
             Object.Attributes.Pivot = new PointF(100, 100);
             Document.AddObject(Object, false);
             return Object;
+        }
+
+        /// <summary>Places another object (the plug-in's or Grasshopper's own, NAME or NAME=NICKNAME) left of the object, one under the other.</summary>
+        public IGH_DocumentObject Add(string spec)
+        {
+            int eq = spec.IndexOf('=');
+            var name = eq < 0 ? spec : spec.Substring(0, eq);
+            var proxy = Instances.ComponentServer.FindObjectByName(name) ?? throw new ArgumentException("No object named " + name);
+            var obj = proxy.CreateInstance();
+            if (eq >= 0) obj.NickName = spec.Substring(eq + 1);
+            obj.Attributes.Pivot = new PointF(-100, 100 + 40 * Added.Count);
+            Document.AddObject(obj, false);
+            Added.Add(obj);
+            return obj;
         }
 
         public IGH_Param Input(string name) => FindParam((Object as IGH_Component)?.Params.Input, name);
@@ -158,16 +173,32 @@ namespace NorriNex.Example
             Solve();
         }
 
-        /// <summary>Opens the object's context menu and clicks the item with the given text.</summary>
+        /// <summary>Opens the object's context menu and clicks the item with the given text; "Name=text" types into a menu text box.</summary>
         public void Menu(string text)
         {
             using (var menu = new ContextMenuStrip())
             {
                 Object.AppendMenuItems(menu);
-                var item = FindItem(menu.Items, text, true) ?? FindItem(menu.Items, text, false)
-                    ?? throw new ArgumentException("No menu item " + text + "; the menu has: " + string.Join(", ", MenuTexts(menu.Items)));
-                item.PerformClick();
+                int eq = text.IndexOf('=');
+                var box = eq > 0 ? menu.Items.OfType<ToolStripTextBox>().FirstOrDefault(b => b.Name == text.Substring(0, eq) || b.ToolTipText == text.Substring(0, eq)) : null;
+                if (box != null) box.Text = text.Substring(eq + 1);
+                else
+                {
+                    var item = FindItem(menu.Items, text, true) ?? FindItem(menu.Items, text, false)
+                        ?? throw new ArgumentException("No menu item " + text + "; the menu has: " + string.Join(", ", MenuTexts(menu.Items)));
+                    item.PerformClick();
+                }
             }
+            Solve();
+        }
+
+        /// <summary>Types text into the text box open on the canvas and presses Enter.</summary>
+        public void Type(string text)
+        {
+            var box = Canvas.Controls.OfType<TextBox>().LastOrDefault() ?? throw new InvalidOperationException("No text box is open on the canvas");
+            box.Text = text;
+            typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
             Solve();
         }
 
@@ -196,12 +227,16 @@ namespace NorriNex.Example
             }
         }
 
-        /// <summary>Puts the object into a new group with the given nickname.</summary>
+        /// <summary>Puts the last placed object (the last added, else the object) into the group with the given nickname, made when missing.</summary>
         public GH_Group Group(string nickname)
         {
-            var group = new GH_Group { NickName = nickname };
-            group.AddObject(Object.InstanceGuid);
-            Document.AddObject(group, false, 0);
+            var group = Document.Objects.OfType<GH_Group>().FirstOrDefault(g => g.NickName == nickname);
+            if (group == null)
+            {
+                group = new GH_Group { NickName = nickname };
+                Document.AddObject(group, false, 0);
+            }
+            group.AddObject((Added.LastOrDefault() ?? Object).InstanceGuid);
             return group;
         }
 
@@ -222,26 +257,37 @@ namespace NorriNex.Example
 
         public static string Describe(IGH_Goo goo) => goo == null ? "<null>" : goo.ToString();
 
-        /// <summary>Every output's data tree, then the runtime messages.</summary>
-        public string Report()
+        private static void ReportOutputs(StringBuilder sb, IGH_DocumentObject obj, string indent)
         {
-            var sb = new StringBuilder();
-            var outputs = Object is IGH_Component component ? component.Params.Output : new List<IGH_Param> { Object as IGH_Param };
+            var outputs = obj is IGH_Component component ? component.Params.Output : new List<IGH_Param> { obj as IGH_Param };
             foreach (var p in outputs.Where(p => p != null))
             {
-                sb.AppendLine($"{p.Name} ({p.NickName}):");
+                sb.AppendLine($"{indent}{p.Name} ({p.NickName}):");
                 foreach (var path in p.VolatileData.Paths)
                 {
                     var branch = p.VolatileData.get_Branch(path);
                     for (int i = 0; i < branch.Count; i++)
-                        sb.AppendLine($"  {path} [{i}] {Describe(branch[i] as IGH_Goo)}");
+                        sb.AppendLine($"{indent}  {path} [{i}] {Describe(branch[i] as IGH_Goo)}");
                 }
             }
+        }
+
+        /// <summary>Every output's data tree, then the runtime messages, then the added objects' outputs.</summary>
+        public string Report()
+        {
+            var sb = new StringBuilder();
+            ReportOutputs(sb, Object, "");
             if (Object is IGH_ActiveObject active)
                 foreach (var level in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
                     foreach (var m in active.RuntimeMessages(level))
                         sb.AppendLine($"{level}: {m}");
             if (Object is IGH_Component c && !string.IsNullOrEmpty(c.Message)) sb.AppendLine("Message: " + c.Message);
+            foreach (var obj in Added)
+            {
+                sb.AppendLine($"Added {obj.Name} \"{obj.NickName}\":");
+                ReportOutputs(sb, obj, "  ");
+                if (obj is IGH_Component ac && !string.IsNullOrEmpty(ac.Message)) sb.AppendLine("  Message: " + ac.Message);
+            }
             return sb.ToString();
         }
 

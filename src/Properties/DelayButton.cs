@@ -7,7 +7,6 @@ using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Special;
 using System.Windows.Forms;
 using Rhino.Geometry;
-using Grasshopper.Kernel.Serialization;
 using Grasshopper.Kernel.Types;
 using Grasshopper.GUI;
 using GH_IO.Serialization;

@@ -108,11 +108,20 @@ namespace Grasshopper.Kernel
             return info;
         }
 
-        public GH_ObjectProxy FindObjectByName(string name)
+        /// <summary>Grasshopper's own objects (sliders, toggles, buttons, swatches, groups, data dams, parameters).</summary>
+        private List<GH_ObjectProxy> BuiltIns => _builtIns ?? (_builtIns = typeof(GH_ComponentServer).Assembly.GetTypes()
+            .Where(t => t.IsPublic && !t.IsAbstract && typeof(IGH_DocumentObject).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+            .Select(t => new GH_ObjectProxy(t, (IGH_DocumentObject)Activator.CreateInstance(t))).ToList());
+
+        private List<GH_ObjectProxy> _builtIns;
+
+        public GH_ObjectProxy FindObjectByName(string name) => FindObjectByName(_proxies, name) ?? FindObjectByName(BuiltIns, name);
+
+        private static GH_ObjectProxy FindObjectByName(List<GH_ObjectProxy> proxies, string name)
         {
-            return _proxies.FirstOrDefault(p => string.Equals(p.Desc.Name, name, StringComparison.OrdinalIgnoreCase))
-                ?? _proxies.FirstOrDefault(p => string.Equals(p.Desc.NickName, name, StringComparison.OrdinalIgnoreCase))
-                ?? _proxies.FirstOrDefault(p => string.Equals(p.Type.Name, name, StringComparison.OrdinalIgnoreCase));
+            return proxies.FirstOrDefault(p => string.Equals(p.Desc.Name, name, StringComparison.OrdinalIgnoreCase))
+                ?? proxies.FirstOrDefault(p => string.Equals(p.Desc.NickName, name, StringComparison.OrdinalIgnoreCase))
+                ?? proxies.FirstOrDefault(p => string.Equals(p.Type.Name, name, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

@@ -18,6 +18,7 @@ namespace Grasshopper.Kernel
         PointF InputGrip { get; }
         PointF OutputGrip { get; }
         IGH_Attributes GetTopLevel { get; }
+        bool IsTopLevel { get; }
         void PerformLayout();
         void ExpireLayout();
         void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel);
@@ -46,6 +47,9 @@ namespace Grasshopper.Kernel.Attributes
         public virtual PointF InputGrip => new PointF(Bounds.Left, (Bounds.Top + Bounds.Bottom) / 2);
         public virtual PointF OutputGrip => new PointF(Bounds.Right, (Bounds.Top + Bounds.Bottom) / 2);
         public IGH_Attributes GetTopLevel => Parent == null ? this : Parent.GetTopLevel;
+        public bool IsTopLevel => Parent == null;
+        public virtual bool TooltipEnabled => true;
+        public virtual bool AllowMessageBalloon => true;
 
         public void PerformLayout() => Layout();
         public virtual void ExpireLayout() { }

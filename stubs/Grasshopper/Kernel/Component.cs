@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
@@ -84,6 +85,12 @@ namespace Grasshopper.Kernel
         public string Message { get; set; }
         public bool Hidden { get; set; }
         public virtual bool IsPreviewCapable => false;
+        public virtual bool IsBakeCapable => false;
+        public virtual TimeSpan ProcessorTime => TimeSpan.Zero;
+        protected virtual string HelpDescription => Description;
+        public Bitmap IconOverride { get; private set; }
+
+        public void SetIconOverride(Bitmap icon) => IconOverride = icon;
 
         protected abstract void RegisterInputParams(GH_InputParamManager pManager);
         protected abstract void RegisterOutputParams(GH_OutputParamManager pManager);

@@ -157,6 +157,7 @@ namespace Grasshopper.Kernel
 
         internal override IEnumerable<IGH_ActiveObject> DownStreamObjects()
         {
+            if (Attributes?.Parent?.DocObject is IGH_Component owner && owner.Params.Input.Contains(this)) yield return owner;
             foreach (var r in _recipients)
                 yield return r.Attributes?.Parent?.DocObject as IGH_ActiveObject ?? r;
         }

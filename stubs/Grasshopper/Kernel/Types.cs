@@ -222,5 +222,6 @@ namespace Grasshopper.Kernel
         }
 
         public static Rectangle ToRectangle(RectangleF rectangle) => Rectangle.Round(rectangle);
+        public static PointF ToPoint(PointF point) => new PointF((float)Math.Round(point.X), (float)Math.Round(point.Y));
     }
 }
