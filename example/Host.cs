@@ -28,6 +28,7 @@ namespace NorriNex.Example
         public GH_Canvas Canvas { get; }
         public GH_Document Document { get; }
         public IGH_DocumentObject Object { get; private set; }
+        private readonly HashSet<Guid> _rhinoObjectsBefore = new HashSet<Guid>(Rhino.RhinoDoc.ActiveDoc.Objects.Select(o => o.Id));
 
         public static GH_AssemblyInfo Info => Load();
 
@@ -92,16 +93,43 @@ namespace NorriNex.Example
             (Object as IGH_ActiveObject)?.ExpireSolution(false);
         }
 
+        /// <summary>Splits a list on ';'; the bare points after a "polyline:" item belong to that polyline.</summary>
         private static IEnumerable<string> SplitItems(string text)
         {
-            return text.Length == 0 ? new string[0] : text.Split(';');
+            var items = new List<string>();
+            if (text.Length == 0) return items;
+            foreach (var piece in text.Split(';'))
+            {
+                if (items.Count > 0 && items[items.Count - 1].StartsWith("polyline:") && piece.IndexOf(':') < 0 && piece.Split(',').Length == 3)
+                    items[items.Count - 1] += ";" + piece;
+                else
+                    items.Add(piece);
+            }
+            return items;
         }
+
+        private static double[] Numbers(string text) =>
+            text.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(n => double.Parse(n, CultureInfo.InvariantCulture)).ToArray();
 
         /// <summary>Reads a value as the example's syntax gives it: numbers, booleans, x,y,z points, text.</summary>
         public static object Parse(string text)
         {
             var inv = CultureInfo.InvariantCulture;
             var t = text.Trim();
+            int colon = t.IndexOf(':');
+            if (colon > 0)
+            {
+                var kind = t.Substring(0, colon);
+                var n = kind == "polyline" || kind == "circle" || kind == "box" || kind == "line" || kind == "plane" ? Numbers(t.Substring(colon + 1)) : null;
+                switch (kind)
+                {
+                    case "polyline": return new PolylineCurve(Enumerable.Range(0, n.Length / 3).Select(k => new Point3d(n[3 * k], n[3 * k + 1], n[3 * k + 2])));
+                    case "circle": return new Circle(new Point3d(n[0], n[1], n[2]), n[3]);
+                    case "box": return new Box(new BoundingBox(n[0], n[1], n[2], n[3], n[4], n[5]));
+                    case "line": return new Line(n[0], n[1], n[2], n[3], n[4], n[5]);
+                    case "plane": return n.Length >= 6 ? new Plane(new Point3d(n[0], n[1], n[2]), new Vector3d(n[3], n[4], n[5])) : new Plane(new Point3d(n[0], n[1], n[2]), Vector3d.ZAxis);
+                }
+            }
             if (int.TryParse(t, NumberStyles.Integer, inv, out int i)) return i;
             if (double.TryParse(t, NumberStyles.Float, inv, out double d)) return d;
             if (bool.TryParse(t, out bool b)) return b;
@@ -112,6 +140,17 @@ namespace NorriNex.Example
         }
 
         public void Solve() => Document.NewSolution(false);
+
+        /// <summary>Draws the object's viewport preview, as Rhino's display would after a solution.</summary>
+        public void Preview()
+        {
+            if (Object is IGH_PreviewObject preview && !preview.Hidden)
+            {
+                var args = new GH_PreviewArgs();
+                preview.DrawViewportWires(args);
+                preview.DrawViewportMeshes(args);
+            }
+        }
 
         /// <summary>Runs the document's scheduled solutions as they fall due, for the given time.</summary>
         public void Run(int milliseconds)
@@ -242,6 +281,8 @@ namespace NorriNex.Example
                     foreach (var m in active.RuntimeMessages(level))
                         sb.AppendLine($"{level}: {m}");
             if (Object is IGH_Component c && !string.IsNullOrEmpty(c.Message)) sb.AppendLine("Message: " + c.Message);
+            foreach (var obj in Rhino.RhinoDoc.ActiveDoc.Objects.Where(o => !_rhinoObjectsBefore.Contains(o.Id)))
+                sb.AppendLine($"Rhino document: {obj.ObjectType} {Describe(GH_Convert.ToGoo(obj.Geometry))} {obj.Attributes.Name}".TrimEnd());
             return sb.ToString();
         }
 

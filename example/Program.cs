@@ -43,6 +43,7 @@ namespace NorriNex.Example
             }
             host.Solve();
             foreach (var action in actions) action();
+            host.Preview();
             Console.Write(host.Report());
             if (png != null) host.Png(png);
             return 0;

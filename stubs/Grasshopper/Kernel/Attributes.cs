@@ -46,6 +46,10 @@ namespace Grasshopper.Kernel.Attributes
         public virtual PointF InputGrip => new PointF(Bounds.Left, (Bounds.Top + Bounds.Bottom) / 2);
         public virtual PointF OutputGrip => new PointF(Bounds.Right, (Bounds.Top + Bounds.Bottom) / 2);
         public IGH_Attributes GetTopLevel => Parent == null ? this : Parent.GetTopLevel;
+        public virtual bool HasInputGrip => true;
+        public virtual bool HasOutputGrip => true;
+        public virtual bool TooltipEnabled => true;
+        public virtual bool AllowMessageBalloon => true;
 
         public void PerformLayout() => Layout();
         public virtual void ExpireLayout() { }

@@ -7,6 +7,7 @@ using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
+using Rhino.Geometry;
 
 namespace Grasshopper.Kernel
 {
@@ -83,7 +84,24 @@ namespace Grasshopper.Kernel
         public GH_ComponentParamServer Params { get; }
         public string Message { get; set; }
         public bool Hidden { get; set; }
-        public virtual bool IsPreviewCapable => false;
+        public virtual bool IsPreviewCapable => Params.Output.Any(p => typeof(IGH_GeometricGoo).IsAssignableFrom(p.Type));
+
+        /// <summary>The box around everything this component previews.</summary>
+        public virtual BoundingBox ClippingBox
+        {
+            get
+            {
+                var box = BoundingBox.Empty;
+                foreach (var p in Params.Output)
+                    foreach (var goo in p.VolatileData.AllData(true))
+                        if (goo is IGH_GeometricGoo g) box.Union(g.Boundingbox);
+                return box;
+            }
+        }
+
+        public virtual bool IsBakeCapable => false;
+        public virtual void DrawViewportWires(IGH_PreviewArgs args) { }
+        public virtual void DrawViewportMeshes(IGH_PreviewArgs args) { }
 
         protected abstract void RegisterInputParams(GH_InputParamManager pManager);
         protected abstract void RegisterOutputParams(GH_OutputParamManager pManager);
@@ -188,6 +206,23 @@ namespace Grasshopper.Kernel
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => Add(new Param_String(), name, nickname, description, access, new object[] { @default });
             public int AddTimeParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Time(), name, nickname, description, access, null);
             public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_GenericObject(), name, nickname, description, access, null);
+            public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Colour(), name, nickname, description, access, null);
+            public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access, System.Drawing.Color @default) => Add(new Param_Colour(), name, nickname, description, access, new object[] { @default });
+            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Point(), name, nickname, description, access, null);
+            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access, Point3d @default) => Add(new Param_Point(), name, nickname, description, access, new object[] { @default });
+            public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Vector(), name, nickname, description, access, null);
+            public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access, Vector3d @default) => Add(new Param_Vector(), name, nickname, description, access, new object[] { @default });
+            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Plane(), name, nickname, description, access, null);
+            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Plane @default) => Add(new Param_Plane(), name, nickname, description, access, new object[] { @default });
+            public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Interval(), name, nickname, description, access, null);
+            public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access, Interval @default) => Add(new Param_Interval(), name, nickname, description, access, new object[] { @default });
+            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Curve(), name, nickname, description, access, null);
+            public int AddLineParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Line(), name, nickname, description, access, null);
+            public int AddRectangleParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Rectangle(), name, nickname, description, access, null);
+            public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Mesh(), name, nickname, description, access, null);
+            public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Brep(), name, nickname, description, access, null);
+            public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Geometry(), name, nickname, description, access, null);
+            public int AddTransformParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Transform(), name, nickname, description, access, null);
         }
 
         public class GH_InputParamManager : GH_ParamManager

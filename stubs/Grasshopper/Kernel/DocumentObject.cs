@@ -61,6 +61,9 @@ namespace Grasshopper.Kernel
     {
         bool Hidden { get; set; }
         bool IsPreviewCapable { get; }
+        Rhino.Geometry.BoundingBox ClippingBox { get; }
+        void DrawViewportWires(IGH_PreviewArgs args);
+        void DrawViewportMeshes(IGH_PreviewArgs args);
     }
 
     public abstract class GH_InstanceDescription : IGH_InstanceDescription
@@ -200,6 +203,7 @@ namespace Grasshopper.Kernel
         }
 
         public GH_SolutionPhase Phase { get; set; } = GH_SolutionPhase.Blank;
+        public virtual TimeSpan ProcessorTime => TimeSpan.Zero;
 
         public GH_RuntimeMessageLevel RuntimeMessageLevel => _messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : _messages.Max(m => m.Key);
 

@@ -170,6 +170,19 @@ namespace Grasshopper.Kernel
                 case Color c: return new GH_Colour(c);
                 case Point3d p: return new GH_Point(p);
                 case Vector3d v: return new GH_Vector(v);
+                case Curve c: return new GH_Curve(c);
+                case Mesh m: return new GH_Mesh(m);
+                case Brep b: return new GH_Brep(b);
+                case Line l: return new GH_Line(l);
+                case Plane pl: return new GH_Plane(pl);
+                case Circle ci: return new GH_Circle(ci);
+                case Arc a: return new GH_Arc(a);
+                case Rectangle3d r: return new GH_Rectangle(r);
+                case Box bx: return new GH_Box(bx);
+                case Interval iv: return new GH_Interval(iv);
+                case Transform x: return new GH_Transform(x);
+                case Polyline pl: return new GH_Curve(new PolylineCurve(pl));
+                case Rhino.Geometry.Point pt: return new GH_Point(pt.Location);
                 default: return new GH_ObjectWrapper(data);
             }
         }
@@ -215,10 +228,47 @@ namespace Grasshopper.Kernel
                     return true;
                 }
                 if (to == typeof(Point3d) && source is Vector3d v) { target = (Q)(object)new Point3d(v); return true; }
+                if (to == typeof(Point3d) && source is Rhino.Geometry.Point pt) { target = (Q)(object)pt.Location; return true; }
+                if (typeof(Curve).IsAssignableFrom(to) || to == typeof(GeometryBase))
+                {
+                    var curve = ToCurve(source);
+                    if (curve is Q qc) { target = qc; return true; }
+                    if (to == typeof(GeometryBase) && source is Point3d gp) { target = (Q)(object)new Rhino.Geometry.Point(gp); return true; }
+                }
+                if (to == typeof(Polyline) && ToCurve(source) is Curve pc && pc.TryGetPolyline(out var polyline)) { target = (Q)(object)polyline; return true; }
+                if (to == typeof(Line) && source is LineCurve lc) { target = (Q)(object)lc.Line; return true; }
+                if (to == typeof(Line) && source is PolylineCurve plc && plc.PointCount == 2) { target = (Q)(object)new Line(plc.Point(0), plc.Point(1)); return true; }
+                if (to == typeof(Circle) && source is ArcCurve ac && ac.IsCompleteCircle) { target = (Q)(object)new Circle(ac.Arc.Plane, ac.Radius); return true; }
+                if (to == typeof(Arc) && source is ArcCurve arc) { target = (Q)(object)arc.Arc; return true; }
+                if (to == typeof(Brep) && source is Box box) { target = (Q)(object)Brep.CreateFromBox(box); return true; }
+                if (to == typeof(Brep) && source is Curve closed && Brep.CreatePlanarBreps(closed, 1e-6) is Brep[] regions) { target = (Q)(object)regions[0]; return true; }
+                if (to == typeof(Mesh) && source is Brep brep)
+                {
+                    var mesh = new Mesh();
+                    mesh.Append(Mesh.CreateFromBrep(brep, MeshingParameters.Default));
+                    target = (Q)(object)mesh;
+                    return true;
+                }
+                if (to == typeof(Plane) && source is Point3d origin) { target = (Q)(object)new Plane(origin, Vector3d.ZAxis); return true; }
+                if (to == typeof(Interval) && source is IConvertible && !(source is string)) { target = (Q)(object)new Interval(0, Convert.ToDouble(source, inv)); return true; }
                 if (to == typeof(Vector3d) && source is Point3d p) { target = (Q)(object)new Vector3d(p); return true; }
             }
             catch (Exception) { }
             return false;
+        }
+
+        private static Curve ToCurve(object source)
+        {
+            switch (source)
+            {
+                case Curve c: return c;
+                case Line l: return new LineCurve(l);
+                case Polyline p: return new PolylineCurve(p);
+                case Circle c: return new ArcCurve(c);
+                case Arc a: return new ArcCurve(a);
+                case Rectangle3d r: return r.ToNurbsCurve();
+                default: return null;
+            }
         }
 
         public static Rectangle ToRectangle(RectangleF rectangle) => Rectangle.Round(rectangle);

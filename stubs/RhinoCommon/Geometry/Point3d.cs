@@ -17,6 +17,8 @@ namespace Rhino.Geometry
 
         public double DistanceTo(Point3d other) => (this - other).Length;
 
+        public void Transform(Transform xform) => this = xform * this;
+
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
         public static Point3d operator +(Point3d p, Point3d q) => new Point3d(p.X + q.X, p.Y + q.Y, p.Z + q.Z);
         public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
@@ -55,6 +57,21 @@ namespace Rhino.Geometry
             if (l <= 0) return false;
             X /= l; Y /= l; Z /= l;
             return true;
+        }
+
+        public void Transform(Transform xform) => this = xform * this;
+
+        public bool Rotate(double angleRadians, Vector3d rotationAxis)
+        {
+            this = Rhino.Geometry.Transform.Rotation(angleRadians, rotationAxis, Point3d.Origin) * this;
+            return true;
+        }
+
+        public static double VectorAngle(Vector3d a, Vector3d b)
+        {
+            double la = a.Length, lb = b.Length;
+            if (la == 0 || lb == 0) return 0;
+            return Math.Acos(Math.Max(-1, Math.Min(1, (a * b) / (la * lb))));
         }
 
         public static Vector3d CrossProduct(Vector3d a, Vector3d b) => new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);

@@ -1,0 +1,30 @@
+// Stand-in for RhinoCommon's display pipeline (Rhino's renderer): it accepts every draw call and draws nothing.
+using System.Collections.Generic;
+using System.Drawing;
+using Rhino.Geometry;
+
+namespace Rhino.Display
+{
+    public class DisplayPipeline
+    {
+        public RhinoViewport Viewport { get; } = new RhinoViewport("Perspective");
+        public void DrawCurve(Curve curve, Color color) { }
+        public void DrawCurve(Curve curve, Color color, int thickness) { }
+        public void DrawLine(Line line, Color color) { }
+        public void DrawLine(Line line, Color color, int thickness) { }
+        public void DrawPoint(Point3d point, Color color) { }
+        public void DrawMeshShaded(Mesh mesh, DisplayMaterial material) { }
+        public void DrawMeshFalseColors(Mesh mesh) { }
+        public void DrawPointCloud(PointCloud cloud, float size) { }
+        public void DrawPointCloud(PointCloud cloud, float size, Color color) { }
+    }
+
+    public class DisplayMaterial
+    {
+        public DisplayMaterial() { }
+        public DisplayMaterial(Color diffuse) { Diffuse = diffuse; }
+        public DisplayMaterial(Color diffuse, double transparency) { Diffuse = diffuse; Transparency = transparency; }
+        public Color Diffuse { get; set; } = Color.White;
+        public double Transparency { get; set; }
+    }
+}

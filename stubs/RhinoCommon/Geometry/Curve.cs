@@ -1,0 +1,444 @@
+// Stand-in for RhinoCommon (Rhino 3D's SDK, a CAD host): geometry objects and curves. Every curve is handled
+// through its polyline form (exact for lines and polylines, finely sampled for arcs and NURBS curves).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Rhino.Collections;
+
+namespace Rhino.Geometry
+{
+    public abstract class GeometryBase
+    {
+        public abstract BoundingBox GetBoundingBox(bool accurate);
+        public BoundingBox GetBoundingBox(Transform xform)
+        {
+            var box = GetBoundingBox(true);
+            box.Transform(xform);
+            return box;
+        }
+        public abstract bool Transform(Transform xform);
+        public abstract GeometryBase Duplicate();
+        public bool Translate(Vector3d translationVector) => Transform(Rhino.Geometry.Transform.Translation(translationVector));
+        public bool Rotate(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter) => Transform(Rhino.Geometry.Transform.Rotation(angleRadians, rotationAxis, rotationCenter));
+        public bool Scale(double scaleFactor) => Transform(Rhino.Geometry.Transform.Scale(Point3d.Origin, scaleFactor));
+        public virtual bool IsValid => true;
+    }
+
+    public enum PointContainment { Unset, Inside, Outside, Coincident }
+
+    public abstract class Curve : GeometryBase
+    {
+        /// <summary>The curve's polyline form: points with their curve parameters.</summary>
+        internal abstract List<KeyValuePair<double, Point3d>> Samples();
+
+        public abstract Interval Domain { get; }
+        public abstract Point3d PointAt(double t);
+        public Point3d PointAtStart => PointAt(Domain.T0);
+        public Point3d PointAtEnd => PointAt(Domain.T1);
+        public virtual bool IsClosed => PointAtStart.DistanceTo(PointAtEnd) < 1e-9 && GetLength() > 0;
+
+        private List<Point3d> Points() => Samples().Select(s => s.Value).ToList();
+
+        public double GetLength()
+        {
+            var pts = Points();
+            double length = 0;
+            for (int i = 1; i < pts.Count; i++) length += pts[i - 1].DistanceTo(pts[i]);
+            return length;
+        }
+
+        public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Points());
+
+        public Vector3d TangentAt(double t)
+        {
+            var d = Domain;
+            double h = Math.Max(1e-9, Math.Abs(d.Length) * 1e-6);
+            var a = PointAt(Math.Max(d.Min, t - h));
+            var b = PointAt(Math.Min(d.Max, t + h));
+            var v = b - a;
+            v.Unitize();
+            return v;
+        }
+
+        /// <summary>The parameter at a given arc length from the start.</summary>
+        public double ParameterAtLength(double length)
+        {
+            var s = Samples();
+            double run = 0;
+            for (int i = 1; i < s.Count; i++)
+            {
+                double seg = s[i - 1].Value.DistanceTo(s[i].Value);
+                if (run + seg >= length && seg > 0)
+                    return s[i - 1].Key + (s[i].Key - s[i - 1].Key) * (length - run) / seg;
+                run += seg;
+            }
+            return s[s.Count - 1].Key;
+        }
+
+        public double[] DivideByCount(int segmentCount, bool includeEnds)
+        {
+            if (segmentCount < 1) return null;
+            double length = GetLength();
+            var result = new List<double>();
+            for (int i = includeEnds ? 0 : 1; i <= (includeEnds ? segmentCount : segmentCount - 1); i++)
+            {
+                if (IsClosed && includeEnds && i == segmentCount) break;
+                result.Add(ParameterAtLength(length * i / segmentCount));
+            }
+            return result.ToArray();
+        }
+
+        public double[] DivideByLength(double segmentLength, bool includeEnds)
+        {
+            if (segmentLength <= 0) return null;
+            double length = GetLength();
+            var result = new List<double>();
+            for (double l = includeEnds ? 0 : segmentLength; l <= length + 1e-9; l += segmentLength) result.Add(ParameterAtLength(Math.Min(l, length)));
+            return result.ToArray();
+        }
+
+        public bool ClosestPoint(Point3d testPoint, out double t)
+        {
+            var s = Samples();
+            t = s[0].Key;
+            double best = double.MaxValue;
+            for (int i = 1; i < s.Count; i++)
+            {
+                var seg = new Line(s[i - 1].Value, s[i].Value);
+                double u = Math.Max(0, Math.Min(1, seg.ClosestParameter(testPoint)));
+                double d = seg.PointAt(u).DistanceTo(testPoint);
+                if (d < best)
+                {
+                    best = d;
+                    t = s[i - 1].Key + (s[i].Key - s[i - 1].Key) * u;
+                }
+            }
+            if (s.Count == 1) t = s[0].Key;
+            return true;
+        }
+
+        public bool TryGetPolyline(out Polyline polyline)
+        {
+            polyline = this is PolylineCurve || this is LineCurve ? new Polyline(Points()) : null;
+            return polyline != null;
+        }
+
+        public Polyline ToPolyline() => new Polyline(Points());
+
+        public bool IsPlanar() => IsPlanar(1e-6);
+        public bool IsPlanar(double tolerance) => TryGetPlane(out _, tolerance);
+        public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, 1e-6);
+
+        public bool TryGetPlane(out Plane plane, double tolerance)
+        {
+            var pts = Points();
+            plane = Plane.WorldXY;
+            if (pts.Count < 2) return false;
+            var origin = pts[0];
+            Vector3d normal = Vector3d.Zero;
+            for (int i = 1; i + 1 < pts.Count; i++) normal += Vector3d.CrossProduct(pts[i] - origin, pts[i + 1] - origin);
+            if (normal.Length < 1e-12)
+            {
+                var dir = pts[pts.Count - 1] - origin;
+                normal = Math.Abs(dir.Z) < 1e-12 ? Vector3d.ZAxis : Vector3d.CrossProduct(dir, Math.Abs(dir.X) < 0.9 ? Vector3d.XAxis : Vector3d.YAxis);
+            }
+            plane = new Plane(origin, normal);
+            var p = plane;
+            return pts.All(q => Math.Abs(p.DistanceTo(q)) <= tolerance);
+        }
+
+        /// <summary>The signed area of a closed planar curve, in its own plane (counter-clockwise positive about Z).</summary>
+        internal double SignedArea(Plane plane)
+        {
+            var pts = Points();
+            double area = 0;
+            for (int i = 0; i < pts.Count - 1; i++)
+            {
+                plane.ClosestParameter(pts[i], out double u0, out double v0);
+                plane.ClosestParameter(pts[i + 1], out double u1, out double v1);
+                area += u0 * v1 - u1 * v0;
+            }
+            return area / 2;
+        }
+
+        public PointContainment Contains(Point3d testPoint) => Contains(testPoint, Plane.WorldXY, 1e-6);
+
+        public PointContainment Contains(Point3d testPoint, Plane plane, double tolerance)
+        {
+            if (!IsClosed) return PointContainment.Unset;
+            var pts = Points().Select(p => { plane.ClosestParameter(p, out double u, out double v); return new Point2d(u, v); }).ToList();
+            plane.ClosestParameter(testPoint, out double x, out double y);
+            bool inside = false;
+            for (int i = 0, j = pts.Count - 1; i < pts.Count; j = i++)
+            {
+                var seg = new Line(new Point3d(pts[j].X, pts[j].Y, 0), new Point3d(pts[i].X, pts[i].Y, 0));
+                if (seg.DistanceTo(new Point3d(x, y, 0), true) <= tolerance) return PointContainment.Coincident;
+                if ((pts[i].Y > y) != (pts[j].Y > y) && x < (pts[j].X - pts[i].X) * (y - pts[i].Y) / (pts[j].Y - pts[i].Y) + pts[i].X)
+                    inside = !inside;
+            }
+            return inside ? PointContainment.Inside : PointContainment.Outside;
+        }
+
+        public Curve DuplicateCurve() => (Curve)Duplicate();
+
+        public virtual bool Reverse() => false;
+
+        /// <summary>Joins curves whose ends meet within the tolerance into polylines.</summary>
+        public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves) => JoinCurves(inputCurves, 1e-6);
+
+        public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance)
+        {
+            var pieces = inputCurves.Where(c => c != null).Select(c => c.Points()).Where(p => p.Count > 1).ToList();
+            var result = new List<Curve>();
+            while (pieces.Count > 0)
+            {
+                var chain = pieces[0];
+                pieces.RemoveAt(0);
+                bool grown = true;
+                while (grown && chain[0].DistanceTo(chain[chain.Count - 1]) > joinTolerance)
+                {
+                    grown = false;
+                    for (int i = 0; i < pieces.Count; i++)
+                    {
+                        var p = pieces[i];
+                        var start = chain[0];
+                        var end = chain[chain.Count - 1];
+                        if (end.DistanceTo(p[0]) <= joinTolerance) chain.AddRange(p.Skip(1));
+                        else if (end.DistanceTo(p[p.Count - 1]) <= joinTolerance) chain.AddRange(Enumerable.Reverse(p).Skip(1));
+                        else if (start.DistanceTo(p[p.Count - 1]) <= joinTolerance) chain.InsertRange(0, p.Take(p.Count - 1));
+                        else if (start.DistanceTo(p[0]) <= joinTolerance) chain.InsertRange(0, Enumerable.Reverse(p).Take(p.Count - 1));
+                        else continue;
+                        pieces.RemoveAt(i);
+                        grown = true;
+                        break;
+                    }
+                }
+                result.Add(new PolylineCurve(chain));
+            }
+            return result.ToArray();
+        }
+
+        /// <summary>A curve through the points; the stand-in joins them with straight segments.</summary>
+        public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree) => new PolylineCurve(points);
+    }
+
+    public class PolylineCurve : Curve
+    {
+        private readonly List<Point3d> _points;
+
+        public PolylineCurve() { _points = new List<Point3d>(); }
+        public PolylineCurve(IEnumerable<Point3d> points) { _points = points.ToList(); }
+
+        public int PointCount => _points.Count;
+        public Point3d Point(int index) => _points[index];
+
+        internal override List<KeyValuePair<double, Point3d>> Samples() => _points.Select((p, i) => new KeyValuePair<double, Point3d>(i, p)).ToList();
+        public override Interval Domain => new Interval(0, Math.Max(0, _points.Count - 1));
+
+        public override Point3d PointAt(double t)
+        {
+            if (_points.Count == 0) return Point3d.Unset;
+            t = Math.Max(0, Math.Min(_points.Count - 1, t));
+            int i = Math.Min((int)Math.Floor(t), _points.Count - 2);
+            if (i < 0) return _points[0];
+            return new Line(_points[i], _points[i + 1]).PointAt(t - i);
+        }
+
+        public override bool Transform(Transform xform)
+        {
+            for (int i = 0; i < _points.Count; i++) _points[i] = xform * _points[i];
+            return true;
+        }
+
+        public override bool Reverse()
+        {
+            _points.Reverse();
+            return true;
+        }
+
+        public override GeometryBase Duplicate() => new PolylineCurve(_points);
+    }
+
+    public class LineCurve : Curve
+    {
+        public LineCurve(Line line) { Line = line; }
+        public LineCurve(Point3d from, Point3d to) : this(new Line(from, to)) { }
+
+        public Line Line { get; set; }
+
+        internal override List<KeyValuePair<double, Point3d>> Samples() => new List<KeyValuePair<double, Point3d>>
+        {
+            new KeyValuePair<double, Point3d>(0, Line.From), new KeyValuePair<double, Point3d>(Line.Length, Line.To)
+        };
+
+        public override Interval Domain => new Interval(0, Line.Length);
+        public override Point3d PointAt(double t) => Line.Length == 0 ? Line.From : Line.PointAt(t / Line.Length);
+
+        public override bool Transform(Transform xform)
+        {
+            var l = Line;
+            l.Transform(xform);
+            Line = l;
+            return true;
+        }
+
+        public override bool Reverse()
+        {
+            Line = new Line(Line.To, Line.From);
+            return true;
+        }
+
+        public override GeometryBase Duplicate() => new LineCurve(Line);
+    }
+
+    public class ArcCurve : Curve
+    {
+        public ArcCurve(Arc arc) { Arc = arc; }
+        public ArcCurve(Circle circle) { Arc = new Arc(circle, new Interval(0, 2 * Math.PI)); IsCompleteCircle = true; }
+
+        public Arc Arc { get; private set; }
+        public bool IsCompleteCircle { get; }
+        public double Radius => Arc.Radius;
+
+        public override Interval Domain => Arc.AngleDomain;
+        public override Point3d PointAt(double t) => Arc.PointAt(t);
+
+        internal override List<KeyValuePair<double, Point3d>> Samples()
+        {
+            int n = Math.Max(8, (int)Math.Ceiling(Math.Abs(Arc.Angle) / (2 * Math.PI) * 128));
+            return Enumerable.Range(0, n + 1).Select(i => Domain.ParameterAt((double)i / n)).Select(t => new KeyValuePair<double, Point3d>(t, PointAt(t))).ToList();
+        }
+
+        public override bool Transform(Transform xform)
+        {
+            var a = Arc;
+            a.Transform(xform);
+            Arc = a;
+            return true;
+        }
+
+        public override GeometryBase Duplicate() => IsCompleteCircle ? new ArcCurve(new Circle(Arc.Plane, Arc.Radius)) : new ArcCurve(Arc);
+    }
+
+    /// <summary>A clamped B-spline, evaluated for real (de Boor) and handled through fine samples.</summary>
+    public class NurbsCurve : Curve
+    {
+        private readonly List<Point3d> _points;
+        private readonly int _degree;
+
+        private NurbsCurve(List<Point3d> points, int degree)
+        {
+            _points = points;
+            _degree = Math.Max(1, Math.Min(degree, points.Count - 1));
+        }
+
+        public static NurbsCurve Create(bool periodic, int degree, IEnumerable<Point3d> points)
+        {
+            var pts = points.ToList();
+            if (periodic && pts.Count > 1)
+                for (int i = 0; i < degree; i++) pts.Add(pts[i]);
+            return pts.Count < 2 ? null : new NurbsCurve(pts, degree);
+        }
+
+        public int Degree => _degree;
+        public override Interval Domain => new Interval(0, 1);
+
+        public override Point3d PointAt(double t)
+        {
+            int n = _points.Count - 1, p = _degree;
+            var knots = new double[n + p + 2];
+            for (int i = 0; i < knots.Length; i++)
+                knots[i] = i <= p ? 0 : i > n ? 1 : (double)(i - p) / (n - p + 1);
+            t = Math.Max(0, Math.Min(1, t));
+            int k = p;
+            while (k < n && t >= knots[k + 1]) k++;
+            var d = new Point3d[p + 1];
+            for (int j = 0; j <= p; j++) d[j] = _points[j + k - p];
+            for (int r = 1; r <= p; r++)
+                for (int j = p; j >= r; j--)
+                {
+                    double denom = knots[j + 1 + k - r] - knots[j + k - p];
+                    double alpha = denom == 0 ? 0 : (t - knots[j + k - p]) / denom;
+                    d[j] = d[j - 1] * (1 - alpha) + d[j] * alpha;
+                }
+            return d[p];
+        }
+
+        internal override List<KeyValuePair<double, Point3d>> Samples()
+        {
+            int n = _degree == 1 ? _points.Count - 1 : Math.Max(32, _points.Count * 16);
+            if (_degree == 1) return _points.Select((q, i) => new KeyValuePair<double, Point3d>((double)i / n, q)).ToList();
+            return Enumerable.Range(0, n + 1).Select(i => new KeyValuePair<double, Point3d>((double)i / n, PointAt((double)i / n))).ToList();
+        }
+
+        public override bool Transform(Transform xform)
+        {
+            for (int i = 0; i < _points.Count; i++) _points[i] = xform * _points[i];
+            return true;
+        }
+
+        public override GeometryBase Duplicate() => new NurbsCurve(_points.ToList(), _degree);
+    }
+
+    public class Polyline : Point3dList
+    {
+        public Polyline() { }
+        public Polyline(IEnumerable<Point3d> points) : base(points) { }
+        public Polyline(int capacity) : base(capacity) { }
+
+        public bool IsValid => Count >= 2;
+        public bool IsClosed => Count > 2 && this[0].DistanceTo(this[Count - 1]) < 1e-12;
+        public int SegmentCount => Math.Max(0, Count - 1);
+
+        public double Length
+        {
+            get
+            {
+                double l = 0;
+                for (int i = 1; i < Count; i++) l += this[i - 1].DistanceTo(this[i]);
+                return l;
+            }
+        }
+
+        public Line SegmentAt(int index) => new Line(this[index], this[index + 1]);
+        public Line[] GetSegments() => Enumerable.Range(0, SegmentCount).Select(SegmentAt).ToArray();
+        public Point3d PointAt(double t) => new PolylineCurve(this).PointAt(t);
+        public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
+        public PolylineCurve ToNurbsCurve() => new PolylineCurve(this);
+        public Point3d CenterPoint() => Count == 0 ? Point3d.Unset : new Point3d(this.Average(p => p.X), this.Average(p => p.Y), this.Average(p => p.Z));
+        public BoundingBox BoundingBox => new BoundingBox(this);
+        public Polyline Duplicate() => new Polyline(this);
+
+        public void Transform(Transform xform)
+        {
+            for (int i = 0; i < Count; i++) this[i] = xform * this[i];
+        }
+    }
+}
+
+namespace Rhino.Collections
+{
+    using Rhino.Geometry;
+
+    public class Point3dList : List<Point3d>
+    {
+        public Point3dList() { }
+        public Point3dList(int capacity) : base(capacity) { }
+        public Point3dList(IEnumerable<Point3d> points) : base(points) { }
+
+        public void Add(double x, double y, double z) => Add(new Point3d(x, y, z));
+        public BoundingBox BoundingBox => new BoundingBox(this);
+
+        public int ClosestIndex(Point3d testPoint)
+        {
+            int best = -1;
+            double d = double.MaxValue;
+            for (int i = 0; i < Count; i++)
+            {
+                double di = this[i].DistanceTo(testPoint);
+                if (di < d) { d = di; best = i; }
+            }
+            return best;
+        }
+    }
+}

@@ -1,0 +1,276 @@
+// Stand-in for RhinoCommon (Rhino 3D's SDK, a CAD host): the active document held in memory (objects, layers,
+// groups, views), its tolerance and units, and the command line.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Rhino.Display;
+using Rhino.DocObjects;
+using Rhino.DocObjects.Tables;
+using Rhino.Geometry;
+
+namespace Rhino
+{
+    public enum UnitSystem { None = 0, Millimeters = 2, Centimeters = 3, Meters = 4, Kilometers = 5, Inches = 8, Feet = 9 }
+
+    public class RhinoDoc
+    {
+        public RhinoDoc()
+        {
+            Objects = new ObjectTable(this);
+        }
+
+        public static RhinoDoc ActiveDoc { get; set; } = new RhinoDoc();
+
+        public Guid DocumentId { get; } = Guid.NewGuid();
+        public ObjectTable Objects { get; }
+        public LayerTable Layers { get; } = new LayerTable();
+        public GroupTable Groups { get; } = new GroupTable();
+        public ViewTable Views { get; } = new ViewTable();
+        public double ModelAbsoluteTolerance { get; set; } = 0.001;
+        public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180;
+        public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Millimeters;
+    }
+
+    public static class RhinoApp
+    {
+        public static List<string> CommandHistory { get; } = new List<string>();
+
+        public static void WriteLine(string message)
+        {
+            CommandHistory.Add(message);
+            Console.WriteLine(message);
+        }
+
+        public static void WriteLine(string format, params object[] args) => WriteLine(string.Format(format, args));
+    }
+}
+
+namespace Rhino.DocObjects
+{
+    public enum ObjectType { None = 0, Point = 1, PointSet = 2, Curve = 4, Surface = 8, Brep = 16, Mesh = 32, Annotation = 512, InstanceReference = 4096, TextDot = 8192, Hatch = 65536, AnyObject = -1 }
+
+    public enum ObjectColorSource { ColorFromLayer = 0, ColorFromObject = 1, ColorFromMaterial = 2, ColorFromParent = 3 }
+
+    public class ObjectAttributes
+    {
+        private readonly List<int> _groups = new List<int>();
+        private readonly Dictionary<string, string> _userStrings = new Dictionary<string, string>();
+
+        public string Name { get; set; }
+        public int LayerIndex { get; set; }
+        public System.Drawing.Color ObjectColor { get; set; } = System.Drawing.Color.Black;
+        public ObjectColorSource ColorSource { get; set; }
+        public int GroupCount => _groups.Count;
+        public void AddToGroup(int groupIndex) { if (!_groups.Contains(groupIndex)) _groups.Add(groupIndex); }
+        public int[] GetGroupList() => _groups.ToArray();
+        public bool SetUserString(string key, string value) { _userStrings[key] = value; return true; }
+        public string GetUserString(string key) => _userStrings.TryGetValue(key, out var v) ? v : null;
+
+        public ObjectAttributes Duplicate()
+        {
+            var a = (ObjectAttributes)MemberwiseClone();
+            return a;
+        }
+    }
+
+    public class RhinoObject
+    {
+        internal RhinoObject(GeometryBase geometry, ObjectAttributes attributes)
+        {
+            Geometry = geometry;
+            Attributes = attributes ?? new ObjectAttributes();
+        }
+
+        public Guid Id { get; } = Guid.NewGuid();
+        public GeometryBase Geometry { get; internal set; }
+        public ObjectAttributes Attributes { get; set; }
+        public bool IsDeleted { get; internal set; }
+
+        public ObjectType ObjectType =>
+            Geometry is Point ? ObjectType.Point : Geometry is PointCloud ? ObjectType.PointSet : Geometry is Curve ? ObjectType.Curve
+            : Geometry is Brep ? ObjectType.Brep : Geometry is Mesh ? ObjectType.Mesh : ObjectType.None;
+
+        public bool CommitChanges() => true;
+    }
+
+    public class Layer
+    {
+        public string Name { get; set; }
+        public int Index { get; internal set; }
+        public Guid Id { get; } = Guid.NewGuid();
+        public System.Drawing.Color Color { get; set; } = System.Drawing.Color.Black;
+        public bool IsVisible { get; set; } = true;
+    }
+}
+
+namespace Rhino.Geometry
+{
+    /// <summary>A point as document geometry.</summary>
+    public class Point : GeometryBase
+    {
+        public Point(Point3d location) { Location = location; }
+        public Point3d Location { get; set; }
+        public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Location, Location);
+        public override bool Transform(Transform xform) { Location = xform * Location; return true; }
+        public override GeometryBase Duplicate() => new Point(Location);
+    }
+}
+
+namespace Rhino.DocObjects.Tables
+{
+    public class ObjectTable : IEnumerable<RhinoObject>
+    {
+        private readonly RhinoDoc _doc;
+        private readonly List<RhinoObject> _objects = new List<RhinoObject>();
+
+        internal ObjectTable(RhinoDoc doc) { _doc = doc; }
+
+        public RhinoDoc Document => _doc;
+        public int Count => _objects.Count(o => !o.IsDeleted);
+
+        public Guid Add(GeometryBase geometry) => Add(geometry, null);
+
+        public Guid Add(GeometryBase geometry, ObjectAttributes attributes)
+        {
+            if (geometry == null) return Guid.Empty;
+            var obj = new RhinoObject(geometry.Duplicate(), attributes?.Duplicate());
+            _objects.Add(obj);
+            return obj.Id;
+        }
+
+        public Guid AddPoint(Point3d point) => Add(new Point(point), null);
+        public Guid AddPoint(Point3d point, ObjectAttributes attributes) => Add(new Point(point), attributes);
+        public Guid AddCurve(Curve curve) => Add(curve, null);
+        public Guid AddCurve(Curve curve, ObjectAttributes attributes) => Add(curve, attributes);
+        public Guid AddLine(Line line) => Add(new LineCurve(line), null);
+        public Guid AddPolyline(IEnumerable<Point3d> points) => Add(new PolylineCurve(points), null);
+        public Guid AddMesh(Mesh mesh) => Add(mesh, null);
+        public Guid AddMesh(Mesh mesh, ObjectAttributes attributes) => Add(mesh, attributes);
+        public Guid AddBrep(Brep brep) => Add(brep, null);
+        public Guid AddBrep(Brep brep, ObjectAttributes attributes) => Add(brep, attributes);
+        public Guid AddPointCloud(PointCloud cloud) => Add(cloud, null);
+        public Guid AddPointCloud(PointCloud cloud, ObjectAttributes attributes) => Add(cloud, attributes);
+
+        public RhinoObject FindId(Guid id) => _objects.FirstOrDefault(o => o.Id == id && !o.IsDeleted);
+        public RhinoObject Find(Guid id) => FindId(id);
+
+        public bool Delete(Guid objectId, bool quiet)
+        {
+            var obj = FindId(objectId);
+            if (obj == null) return false;
+            obj.IsDeleted = true;
+            return true;
+        }
+
+        public bool Delete(RhinoObject obj, bool quiet) => obj != null && Delete(obj.Id, quiet);
+
+        public bool Replace(Guid objectId, GeometryBase geometry)
+        {
+            var obj = FindId(objectId);
+            if (obj == null) return false;
+            obj.Geometry = geometry.Duplicate();
+            return true;
+        }
+
+        public IEnumerable<RhinoObject> GetObjectList(ObjectType typeFilter) =>
+            this.Where(o => typeFilter == ObjectType.AnyObject || (o.ObjectType & typeFilter) != 0).ToList();
+
+        public IEnumerator<RhinoObject> GetEnumerator() => _objects.Where(o => !o.IsDeleted).ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class LayerTable : IEnumerable<Layer>
+    {
+        private readonly List<Layer> _layers = new List<Layer> { new Layer { Name = "Default" } };
+
+        public int Count => _layers.Count;
+        public Layer this[int index] => _layers[index];
+        public int CurrentLayerIndex { get; set; }
+        public Layer CurrentLayer => _layers[CurrentLayerIndex];
+
+        public int Add(string layerName, System.Drawing.Color layerColor) => Add(new Layer { Name = layerName, Color = layerColor });
+
+        public int Add(Layer layer)
+        {
+            if (_layers.Any(l => string.Equals(l.Name, layer.Name, StringComparison.OrdinalIgnoreCase))) return -1;
+            layer.Index = _layers.Count;
+            _layers.Add(layer);
+            return layer.Index;
+        }
+
+        public Layer FindName(string layerName) => _layers.FirstOrDefault(l => string.Equals(l.Name, layerName, StringComparison.OrdinalIgnoreCase));
+
+        public IEnumerator<Layer> GetEnumerator() => _layers.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class GroupTable
+    {
+        private readonly List<string> _names = new List<string>();
+
+        public int Count => _names.Count;
+
+        public int Add(string groupName)
+        {
+            _names.Add(groupName);
+            return _names.Count - 1;
+        }
+
+        public int Add(string groupName, IEnumerable<Guid> objectIds)
+        {
+            int index = Add(groupName);
+            foreach (var id in objectIds) AddToGroup(index, id);
+            return index;
+        }
+
+        public bool AddToGroup(int groupIndex, Guid objectId)
+        {
+            var obj = RhinoDoc.ActiveDoc.Objects.FindId(objectId);
+            if (obj == null || groupIndex < 0 || groupIndex >= _names.Count) return false;
+            obj.Attributes.AddToGroup(groupIndex);
+            return true;
+        }
+
+        public int Find(string groupName) => _names.FindIndex(n => string.Equals(n, groupName, StringComparison.OrdinalIgnoreCase));
+    }
+
+    public class ViewTable : IEnumerable<RhinoView>
+    {
+        private readonly List<RhinoView> _views = new[] { "Perspective", "Top", "Front", "Right" }.Select(n => new RhinoView(n)).ToList();
+
+        public RhinoView ActiveView { get; set; }
+
+        internal ViewTable() { ActiveView = _views[0]; }
+
+        public int RedrawCount { get; private set; }
+        public void Redraw() => RedrawCount++;
+
+        public RhinoView Find(string mainViewportName, bool compareCase) =>
+            _views.FirstOrDefault(v => string.Equals(v.MainViewport.Name, mainViewportName, compareCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase));
+
+        public RhinoView[] GetViewList(bool includeStandardViews, bool includePageViews) => includeStandardViews ? _views.ToArray() : new RhinoView[0];
+
+        public IEnumerator<RhinoView> GetEnumerator() => _views.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
+
+namespace Rhino.Display
+{
+    /// <summary>A view of the document; the stand-in has no window and draws nothing.</summary>
+    public class RhinoView
+    {
+        internal RhinoView(string name) { MainViewport = new RhinoViewport(name); }
+
+        public RhinoViewport MainViewport { get; }
+        public RhinoViewport ActiveViewport => MainViewport;
+        public void Redraw() { }
+    }
+
+    public class RhinoViewport
+    {
+        internal RhinoViewport(string name) { Name = name; }
+        public string Name { get; set; }
+    }
+}
