@@ -93,14 +93,14 @@ namespace NorriNex.Example
             (Object as IGH_ActiveObject)?.ExpireSolution(false);
         }
 
-        /// <summary>Splits a list on ';'; the bare points after a "polyline:" item belong to that polyline.</summary>
+        /// <summary>Splits a list on ';'; the bare points after a "polyline:" or "mesh:" item belong to it.</summary>
         private static IEnumerable<string> SplitItems(string text)
         {
             var items = new List<string>();
             if (text.Length == 0) return items;
             foreach (var piece in text.Split(';'))
             {
-                if (items.Count > 0 && items[items.Count - 1].StartsWith("polyline:") && piece.IndexOf(':') < 0 && piece.Split(',').Length == 3)
+                if (items.Count > 0 && (items[items.Count - 1].StartsWith("polyline:") || items[items.Count - 1].StartsWith("mesh:")) && piece.IndexOf(':') < 0 && piece.Split(',').Length == 3)
                     items[items.Count - 1] += ";" + piece;
                 else
                     items.Add(piece);
@@ -120,10 +120,16 @@ namespace NorriNex.Example
             if (colon > 0)
             {
                 var kind = t.Substring(0, colon);
-                var n = kind == "polyline" || kind == "circle" || kind == "box" || kind == "line" || kind == "plane" ? Numbers(t.Substring(colon + 1)) : null;
+                var n = kind == "polyline" || kind == "mesh" || kind == "circle" || kind == "box" || kind == "line" || kind == "plane" ? Numbers(t.Substring(colon + 1)) : null;
                 switch (kind)
                 {
                     case "polyline": return new PolylineCurve(Enumerable.Range(0, n.Length / 3).Select(k => new Point3d(n[3 * k], n[3 * k + 1], n[3 * k + 2])));
+                    case "mesh":
+                        var mesh = new Mesh();
+                        for (int k = 0; k + 2 < n.Length; k += 3) mesh.Vertices.Add(n[k], n[k + 1], n[k + 2]);
+                        if (mesh.Vertices.Count == 4) mesh.Faces.AddFace(0, 1, 2, 3);
+                        else mesh.Faces.AddFace(0, 1, 2);
+                        return mesh;
                     case "circle": return new Circle(new Point3d(n[0], n[1], n[2]), n[3]);
                     case "box": return new Box(new BoundingBox(n[0], n[1], n[2], n[3], n[4], n[5]));
                     case "line": return new Line(n[0], n[1], n[2], n[3], n[4], n[5]);

@@ -9,6 +9,7 @@ using VVVV.Utils.VMath;
 using System.IO;
 using System.Linq;
 using Rhino.Commands;
+using Wizard;
 
 namespace NorriNex
 {

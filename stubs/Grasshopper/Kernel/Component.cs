@@ -171,6 +171,11 @@ namespace Grasshopper.Kernel
             protected abstract void Register(IGH_Param param);
 
             public int ParamCount => Target.Count;
+
+            public void HideParameter(int index)
+            {
+                if (Target[index] is IGH_PreviewObject preview) preview.Hidden = true;
+            }
             public IGH_Param this[int index] => Target[index];
 
             public int AddParameter(IGH_Param param, string name, string nickname, string description, GH_ParamAccess access)

@@ -51,6 +51,14 @@ namespace Rhino.Geometry
             public int AddFace(int a, int b, int c, int d) => AddFace(new MeshFace(a, b, c, d));
             public void AddFaces(IEnumerable<MeshFace> faces) { foreach (var f in faces) AddFace(f); }
             public MeshFace GetFace(int index) => Items[index];
+
+            public bool ConvertQuadsToTriangles()
+            {
+                var faces = Items.SelectMany(f => f.IsQuad ? new[] { new MeshFace(f.A, f.B, f.C), new MeshFace(f.A, f.C, f.D) } : new[] { f }).ToList();
+                Items.Clear();
+                Items.AddRange(faces);
+                return true;
+            }
             public void Clear() => Items.Clear();
             public IEnumerator<MeshFace> GetEnumerator() => Items.GetEnumerator();
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -142,6 +150,79 @@ namespace Rhino.Geometry
         public void Append(IEnumerable<Mesh> meshes)
         {
             foreach (var m in meshes) Append(m);
+        }
+
+        /// <summary>Merges vertices that share a location (the stand-in welds every crease).</summary>
+        public void Weld(double angleToleranceRadians)
+        {
+            var index = new Dictionary<Point3d, int>();
+            var map = new int[Vertices.Count];
+            var kept = new List<Point3f>();
+            for (int i = 0; i < Vertices.Count; i++)
+            {
+                Point3d p = Vertices[i];
+                if (!index.TryGetValue(p, out int k)) { index[p] = k = kept.Count; kept.Add(Vertices[i]); }
+                map[i] = k;
+            }
+            if (kept.Count == Vertices.Count) return;
+            var faces = Faces.Select(f => new MeshFace(map[f.A], map[f.B], map[f.C], map[f.D])).ToList();
+            Vertices.Items.Clear(); Vertices.Items.AddRange(kept);
+            Faces.Items.Clear(); Faces.Items.AddRange(faces);
+            VertexColors.Items.Clear();
+            if (Normals.Count > 0) ComputeNormals();
+        }
+
+        public bool RebuildNormals() => ComputeNormals();
+
+        /// <summary>Turns faces so that neighbours share edges in opposite directions.</summary>
+        public int UnifyNormals()
+        {
+            int flipped = 0;
+            var seen = new bool[Faces.Count];
+            var edgeFaces = new Dictionary<long, List<int>>();
+            long Key(int a, int b) => ((long)Math.Min(a, b) << 32) | (uint)Math.Max(a, b);
+            int[] Loop(MeshFace f) => f.IsQuad ? new[] { f.A, f.B, f.C, f.D } : new[] { f.A, f.B, f.C };
+            for (int i = 0; i < Faces.Count; i++)
+            {
+                var l = Loop(Faces[i]);
+                for (int k = 0; k < l.Length; k++)
+                {
+                    var key = Key(l[k], l[(k + 1) % l.Length]);
+                    if (!edgeFaces.TryGetValue(key, out var list)) edgeFaces[key] = list = new List<int>();
+                    list.Add(i);
+                }
+            }
+            for (int start = 0; start < Faces.Count; start++)
+            {
+                if (seen[start]) continue;
+                seen[start] = true;
+                var queue = new Queue<int>(new[] { start });
+                while (queue.Count > 0)
+                {
+                    int fi = queue.Dequeue();
+                    var l = Loop(Faces[fi]);
+                    for (int k = 0; k < l.Length; k++)
+                    {
+                        int a = l[k], b = l[(k + 1) % l.Length];
+                        foreach (var ni in edgeFaces[Key(a, b)])
+                        {
+                            if (seen[ni]) continue;
+                            seen[ni] = true;
+                            var nl = Loop(Faces[ni]);
+                            int ia = Array.IndexOf(nl, a);
+                            if (nl[(ia + 1) % nl.Length] == b)
+                            {
+                                var f = Faces[ni];
+                                Faces[ni] = f.IsQuad ? new MeshFace(f.A, f.D, f.C, f.B) : new MeshFace(f.A, f.C, f.B);
+                                flipped++;
+                            }
+                            queue.Enqueue(ni);
+                        }
+                    }
+                }
+            }
+            if (flipped > 0 && Normals.Count > 0) ComputeNormals();
+            return flipped;
         }
 
         public bool Compact()
