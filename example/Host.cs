@@ -120,6 +120,11 @@ namespace NorriNex.Example
             if (colon > 0)
             {
                 var kind = t.Substring(0, colon);
+                if (kind == "dot")
+                {
+                    var dot = t.Substring(colon + 1).Split(new[] { ',' }, 4);
+                    return new TextDot(dot[3], new Point3d(double.Parse(dot[0], inv), double.Parse(dot[1], inv), double.Parse(dot[2], inv)));
+                }
                 var n = kind == "polyline" || kind == "mesh" || kind == "circle" || kind == "box" || kind == "line" || kind == "plane" ? Numbers(t.Substring(colon + 1)) : null;
                 switch (kind)
                 {
@@ -146,6 +151,17 @@ namespace NorriNex.Example
         }
 
         public void Solve() => Document.NewSolution(false);
+
+        /// <summary>Adds geometry to the Rhino document, as if the model already held it.</summary>
+        public Guid AddToRhino(string text)
+        {
+            var value = Parse(text);
+            var geometry = value as GeometryBase ?? (GH_Convert.TryConvert(value, out Curve curve) ? curve : null)
+                ?? (value is Point3d p ? new Rhino.Geometry.Point(p) : null) ?? (GH_Convert.TryConvert(value, out Brep brep) ? (GeometryBase)brep : null);
+            var id = Rhino.RhinoDoc.ActiveDoc.Objects.Add(geometry ?? throw new ArgumentException("Not geometry: " + text));
+            _rhinoObjectsBefore.Add(id);
+            return id;
+        }
 
         /// <summary>Draws the object's viewport preview, as Rhino's display would after a solution.</summary>
         public void Preview()

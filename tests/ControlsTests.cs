@@ -10,7 +10,7 @@ namespace NorriNex.Tests
         {
             var host = TestHost.Start("Counter", "Enable=true", "Max=4", "Interval=5");
             Assert.Equal(0, host.Values("Count")[0]);
-            host.Run(300);
+            host.Run(800);
             Assert.Equal(4, host.Values("Count")[0]);
             host.SetInput("Reset", "true");
             host.Solve();

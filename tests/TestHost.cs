@@ -23,7 +23,7 @@ namespace NorriNex.Tests
 
         public static List<object> Values(this Host host, string output)
         {
-            var tree = host.Output(output).VolatileData;
+            var tree = (host.Output(output) ?? host.Object as Grasshopper.Kernel.IGH_Param).VolatileData;
             return tree.Paths.SelectMany(p => tree.get_Branch(p).Cast<IGH_Goo>()).Select(g => g?.ScriptVariable()).ToList();
         }
     }

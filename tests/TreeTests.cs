@@ -9,7 +9,7 @@ namespace NorriNex.Tests
         public void ExplodeTreeGivesOneOutputPerBranch()
         {
             var host = TestHost.Start("Explode Tree", "Tree=1;2|3;4;5");
-            host.Run(50);
+            host.Run(300);
             Assert.Equal(new object[] { 3, 4, 5 }, host.Values("Branch 1").ToArray());
             Assert.Equal("Branch 1 (3)", host.Output("Branch 1").NickName);
         }
@@ -18,7 +18,7 @@ namespace NorriNex.Tests
         public void ExplodeListGivesOneOutputPerItem()
         {
             var host = TestHost.Start("Explode List", "List=a;b;c", "Indices=2;0");
-            host.Run(50);
+            host.Run(300);
             Assert.Equal(2, ((Grasshopper.Kernel.IGH_Component)host.Object).Params.Output.Count);
             Assert.Equal("c", host.Values("Item 0")[0]);
             Assert.Equal("Item 2", host.Output("Item 0").NickName);

@@ -27,6 +27,8 @@ namespace Rhino
         public LayerTable Layers { get; } = new LayerTable();
         public GroupTable Groups { get; } = new GroupTable();
         public ViewTable Views { get; } = new ViewTable();
+        public HatchPatternTable HatchPatterns { get; } = new HatchPatternTable();
+        public DimStyleTable DimStyles { get; } = new DimStyleTable();
         public double ModelAbsoluteTolerance { get; set; } = 0.001;
         public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180;
         public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Millimeters;
@@ -89,7 +91,8 @@ namespace Rhino.DocObjects
 
         public ObjectType ObjectType =>
             Geometry is Point ? ObjectType.Point : Geometry is PointCloud ? ObjectType.PointSet : Geometry is Curve ? ObjectType.Curve
-            : Geometry is Brep ? ObjectType.Brep : Geometry is Mesh ? ObjectType.Mesh : ObjectType.None;
+            : Geometry is Brep ? ObjectType.Brep : Geometry is Mesh ? ObjectType.Mesh : Geometry is Hatch ? ObjectType.Hatch
+            : Geometry is AnnotationBase ? ObjectType.Annotation : Geometry is TextDot ? ObjectType.TextDot : ObjectType.None;
 
         public bool CommitChanges() => true;
     }
@@ -149,6 +152,8 @@ namespace Rhino.DocObjects.Tables
         public Guid AddMesh(Mesh mesh, ObjectAttributes attributes) => Add(mesh, attributes);
         public Guid AddBrep(Brep brep) => Add(brep, null);
         public Guid AddBrep(Brep brep, ObjectAttributes attributes) => Add(brep, attributes);
+        public Guid AddHatch(Hatch hatch, ObjectAttributes attributes) => Add(hatch, attributes);
+        public Guid AddTextDot(TextDot dot, ObjectAttributes attributes) => Add(dot, attributes);
         public Guid AddPointCloud(PointCloud cloud) => Add(cloud, null);
         public Guid AddPointCloud(PointCloud cloud, ObjectAttributes attributes) => Add(cloud, attributes);
 

@@ -88,6 +88,11 @@ namespace Grasshopper.Kernel.Data
 
         public void Clear() => _branches.Clear();
 
+        public void MergeStructure(GH_Structure<T> other)
+        {
+            foreach (var kv in other._branches) EnsurePath(kv.Key).AddRange(kv.Value);
+        }
+
         public GH_Structure<T> Duplicate() => new GH_Structure<T>(this, false);
 
         public override string ToString() => $"Tree ({PathCount} branches, {DataCount} items)";

@@ -137,6 +137,8 @@ namespace Grasshopper.Kernel
         public virtual bool AppendMenuItems(ToolStripDropDown menu)
         {
             AppendAdditionalMenuItems(menu);
+            if (this is IGH_BakeAwareObject bake && bake.IsBakeCapable)
+                Menu_AppendItem(menu, "Bake", (s, e) => bake.BakeGeometry(Rhino.RhinoDoc.ActiveDoc, new List<Guid>()));
             return true;
         }
 

@@ -28,6 +28,7 @@ namespace Grasshopper.Kernel.Types
         public abstract BoundingBox Boundingbox { get; }
         public Guid ReferenceID { get; set; }
         public virtual bool IsReferencedGeometry => ReferenceID != Guid.Empty;
+        public virtual bool IsGeometryLoaded => m_value != null;
         public abstract IGH_GeometricGoo DuplicateGeometry();
         public abstract BoundingBox GetBoundingBox(Transform xform);
         public abstract IGH_GeometricGoo Transform(Transform xform);
@@ -264,6 +265,21 @@ namespace Grasshopper.Kernel
     public interface IGH_BakeAwareData
     {
         bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid);
+    }
+
+    /// <summary>Bakes the bake-aware goo of a data tree into a Rhino document.</summary>
+    public class GH_BakeUtility
+    {
+        public GH_BakeUtility(GH_Document document) { Document = document; }
+
+        public GH_Document Document { get; }
+        public List<Guid> BakedIds { get; } = new List<Guid>();
+
+        public void BakeObjects(Data.IGH_Structure data, ObjectAttributes att, RhinoDoc doc)
+        {
+            foreach (var goo in data.AllData(true))
+                if (goo is IGH_BakeAwareData bake && bake.BakeGeometry(doc, att, out Guid id)) BakedIds.Add(id);
+        }
     }
 }
 

@@ -12,6 +12,8 @@ namespace Grasshopper.Kernel
 
     public enum GH_ParamKind { unknown, floating, input, output }
 
+    public enum GH_GetterResult { success, cancel, accept }
+
     public interface IGH_Param : IGH_ActiveObject
     {
         GH_ParamAccess Access { get; set; }
@@ -59,7 +61,7 @@ namespace Grasshopper.Kernel
         public GH_ParamKind Kind => Attributes?.Parent == null ? GH_ParamKind.floating
             : (Attributes.Parent.DocObject is IGH_Component c && c.Params.Output.Contains(this) ? GH_ParamKind.output : GH_ParamKind.input);
         public Type Type => typeof(T);
-        public virtual string TypeName => typeof(T).Name;
+        public virtual string TypeName => (typeof(T).IsAbstract || typeof(T).IsInterface ? null : InstantiateT()?.TypeName) ?? typeof(T).Name;
         public IList<IGH_Param> Sources => _sources;
         public IList<IGH_Param> Recipients => _recipients;
         public int SourceCount => _sources.Count;
@@ -85,6 +87,28 @@ namespace Grasshopper.Kernel
         }
 
         public override void CreateAttributes() => m_attributes = new GH_FloatingParamAttributes(this);
+
+        public virtual void RemoveEffects() { }
+
+        /// <summary>The bounding box of the preview-capable goo this parameter holds.</summary>
+        public Rhino.Geometry.BoundingBox Preview_ComputeClippingBox()
+        {
+            var box = Rhino.Geometry.BoundingBox.Empty;
+            foreach (var goo in m_data.AllData(true).OfType<IGH_PreviewData>()) box.Union(goo.ClippingBox);
+            return box;
+        }
+
+        public void Preview_DrawWires(IGH_PreviewArgs args)
+        {
+            foreach (var goo in m_data.AllData(true).OfType<IGH_PreviewData>())
+                goo.DrawViewportWires(new GH_PreviewWireArgs(args.Display, args.WireColour, args.DefaultCurveThickness));
+        }
+
+        public void Preview_DrawMeshes(IGH_PreviewArgs args)
+        {
+            foreach (var goo in m_data.AllData(true).OfType<IGH_PreviewData>())
+                goo.DrawViewportMeshes(new GH_PreviewMeshArgs(args.Display, args.ShadeMaterial));
+        }
 
         public override void ClearData()
         {
@@ -192,6 +216,32 @@ namespace Grasshopper.Kernel
 
         public void ClearPersistentData() => _persistent.Clear();
 
+        /// <summary>Asks the user for one value in Rhino (the host's picking).</summary>
+        protected virtual GH_GetterResult Prompt_Singular(ref T value) => GH_GetterResult.cancel;
+        protected virtual GH_GetterResult Prompt_Plural(ref List<T> values) => GH_GetterResult.cancel;
+
+        /// <summary>The menu items that set the persistent data by picking in Rhino.</summary>
+        public override void AppendAdditionalMenuItems(System.Windows.Forms.ToolStripDropDown menu)
+        {
+            Menu_AppendItem(menu, $"Set one {TypeName}", (s, e) =>
+            {
+                T value = null;
+                if (Prompt_Singular(ref value) == GH_GetterResult.success && value != null) SetPersistentGoo(new List<T> { value });
+            });
+            Menu_AppendItem(menu, $"Set Multiple {TypeName}s", (s, e) =>
+            {
+                var values = new List<T>();
+                if (Prompt_Plural(ref values) == GH_GetterResult.success) SetPersistentGoo(values);
+            });
+        }
+
+        private void SetPersistentGoo(List<T> values)
+        {
+            _persistent.Clear();
+            _persistent.AppendRange(values, new GH_Path(0));
+            ExpireSolution(true);
+        }
+
         protected override void CollectVolatileData_Custom()
         {
             foreach (var path in _persistent.Paths)
@@ -221,6 +271,10 @@ namespace Grasshopper.Kernel.Parameters
     public class Param_Integer : GH_PersistentParam<GH_Integer>
     {
         public Param_Integer() : base("Integer", "Int", "Contains a collection of integer numbers", "Params", "Primitive") { }
+
+        /// <summary>Names that the parameter's menu offers for values.</summary>
+        public SortedDictionary<int, string> NamedValues { get; } = new SortedDictionary<int, string>();
+        public void AddNamedValue(string name, int value) => NamedValues[value] = name;
         public override Guid ComponentGuid => new Guid("2e3ab970-8545-46bb-836c-1c11e5610bce");
     }
 
@@ -234,6 +288,12 @@ namespace Grasshopper.Kernel.Parameters
     {
         public Param_String() : base("Text", "Txt", "Contains a collection of text fragments", "Params", "Primitive") { }
         public override Guid ComponentGuid => new Guid("3ede854e-c753-40eb-84cb-b48008f14fd4");
+    }
+
+    public class Param_Guid : GH_PersistentParam<GH_Guid>
+    {
+        public Param_Guid() : base("Guid", "ID", "Contains a collection of Globally Unique Identifiers", "Params", "Primitive") { }
+        public override Guid ComponentGuid => new Guid("faf6e3bb-4c84-4cbf-bd88-6d6a0db5667a");
     }
 
     public class Param_Time : GH_PersistentParam<GH_Time>

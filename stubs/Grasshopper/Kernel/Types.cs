@@ -89,6 +89,16 @@ namespace Grasshopper.Kernel.Types
         public override IGH_Goo Duplicate() => new GH_String(m_value);
     }
 
+    public class GH_Guid : GH_Goo<Guid>
+    {
+        public GH_Guid() { }
+        public GH_Guid(Guid value) : base(value) { }
+        public override bool IsValid => true;
+        public override string TypeName => "Guid";
+        public override string TypeDescription => "A globally unique identifier";
+        public override IGH_Goo Duplicate() => new GH_Guid(m_value);
+    }
+
     public class GH_Time : GH_Goo<DateTime>
     {
         public GH_Time() { }
@@ -167,6 +177,7 @@ namespace Grasshopper.Kernel
                 case float f: return new GH_Number(f);
                 case string s: return new GH_String(s);
                 case DateTime t: return new GH_Time(t);
+                case Guid g: return new GH_Guid(g);
                 case Color c: return new GH_Colour(c);
                 case Point3d p: return new GH_Point(p);
                 case Vector3d v: return new GH_Vector(v);
@@ -183,6 +194,7 @@ namespace Grasshopper.Kernel
                 case Transform x: return new GH_Transform(x);
                 case Polyline pl: return new GH_Curve(new PolylineCurve(pl));
                 case Rhino.Geometry.Point pt: return new GH_Point(pt.Location);
+                case GeometryBase g: return new GH_GeometryGoo(g);
                 default: return new GH_ObjectWrapper(data);
             }
         }
@@ -227,6 +239,7 @@ namespace Grasshopper.Kernel
                     target = (Q)(object)time;
                     return true;
                 }
+                if (to == typeof(Guid) && source is string gs) { if (!Guid.TryParse(gs, out var id)) return false; target = (Q)(object)id; return true; }
                 if (to == typeof(Point3d) && source is Vector3d v) { target = (Q)(object)new Point3d(v); return true; }
                 if (to == typeof(Point3d) && source is Rhino.Geometry.Point pt) { target = (Q)(object)pt.Location; return true; }
                 if (typeof(Curve).IsAssignableFrom(to) || to == typeof(GeometryBase))
@@ -255,6 +268,17 @@ namespace Grasshopper.Kernel
             }
             catch (Exception) { }
             return false;
+        }
+
+        public static IGH_GeometricGoo ToGeometricGoo(object data) => ToGoo(data) as IGH_GeometricGoo;
+
+        /// <summary>Carries document geometry that has no goo of its own (hatches, annotations, text dots).</summary>
+        private class GH_GeometryGoo : GH_GeometryBaseGoo<GeometryBase>
+        {
+            public GH_GeometryGoo(GeometryBase geometry) : base(geometry) { }
+            protected override GH_GeometryBaseGoo<GeometryBase> Wrap(GeometryBase value) => new GH_GeometryGoo(value);
+            public override string TypeName => m_value?.GetType().Name ?? "Geometry";
+            public override string TypeDescription => "Rhino geometry";
         }
 
         private static Curve ToCurve(object source)

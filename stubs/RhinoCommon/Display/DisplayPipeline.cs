@@ -13,6 +13,9 @@ namespace Rhino.Display
         public void DrawLine(Line line, Color color) { }
         public void DrawLine(Line line, Color color, int thickness) { }
         public void DrawPoint(Point3d point, Color color) { }
+        public void DrawHatch(Hatch hatch, Color hatchColor, Color boundaryColor) { }
+        public void DrawText(TextEntity text, Color color) { }
+        public void DrawDot(Point3d worldPosition, string text) { }
         public void DrawMeshShaded(Mesh mesh, DisplayMaterial material) { }
         public void DrawMeshFalseColors(Mesh mesh) { }
         public void DrawPointCloud(PointCloud cloud, float size) { }

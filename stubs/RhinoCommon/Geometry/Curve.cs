@@ -125,6 +125,16 @@ namespace Rhino.Geometry
 
         public Polyline ToPolyline() => new Polyline(Points());
 
+        /// <summary>The curve's polyline form (the stand-in's sampling stands for the given tolerances).</summary>
+        public PolylineCurve ToPolyline(double tolerance, double angleTolerance, double minimumLength, double maximumLength) => new PolylineCurve(Points());
+
+        public bool IsLinear(double tolerance)
+        {
+            var pts = Points();
+            var chord = new Line(pts[0], pts[pts.Count - 1]);
+            return chord.Length > tolerance && pts.All(p => chord.DistanceTo(p, false) <= tolerance);
+        }
+
         public bool IsPlanar() => IsPlanar(1e-6);
         public bool IsPlanar(double tolerance) => TryGetPlane(out _, tolerance);
         public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, 1e-6);
