@@ -19,6 +19,12 @@ namespace Grasshopper
 
         public static GH_ComponentServer ComponentServer { get; } = new GH_ComponentServer();
 
+        /// <summary>The host's settings, kept for the session.</summary>
+        public static GH_SettingsServer Settings { get; } = new GH_SettingsServer();
+
+        /// <summary>The editor window; the example host has none, so dialogs open without an owner.</summary>
+        public static GUI.GH_DocumentEditor DocumentEditor { get; internal set; }
+
         internal static void OnCanvasCreated(GH_Canvas canvas)
         {
             ActiveCanvas = canvas;
@@ -29,6 +35,14 @@ namespace Grasshopper
 
 namespace Grasshopper.Kernel
 {
+    public class GH_SettingsServer
+    {
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        public string GetValue(string key, string @default) => _values.TryGetValue(key, out var v) && v is string s ? s : @default;
+        public void SetValue(string key, string value) => _values[key] = value;
+    }
+
     public enum GH_LoadingInstruction { Proceed, Abort }
 
     public abstract class GH_AssemblyInfo

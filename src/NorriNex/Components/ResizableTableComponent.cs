@@ -2,6 +2,7 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using System;
+using Grasshopper;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;

@@ -132,9 +132,10 @@ namespace NorriNex
 
         public override bool Read(GH_IO.Serialization.GH_IReader reader)
         {
-            if (reader.ItemExists("A | Legacy"))
+            if (reader.ItemExists("Wizard"))
             {
                 calculator.Clear();
+                calculator.Display = reader.GetString("Wizard");
             }
 
             return base.Read(reader);

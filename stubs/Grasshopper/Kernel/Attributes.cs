@@ -18,6 +18,7 @@ namespace Grasshopper.Kernel
         PointF InputGrip { get; }
         PointF OutputGrip { get; }
         IGH_Attributes GetTopLevel { get; }
+        bool IsTopLevel { get; }
         void PerformLayout();
         void ExpireLayout();
         void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel);
@@ -46,6 +47,20 @@ namespace Grasshopper.Kernel.Attributes
         public virtual PointF InputGrip => new PointF(Bounds.Left, (Bounds.Top + Bounds.Bottom) / 2);
         public virtual PointF OutputGrip => new PointF(Bounds.Right, (Bounds.Top + Bounds.Bottom) / 2);
         public IGH_Attributes GetTopLevel => Parent == null ? this : Parent.GetTopLevel;
+        public bool IsTopLevel => Parent == null;
+        public virtual bool TooltipEnabled => true;
+        public virtual bool AllowMessageBalloon => true;
+        public virtual bool HasInputGrip => true;
+        public virtual bool HasOutputGrip => true;
+
+        /// <summary>Draws the wires from the sources' output grips to this object's input grip.</summary>
+        protected void RenderIncomingWires(GH_Painter painter, System.Collections.Generic.IEnumerable<IGH_Param> sources, GH_ParamWireDisplay style)
+        {
+            if (style == GH_ParamWireDisplay.hidden) return;
+            var colour = style == GH_ParamWireDisplay.faint ? Color.FromArgb(60, 0, 0, 0) : Color.FromArgb(150, 0, 0, 0);
+            foreach (var source in sources)
+                if (source.Attributes != null) painter.DrawConnection(source.Attributes.OutputGrip, InputGrip, colour);
+        }
 
         public void PerformLayout() => Layout();
         public virtual void ExpireLayout() { }
@@ -62,6 +77,59 @@ namespace Grasshopper.Kernel.Attributes
         public virtual GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToKeyDown(GH_Canvas sender, KeyEventArgs e) => GH_ObjectResponse.Ignore;
+    }
+
+    /// <summary>Attributes whose bounds the user resizes by dragging their right or bottom border.</summary>
+    public abstract class GH_ResizableAttributes<T> : GH_Attributes<T> where T : IGH_DocumentObject
+    {
+        private PointF _dragStart;
+        private RectangleF _boundsAtStart;
+        private bool _resizing;
+
+        protected GH_ResizableAttributes(T owner) : base(owner) { }
+
+        protected virtual Size MinimumSize => new Size(10, 10);
+        protected virtual Size MaximumSize => new Size(int.MaxValue, int.MaxValue);
+        protected virtual Padding SizingBorders => new Padding(5);
+
+        /// <summary>Places the bounds at the pivot, within the minimum and maximum size.</summary>
+        protected override void Layout()
+        {
+            var b = Bounds;
+            Bounds = new RectangleF(Pivot.X, Pivot.Y, Math.Min(Math.Max(b.Width, MinimumSize.Width), MaximumSize.Width),
+                Math.Min(Math.Max(b.Height, MinimumSize.Height), MaximumSize.Height));
+        }
+
+        private bool OnSizingBorder(PointF p)
+        {
+            var b = Bounds;
+            return b.Contains(p) && (p.X >= b.Right - SizingBorders.Right || p.Y >= b.Bottom - SizingBorders.Bottom);
+        }
+
+        public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
+        {
+            if (e.Button != MouseButtons.Left || !OnSizingBorder(e.CanvasLocation)) return base.RespondToMouseDown(sender, e);
+            _resizing = true;
+            _dragStart = e.CanvasLocation;
+            _boundsAtStart = Bounds;
+            return GH_ObjectResponse.Capture;
+        }
+
+        public override GH_ObjectResponse RespondToMouseMove(GH_Canvas sender, GH_CanvasMouseEvent e)
+        {
+            if (!_resizing) return base.RespondToMouseMove(sender, e);
+            Bounds = new RectangleF(_boundsAtStart.X, _boundsAtStart.Y, _boundsAtStart.Width + e.CanvasLocation.X - _dragStart.X,
+                _boundsAtStart.Height + e.CanvasLocation.Y - _dragStart.Y);
+            PerformLayout();
+            return GH_ObjectResponse.Handled;
+        }
+
+        public override GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e)
+        {
+            if (!_resizing) return base.RespondToMouseUp(sender, e);
+            _resizing = false;
+            return GH_ObjectResponse.Release;
+        }
     }
 
     public class GH_FloatingParamAttributes : GH_Attributes<IGH_Param>
@@ -103,15 +171,22 @@ namespace Grasshopper.Kernel.Attributes
 
         protected override void Layout()
         {
-            var inputs = Owner.Params.Input;
-            var outputs = Owner.Params.Output;
-            int rows = Math.Max(1, Math.Max(inputs.Count, outputs.Count));
-            float width = 120, height = rows * 20f;
-            Bounds = new RectangleF(Pivot.X, Pivot.Y, width, height);
-            for (int i = 0; i < inputs.Count; i++)
-                inputs[i].Attributes.Bounds = new RectangleF(Pivot.X, Pivot.Y + i * height / inputs.Count, 40, height / inputs.Count);
-            for (int i = 0; i < outputs.Count; i++)
-                outputs[i].Attributes.Bounds = new RectangleF(Pivot.X + width - 40, Pivot.Y + i * height / outputs.Count, 40, height / outputs.Count);
+            int rows = Math.Max(1, Math.Max(Owner.Params.Input.Count, Owner.Params.Output.Count));
+            Bounds = new RectangleF(Pivot.X, Pivot.Y, 120, rows * 20f);
+            LayoutInputParams(Owner, Bounds);
+            LayoutOutputParams(Owner, Bounds);
+        }
+
+        /// <summary>Stacks the input parameters along the left edge of the box.</summary>
+        public static void LayoutInputParams(IGH_Component owner, RectangleF box) => Stack(owner.Params.Input, box.Left, box);
+
+        /// <summary>Stacks the output parameters along the right edge of the box.</summary>
+        public static void LayoutOutputParams(IGH_Component owner, RectangleF box) => Stack(owner.Params.Output, box.Right - 40, box);
+
+        private static void Stack(System.Collections.Generic.List<IGH_Param> list, float x, RectangleF box)
+        {
+            for (int i = 0; i < list.Count; i++)
+                list[i].Attributes.Bounds = new RectangleF(x, box.Y + i * box.Height / list.Count, 40, box.Height / list.Count);
         }
 
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
@@ -84,6 +85,11 @@ namespace Grasshopper.Kernel
         public string Message { get; set; }
         public bool Hidden { get; set; }
         public virtual bool IsPreviewCapable => false;
+        public virtual bool IsBakeCapable => false;
+        protected virtual string HelpDescription => Description;
+        public Bitmap IconOverride { get; private set; }
+
+        public void SetIconOverride(Bitmap icon) => IconOverride = icon;
 
         protected abstract void RegisterInputParams(GH_InputParamManager pManager);
         protected abstract void RegisterOutputParams(GH_OutputParamManager pManager);
@@ -188,6 +194,11 @@ namespace Grasshopper.Kernel
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => Add(new Param_String(), name, nickname, description, access, new object[] { @default });
             public int AddTimeParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Time(), name, nickname, description, access, null);
             public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_GenericObject(), name, nickname, description, access, null);
+
+            public void HideParameter(int index)
+            {
+                if (Target[index] is IGH_PreviewObject preview) preview.Hidden = true;
+            }
         }
 
         public class GH_InputParamManager : GH_ParamManager

@@ -81,6 +81,7 @@ namespace Grasshopper.Kernel.Data
 
         public IList get_Branch(GH_Path path) => _branches.TryGetValue(path, out var list) ? list : null;
         public IList get_Branch(int index) => Branches[index];
+        public bool PathExists(GH_Path path) => _branches.ContainsKey(path);
 
         public List<T> FlattenData() => _branches.Values.SelectMany(b => b).ToList();
 

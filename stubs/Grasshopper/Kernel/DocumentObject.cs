@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using GH_IO.Serialization;
+using Grasshopper.GUI;
 
 namespace Grasshopper.Kernel
 {
@@ -15,6 +16,20 @@ namespace Grasshopper.Kernel
     }
 
     public enum GH_RuntimeMessageLevel { Blank = 0, Remark = 1, Warning = 10, Error = 20 }
+
+    public enum GH_ObjectEventType { Custom, NickName, Icon, PersistentData, DataMapping, Options, Layout, Sources, Preview, Enabled }
+
+    public class GH_ObjectChangedEventArgs : EventArgs
+    {
+        public GH_ObjectChangedEventArgs(IGH_DocumentObject sender, GH_ObjectEventType type)
+        {
+            Sender = sender;
+            Type = type;
+        }
+
+        public IGH_DocumentObject Sender { get; }
+        public GH_ObjectEventType Type { get; }
+    }
 
     public enum GH_SolutionPhase { Blank, Collecting, Collected, Computing, Computed, Failed }
 
@@ -34,7 +49,10 @@ namespace Grasshopper.Kernel
         GH_Exposure Exposure { get; }
         IGH_Attributes Attributes { get; set; }
         Bitmap Icon_24x24 { get; }
+        bool MutableNickName { get; set; }
         void CreateAttributes();
+        void OnDisplayExpired(bool redraw);
+        void RecordUndoEvent(string name);
         GH_Document OnPingDocument();
         void ExpireSolution(bool recompute);
         void ExpirePreview(bool redraw);
@@ -63,11 +81,11 @@ namespace Grasshopper.Kernel
         bool IsPreviewCapable { get; }
     }
 
-    public abstract class GH_InstanceDescription : IGH_InstanceDescription
+    public class GH_InstanceDescription : IGH_InstanceDescription
     {
         protected GH_InstanceDescription() { }
 
-        protected GH_InstanceDescription(string name, string nickname, string description, string category, string subCategory)
+        public GH_InstanceDescription(string name, string nickname, string description, string category, string subCategory)
         {
             Name = name;
             NickName = nickname;
@@ -126,7 +144,13 @@ namespace Grasshopper.Kernel
 
         public virtual void OnDisplayExpired(bool redraw) { }
 
+        public event EventHandler<GH_ObjectChangedEventArgs> ObjectChanged;
+
+        public void OnObjectChanged(GH_ObjectEventType type) => ObjectChanged?.Invoke(this, new GH_ObjectChangedEventArgs(this, type));
+
         public void RecordUndoEvent(string name) => OnPingDocument()?.UndoUtil.RecordEvent(name);
+
+        protected virtual string HtmlHelp_Source() => Description;
 
         public virtual void AddedToDocument(GH_Document document) { }
         public virtual void RemovedFromDocument(GH_Document document) { }
@@ -151,6 +175,33 @@ namespace Grasshopper.Kernel
             if (click != null) item.Click += click;
             menu?.Items.Add(item);
             return item;
+        }
+
+        public delegate void ColourEventHandler(GH_ColourPicker sender, GH_ColourPickerEventArgs e);
+
+        public static ToolStripTextBox Menu_AppendTextItem(ToolStrip menu, string text, GH_MenuTextBox.KeyDownEventHandler keydown, GH_MenuTextBox.TextChangedEventHandler textchanged, bool lockOnFocus)
+        {
+            var item = new ToolStripTextBox { Text = text };
+            var box = new GH_MenuTextBox(item);
+            if (textchanged != null) item.TextChanged += (s, e) => textchanged(box, item.Text);
+            if (keydown != null) item.KeyDown += (s, e) => keydown(box, e);
+            menu?.Items.Add(item);
+            return item;
+        }
+
+        public static ToolStripControlHost Menu_AppendCustomItem(ToolStrip menu, Control control)
+        {
+            var item = new ToolStripControlHost(control);
+            menu?.Items.Add(item);
+            return item;
+        }
+
+        public static GH_ColourPicker Menu_AppendColourPicker(ToolStrip menu, Color colour, ColourEventHandler colourchanged)
+        {
+            var picker = new GH_ColourPicker { Colour = colour };
+            if (colourchanged != null) picker.ColourChanged += (s, e) => colourchanged(s, e);
+            Menu_AppendCustomItem(menu, picker);
+            return picker;
         }
 
         public static ToolStripSeparator Menu_AppendSeparator(ToolStrip menu)
@@ -200,6 +251,7 @@ namespace Grasshopper.Kernel
         }
 
         public GH_SolutionPhase Phase { get; set; } = GH_SolutionPhase.Blank;
+        public virtual TimeSpan ProcessorTime => TimeSpan.Zero;
 
         public GH_RuntimeMessageLevel RuntimeMessageLevel => _messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : _messages.Max(m => m.Key);
 

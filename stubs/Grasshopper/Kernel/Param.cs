@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
@@ -9,6 +10,8 @@ using Grasshopper.Kernel.Types;
 namespace Grasshopper.Kernel
 {
     public enum GH_ParamAccess { item, list, tree }
+
+    public enum GH_ParamWireDisplay { @default, faint, hidden }
 
     public enum GH_ParamKind { unknown, floating, input, output }
 
@@ -85,6 +88,30 @@ namespace Grasshopper.Kernel
         }
 
         public override void CreateAttributes() => m_attributes = new GH_FloatingParamAttributes(this);
+
+        public GH_ParamWireDisplay WireDisplay { get; set; } = GH_ParamWireDisplay.@default;
+
+        protected void Menu_AppendWireDisplay(ToolStripDropDown menu)
+        {
+            var wires = Menu_AppendItem(menu, "Wire Display");
+            foreach (GH_ParamWireDisplay display in Enum.GetValues(typeof(GH_ParamWireDisplay)))
+            {
+                var d = display;
+                Menu_AppendItem(wires.DropDown, d.ToString(), (s, e) => WireDisplay = d, true, WireDisplay == d);
+            }
+        }
+
+        protected void Menu_AppendDisconnectWires(ToolStripDropDown menu)
+        {
+            Menu_AppendItem(menu, "Disconnect", (s, e) =>
+            {
+                RemoveAllSources();
+                ExpireSolution(true);
+            }, SourceCount > 0);
+        }
+
+        /// <summary>Path simplification is not part of this stand-in: the item shows, disabled.</summary>
+        protected void Menu_AppendSimplifyParameter(ToolStripDropDown menu) => Menu_AppendItem(menu, "Simplify", null, false);
 
         public override void ClearData()
         {

@@ -222,5 +222,6 @@ namespace Grasshopper.Kernel
         }
 
         public static Rectangle ToRectangle(RectangleF rectangle) => Rectangle.Round(rectangle);
+        public static Point ToPoint(PointF point) => Point.Round(point);
     }
 }
