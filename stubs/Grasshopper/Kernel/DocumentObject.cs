@@ -79,6 +79,9 @@ namespace Grasshopper.Kernel
     {
         bool Hidden { get; set; }
         bool IsPreviewCapable { get; }
+        Rhino.Geometry.BoundingBox ClippingBox { get; }
+        void DrawViewportWires(IGH_PreviewArgs args);
+        void DrawViewportMeshes(IGH_PreviewArgs args);
     }
 
     public class GH_InstanceDescription : IGH_InstanceDescription
