@@ -29,6 +29,7 @@ namespace NorriNex.Example
         public GH_Document Document { get; }
         public IGH_DocumentObject Object { get; private set; }
         public List<IGH_DocumentObject> Added { get; } = new List<IGH_DocumentObject>();
+        private readonly HashSet<Guid> _rhinoObjectsBefore = new HashSet<Guid>(Rhino.RhinoDoc.ActiveDoc.Objects.Select(o => o.Id));
 
         public static GH_AssemblyInfo Info => Load();
 
@@ -107,16 +108,54 @@ namespace NorriNex.Example
             (Object as IGH_ActiveObject)?.ExpireSolution(false);
         }
 
+        /// <summary>Splits a list on ';'; the bare points after a "polyline:" or "mesh:" item belong to it.</summary>
         private static IEnumerable<string> SplitItems(string text)
         {
-            return text.Length == 0 ? new string[0] : text.Split(';');
+            var items = new List<string>();
+            if (text.Length == 0) return items;
+            foreach (var piece in text.Split(';'))
+            {
+                if (items.Count > 0 && (items[items.Count - 1].StartsWith("polyline:") || items[items.Count - 1].StartsWith("mesh:")) && piece.IndexOf(':') < 0 && piece.Split(',').Length == 3)
+                    items[items.Count - 1] += ";" + piece;
+                else
+                    items.Add(piece);
+            }
+            return items;
         }
+
+        private static double[] Numbers(string text) =>
+            text.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(n => double.Parse(n, CultureInfo.InvariantCulture)).ToArray();
 
         /// <summary>Reads a value as the example's syntax gives it: numbers, booleans, x,y,z points, text.</summary>
         public static object Parse(string text)
         {
             var inv = CultureInfo.InvariantCulture;
             var t = text.Trim();
+            int colon = t.IndexOf(':');
+            if (colon > 0)
+            {
+                var kind = t.Substring(0, colon);
+                if (kind == "dot")
+                {
+                    var dot = t.Substring(colon + 1).Split(new[] { ',' }, 4);
+                    return new TextDot(dot[3], new Point3d(double.Parse(dot[0], inv), double.Parse(dot[1], inv), double.Parse(dot[2], inv)));
+                }
+                var n = kind == "polyline" || kind == "mesh" || kind == "circle" || kind == "box" || kind == "line" || kind == "plane" ? Numbers(t.Substring(colon + 1)) : null;
+                switch (kind)
+                {
+                    case "polyline": return new PolylineCurve(Enumerable.Range(0, n.Length / 3).Select(k => new Point3d(n[3 * k], n[3 * k + 1], n[3 * k + 2])));
+                    case "mesh":
+                        var mesh = new Mesh();
+                        for (int k = 0; k + 2 < n.Length; k += 3) mesh.Vertices.Add(n[k], n[k + 1], n[k + 2]);
+                        if (mesh.Vertices.Count == 4) mesh.Faces.AddFace(0, 1, 2, 3);
+                        else mesh.Faces.AddFace(0, 1, 2);
+                        return mesh;
+                    case "circle": return new Circle(new Point3d(n[0], n[1], n[2]), n[3]);
+                    case "box": return new Box(new BoundingBox(n[0], n[1], n[2], n[3], n[4], n[5]));
+                    case "line": return new Line(n[0], n[1], n[2], n[3], n[4], n[5]);
+                    case "plane": return n.Length >= 6 ? new Plane(new Point3d(n[0], n[1], n[2]), new Vector3d(n[3], n[4], n[5])) : new Plane(new Point3d(n[0], n[1], n[2]), Vector3d.ZAxis);
+                }
+            }
             if (int.TryParse(t, NumberStyles.Integer, inv, out int i)) return i;
             if (double.TryParse(t, NumberStyles.Float, inv, out double d)) return d;
             if (bool.TryParse(t, out bool b)) return b;
@@ -127,6 +166,28 @@ namespace NorriNex.Example
         }
 
         public void Solve() => Document.NewSolution(false);
+
+        /// <summary>Adds geometry to the Rhino document, as if the model already held it.</summary>
+        public Guid AddToRhino(string text)
+        {
+            var value = Parse(text);
+            var geometry = value as GeometryBase ?? (GH_Convert.TryConvert(value, out Curve curve) ? curve : null)
+                ?? (value is Point3d p ? new Rhino.Geometry.Point(p) : null) ?? (GH_Convert.TryConvert(value, out Brep brep) ? (GeometryBase)brep : null);
+            var id = Rhino.RhinoDoc.ActiveDoc.Objects.Add(geometry ?? throw new ArgumentException("Not geometry: " + text));
+            _rhinoObjectsBefore.Add(id);
+            return id;
+        }
+
+        /// <summary>Draws the object's viewport preview, as Rhino's display would after a solution.</summary>
+        public void Preview()
+        {
+            if (Object is IGH_PreviewObject preview && !preview.Hidden)
+            {
+                var args = new GH_PreviewArgs();
+                preview.DrawViewportWires(args);
+                preview.DrawViewportMeshes(args);
+            }
+        }
 
         /// <summary>Runs the document's scheduled solutions as they fall due, for the given time.</summary>
         public void Run(int milliseconds)
@@ -288,6 +349,8 @@ namespace NorriNex.Example
                 ReportOutputs(sb, obj, "  ");
                 if (obj is IGH_Component ac && !string.IsNullOrEmpty(ac.Message)) sb.AppendLine("  Message: " + ac.Message);
             }
+            foreach (var obj in Rhino.RhinoDoc.ActiveDoc.Objects.Where(o => !_rhinoObjectsBefore.Contains(o.Id)))
+                sb.AppendLine($"Rhino document: {obj.ObjectType} {Describe(GH_Convert.ToGoo(obj.Geometry))} {obj.Attributes.Name}".TrimEnd());
             return sb.ToString();
         }
 

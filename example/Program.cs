@@ -1,5 +1,5 @@
 // Example host: `Example` lists the plug-in's objects; `Example NAME [Input=value ...] [--run-ms N] [--click X,Y]
-// [--menu "Item"] [--add NAME[=NICK]] [--group NAME] [--type TEXT] [--png FILE]` creates one on a canvas, solves it and prints what it gives.
+// [--menu "Item"] [--add NAME[=NICK]] [--group NAME] [--type TEXT] [--rhino GEOMETRY] [--png FILE]` creates one on a canvas, solves it and prints what it gives.
 // Inputs given after an action are set, in order, once the actions before them have run.
 using System;
 using System.Collections.Generic;
@@ -33,6 +33,7 @@ namespace NorriNex.Example
                     case "--group": { var name = args[++i]; actions.Add(() => host.Group(name)); break; }
                     case "--add": { var spec = args[++i]; actions.Add(() => { host.Add(spec); host.Solve(); }); break; }
                     case "--type": { var text = args[++i]; actions.Add(() => host.Type(text)); break; }
+                    case "--rhino": host.AddToRhino(args[++i]); break;
                     case "--png": png = args[++i]; break;
                     default:
                         int eq = a.IndexOf('=');
@@ -45,6 +46,7 @@ namespace NorriNex.Example
             }
             host.Solve();
             foreach (var action in actions) action();
+            host.Preview();
             Console.Write(host.Report());
             if (png != null) host.Png(png);
             return 0;

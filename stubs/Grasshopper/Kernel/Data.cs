@@ -81,12 +81,18 @@ namespace Grasshopper.Kernel.Data
 
         public IList get_Branch(GH_Path path) => _branches.TryGetValue(path, out var list) ? list : null;
         public IList get_Branch(int index) => Branches[index];
+        public bool PathExists(GH_Path path) => _branches.ContainsKey(path);
 
         public List<T> FlattenData() => _branches.Values.SelectMany(b => b).ToList();
 
         public IEnumerable<IGH_Goo> AllData(bool skipNulls) => FlattenData().Cast<IGH_Goo>().Where(g => !skipNulls || g != null);
 
         public void Clear() => _branches.Clear();
+
+        public void MergeStructure(GH_Structure<T> other)
+        {
+            foreach (var kv in other._branches) EnsurePath(kv.Key).AddRange(kv.Value);
+        }
 
         public GH_Structure<T> Duplicate() => new GH_Structure<T>(this, false);
 

@@ -17,6 +17,20 @@ namespace Grasshopper.Kernel
 
     public enum GH_RuntimeMessageLevel { Blank = 0, Remark = 1, Warning = 10, Error = 20 }
 
+    public enum GH_ObjectEventType { Custom, NickName, Icon, PersistentData, DataMapping, Options, Layout, Sources, Preview, Enabled }
+
+    public class GH_ObjectChangedEventArgs : EventArgs
+    {
+        public GH_ObjectChangedEventArgs(IGH_DocumentObject sender, GH_ObjectEventType type)
+        {
+            Sender = sender;
+            Type = type;
+        }
+
+        public IGH_DocumentObject Sender { get; }
+        public GH_ObjectEventType Type { get; }
+    }
+
     public enum GH_SolutionPhase { Blank, Collecting, Collected, Computing, Computed, Failed }
 
     public interface IGH_InstanceDescription
@@ -37,6 +51,7 @@ namespace Grasshopper.Kernel
         Bitmap Icon_24x24 { get; }
         bool MutableNickName { get; set; }
         void CreateAttributes();
+        void OnDisplayExpired(bool redraw);
         void RecordUndoEvent(string name);
         GH_Document OnPingDocument();
         void ExpireSolution(bool recompute);
@@ -64,13 +79,16 @@ namespace Grasshopper.Kernel
     {
         bool Hidden { get; set; }
         bool IsPreviewCapable { get; }
+        Rhino.Geometry.BoundingBox ClippingBox { get; }
+        void DrawViewportWires(IGH_PreviewArgs args);
+        void DrawViewportMeshes(IGH_PreviewArgs args);
     }
 
-    public abstract class GH_InstanceDescription : IGH_InstanceDescription
+    public class GH_InstanceDescription : IGH_InstanceDescription
     {
         protected GH_InstanceDescription() { }
 
-        protected GH_InstanceDescription(string name, string nickname, string description, string category, string subCategory)
+        public GH_InstanceDescription(string name, string nickname, string description, string category, string subCategory)
         {
             Name = name;
             NickName = nickname;
@@ -129,7 +147,13 @@ namespace Grasshopper.Kernel
 
         public virtual void OnDisplayExpired(bool redraw) { }
 
+        public event EventHandler<GH_ObjectChangedEventArgs> ObjectChanged;
+
+        public void OnObjectChanged(GH_ObjectEventType type) => ObjectChanged?.Invoke(this, new GH_ObjectChangedEventArgs(this, type));
+
         public void RecordUndoEvent(string name) => OnPingDocument()?.UndoUtil.RecordEvent(name);
+
+        protected virtual string HtmlHelp_Source() => Description;
 
         public virtual void AddedToDocument(GH_Document document) { }
         public virtual void RemovedFromDocument(GH_Document document) { }
@@ -137,6 +161,8 @@ namespace Grasshopper.Kernel
         public virtual bool AppendMenuItems(ToolStripDropDown menu)
         {
             AppendAdditionalMenuItems(menu);
+            if (this is IGH_BakeAwareObject bake && bake.IsBakeCapable)
+                Menu_AppendItem(menu, "Bake", (s, e) => bake.BakeGeometry(Rhino.RhinoDoc.ActiveDoc, new List<Guid>()));
             return true;
         }
 
@@ -230,6 +256,7 @@ namespace Grasshopper.Kernel
         }
 
         public GH_SolutionPhase Phase { get; set; } = GH_SolutionPhase.Blank;
+        public virtual TimeSpan ProcessorTime => TimeSpan.Zero;
 
         public GH_RuntimeMessageLevel RuntimeMessageLevel => _messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : _messages.Max(m => m.Key);
 

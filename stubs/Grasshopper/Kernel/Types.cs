@@ -89,6 +89,16 @@ namespace Grasshopper.Kernel.Types
         public override IGH_Goo Duplicate() => new GH_String(m_value);
     }
 
+    public class GH_Guid : GH_Goo<Guid>
+    {
+        public GH_Guid() { }
+        public GH_Guid(Guid value) : base(value) { }
+        public override bool IsValid => true;
+        public override string TypeName => "Guid";
+        public override string TypeDescription => "A globally unique identifier";
+        public override IGH_Goo Duplicate() => new GH_Guid(m_value);
+    }
+
     public class GH_Time : GH_Goo<DateTime>
     {
         public GH_Time() { }
@@ -152,8 +162,28 @@ namespace Grasshopper.Kernel
 {
     using Grasshopper.Kernel.Types;
 
+    /// <summary>Primary conversions keep the value's own type; secondary ones cast between types (a number to a domain).</summary>
+    public enum GH_Conversion { Primary, Secondary, Both }
+
     public static class GH_Convert
     {
+        public static bool ToDouble(object data, out double target, GH_Conversion type) => ConvertAs(data, out target, type);
+
+        public static bool ToInterval(object data, ref Interval target, GH_Conversion type)
+        {
+            if (!ConvertAs(data, out Interval value, type)) return false;
+            target = value;
+            return true;
+        }
+
+        private static bool ConvertAs<Q>(object data, out Q target, GH_Conversion type)
+        {
+            var value = data is IGH_Goo goo ? goo.ScriptVariable() : data;
+            if (type == GH_Conversion.Primary && !(value is Q)) { target = default; return false; }
+            if (type == GH_Conversion.Secondary && value is Q) { target = default; return false; }
+            return TryConvert(value, out target);
+        }
+
         /// <summary>Wraps a plain value in the goo that carries it.</summary>
         public static IGH_Goo ToGoo(object data)
         {
@@ -167,9 +197,24 @@ namespace Grasshopper.Kernel
                 case float f: return new GH_Number(f);
                 case string s: return new GH_String(s);
                 case DateTime t: return new GH_Time(t);
+                case Guid g: return new GH_Guid(g);
                 case Color c: return new GH_Colour(c);
                 case Point3d p: return new GH_Point(p);
                 case Vector3d v: return new GH_Vector(v);
+                case Curve c: return new GH_Curve(c);
+                case Mesh m: return new GH_Mesh(m);
+                case Brep b: return new GH_Brep(b);
+                case Line l: return new GH_Line(l);
+                case Plane pl: return new GH_Plane(pl);
+                case Circle ci: return new GH_Circle(ci);
+                case Arc a: return new GH_Arc(a);
+                case Rectangle3d r: return new GH_Rectangle(r);
+                case Box bx: return new GH_Box(bx);
+                case Interval iv: return new GH_Interval(iv);
+                case Transform x: return new GH_Transform(x);
+                case Polyline pl: return new GH_Curve(new PolylineCurve(pl));
+                case Rhino.Geometry.Point pt: return new GH_Point(pt.Location);
+                case GeometryBase g: return new GH_GeometryGoo(g);
                 default: return new GH_ObjectWrapper(data);
             }
         }
@@ -214,14 +259,63 @@ namespace Grasshopper.Kernel
                     target = (Q)(object)time;
                     return true;
                 }
+                if (to == typeof(Guid) && source is string gs) { if (!Guid.TryParse(gs, out var id)) return false; target = (Q)(object)id; return true; }
                 if (to == typeof(Point3d) && source is Vector3d v) { target = (Q)(object)new Point3d(v); return true; }
+                if (to == typeof(Point3d) && source is Rhino.Geometry.Point pt) { target = (Q)(object)pt.Location; return true; }
+                if (typeof(Curve).IsAssignableFrom(to) || to == typeof(GeometryBase))
+                {
+                    var curve = ToCurve(source);
+                    if (curve is Q qc) { target = qc; return true; }
+                    if (to == typeof(GeometryBase) && source is Point3d gp) { target = (Q)(object)new Rhino.Geometry.Point(gp); return true; }
+                }
+                if (to == typeof(Polyline) && ToCurve(source) is Curve pc && pc.TryGetPolyline(out var polyline)) { target = (Q)(object)polyline; return true; }
+                if (to == typeof(Line) && source is LineCurve lc) { target = (Q)(object)lc.Line; return true; }
+                if (to == typeof(Line) && source is PolylineCurve plc && plc.PointCount == 2) { target = (Q)(object)new Line(plc.Point(0), plc.Point(1)); return true; }
+                if (to == typeof(Circle) && source is ArcCurve ac && ac.IsCompleteCircle) { target = (Q)(object)new Circle(ac.Arc.Plane, ac.Radius); return true; }
+                if (to == typeof(Arc) && source is ArcCurve arc) { target = (Q)(object)arc.Arc; return true; }
+                if (to == typeof(Brep) && source is Box box) { target = (Q)(object)Brep.CreateFromBox(box); return true; }
+                if (to == typeof(Brep) && source is Curve closed && Brep.CreatePlanarBreps(closed, 1e-6) is Brep[] regions) { target = (Q)(object)regions[0]; return true; }
+                if (to == typeof(Mesh) && source is Brep brep)
+                {
+                    var mesh = new Mesh();
+                    mesh.Append(Mesh.CreateFromBrep(brep, MeshingParameters.Default));
+                    target = (Q)(object)mesh;
+                    return true;
+                }
+                if (to == typeof(Plane) && source is Point3d origin) { target = (Q)(object)new Plane(origin, Vector3d.ZAxis); return true; }
+                if (to == typeof(Interval) && source is IConvertible && !(source is string)) { target = (Q)(object)new Interval(0, Convert.ToDouble(source, inv)); return true; }
                 if (to == typeof(Vector3d) && source is Point3d p) { target = (Q)(object)new Vector3d(p); return true; }
             }
             catch (Exception) { }
             return false;
         }
 
+        public static IGH_GeometricGoo ToGeometricGoo(object data) => ToGoo(data) as IGH_GeometricGoo;
+
+        /// <summary>Carries document geometry that has no goo of its own (hatches, annotations, text dots).</summary>
+        private class GH_GeometryGoo : GH_GeometryBaseGoo<GeometryBase>
+        {
+            public GH_GeometryGoo(GeometryBase geometry) : base(geometry) { }
+            protected override GH_GeometryBaseGoo<GeometryBase> Wrap(GeometryBase value) => new GH_GeometryGoo(value);
+            public override string TypeName => m_value?.GetType().Name ?? "Geometry";
+            public override string TypeDescription => "Rhino geometry";
+        }
+
+        private static Curve ToCurve(object source)
+        {
+            switch (source)
+            {
+                case Curve c: return c;
+                case Line l: return new LineCurve(l);
+                case Polyline p: return new PolylineCurve(p);
+                case Circle c: return new ArcCurve(c);
+                case Arc a: return new ArcCurve(a);
+                case Rectangle3d r: return r.ToNurbsCurve();
+                default: return null;
+            }
+        }
+
         public static Rectangle ToRectangle(RectangleF rectangle) => Rectangle.Round(rectangle);
-        public static PointF ToPoint(PointF point) => new PointF((float)Math.Round(point.X), (float)Math.Round(point.Y));
+        public static System.Drawing.Point ToPoint(PointF point) => System.Drawing.Point.Round(point);
     }
 }
