@@ -34,7 +34,13 @@ namespace Grasshopper.Kernel
 
 namespace Grasshopper.Kernel.Attributes
 {
-    public abstract class GH_Attributes<T> : IGH_Attributes where T : IGH_DocumentObject
+    /// <summary>Lets the canvas and the document lay out expired attributes again.</summary>
+    internal interface IGH_LayoutRefresh
+    {
+        void RefreshLayout();
+    }
+
+    public abstract class GH_Attributes<T> : IGH_Attributes, IGH_LayoutRefresh where T : IGH_DocumentObject
     {
         protected GH_Attributes(T owner) { Owner = owner; }
 
@@ -62,11 +68,28 @@ namespace Grasshopper.Kernel.Attributes
                 if (source.Attributes != null) painter.DrawConnection(source.Attributes.OutputGrip, InputGrip, colour);
         }
 
-        public void PerformLayout() => Layout();
-        public virtual void ExpireLayout() { }
+        private bool _layoutExpired;
+
+        public void PerformLayout()
+        {
+            _layoutExpired = false;
+            Layout();
+        }
+
+        /// <summary>Marks the layout as out of date: the canvas lays it out again before it next paints or after a solution.</summary>
+        public virtual void ExpireLayout() => _layoutExpired = true;
+
+        void IGH_LayoutRefresh.RefreshLayout()
+        {
+            if (_layoutExpired) PerformLayout();
+        }
         protected virtual void Layout() { }
 
-        public void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel) => Render(canvas, canvas.Graphics, channel);
+        public void RenderToCanvas(GH_Canvas canvas, GH_CanvasChannel channel)
+        {
+            ((IGH_LayoutRefresh)this).RefreshLayout();
+            Render(canvas, canvas.Graphics, channel);
+        }
         protected virtual void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel) { }
 
         public virtual bool IsPickRegion(PointF point) => Bounds.Contains(point);

@@ -102,6 +102,7 @@ namespace Grasshopper.Kernel
                 _solveAgain = false;
                 NewSolution(false);
             }
+            foreach (var obj in _objects.ToList()) (obj.Attributes as Attributes.IGH_LayoutRefresh)?.RefreshLayout();
         }
 
         private void Solve(IGH_ActiveObject obj, HashSet<IGH_ActiveObject> done)

@@ -1,0 +1,92 @@
+using System.Linq;
+using System.Windows.Forms;
+using GH_IO.Serialization;
+using Grasshopper.Kernel;
+using NorriNex.Example;
+using Xunit;
+
+namespace NorriNex.Tests
+{
+    public class WidgetsTests
+    {
+        private static void Press(Host host, params string[] buttons)
+        {
+            var press = host.Object.GetType().GetMethod("HandleButtonClick");
+            foreach (var b in buttons) press.Invoke(host.Object, new object[] { b });
+        }
+
+        [Fact]
+        public void ValueListSelectsOneOrManyAndCollapses()
+        {
+            var host = TestHost.Start("Wizard Value List", "Items=apple;banana;cherry");
+            host.Click("50,37");
+            host.Click("50,81");
+            Assert.Equal(new object[] { "apple", "cherry" }, host.Values("Selected Items").ToArray());
+            host.Click("22,12");
+            Assert.Equal(new object[] { "apple" }, host.Values("Selected Items").ToArray());
+            host.Click("50,59");
+            Assert.Equal(new object[] { "banana" }, host.Values("Selected Items").ToArray());
+            host.Click("6,12");
+            Assert.Equal(24, host.Object.Attributes.Bounds.Height);
+            Assert.Equal(new object[] { "banana" }, host.Values("Selected Items").ToArray());
+        }
+
+        [Fact]
+        public void ValueTreeNavigatesBranchesAndOutputsTheCurrentOne()
+        {
+            var host = TestHost.Start("Wizard Value Tree", "Items=a;b|c;d;e");
+            host.Click("30,61");
+            host.Click("140,36");
+            host.Click("30,83");
+            Assert.Equal(new object[] { "a", "d" }, host.Values("Selected Items").ToArray());
+            host.Click("42,12");
+            Assert.Equal(new object[] { "d" }, host.Values("Selected Items").ToArray());
+            host.Click("16,36");
+            Assert.Equal(new object[] { "a" }, host.Values("Selected Items").ToArray());
+        }
+
+        [Fact]
+        public void CalculatorButtonsKeysHistoryAndSavedDisplay()
+        {
+            var host = TestHost.Start("Scientific Calculator");
+            host.Click("52,310");
+            host.Click("287,310");
+            host.Click("130,310");
+            host.Click("287,454");
+            Assert.Equal(56.0, host.Values("Result")[0]);
+            host.Object.Attributes.Selected = true;
+            foreach (var key in new[] { Keys.D9, Keys.Back, Keys.D3, Keys.Add, Keys.D1, Keys.Return })
+                host.Canvas.SendKeyDown(key);
+            host.Solve();
+            Assert.Equal(4.0, host.Values("Result")[0]);
+            Assert.Equal(new object[] { "3 + 1 = 4", "7 × 8 = 56" }, host.Values("History").ToArray());
+
+            var chunk = new GH_LooseChunk("calc");
+            host.Object.Write(chunk);
+            var again = TestHost.Start("Scientific Calculator");
+            again.Object.Read(chunk);
+            again.Object.ExpireSolution(true);
+            Assert.Equal(4.0, again.Values("Result")[0]);
+        }
+
+        [Fact]
+        public void CalculatorChainsOperationsAndReportsErrors()
+        {
+            var host = TestHost.Start("Scientific Calculator");
+            Press(host, "2", "+", "3", "×", "4", "=");
+            host.Solve();
+            Assert.Equal(20.0, host.Values("Result")[0]);
+            Press(host, "C", "1", ".", ".", "5", "x²");
+            host.Solve();
+            Assert.Equal(2.25, host.Values("Result")[0]);
+            Press(host, "÷", "0", "=");
+            host.Solve();
+            Assert.Equal(0.0, host.Values("Result")[0]);
+            Assert.Equal("Error", ((IGH_Component)host.Object).Message);
+            Press(host, "9", "0", "sin", "CE");
+            host.Solve();
+            Assert.Equal("sin(90) = 1", host.Values("History")[0]);
+            Assert.Equal(0.0, host.Values("Result")[0]);
+        }
+    }
+}
