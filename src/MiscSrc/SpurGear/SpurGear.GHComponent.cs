@@ -100,7 +100,7 @@ namespace NorriNex
                 baseRadius * Math.Sin(Math.PI * rotationDeg / 180.0), 0);
 
             // Set outputs
-            DA.SetData(0, null);
+            DA.SetData(0, gearProfile);
             DA.SetData(1, pitchPoint);
             DA.SetData(2, basePoint);
             DA.SetData(3, pitchDiameter);

@@ -156,6 +156,13 @@ namespace Grasshopper.Kernel
             return item;
         }
 
+        public static ToolStripControlHost Menu_AppendCustomItem(ToolStrip menu, Control control)
+        {
+            var item = new ToolStripControlHost(control);
+            menu?.Items.Add(item);
+            return item;
+        }
+
         public static ToolStripSeparator Menu_AppendSeparator(ToolStrip menu)
         {
             var separator = new ToolStripSeparator();

@@ -236,6 +236,12 @@ namespace Grasshopper.Kernel.Parameters
         public override Guid ComponentGuid => new Guid("3ede854e-c753-40eb-84cb-b48008f14fd4");
     }
 
+    public class Param_Guid : GH_PersistentParam<GH_Guid>
+    {
+        public Param_Guid() : base("Guid", "ID", "Contains a collection of Globally Unique Identifiers", "Params", "Primitive") { }
+        public override Guid ComponentGuid => new Guid("faf6e3bb-4c84-4cbf-bd88-6d6a0db5667a");
+    }
+
     public class Param_Time : GH_PersistentParam<GH_Time>
     {
         public Param_Time() : base("Time", "Time", "Contains a collection of times", "Params", "Primitive") { }

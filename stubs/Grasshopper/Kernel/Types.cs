@@ -89,6 +89,16 @@ namespace Grasshopper.Kernel.Types
         public override IGH_Goo Duplicate() => new GH_String(m_value);
     }
 
+    public class GH_Guid : GH_Goo<Guid>
+    {
+        public GH_Guid() { }
+        public GH_Guid(Guid value) : base(value) { }
+        public override bool IsValid => true;
+        public override string TypeName => "Guid";
+        public override string TypeDescription => "A globally unique identifier";
+        public override IGH_Goo Duplicate() => new GH_Guid(m_value);
+    }
+
     public class GH_Time : GH_Goo<DateTime>
     {
         public GH_Time() { }
@@ -167,6 +177,7 @@ namespace Grasshopper.Kernel
                 case float f: return new GH_Number(f);
                 case string s: return new GH_String(s);
                 case DateTime t: return new GH_Time(t);
+                case Guid g: return new GH_Guid(g);
                 case Color c: return new GH_Colour(c);
                 case Point3d p: return new GH_Point(p);
                 case Vector3d v: return new GH_Vector(v);
@@ -227,6 +238,7 @@ namespace Grasshopper.Kernel
                     target = (Q)(object)time;
                     return true;
                 }
+                if (to == typeof(Guid) && source is string gs) { if (!Guid.TryParse(gs, out var id)) return false; target = (Q)(object)id; return true; }
                 if (to == typeof(Point3d) && source is Vector3d v) { target = (Q)(object)new Point3d(v); return true; }
                 if (to == typeof(Point3d) && source is Rhino.Geometry.Point pt) { target = (Q)(object)pt.Location; return true; }
                 if (typeof(Curve).IsAssignableFrom(to) || to == typeof(GeometryBase))
@@ -242,7 +254,7 @@ namespace Grasshopper.Kernel
                 if (to == typeof(Arc) && source is ArcCurve arc) { target = (Q)(object)arc.Arc; return true; }
                 if (to == typeof(Brep) && source is Box box) { target = (Q)(object)Brep.CreateFromBox(box); return true; }
                 if (to == typeof(Brep) && source is Curve closed && Brep.CreatePlanarBreps(closed, 1e-6) is Brep[] regions) { target = (Q)(object)regions[0]; return true; }
-                if (to == typeof(Mesh) && source is Brep brep)
+                if (to == typeof(Mesh) && (source as Brep ?? (source is Box meshBox ? Brep.CreateFromBox(meshBox) : null)) is Brep brep)
                 {
                     var mesh = new Mesh();
                     mesh.Append(Mesh.CreateFromBrep(brep, MeshingParameters.Default));

@@ -25,6 +25,7 @@ namespace Rhino.Geometry
     }
 
     public enum PointContainment { Unset, Inside, Outside, Coincident }
+    public enum CurveKnotStyle { Uniform, Chord, ChordSquareRoot, UniformPeriodic, ChordPeriodic, ChordSquareRootPeriodic }
 
     public abstract class Curve : GeometryBase
     {
@@ -124,6 +125,7 @@ namespace Rhino.Geometry
         }
 
         public Polyline ToPolyline() => new Polyline(Points());
+        public PolylineCurve ToPolyline(int mainSegmentCount, double angleTolerance, double minimumLength, double maximumLength) => new PolylineCurve(Points());
 
         public bool IsPlanar() => IsPlanar(1e-6);
         public bool IsPlanar(double tolerance) => TryGetPlane(out _, tolerance);
@@ -220,6 +222,41 @@ namespace Rhino.Geometry
 
         /// <summary>A curve through the points; the stand-in joins them with straight segments.</summary>
         public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree) => new PolylineCurve(points);
+
+        /// <summary>The glyph outlines of a text as polylines on the plane (System.Drawing's flattened font paths; a missing
+        /// font falls back to the default sans-serif). Open outlines when closeLoops is false.</summary>
+        public static Curve[] CreateTextOutlines(string text, string font, double textHeight, int textStyle, bool closeLoops, Plane plane, double smallCapsScale, double tolerance)
+        {
+            var result = new List<Curve>();
+            if (string.IsNullOrEmpty(text)) return result.ToArray();
+            var family = System.Drawing.FontFamily.Families.FirstOrDefault(f => string.Equals(f.Name, font, StringComparison.OrdinalIgnoreCase)) ?? System.Drawing.FontFamily.GenericSansSerif;
+            using (var path = new System.Drawing.Drawing2D.GraphicsPath())
+            {
+                path.AddString(text, family, textStyle & 3, 100f, new System.Drawing.PointF(0, 0), System.Drawing.StringFormat.GenericTypographic);
+                path.Flatten();
+                if (path.PointCount == 0) return result.ToArray();
+                var points = path.PathPoints;
+                var types = path.PathTypes;
+                double scale = textHeight / 100.0 * family.GetEmHeight(System.Drawing.FontStyle.Regular) / family.GetCellAscent(System.Drawing.FontStyle.Regular);
+                double baseline = 100.0 * family.GetCellAscent(System.Drawing.FontStyle.Regular) / family.GetEmHeight(System.Drawing.FontStyle.Regular);
+                var figure = new Polyline();
+                for (int i = 0; i < points.Length; i++)
+                {
+                    if ((types[i] & 7) == 0 && figure.Count > 0) { AddOutline(result, figure, closeLoops); figure = new Polyline(); }
+                    figure.Add(plane.PointAt(points[i].X * scale, (baseline - points[i].Y) * scale));
+                    if ((types[i] & 0x80) != 0) { AddOutline(result, figure, closeLoops); figure = new Polyline(); }
+                }
+                if (figure.Count > 0) AddOutline(result, figure, closeLoops);
+            }
+            return result.ToArray();
+        }
+
+        private static void AddOutline(List<Curve> outlines, Polyline figure, bool close)
+        {
+            if (close && figure.Count > 1 && figure[0].DistanceTo(figure[figure.Count - 1]) > 1e-9) figure.Add(figure[0]);
+            if (figure.Count > 1) outlines.Add(new PolylineCurve(figure));
+        }
+        public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree, CurveKnotStyle knots) => new PolylineCurve(points);
     }
 
     public class PolylineCurve : Curve
@@ -257,6 +294,13 @@ namespace Rhino.Geometry
         }
 
         public override GeometryBase Duplicate() => new PolylineCurve(_points);
+
+        internal void SetPoints(IEnumerable<Point3d> points)
+        {
+            var list = points.ToList();
+            _points.Clear();
+            _points.AddRange(list);
+        }
     }
 
     public class LineCurve : Curve
@@ -378,6 +422,11 @@ namespace Rhino.Geometry
         }
 
         public override GeometryBase Duplicate() => new NurbsCurve(_points.ToList(), _degree);
+
+        internal void MoveControlPoints(Func<Point3d, Point3d> move)
+        {
+            for (int i = 0; i < _points.Count; i++) _points[i] = move(_points[i]);
+        }
     }
 
     public class Polyline : Point3dList

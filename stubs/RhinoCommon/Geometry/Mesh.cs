@@ -33,6 +33,26 @@ namespace Rhino.Geometry
             public int Add(double x, double y, double z) => Add((float)x, (float)y, (float)z);
             public int Add(Point3d vertex) => Add(vertex.X, vertex.Y, vertex.Z);
             public void AddVertices(IEnumerable<Point3d> vertices) { foreach (var v in vertices) Add(v); }
+            public void AddVertices(IEnumerable<Point3f> vertices) => Items.AddRange(vertices);
+            public int Capacity { get => Items.Capacity; set => Items.Capacity = Math.Max(value, Items.Count); }
+            public Point3d Point3dAt(int index) => Items[index];
+            internal Mesh Owner;
+
+            /// <summary>Merges vertices that share a location.</summary>
+            public bool CombineIdentical(bool ignoreNormals, bool ignoreColors)
+            {
+                int before = Count;
+                Owner.Weld(Math.PI);
+                return Count < before;
+            }
+
+            /// <summary>Removes the vertices no face uses; returns how many.</summary>
+            public int CullUnused()
+            {
+                int before = Count;
+                Owner.Compact();
+                return before - Count;
+            }
             public bool SetVertex(int index, Point3d vertex) { Items[index] = new Point3f((float)vertex.X, (float)vertex.Y, (float)vertex.Z); return true; }
             public Point3d[] ToPoint3dArray() => Items.Select(p => (Point3d)p).ToArray();
             public void Clear() => Items.Clear();
@@ -51,6 +71,57 @@ namespace Rhino.Geometry
             public int AddFace(int a, int b, int c, int d) => AddFace(new MeshFace(a, b, c, d));
             public void AddFaces(IEnumerable<MeshFace> faces) { foreach (var f in faces) AddFace(f); }
             public MeshFace GetFace(int index) => Items[index];
+            public int Capacity { get => Items.Capacity; set => Items.Capacity = Math.Max(value, Items.Count); }
+            internal Mesh Owner;
+
+            public Point3d GetFaceCenter(int index)
+            {
+                var f = Items[index];
+                var ids = f.IsQuad ? new[] { f.A, f.B, f.C, f.D } : new[] { f.A, f.B, f.C };
+                var sum = Vector3d.Zero;
+                foreach (var i in ids) sum += new Vector3d(Owner.Vertices[i]);
+                return new Point3d(sum / ids.Length);
+            }
+
+            /// <summary>Joins pairs of neighbouring triangles whose normals differ by less than the angle into quads.</summary>
+            public bool ConvertTrianglesToQuads(double angleToleranceRadians, double minimumDiagonalLengthRatio)
+            {
+                var used = new bool[Count];
+                var edgeFace = new Dictionary<(int, int), int>();
+                for (int i = 0; i < Count; i++)
+                    if (Items[i].IsTriangle)
+                    {
+                        var f = Items[i];
+                        edgeFace[(f.A, f.B)] = i; edgeFace[(f.B, f.C)] = i; edgeFace[(f.C, f.A)] = i;
+                    }
+                var result = new List<MeshFace>();
+                for (int i = 0; i < Count; i++)
+                {
+                    if (used[i]) continue;
+                    var f = Items[i];
+                    used[i] = true;
+                    if (f.IsQuad) { result.Add(f); continue; }
+                    int[] v = { f.A, f.B, f.C };
+                    bool merged = false;
+                    for (int k = 0; k < 3 && !merged; k++)
+                    {
+                        int a = v[k], b = v[(k + 1) % 3], c = v[(k + 2) % 3];
+                        if (!edgeFace.TryGetValue((b, a), out int j) || used[j]) continue;
+                        var g = Items[j];
+                        int d = g.A != a && g.A != b ? g.A : g.B != a && g.B != b ? g.B : g.C;
+                        double angle = Vector3d.VectorAngle(Owner.FaceNormal(i), Owner.FaceNormal(j));
+                        if (angle > angleToleranceRadians) continue;
+                        used[j] = true;
+                        result.Add(new MeshFace(a, d, b, c));
+                        merged = true;
+                    }
+                    if (!merged) result.Add(f);
+                }
+                bool changed = result.Count < Count;
+                Items.Clear();
+                Items.AddRange(result);
+                return changed;
+            }
 
             public bool ConvertQuadsToTriangles()
             {
@@ -78,6 +149,18 @@ namespace Rhino.Geometry
                 Items[index] = color;
                 return true;
             }
+            public bool SetColor(MeshFace face, Color color)
+            {
+                foreach (var i in face.IsQuad ? new[] { face.A, face.B, face.C, face.D } : new[] { face.A, face.B, face.C }) SetColor(i, color);
+                return true;
+            }
+            public bool CreateMonotoneMesh(Color baseColor)
+            {
+                Items.Clear();
+                for (int i = 0; i < Owner.Vertices.Count; i++) Items.Add(baseColor);
+                return true;
+            }
+            internal Mesh Owner;
             public void Clear() => Items.Clear();
             public IEnumerator<Color> GetEnumerator() => Items.GetEnumerator();
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -98,7 +181,7 @@ namespace Rhino.Geometry
 
     public class Mesh : GeometryBase
     {
-        public Mesh() { Normals.Owner = this; }
+        public Mesh() { Normals.Owner = this; Vertices.Owner = this; Faces.Owner = this; VertexColors.Owner = this; }
 
         public Collections.MeshVertexList Vertices { get; } = new Collections.MeshVertexList();
         public Collections.MeshFaceList Faces { get; } = new Collections.MeshFaceList();
@@ -168,8 +251,164 @@ namespace Rhino.Geometry
             var faces = Faces.Select(f => new MeshFace(map[f.A], map[f.B], map[f.C], map[f.D])).ToList();
             Vertices.Items.Clear(); Vertices.Items.AddRange(kept);
             Faces.Items.Clear(); Faces.Items.AddRange(faces);
-            VertexColors.Items.Clear();
+            var colours = VertexColors.Count == map.Length ? Enumerable.Range(0, kept.Count).Select(k => VertexColors[Array.IndexOf(map, k)]).ToList() : new List<Color>();
+            VertexColors.Items.Clear(); VertexColors.Items.AddRange(colours);
             if (Normals.Count > 0) ComputeNormals();
+        }
+
+        /// <summary>Gives every face its own vertices (colours copied along).</summary>
+        public void Unweld(double angleToleranceRadians, bool modifyNormals)
+        {
+            var vertices = new List<Point3f>();
+            var colours = new List<Color>();
+            bool hasColours = VertexColors.Count == Vertices.Count;
+            var faces = new List<MeshFace>();
+            foreach (var f in Faces)
+            {
+                var ids = f.IsQuad ? new[] { f.A, f.B, f.C, f.D } : new[] { f.A, f.B, f.C };
+                int start = vertices.Count;
+                foreach (var i in ids) { vertices.Add(Vertices[i]); if (hasColours) colours.Add(VertexColors[i]); }
+                faces.Add(f.IsQuad ? new MeshFace(start, start + 1, start + 2, start + 3) : new MeshFace(start, start + 1, start + 2));
+            }
+            Vertices.Items.Clear(); Vertices.Items.AddRange(vertices);
+            VertexColors.Items.Clear(); VertexColors.Items.AddRange(colours);
+            Faces.Items.Clear(); Faces.Items.AddRange(faces);
+            if (Normals.Count > 0) ComputeNormals();
+        }
+
+        /// <summary>Reverses the faces' orientation; normals follow.</summary>
+        public void Flip(bool vertexNormals, bool faceNormals, bool faceOrientation)
+        {
+            if (faceOrientation)
+                for (int i = 0; i < Faces.Count; i++)
+                {
+                    var f = Faces[i];
+                    Faces[i] = f.IsQuad ? new MeshFace(f.A, f.D, f.C, f.B) : new MeshFace(f.A, f.C, f.B);
+                }
+            if (Normals.Count > 0) ComputeNormals();
+        }
+
+        private static int[] Loop(MeshFace f) => f.IsQuad ? new[] { f.A, f.B, f.C, f.D } : new[] { f.A, f.B, f.C };
+
+        /// <summary>The edges used by one face only, as (from, to) in that face's direction.</summary>
+        private List<(int, int)> NakedEdges(IEnumerable<int> faceIndices)
+        {
+            var directed = new HashSet<(int, int)>();
+            foreach (var i in faceIndices)
+            {
+                var l = Loop(Faces[i]);
+                for (int k = 0; k < l.Length; k++) directed.Add((l[k], l[(k + 1) % l.Length]));
+            }
+            return directed.Where(e => !directed.Contains((e.Item2, e.Item1))).ToList();
+        }
+
+        /// <summary>A copy moved along the direction (or each vertex normal when it is zero); solidified, the two are
+        /// joined by walls along the naked edges.</summary>
+        public Mesh Offset(double distance, bool solidify, Vector3d direction)
+        {
+            var normals = new Mesh();
+            normals.Append(this);
+            normals.ComputeNormals();
+            var dir = direction;
+            dir.Unitize();
+            var offset = DuplicateMesh();
+            for (int i = 0; i < Vertices.Count; i++)
+                offset.Vertices.SetVertex(i, (Point3d)Vertices[i] + (direction.IsZero ? (Vector3d)normals.Normals[i] : dir) * distance);
+            if (!solidify) return offset;
+            var solid = DuplicateMesh();
+            solid.Flip(true, true, true);
+            int n = Vertices.Count;
+            solid.Append(offset);
+            foreach (var (a, b) in NakedEdges(Enumerable.Range(0, Faces.Count))) solid.Faces.AddFace(a, b, b + n, a + n);
+            if (solid.Normals.Count > 0) solid.ComputeNormals();
+            return solid;
+        }
+
+        /// <summary>Replaces every connected group of coplanar faces whose outline is one loop by a triangulation of
+        /// that outline (its straight-through vertices dropped).</summary>
+        public bool MergeAllCoplanarFaces(double tolerance)
+        {
+            bool merged = false;
+            var edgeFaces = new Dictionary<(int, int), List<int>>();
+            for (int i = 0; i < Faces.Count; i++)
+            {
+                var l = Loop(Faces[i]);
+                for (int k = 0; k < l.Length; k++)
+                {
+                    var key = (Math.Min(l[k], l[(k + 1) % l.Length]), Math.Max(l[k], l[(k + 1) % l.Length]));
+                    if (!edgeFaces.TryGetValue(key, out var list)) edgeFaces[key] = list = new List<int>();
+                    list.Add(i);
+                }
+            }
+            var group = new int[Faces.Count];
+            for (int i = 0; i < group.Length; i++) group[i] = -1;
+            var newFaces = new List<MeshFace>();
+            for (int seed = 0; seed < Faces.Count; seed++)
+            {
+                if (group[seed] >= 0) continue;
+                var plane = new Plane(Vertices[Faces[seed].A], FaceNormal(seed));
+                var members = new List<int> { seed };
+                group[seed] = seed;
+                for (int q = 0; q < members.Count; q++)
+                {
+                    var l = Loop(Faces[members[q]]);
+                    for (int k = 0; k < l.Length; k++)
+                        foreach (var j in edgeFaces[(Math.Min(l[k], l[(k + 1) % l.Length]), Math.Max(l[k], l[(k + 1) % l.Length]))])
+                            if (group[j] < 0 && FaceNormal(j) * plane.ZAxis > 0.999 && Loop(Faces[j]).All(v => Math.Abs(plane.DistanceTo(Vertices[v])) <= tolerance))
+                            {
+                                group[j] = seed;
+                                members.Add(j);
+                            }
+                }
+                var outline = members.Count > 1 ? OutlineLoop(NakedEdges(members)) : null;
+                var triangles = outline == null ? null : Triangulate(outline, plane);
+                if (triangles == null) { newFaces.AddRange(members.Select(m => Faces[m])); continue; }
+                newFaces.AddRange(triangles);
+                merged |= triangles.Count < members.Count;
+            }
+            Faces.Items.Clear();
+            Faces.Items.AddRange(newFaces);
+            if (Normals.Count > 0) ComputeNormals();
+            return merged;
+        }
+
+        /// <summary>Chains naked edges into one loop; null when they make more than one.</summary>
+        private static List<int> OutlineLoop(List<(int, int)> edges)
+        {
+            var next = new Dictionary<int, int>();
+            foreach (var (a, b) in edges)
+            {
+                if (next.ContainsKey(a)) return null;
+                next[a] = b;
+            }
+            var loop = new List<int> { edges[0].Item1 };
+            while (next.TryGetValue(loop[loop.Count - 1], out int v) && v != loop[0] && loop.Count <= edges.Count) loop.Add(v);
+            return loop.Count == edges.Count ? loop : null;
+        }
+
+        /// <summary>Ear-clips a loop of vertices (counter-clockwise about the plane's normal), skipping straight-through ones.</summary>
+        private List<MeshFace> Triangulate(List<int> loop, Plane plane)
+        {
+            Point2d P(int v) { plane.ClosestParameter(Vertices[v], out double u, out double w); return new Point2d(u, w); }
+            double Cross(Point2d a, Point2d b, Point2d c) => (b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X);
+            var ring = loop.Where((v, k) => Math.Abs(Cross(P(loop[(k + loop.Count - 1) % loop.Count]), P(v), P(loop[(k + 1) % loop.Count]))) > 1e-9).ToList();
+            var result = new List<MeshFace>();
+            while (ring.Count > 3)
+            {
+                bool clipped = false;
+                for (int k = 0; k < ring.Count && !clipped; k++)
+                {
+                    int a = ring[(k + ring.Count - 1) % ring.Count], b = ring[k], c = ring[(k + 1) % ring.Count];
+                    if (Cross(P(a), P(b), P(c)) <= 0) continue;
+                    if (ring.Any(v => v != a && v != b && v != c && Cross(P(a), P(b), P(v)) >= 0 && Cross(P(b), P(c), P(v)) >= 0 && Cross(P(c), P(a), P(v)) >= 0)) continue;
+                    result.Add(new MeshFace(a, b, c));
+                    ring.RemoveAt(k);
+                    clipped = true;
+                }
+                if (!clipped) return null;
+            }
+            if (ring.Count == 3) result.Add(new MeshFace(ring[0], ring[1], ring[2]));
+            return result;
         }
 
         public bool RebuildNormals() => ComputeNormals();
@@ -295,12 +534,18 @@ namespace Rhino.Geometry
             return m;
         }
 
-        /// <summary>Fills a closed polyline: a fan of triangles from its centre (exact for convex outlines).</summary>
+        /// <summary>Fills a closed planar polyline with triangles (ear clipping; a fan from its centre when that fails).</summary>
         public static Mesh CreateFromClosedPolyline(Polyline polyline)
         {
             if (polyline == null || !polyline.IsClosed) return null;
             var m = new Mesh();
             var pts = polyline.Take(polyline.Count - 1).ToList();
+            var normal = Vector3d.Zero;
+            for (int i = 0; i < pts.Count; i++) normal += Vector3d.CrossProduct(new Vector3d(pts[i]), new Vector3d(pts[(i + 1) % pts.Count]));
+            m.Vertices.AddVertices(pts);
+            var triangles = normal.Length > 0 ? m.Triangulate(Enumerable.Range(0, pts.Count).ToList(), new Plane(pts[0], normal)) : null;
+            if (triangles != null && triangles.Count > 0) { m.Faces.AddFaces(triangles); return m; }
+            m.Vertices.Clear();
             m.Vertices.Add(new Polyline(pts).CenterPoint());
             m.Vertices.AddVertices(pts);
             for (int i = 0; i < pts.Count; i++) m.Faces.AddFace(0, 1 + i, 1 + (i + 1) % pts.Count);
@@ -312,6 +557,16 @@ namespace Rhino.Geometry
 
     public class MeshingParameters
     {
+        public bool JaggedSeams { get; set; }
+        public int GridMinCount { get; set; }
+        public int GridMaxCount { get; set; }
+        public double GridAspectRatio { get; set; }
+        public double MinimumEdgeLength { get; set; }
+        public double MaximumEdgeLength { get; set; }
+        public bool SimplePlanes { get; set; }
+        public bool RefineGrid { get; set; }
+        public double GridAngle { get; set; }
+        public double RefineAngle { get; set; }
         public static MeshingParameters Default => new MeshingParameters();
         public static MeshingParameters FastRenderMesh => new MeshingParameters();
         public static MeshingParameters QualityRenderMesh => new MeshingParameters();

@@ -11,7 +11,7 @@ namespace Rhino.Geometry
         public bool QuickPreview { get; set; }
         public double Tolerance { get; set; } = 0.001;
 
-        /// <summary>Moves the points of points, polyline-like curves (densified first), meshes and point clouds.</summary>
+        /// <summary>Moves the points of points, polylines (densified first), NURBS control points, line ends, meshes and point clouds.</summary>
         public bool Morph(GeometryBase geometry)
         {
             switch (geometry)
@@ -23,6 +23,15 @@ namespace Rhino.Geometry
                     return true;
                 case PointCloud c:
                     for (int i = 0; i < c.Count; i++) c[i].Location = MorphPoint(c[i].Location);
+                    return true;
+                case PolylineCurve pc:
+                    pc.SetPoints(((PolylineCurve)MorphCurve(pc)).ToPolyline());
+                    return true;
+                case NurbsCurve nc:
+                    nc.MoveControlPoints(MorphPoint);
+                    return true;
+                case LineCurve lc:
+                    lc.Line = new Line(MorphPoint(lc.Line.From), MorphPoint(lc.Line.To));
                     return true;
                 case Curve curve:
                     return false;
