@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
@@ -10,7 +11,11 @@ namespace Grasshopper.Kernel
 {
     public enum GH_ParamAccess { item, list, tree }
 
+    public enum GH_ParamWireDisplay { @default, faint, hidden }
+
     public enum GH_ParamKind { unknown, floating, input, output }
+
+    public enum GH_GetterResult { success, cancel, accept }
 
     public interface IGH_Param : IGH_ActiveObject
     {
@@ -59,7 +64,7 @@ namespace Grasshopper.Kernel
         public GH_ParamKind Kind => Attributes?.Parent == null ? GH_ParamKind.floating
             : (Attributes.Parent.DocObject is IGH_Component c && c.Params.Output.Contains(this) ? GH_ParamKind.output : GH_ParamKind.input);
         public Type Type => typeof(T);
-        public virtual string TypeName => typeof(T).Name;
+        public virtual string TypeName => (typeof(T).IsAbstract || typeof(T).IsInterface ? null : InstantiateT()?.TypeName) ?? typeof(T).Name;
         public IList<IGH_Param> Sources => _sources;
         public IList<IGH_Param> Recipients => _recipients;
         public int SourceCount => _sources.Count;
@@ -85,6 +90,51 @@ namespace Grasshopper.Kernel
         }
 
         public override void CreateAttributes() => m_attributes = new GH_FloatingParamAttributes(this);
+
+        public virtual void RemoveEffects() { }
+
+        /// <summary>The bounding box of the preview-capable goo this parameter holds.</summary>
+        public Rhino.Geometry.BoundingBox Preview_ComputeClippingBox()
+        {
+            var box = Rhino.Geometry.BoundingBox.Empty;
+            foreach (var goo in m_data.AllData(true).OfType<IGH_PreviewData>()) box.Union(goo.ClippingBox);
+            return box;
+        }
+
+        public void Preview_DrawWires(IGH_PreviewArgs args)
+        {
+            foreach (var goo in m_data.AllData(true).OfType<IGH_PreviewData>())
+                goo.DrawViewportWires(new GH_PreviewWireArgs(args.Display, args.WireColour, args.DefaultCurveThickness));
+        }
+
+        public void Preview_DrawMeshes(IGH_PreviewArgs args)
+        {
+            foreach (var goo in m_data.AllData(true).OfType<IGH_PreviewData>())
+                goo.DrawViewportMeshes(new GH_PreviewMeshArgs(args.Display, args.ShadeMaterial));
+        }
+        public GH_ParamWireDisplay WireDisplay { get; set; } = GH_ParamWireDisplay.@default;
+
+        protected void Menu_AppendWireDisplay(ToolStripDropDown menu)
+        {
+            var wires = Menu_AppendItem(menu, "Wire Display");
+            foreach (GH_ParamWireDisplay display in Enum.GetValues(typeof(GH_ParamWireDisplay)))
+            {
+                var d = display;
+                Menu_AppendItem(wires.DropDown, d.ToString(), (s, e) => WireDisplay = d, true, WireDisplay == d);
+            }
+        }
+
+        protected void Menu_AppendDisconnectWires(ToolStripDropDown menu)
+        {
+            Menu_AppendItem(menu, "Disconnect", (s, e) =>
+            {
+                RemoveAllSources();
+                ExpireSolution(true);
+            }, SourceCount > 0);
+        }
+
+        /// <summary>Path simplification is not part of this stand-in: the item shows, disabled.</summary>
+        protected void Menu_AppendSimplifyParameter(ToolStripDropDown menu) => Menu_AppendItem(menu, "Simplify", null, false);
 
         public override void ClearData()
         {
@@ -192,6 +242,32 @@ namespace Grasshopper.Kernel
 
         public void ClearPersistentData() => _persistent.Clear();
 
+        /// <summary>Asks the user for one value in Rhino (the host's picking).</summary>
+        protected virtual GH_GetterResult Prompt_Singular(ref T value) => GH_GetterResult.cancel;
+        protected virtual GH_GetterResult Prompt_Plural(ref List<T> values) => GH_GetterResult.cancel;
+
+        /// <summary>The menu items that set the persistent data by picking in Rhino.</summary>
+        public override void AppendAdditionalMenuItems(System.Windows.Forms.ToolStripDropDown menu)
+        {
+            Menu_AppendItem(menu, $"Set one {TypeName}", (s, e) =>
+            {
+                T value = null;
+                if (Prompt_Singular(ref value) == GH_GetterResult.success && value != null) SetPersistentGoo(new List<T> { value });
+            });
+            Menu_AppendItem(menu, $"Set Multiple {TypeName}s", (s, e) =>
+            {
+                var values = new List<T>();
+                if (Prompt_Plural(ref values) == GH_GetterResult.success) SetPersistentGoo(values);
+            });
+        }
+
+        private void SetPersistentGoo(List<T> values)
+        {
+            _persistent.Clear();
+            _persistent.AppendRange(values, new GH_Path(0));
+            ExpireSolution(true);
+        }
+
         protected override void CollectVolatileData_Custom()
         {
             foreach (var path in _persistent.Paths)
@@ -221,6 +297,10 @@ namespace Grasshopper.Kernel.Parameters
     public class Param_Integer : GH_PersistentParam<GH_Integer>
     {
         public Param_Integer() : base("Integer", "Int", "Contains a collection of integer numbers", "Params", "Primitive") { }
+
+        /// <summary>Names that the parameter's menu offers for values.</summary>
+        public SortedDictionary<int, string> NamedValues { get; } = new SortedDictionary<int, string>();
+        public void AddNamedValue(string name, int value) => NamedValues[value] = name;
         public override Guid ComponentGuid => new Guid("2e3ab970-8545-46bb-836c-1c11e5610bce");
     }
 

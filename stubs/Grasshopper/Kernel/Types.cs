@@ -194,6 +194,7 @@ namespace Grasshopper.Kernel
                 case Transform x: return new GH_Transform(x);
                 case Polyline pl: return new GH_Curve(new PolylineCurve(pl));
                 case Rhino.Geometry.Point pt: return new GH_Point(pt.Location);
+                case GeometryBase g: return new GH_GeometryGoo(g);
                 default: return new GH_ObjectWrapper(data);
             }
         }
@@ -269,6 +270,17 @@ namespace Grasshopper.Kernel
             return false;
         }
 
+        public static IGH_GeometricGoo ToGeometricGoo(object data) => ToGoo(data) as IGH_GeometricGoo;
+
+        /// <summary>Carries document geometry that has no goo of its own (hatches, annotations, text dots).</summary>
+        private class GH_GeometryGoo : GH_GeometryBaseGoo<GeometryBase>
+        {
+            public GH_GeometryGoo(GeometryBase geometry) : base(geometry) { }
+            protected override GH_GeometryBaseGoo<GeometryBase> Wrap(GeometryBase value) => new GH_GeometryGoo(value);
+            public override string TypeName => m_value?.GetType().Name ?? "Geometry";
+            public override string TypeDescription => "Rhino geometry";
+        }
+
         private static Curve ToCurve(object source)
         {
             switch (source)
@@ -284,5 +296,6 @@ namespace Grasshopper.Kernel
         }
 
         public static Rectangle ToRectangle(RectangleF rectangle) => Rectangle.Round(rectangle);
+        public static System.Drawing.Point ToPoint(PointF point) => System.Drawing.Point.Round(point);
     }
 }
