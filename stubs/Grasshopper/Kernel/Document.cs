@@ -103,18 +103,12 @@ namespace Grasshopper.Kernel
                 NewSolution(false);
                 return;
             }
-            PerformLayout();
+            foreach (var obj in _objects.ToList()) (obj.Attributes as Attributes.IGH_LayoutRefresh)?.RefreshLayout();
             SolutionFinished?.Invoke(this);
         }
 
         /// <summary>After each solution: the canvas that shows this document paints it again.</summary>
         internal event Action<GH_Document> SolutionFinished;
-
-        /// <summary>Lays out every object again, as the canvas does after a solution.</summary>
-        public void PerformLayout()
-        {
-            foreach (var obj in _objects.ToList()) obj.Attributes?.PerformLayout();
-        }
 
         private void Solve(IGH_ActiveObject obj, HashSet<IGH_ActiveObject> done)
         {
