@@ -1,6 +1,9 @@
 using Grasshopper.Kernel;
+using ProjNet.CoordinateSystems;
+using ProjNet.CoordinateSystems.Transformations;
 using Rhino.Geometry;
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 
 namespace NorriNex
@@ -35,6 +38,35 @@ namespace NorriNex
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
             pManager.AddPointParameter("Model Points", "M", "The projected points in their true global UTM coordinate system.", GH_ParamAccess.list);
+        }
+
+        protected override void SolveInstance(IGH_DataAccess DA)
+        {
+            List<double> lats = new List<double>();
+            List<double> lons = new List<double>();
+            if (!DA.GetDataList(0, lats)) return;
+            if (!DA.GetDataList(1, lons)) return;
+            if (lats.Count != lons.Count)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Latitude and longitude lists must have the same number of points.");
+                return;
+            }
+            if (lats.Count == 0) return;
+
+            // All points go to the UTM zone and hemisphere of the first point
+            int zone = (int)Math.Floor((lons[0] + 180.0) / 6.0) % 60 + 1;
+            bool north = lats[0] >= 0;
+            var utm = new CoordinateSystemFactory().CreateFromWkt(CreateUtmWkt(zone, north));
+            var transform = new CoordinateTransformationFactory().CreateFromCoordinateSystems(GeographicCoordinateSystem.WGS84, utm);
+
+            List<Point3d> points = new List<Point3d>();
+            for (int i = 0; i < lats.Count; i++)
+            {
+                double[] xy = transform.MathTransform.Transform(new[] { lons[i], lats[i] });
+                points.Add(new Point3d(xy[0], xy[1], 0));
+            }
+            Message = $"UTM {zone}{(north ? "N" : "S")}";
+            DA.SetDataList(0, points);
         }
 
         // A private helper method to construct the WKT string for the target UTM zone.

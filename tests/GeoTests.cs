@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Windows.Forms;
+using Rhino.Geometry;
 using Xunit;
 
 namespace NorriNex.Tests
@@ -56,6 +58,66 @@ namespace NorriNex.Tests
             Assert.Equal(0, pts[0].DistanceTo(Rhino.Geometry.Point3d.Origin), 9);
             Assert.InRange(pts[1].X, 555, 558);
             Assert.InRange(pts[2].Y, -558, -555);
+        }
+
+        [Fact]
+        public void ProjectToUtmUsesTheFirstPointsZoneAndHemisphere()
+        {
+            var host = TestHost.Start("Project to UTM Coordinates", "Lat=52.52", "Lon=13.405");
+            var p = (Point3d)host.Values("Model Points")[0];
+            Assert.Equal(391779.26, p.X, 1);
+            Assert.Equal(5820072.16, p.Y, 1);
+            Assert.Equal("UTM 33N", ((Grasshopper.Kernel.GH_Component)host.Object).Message);
+            host.SetInput("Lat", "-33.8688");
+            host.SetInput("Lon", "151.2093");
+            host.Solve();
+            p = (Point3d)host.Values("Model Points")[0];
+            Assert.Equal("UTM 56S", ((Grasshopper.Kernel.GH_Component)host.Object).Message);
+            Assert.Equal(334369, p.X, 0);
+            Assert.Equal(6250948, p.Y, 0);
+        }
+
+        [Fact]
+        public void LatLonToCartesianPlacesPointsAndTogglesCircles()
+        {
+            var host = TestHost.Start("Lat/Lon to Cartesian", "Lat=0;90;45", "Lon=0;0;90", "R=10");
+            var pts = host.Values("Sphere Points").Cast<Point3d>().ToList();
+            Assert.True(pts[0].DistanceTo(new Point3d(10, 0, 0)) < 1e-9);
+            Assert.True(pts[1].DistanceTo(new Point3d(0, 0, 10)) < 1e-9);
+            Assert.True(pts[2].DistanceTo(new Point3d(0, 7.0710678, 7.0710678)) < 1e-6);
+            host.Menu("Show Lat/Lon Circles");
+            using (var menu = new ContextMenuStrip())
+            {
+                host.Object.AppendMenuItems(menu);
+                var item = menu.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "Show Lat/Lon Circles");
+                Assert.False(item.Checked);
+            }
+            host.Preview();
+        }
+
+        [Fact]
+        public void GreatCircleArcRunsOverTheSphereAndRefusesAntipodes()
+        {
+            var host = TestHost.Start("Create Great Circle Arc", "A=10,0,0", "B=0,10,0");
+            var arc = (Curve)host.Values("Arc")[0];
+            Assert.Equal(System.Math.PI * 5, arc.GetLength(), 2);
+            Assert.Equal(10, arc.PointAt(arc.Domain.Mid).DistanceTo(Point3d.Origin), 6);
+            host.SetInput("B", "-10,0,0");
+            host.Solve();
+            Assert.Empty(host.Values("Arc"));
+        }
+
+        [Fact]
+        public void GeometryTransformScalesRotatesThenMoves()
+        {
+            var host = TestHost.Start("Geometry Transform", "Geometry=line:0,0,0,1,0,0", "Translation=0,0,5", "RotationAngle=90", "RotationAxis=0,0,1", "Scale=2");
+            var c = (Curve)host.Values("Transformed Geometry")[0];
+            Assert.True(c.PointAtEnd.DistanceTo(new Point3d(0, 2, 5)) < 1e-9);
+            host.SetInput("Geometry", "mesh:0,0,0;1,0,0;1,1,0;0,1,0");
+            host.Solve();
+            var m = (Mesh)host.Values("Transformed Geometry")[0];
+            Assert.Equal(2, m.Faces.Count);
+            Assert.True(((Point3d)m.Vertices[2]).DistanceTo(new Point3d(-2, 2, 5)) < 1e-6);
         }
     }
 }

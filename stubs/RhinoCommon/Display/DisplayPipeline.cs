@@ -10,6 +10,7 @@ namespace Rhino.Display
         public RhinoViewport Viewport { get; } = new RhinoViewport("Perspective");
         public void DrawCurve(Curve curve, Color color) { }
         public void DrawCurve(Curve curve, Color color, int thickness) { }
+        public void DrawCircle(Circle circle, Color color, int thickness) { }
         public void DrawLine(Line line, Color color) { }
         public void DrawLine(Line line, Color color, int thickness) { }
         public void DrawPoint(Point3d point, Color color) { }

@@ -521,8 +521,28 @@ namespace Rhino.Geometry
         public Point3d Center;
         public double Radius;
 
-        public Sphere(Point3d center, double radius) { Center = center; Radius = radius; }
+        public Plane EquatorialPlane;
+
+        public Sphere(Point3d center, double radius) { Center = center; Radius = radius; EquatorialPlane = new Plane(center, Vector3d.ZAxis); }
+        public Sphere(Plane equatorialPlane, double radius) { Center = equatorialPlane.Origin; Radius = radius; EquatorialPlane = equatorialPlane; }
         public bool IsValid => Radius > 0;
         public BoundingBox BoundingBox => new BoundingBox(Center - new Vector3d(Radius, Radius, Radius), Center + new Vector3d(Radius, Radius, Radius));
+
+        /// <summary>The parallel at a latitude: a circle in a plane parallel to the equator.</summary>
+        public Circle LatitudeDegrees(double degrees)
+        {
+            double a = degrees * Math.PI / 180.0;
+            var plane = EquatorialPlane;
+            plane.Origin = plane.Origin + plane.ZAxis * (Radius * Math.Sin(a));
+            return new Circle(plane, Radius * Math.Cos(a));
+        }
+
+        /// <summary>The meridian at a longitude: a great circle through both poles.</summary>
+        public Circle LongitudeDegrees(double degrees)
+        {
+            double a = degrees * Math.PI / 180.0;
+            var dir = EquatorialPlane.XAxis * Math.Cos(a) + EquatorialPlane.YAxis * Math.Sin(a);
+            return new Circle(new Plane(EquatorialPlane.Origin, dir, EquatorialPlane.ZAxis), Radius);
+        }
     }
 }
