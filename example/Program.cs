@@ -34,7 +34,7 @@ namespace NorriNex.Example
                     case "--png": png = args[++i]; break;
                     default:
                         int eq = a.IndexOf('=');
-                        if (eq <= 0) throw new ArgumentException("Expected Name=value, got " + a);
+                        if (eq < 0) throw new ArgumentException("Expected Name=value, got " + a);
                         string input = a.Substring(0, eq), value = a.Substring(eq + 1);
                         if (actions.Count == 0) host.SetInput(input, value);
                         else actions.Add(() => { host.SetInput(input, value); host.Solve(); });

@@ -9,6 +9,7 @@ using Point = System.Drawing.Point; // Correct Point structure
 using Size = System.Drawing.Size; // Correct Size structure
 using GrasshopperGraphics = System.Drawing.Graphics;
 using Grasshopper.GUI;
+using Grasshopper.Kernel.Attributes;
 
 namespace NorriNex
 {
@@ -67,7 +68,7 @@ namespace NorriNex
 
                 foreach (var image in images)
                 {
-                    image.AnimationDelay = (uint)delay;
+                    image.AnimationDelay = (uint)(delay / 10); // GIF delays are in 1/100 s
                     image.GifDisposeMethod = GifDisposeMethod.Previous;
                 }
 

@@ -118,7 +118,7 @@ namespace NorriNex
             if (obj != null)
             {
                 Type objType = obj.GetType();
-                if (obj.TryGetBitmap(ref bitmap)) 
+                if (obj.TryGetBitmap(out bitmap)) 
                 {
                     inputImage = bitmap;
                 }
@@ -485,8 +485,9 @@ namespace NorriNex
 
     public static class Extensions
     {
-        public static bool TryGetBitmap(this IGH_Goo goo, ref Bitmap bitmap)
+        public static bool TryGetBitmap(this IGH_Goo goo, out Bitmap bitmap)
         {
+            bitmap = null;
             bool b = true;
             Bitmap bitm;
             if (goo.CastTo(out bitm))

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 
@@ -89,12 +90,24 @@ namespace Grasshopper.Kernel
 
         public void AddCategoryIcon(string category, Bitmap icon) => _categoryIcons[category] = icon;
         public void AddCategorySymbolName(string category, char symbol) => _categorySymbols[category] = symbol;
+        [DllImport("libdl.so.2")]
+        private static extern IntPtr dlopen(string file, int mode);
+
+        /// <summary>Native libraries beside the plug-in (Magick.Native carries its own GLib) are opened with their own
+        /// symbols first (RTLD_LAZY | RTLD_DEEPBIND), so they don't bind to the GLib that libgdiplus has loaded.</summary>
+        private static void OpenNativeLibraries(string folder)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Unix) return;
+            foreach (var lib in System.IO.Directory.GetFiles(folder, "lib*.so")) dlopen(lib, 1 | 8);
+        }
+
         public Bitmap GetCategoryIcon(string category) => _categoryIcons.TryGetValue(category, out var b) ? b : null;
         public char GetCategorySymbol(string category) => _categorySymbols.TryGetValue(category, out var c) ? c : '\0';
 
         /// <summary>Loads a .gha as the host does: its assembly info, its priority loads, then every public document object.</summary>
         public GH_AssemblyInfo LoadAssembly(string path)
         {
+            OpenNativeLibraries(System.IO.Path.GetDirectoryName(path));
             var asm = Assembly.LoadFrom(path);
             Type[] types;
             try { types = asm.GetTypes(); }

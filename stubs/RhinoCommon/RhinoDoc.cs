@@ -104,6 +104,14 @@ namespace Rhino.DocObjects
     }
 }
 
+namespace Rhino.DocObjects
+{
+    public class ConstructionPlane
+    {
+        public Plane Plane { get; set; }
+    }
+}
+
 namespace Rhino.Geometry
 {
     /// <summary>A point as document geometry.</summary>
@@ -151,6 +159,14 @@ namespace Rhino.DocObjects.Tables
         public Guid AddBrep(Brep brep, ObjectAttributes attributes) => Add(brep, attributes);
         public Guid AddPointCloud(PointCloud cloud) => Add(cloud, null);
         public Guid AddPointCloud(PointCloud cloud, ObjectAttributes attributes) => Add(cloud, attributes);
+
+        /// <summary>A picture frame: a planar rectangle on the plane, named after the picture file.</summary>
+        public Guid AddPictureFrame(Plane plane, string texturePath, bool asMesh, double width, double height, bool selfIllumination, bool embedBitmap)
+        {
+            var corners = new[] { plane.PointAt(0, 0), plane.PointAt(width, 0), plane.PointAt(width, height), plane.PointAt(0, height), plane.PointAt(0, 0) };
+            var breps = Brep.CreatePlanarBreps(new PolylineCurve(corners), _doc.ModelAbsoluteTolerance);
+            return breps == null || breps.Length == 0 ? Guid.Empty : Add(breps[0], new ObjectAttributes { Name = texturePath });
+        }
 
         public RhinoObject FindId(Guid id) => _objects.FirstOrDefault(o => o.Id == id && !o.IsDeleted);
         public RhinoObject Find(Guid id) => FindId(id);
@@ -272,5 +288,15 @@ namespace Rhino.Display
     {
         internal RhinoViewport(string name) { Name = name; }
         public string Name { get; set; }
+
+        private string _traceImage;
+        public ConstructionPlane GetConstructionPlane() => new ConstructionPlane { Plane = Rhino.Geometry.Plane.WorldXY };
+        public bool SetTraceImage(string bitmapFileName, Rhino.Geometry.Plane plane, double width, double height, bool grayscale, bool filtered)
+        {
+            if (!System.IO.File.Exists(bitmapFileName)) return false;
+            _traceImage = bitmapFileName;
+            return true;
+        }
+        public void ClearTraceImage() => _traceImage = null;
     }
 }
