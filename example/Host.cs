@@ -219,16 +219,50 @@ namespace NorriNex.Example
             Solve();
         }
 
-        /// <summary>Opens the object's context menu and clicks the item with the given text.</summary>
+        /// <summary>Opens the object's context menu and clicks the item with the given text; "Name=text" types into a menu text box.</summary>
         public void Menu(string text)
         {
             using (var menu = new ContextMenuStrip())
             {
                 Object.AppendMenuItems(menu);
-                var item = FindItem(menu.Items, text, true) ?? FindItem(menu.Items, text, false)
-                    ?? throw new ArgumentException("No menu item " + text + "; the menu has: " + string.Join(", ", MenuTexts(menu.Items)));
-                item.PerformClick();
+                int eq = text.IndexOf('=');
+                var box = eq > 0 ? menu.Items.OfType<ToolStripTextBox>().FirstOrDefault(b => b.Name == text.Substring(0, eq) || b.ToolTipText == text.Substring(0, eq)) : null;
+                if (box != null) box.Text = text.Substring(eq + 1);
+                else if (eq > 0 && LabelledControl(menu.Items, text.Substring(0, eq)) is Control field) SetField(field, text.Substring(eq + 1));
+                else
+                {
+                    var item = FindItem(menu.Items, text, true) ?? FindItem(menu.Items, text, false)
+                        ?? throw new ArgumentException("No menu item " + text + "; the menu has: " + string.Join(", ", MenuTexts(menu.Items)));
+                    item.PerformClick();
+                }
             }
+            Solve();
+        }
+
+        /// <summary>The input control beside a label with the given text in a menu's custom item.</summary>
+        private static Control LabelledControl(ToolStripItemCollection items, string label)
+        {
+            foreach (var host in items.OfType<ToolStripControlHost>())
+            {
+                var controls = host.Control.Controls.Cast<Control>().ToList();
+                if (controls.Any(c => c is Label && c.Text == label)) return controls.FirstOrDefault(c => !(c is Label));
+            }
+            return null;
+        }
+
+        private static void SetField(Control field, string value)
+        {
+            if (field is NumericUpDown number) number.Value = decimal.Parse(value, CultureInfo.InvariantCulture);
+            else field.Text = value;
+        }
+
+        /// <summary>Types text into the text box open on the canvas and presses Enter.</summary>
+        public void Type(string text)
+        {
+            var box = Canvas.Controls.OfType<TextBox>().LastOrDefault() ?? throw new InvalidOperationException("No text box is open on the canvas");
+            box.Text = text;
+            typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
             Solve();
         }
 

@@ -88,5 +88,26 @@ namespace NorriNex.Tests
             Assert.Equal("sin(90) = 1", host.Values("History")[0]);
             Assert.Equal(0.0, host.Values("Result")[0]);
         }
+    
+        [Fact]
+        public void TableCellsHeadersAndSizeMenus()
+        {
+            var host = TestHost.Start("Create Table");
+            host.Click("66,57,2");
+            host.Type("1.5");
+            host.Click("200,79,2");
+            host.Type("hello");
+            host.Click("66,35,2");
+            host.Type("Width");
+            Assert.Equal(new object[] { "1.5", "", "", "", "", "", "hello", "", "", "", "", "", "", "", "" }, host.Values("Data").ToArray());
+            host.Menu("Rows=2");
+            host.Menu("Columns=2");
+            Assert.Equal(new object[] { "1.5", "", "", "hello" }, host.Values("Data").ToArray());
+            var chunk = new GH_LooseChunk("table");
+            host.Object.Write(chunk);
+            Assert.Equal("Width", chunk.GetString("Header", 0));
+            host.Menu("Width=600");
+            Assert.Equal(600, host.Object.Attributes.Bounds.Width);
+        }
     }
 }
