@@ -14,7 +14,6 @@ using Grasshopper.Kernel.Data;
 using System.Runtime.Remoting.Lifetime;
 using System.Drawing.Imaging;
 using System.Windows.Markup;
-using VVVV.Packs.GH.GrasshopperHelpers;
 
 namespace NorriNex
 {

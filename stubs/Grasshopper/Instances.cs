@@ -11,6 +11,12 @@ namespace Grasshopper
 {
     public delegate void CanvasCreatedEventHandler(GH_Canvas canvas);
 
+    /// <summary>The host's display settings.</summary>
+    public static class CentralSettings
+    {
+        public static bool PreviewMeshEdges { get; set; } = true;
+    }
+
     public static class Instances
     {
         public static GH_Canvas ActiveCanvas { get; internal set; }

@@ -32,7 +32,7 @@ namespace Grasshopper.Kernel
     }
 }
 
-namespace Grasshopper.Kernel.Attributes
+namespace Grasshopper.Kernel
 {
     public abstract class GH_Attributes<T> : IGH_Attributes where T : IGH_DocumentObject
     {
@@ -78,6 +78,10 @@ namespace Grasshopper.Kernel.Attributes
         public virtual GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToKeyDown(GH_Canvas sender, KeyEventArgs e) => GH_ObjectResponse.Ignore;
     }
+}
+
+namespace Grasshopper.Kernel.Attributes
+{
 
     /// <summary>Attributes whose bounds the user resizes by dragging their right or bottom border.</summary>
     public abstract class GH_ResizableAttributes<T> : GH_Attributes<T> where T : IGH_DocumentObject

@@ -20,8 +20,25 @@ namespace Grasshopper.Kernel
         public IList<IGH_DocumentObject> Objects { get; }
     }
 
+    public class GH_SolutionEventArgs : EventArgs
+    {
+        public GH_SolutionEventArgs(GH_Document document) { Document = document; }
+
+        public GH_Document Document { get; }
+    }
+
+    public class GH_AttributesChangedEventArgs : EventArgs { }
+
     public class GH_Document
     {
+        public delegate void SolutionStartEventHandler(object sender, GH_SolutionEventArgs e);
+
+        /// <summary>Raised as each solution starts.</summary>
+        public event SolutionStartEventHandler SolutionStart;
+
+        /// <summary>When false, no document solves (the editor's lock-solver switch).</summary>
+        public static bool EnableSolutions { get; set; } = true;
+
         public delegate void GH_ScheduleDelegate(GH_Document doc);
         public delegate void ObjectsAddedEventHandler(object sender, GH_DocObjectEventArgs e);
         public delegate void ObjectsDeletedEventHandler(object sender, GH_DocObjectEventArgs e);
@@ -84,12 +101,13 @@ namespace Grasshopper.Kernel
                 _solveAgain = true;
                 return;
             }
-            if (!Enabled) return;
+            if (!Enabled || !EnableSolutions) return;
             if (expireAllObjects)
                 foreach (var a in _objects.OfType<GH_ActiveObject>()) a.ClearData();
             SolutionState = GH_ProcessStep.Process;
             try
             {
+                SolutionStart?.Invoke(this, new GH_SolutionEventArgs(this));
                 var done = new HashSet<IGH_ActiveObject>();
                 foreach (var a in _objects.OfType<IGH_ActiveObject>()) Solve(a, done);
             }
@@ -101,7 +119,15 @@ namespace Grasshopper.Kernel
             {
                 _solveAgain = false;
                 NewSolution(false);
+                return;
             }
+            PerformLayout();
+        }
+
+        /// <summary>Lays out every object again, as the canvas does after a solution.</summary>
+        public void PerformLayout()
+        {
+            foreach (var obj in _objects.ToList()) obj.Attributes?.PerformLayout();
         }
 
         private void Solve(IGH_ActiveObject obj, HashSet<IGH_ActiveObject> done)
@@ -148,5 +174,8 @@ namespace Grasshopper.Kernel.Undo
             Events.Add(name);
             return Guid.NewGuid();
         }
+
+        public Guid RecordLayoutEvent(string name, IGH_DocumentObject obj) => RecordEvent(name);
+        public Guid RecordAddObjectEvent(string name, IGH_DocumentObject obj) => RecordEvent(name);
     }
 }

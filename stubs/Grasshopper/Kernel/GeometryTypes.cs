@@ -232,6 +232,7 @@ namespace Grasshopper.Kernel
     public class GH_PreviewWireArgs
     {
         public GH_PreviewWireArgs(DisplayPipeline pipeline, Color color, int thickness) { Pipeline = pipeline; Color = color; Thickness = thickness; }
+        public GH_PreviewWireArgs(RhinoViewport viewport, DisplayPipeline pipeline, Color color, int thickness) : this(pipeline, color, thickness) { }
         public DisplayPipeline Pipeline { get; }
         public RhinoViewport Viewport => Pipeline.Viewport;
         public Color Color { get; }
@@ -241,6 +242,7 @@ namespace Grasshopper.Kernel
     public class GH_PreviewMeshArgs
     {
         public GH_PreviewMeshArgs(DisplayPipeline pipeline, DisplayMaterial material) { Pipeline = pipeline; Material = material; }
+        public GH_PreviewMeshArgs(RhinoViewport viewport, DisplayPipeline pipeline, DisplayMaterial material, MeshingParameters meshing) : this(pipeline, material) { }
         public DisplayPipeline Pipeline { get; }
         public RhinoViewport Viewport => Pipeline.Viewport;
         public DisplayMaterial Material { get; }

@@ -248,6 +248,10 @@ namespace Grasshopper.Kernel.Parameters
     public class Param_Integer : GH_PersistentParam<GH_Integer>
     {
         public Param_Integer() : base("Integer", "Int", "Contains a collection of integer numbers", "Params", "Primitive") { }
+
+        /// <summary>Names that the parameter's menu offers for values.</summary>
+        public SortedDictionary<int, string> NamedValues { get; } = new SortedDictionary<int, string>();
+        public void AddNamedValue(string name, int value) => NamedValues[value] = name;
         public override Guid ComponentGuid => new Guid("2e3ab970-8545-46bb-836c-1c11e5610bce");
     }
 

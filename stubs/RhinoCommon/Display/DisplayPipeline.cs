@@ -8,6 +8,7 @@ namespace Rhino.Display
     public class DisplayPipeline
     {
         public RhinoViewport Viewport { get; } = new RhinoViewport("Perspective");
+        public bool SupportsShading => true;
         public void DrawCurve(Curve curve, Color color) { }
         public void DrawCurve(Curve curve, Color color, int thickness) { }
         public void DrawLine(Line line, Color color) { }
@@ -24,7 +25,22 @@ namespace Rhino.Display
         public DisplayMaterial() { }
         public DisplayMaterial(Color diffuse) { Diffuse = diffuse; }
         public DisplayMaterial(Color diffuse, double transparency) { Diffuse = diffuse; Transparency = transparency; }
+
+        public DisplayMaterial(Color diffuse, Color specular, Color ambient, Color emission, double shine, double transparency)
+        {
+            Diffuse = diffuse;
+            Specular = specular;
+            Ambient = ambient;
+            Emission = emission;
+            Shine = shine;
+            Transparency = transparency;
+        }
+
         public Color Diffuse { get; set; } = Color.White;
+        public Color Specular { get; set; } = Color.White;
+        public Color Ambient { get; set; } = Color.Black;
+        public Color Emission { get; set; } = Color.Black;
+        public double Shine { get; set; }
         public double Transparency { get; set; }
     }
 }

@@ -14,6 +14,8 @@ namespace Rhino.Geometry
         internal Polyline Outline { get; private set; }
         public Curve OuterLoopCurve => new PolylineCurve(Outline);
 
+        public bool TryGetPlane(out Plane plane) => OuterLoopCurve.TryGetPlane(out plane);
+
         internal void Transform(Transform xform)
         {
             var o = Outline.Duplicate();
@@ -22,12 +24,41 @@ namespace Rhino.Geometry
         }
     }
 
+    public enum BrepLoopType { Unknown, Outer, Inner, Slit, CurveOnSurface, PointOnSurface }
+
+    /// <summary>A face's boundary loop; the stand-in's faces hold their outer loop only.</summary>
+    public class BrepLoop
+    {
+        internal BrepLoop(BrepFace face, BrepLoopType type) { Face = face; LoopType = type; }
+
+        public BrepFace Face { get; }
+        public BrepLoopType LoopType { get; }
+        public Curve To3dCurve() => Face.OuterLoopCurve;
+    }
+
+    /// <summary>Surfaces other than planar Brep faces are not part of this stand-in; none converts to a Brep.</summary>
+    public abstract class Surface : GeometryBase
+    {
+        public virtual Brep ToBrep() => null;
+    }
+
     public class Brep : GeometryBase
     {
         private readonly List<BrepFace> _faces = new List<BrepFace>();
 
         public IList<BrepFace> Faces => _faces;
         public bool IsSolid => _faces.Count >= 4;
+        public IList<BrepLoop> Loops => _faces.Select(f => new BrepLoop(f, BrepLoopType.Outer)).ToList();
+
+        /// <summary>The outline edges that belong to one face only, joined into curves.</summary>
+        public Curve[] DuplicateNakedEdgeCurves(bool nakedOuter, bool nakedInner)
+        {
+            if (!nakedOuter) return new Curve[0];
+            var edges = _faces.SelectMany(f => f.Outline.GetSegments()).ToList();
+            bool Same(Line a, Line b) => (a.From.DistanceTo(b.From) < 1e-9 && a.To.DistanceTo(b.To) < 1e-9) || (a.From.DistanceTo(b.To) < 1e-9 && a.To.DistanceTo(b.From) < 1e-9);
+            var naked = edges.Where(e => edges.Count(o => Same(o, e)) == 1).Select(e => (Curve)new LineCurve(e)).ToList();
+            return naked.Count == 0 ? new Curve[0] : Curve.JoinCurves(naked);
+        }
 
         internal void AddFace(Polyline outline) => _faces.Add(new BrepFace(this, outline));
 

@@ -26,6 +26,8 @@ namespace Rhino.Geometry
 
     public enum PointContainment { Unset, Inside, Outside, Coincident }
 
+    public enum CurveOrientation { Undefined = 0, Clockwise = -1, CounterClockwise = 1 }
+
     public abstract class Curve : GeometryBase
     {
         /// <summary>The curve's polyline form: points with their curve parameters.</summary>
@@ -125,6 +127,9 @@ namespace Rhino.Geometry
 
         public Polyline ToPolyline() => new Polyline(Points());
 
+        /// <summary>The curve's polyline form (the stand-in's sampling stands for the given tolerances).</summary>
+        public PolylineCurve ToPolyline(double tolerance, double angleTolerance, double minimumLength, double maximumLength) => new PolylineCurve(Points());
+
         public bool IsPlanar() => IsPlanar(1e-6);
         public bool IsPlanar(double tolerance) => TryGetPlane(out _, tolerance);
         public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, 1e-6);
@@ -180,6 +185,28 @@ namespace Rhino.Geometry
         }
 
         public Curve DuplicateCurve() => (Curve)Duplicate();
+
+        /// <summary>The curve's polyline form (the stand-in's sampling stands for the given tolerances).</summary>
+        public PolylineCurve ToPolyline(int mainSegmentCount, int subSegmentCount, double maxAngleRadians, double maxChordLengthRatio,
+            double maxAspectRatio, double tolerance, double minEdgeLength, double maxEdgeLength, bool keepStartPoint) => new PolylineCurve(Points());
+
+        /// <summary>The division points, as well as their parameters.</summary>
+        public double[] DivideByCount(int segmentCount, bool includeEnds, out Point3d[] points)
+        {
+            var t = DivideByCount(segmentCount, includeEnds);
+            points = t?.Select(PointAt).ToArray();
+            return t;
+        }
+
+        /// <summary>The winding of a closed curve seen from the plane's Z axis: the sign of its area in the plane.</summary>
+        public CurveOrientation ClosedCurveOrientation(Plane plane)
+        {
+            if (!IsClosed) return CurveOrientation.Undefined;
+            var pts = Points().Select(p => { plane.ClosestParameter(p, out double u, out double v); return new Point2d(u, v); }).ToList();
+            double area = 0;
+            for (int i = 0; i < pts.Count - 1; i++) area += pts[i].X * pts[i + 1].Y - pts[i + 1].X * pts[i].Y;
+            return area > 0 ? CurveOrientation.CounterClockwise : area < 0 ? CurveOrientation.Clockwise : CurveOrientation.Undefined;
+        }
 
         public virtual bool Reverse() => false;
 
