@@ -109,7 +109,7 @@ namespace Grasshopper.Kernel
             {
                 SolutionStart?.Invoke(this, new GH_SolutionEventArgs(this));
                 var done = new HashSet<IGH_ActiveObject>();
-                foreach (var a in _objects.OfType<IGH_ActiveObject>()) Solve(a, done);
+                foreach (var a in _objects.OfType<IGH_ActiveObject>().ToList()) Solve(a, done);
             }
             finally
             {
