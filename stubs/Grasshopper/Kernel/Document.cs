@@ -121,13 +121,7 @@ namespace Grasshopper.Kernel
                 NewSolution(false);
                 return;
             }
-            PerformLayout();
-        }
-
-        /// <summary>Lays out every object again, as the canvas does after a solution.</summary>
-        public void PerformLayout()
-        {
-            foreach (var obj in _objects.ToList()) obj.Attributes?.PerformLayout();
+            foreach (var obj in _objects.ToList()) (obj.Attributes as IGH_LayoutRefresh)?.RefreshLayout();
         }
 
         private void Solve(IGH_ActiveObject obj, HashSet<IGH_ActiveObject> done)
