@@ -28,6 +28,7 @@ namespace NorriNex.Example
         public GH_Canvas Canvas { get; }
         public GH_Document Document { get; }
         public IGH_DocumentObject Object { get; private set; }
+        public List<IGH_DocumentObject> Added { get; } = new List<IGH_DocumentObject>();
         private readonly HashSet<Guid> _rhinoObjectsBefore = new HashSet<Guid>(Rhino.RhinoDoc.ActiveDoc.Objects.Select(o => o.Id));
 
         public static GH_AssemblyInfo Info => Load();
@@ -52,6 +53,7 @@ namespace NorriNex.Example
             Canvas = new GH_Canvas();
             Document = new GH_Document();
             Canvas.Document = Document;
+            Instances.DocumentServer.AddDocument(Document);
         }
 
         /// <summary>Creates an object by name or nickname and places it on the canvas.</summary>
@@ -62,6 +64,20 @@ namespace NorriNex.Example
             Object.Attributes.Pivot = new PointF(100, 100);
             Document.AddObject(Object, false);
             return Object;
+        }
+
+        /// <summary>Places another object (the plug-in's or Grasshopper's own, NAME or NAME=NICKNAME) left of the object, one under the other.</summary>
+        public IGH_DocumentObject Add(string spec)
+        {
+            int eq = spec.IndexOf('=');
+            var name = eq < 0 ? spec : spec.Substring(0, eq);
+            var proxy = Instances.ComponentServer.FindObjectByName(name) ?? throw new ArgumentException("No object named " + name);
+            var obj = proxy.CreateInstance();
+            if (eq >= 0) obj.NickName = spec.Substring(eq + 1);
+            obj.Attributes.Pivot = new PointF(-100, 100 + 40 * Added.Count);
+            Document.AddObject(obj, false);
+            Added.Add(obj);
+            return obj;
         }
 
         public IGH_Param Input(string name) => FindParam((Object as IGH_Component)?.Params.Input, name);

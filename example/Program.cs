@@ -1,5 +1,5 @@
 // Example host: `Example` lists the plug-in's objects; `Example NAME [Input=value ...] [--run-ms N] [--click X,Y]
-// [--menu "Item"] [--group NAME] [--png FILE]` creates one on a canvas, solves it and prints what it gives.
+// [--menu "Item"] [--add NAME] [--group NAME] [--png FILE]` creates one on a canvas, solves it and prints what it gives.
 // Inputs given after an action are set, in order, once the actions before them have run.
 using System;
 using System.Collections.Generic;
@@ -30,6 +30,7 @@ namespace NorriNex.Example
                     case "--run-ms": { int ms = int.Parse(args[++i]); actions.Add(() => host.Run(ms)); break; }
                     case "--click": { var spec = args[++i]; actions.Add(() => host.Click(spec)); break; }
                     case "--menu": { var text = args[++i]; actions.Add(() => host.Menu(text)); break; }
+                    case "--add": host.Add(args[++i]); break;
                     case "--group": { var name = args[++i]; actions.Add(() => host.Group(name)); break; }
                     case "--png": png = args[++i]; break;
                     default:

@@ -7,7 +7,6 @@ using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Rhino.Runtime;
-using WizardQuaviza;
 
 namespace NorriNex
 {

@@ -19,6 +19,13 @@ namespace Grasshopper
 
         public static GH_ComponentServer ComponentServer { get; } = new GH_ComponentServer();
 
+        public static GH_DocumentServer DocumentServer { get; } = new GH_DocumentServer();
+
+        private static Grasshopper.GUI.GH_DocumentEditor _editor;
+
+        /// <summary>The editor window that holds the canvas.</summary>
+        public static Grasshopper.GUI.GH_DocumentEditor DocumentEditor => _editor ?? (_editor = new Grasshopper.GUI.GH_DocumentEditor());
+
         internal static void OnCanvasCreated(GH_Canvas canvas)
         {
             ActiveCanvas = canvas;
@@ -27,8 +34,40 @@ namespace Grasshopper
     }
 }
 
+namespace Grasshopper.GUI
+{
+    /// <summary>The editor window; the stand-in never shows it.</summary>
+    public class GH_DocumentEditor : System.Windows.Forms.Form { }
+}
+
 namespace Grasshopper.Kernel
 {
+    /// <summary>The open documents; adding and removing one raises the events.</summary>
+    public class GH_DocumentServer
+    {
+        public delegate void DocumentAddedEventHandler(GH_DocumentServer sender, GH_Document doc);
+        public delegate void DocumentRemovedEventHandler(GH_DocumentServer sender, GH_Document doc);
+
+        private readonly List<GH_Document> _documents = new List<GH_Document>();
+
+        public event DocumentAddedEventHandler DocumentAdded;
+        public event DocumentRemovedEventHandler DocumentRemoved;
+
+        public int DocumentCount => _documents.Count;
+
+        public void AddDocument(GH_Document document)
+        {
+            if (document == null || _documents.Contains(document)) return;
+            _documents.Add(document);
+            DocumentAdded?.Invoke(this, document);
+        }
+
+        public void RemoveDocument(GH_Document document)
+        {
+            if (_documents.Remove(document)) DocumentRemoved?.Invoke(this, document);
+        }
+    }
+
     public enum GH_LoadingInstruction { Proceed, Abort }
 
     public abstract class GH_AssemblyInfo

@@ -268,9 +268,50 @@ namespace Rhino.Display
         public void Redraw() { }
     }
 
+    public enum DefinedViewportProjection { None, Top, Bottom, Left, Right, Front, Back, Perspective, TwoPointPerspective }
+
     public class RhinoViewport
     {
         internal RhinoViewport(string name) { Name = name; }
         public string Name { get; set; }
+        public DefinedViewportProjection Projection { get; private set; } = DefinedViewportProjection.Perspective;
+        public DisplayModeDescription DisplayMode { get; set; } = DisplayModeDescription.GetDisplayModes()[0];
+        public double Camera35mmLensLength { get; set; } = 50;
+        public Rhino.Geometry.Point3d CameraTarget { get; private set; }
+
+        public bool SetProjection(DefinedViewportProjection projection, string viewName, bool updateConstructionPlane)
+        {
+            if (projection == DefinedViewportProjection.None) return false;
+            Projection = projection;
+            if (viewName != null) Name = viewName;
+            return true;
+        }
+
+        /// <summary>Aims the camera at the middle of the active document's objects; false when it holds none.</summary>
+        public bool ZoomExtents()
+        {
+            var box = Rhino.Geometry.BoundingBox.Empty;
+            foreach (var obj in RhinoDoc.ActiveDoc.Objects)
+                if (obj.Geometry != null) box.Union(obj.Geometry.GetBoundingBox(true));
+            if (!box.IsValid) return false;
+            CameraTarget = box.Center;
+            return true;
+        }
+    }
+
+    /// <summary>A display mode of the viewports (wireframe, shaded...); the stand-in's renderer draws nothing in any.</summary>
+    public class DisplayModeDescription
+    {
+        private static readonly DisplayModeDescription[] Modes =
+            new[] { "Wireframe", "Shaded", "Rendered", "Ghosted", "X-Ray", "Technical", "Artistic", "Pen" }
+                .Select(n => new DisplayModeDescription(n)).ToArray();
+
+        private DisplayModeDescription(string name) { EnglishName = name; }
+
+        public string EnglishName { get; }
+
+        public static DisplayModeDescription[] GetDisplayModes() => (DisplayModeDescription[])Modes.Clone();
+
+        public override string ToString() => EnglishName;
     }
 }

@@ -31,7 +31,7 @@ namespace Grasshopper.Kernel
     }
 }
 
-namespace Grasshopper.Kernel.Attributes
+namespace Grasshopper.Kernel
 {
     public abstract class GH_Attributes<T> : IGH_Attributes where T : IGH_DocumentObject
     {
@@ -67,6 +67,10 @@ namespace Grasshopper.Kernel.Attributes
         public virtual GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e) => GH_ObjectResponse.Ignore;
         public virtual GH_ObjectResponse RespondToKeyDown(GH_Canvas sender, KeyEventArgs e) => GH_ObjectResponse.Ignore;
     }
+}
+
+namespace Grasshopper.Kernel.Attributes
+{
 
     public class GH_FloatingParamAttributes : GH_Attributes<IGH_Param>
     {

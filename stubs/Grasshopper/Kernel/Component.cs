@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
@@ -100,6 +101,9 @@ namespace Grasshopper.Kernel
         }
 
         public virtual bool IsBakeCapable => false;
+        public Bitmap IconOverride { get; private set; }
+
+        public void SetIconOverride(Bitmap icon) => IconOverride = icon;
         public virtual void DrawViewportWires(IGH_PreviewArgs args) { }
         public virtual void DrawViewportMeshes(IGH_PreviewArgs args) { }
 

@@ -8,9 +8,26 @@ namespace Grasshopper.Kernel
 {
     public enum GH_ProcessStep { Prepare, PreProcess, Process, PostProcess }
 
+    public class GH_DocObjectEventArgs : EventArgs
+    {
+        public GH_DocObjectEventArgs(GH_Document document, IEnumerable<IGH_DocumentObject> objects)
+        {
+            Document = document;
+            Objects = objects.ToList();
+        }
+
+        public GH_Document Document { get; }
+        public IList<IGH_DocumentObject> Objects { get; }
+    }
+
     public class GH_Document
     {
         public delegate void GH_ScheduleDelegate(GH_Document doc);
+        public delegate void ObjectsAddedEventHandler(object sender, GH_DocObjectEventArgs e);
+        public delegate void ObjectsDeletedEventHandler(object sender, GH_DocObjectEventArgs e);
+
+        public event ObjectsAddedEventHandler ObjectsAdded;
+        public event ObjectsDeletedEventHandler ObjectsDeleted;
 
         private readonly List<IGH_DocumentObject> _objects = new List<IGH_DocumentObject>();
         private readonly List<KeyValuePair<DateTime, GH_ScheduleDelegate>> _schedules = new List<KeyValuePair<DateTime, GH_ScheduleDelegate>>();
@@ -32,6 +49,7 @@ namespace Grasshopper.Kernel
             if (obj is GH_DocumentObject d) d.m_document = this;
             obj.Attributes?.PerformLayout();
             obj.AddedToDocument(this);
+            ObjectsAdded?.Invoke(this, new GH_DocObjectEventArgs(this, new[] { obj }));
             if (update) NewSolution(false);
             return true;
         }
@@ -41,6 +59,7 @@ namespace Grasshopper.Kernel
             if (!_objects.Remove(obj)) return false;
             obj.RemovedFromDocument(this);
             if (obj is GH_DocumentObject d) d.m_document = null;
+            ObjectsDeleted?.Invoke(this, new GH_DocObjectEventArgs(this, new[] { obj }));
             if (update) NewSolution(false);
             return true;
         }
@@ -129,5 +148,7 @@ namespace Grasshopper.Kernel.Undo
             Events.Add(name);
             return Guid.NewGuid();
         }
+
+        public Guid RecordLayoutEvent(string name, IGH_DocumentObject obj) => RecordEvent(name);
     }
 }

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using GH_IO.Serialization;
+using Grasshopper.GUI;
 
 namespace Grasshopper.Kernel
 {
@@ -154,6 +155,33 @@ namespace Grasshopper.Kernel
             if (click != null) item.Click += click;
             menu?.Items.Add(item);
             return item;
+        }
+
+        public delegate void ColourEventHandler(GH_ColourPicker sender, GH_ColourPickerEventArgs e);
+
+        public static ToolStripTextBox Menu_AppendTextItem(ToolStrip menu, string text, GH_MenuTextBox.KeyDownEventHandler keydown, GH_MenuTextBox.TextChangedEventHandler textchanged, bool lockOnFocus)
+        {
+            var item = new ToolStripTextBox { Text = text };
+            var box = new GH_MenuTextBox(item);
+            if (textchanged != null) item.TextChanged += (s, e) => textchanged(box, item.Text);
+            if (keydown != null) item.KeyDown += (s, e) => keydown(box, e);
+            menu?.Items.Add(item);
+            return item;
+        }
+
+        public static ToolStripControlHost Menu_AppendCustomItem(ToolStrip menu, Control control)
+        {
+            var item = new ToolStripControlHost(control);
+            menu?.Items.Add(item);
+            return item;
+        }
+
+        public static GH_ColourPicker Menu_AppendColourPicker(ToolStrip menu, Color colour, ColourEventHandler colourchanged)
+        {
+            var picker = new GH_ColourPicker { Colour = colour };
+            if (colourchanged != null) picker.ColourChanged += (s, e) => colourchanged(s, e);
+            Menu_AppendCustomItem(menu, picker);
+            return picker;
         }
 
         public static ToolStripSeparator Menu_AppendSeparator(ToolStrip menu)

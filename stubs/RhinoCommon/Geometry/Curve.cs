@@ -37,6 +37,9 @@ namespace Rhino.Geometry
         public Point3d PointAtEnd => PointAt(Domain.T1);
         public virtual bool IsClosed => PointAtStart.DistanceTo(PointAtEnd) < 1e-9 && GetLength() > 0;
 
+        /// <summary>Closes a curve whose ends lie within the tolerance (any gap when it is not positive).</summary>
+        public virtual bool MakeClosed(double tolerance) => IsClosed;
+
         private List<Point3d> Points() => Samples().Select(s => s.Value).ToList();
 
         public double GetLength()
@@ -186,6 +189,8 @@ namespace Rhino.Geometry
         /// <summary>Joins curves whose ends meet within the tolerance into polylines.</summary>
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves) => JoinCurves(inputCurves, 1e-6);
 
+        public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance, bool preserveDirection) => JoinCurves(inputCurves, joinTolerance);
+
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance)
         {
             var pieces = inputCurves.Where(c => c != null).Select(c => c.Points()).Where(p => p.Count > 1).ToList();
@@ -257,6 +262,15 @@ namespace Rhino.Geometry
         }
 
         public override GeometryBase Duplicate() => new PolylineCurve(_points);
+
+        public override bool MakeClosed(double tolerance)
+        {
+            if (IsClosed) return true;
+            if (_points.Count < 3) return false;
+            if (tolerance > 0 && _points[0].DistanceTo(_points[_points.Count - 1]) > tolerance) return false;
+            _points[_points.Count - 1] = _points[0];
+            return true;
+        }
     }
 
     public class LineCurve : Curve

@@ -422,6 +422,16 @@ namespace Rhino.Geometry
         public double Diameter => 2 * Radius;
         public bool IsValid => Radius > 0 && Plane.IsValid;
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
+
+        /// <summary>The angle (0 to 2π) of the circle point nearest to the test point.</summary>
+        public bool ClosestParameter(Point3d testPoint, out double t)
+        {
+            Plane.ClosestParameter(testPoint, out double u, out double v);
+            t = Math.Atan2(v, u);
+            if (t < 0) t += 2 * Math.PI;
+            return u != 0 || v != 0;
+        }
+
         public bool Transform(Transform xform) { Plane.Transform(xform); return true; }
         public ArcCurve ToNurbsCurve() => new ArcCurve(this);
     }

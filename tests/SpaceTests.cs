@@ -1,0 +1,104 @@
+using System.Collections;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Grasshopper.Kernel;
+using NorriNex.Example;
+using Rhino.Geometry;
+using Xunit;
+
+namespace NorriNex.Tests
+{
+    public class SpaceTests
+    {
+        private static object Get(object obj, string property) => obj.GetType().GetProperty(property).GetValue(obj);
+
+        /// <summary>Opens an object's context menu and clicks an item, as the canvas would.</summary>
+        private static void Menu(IGH_DocumentObject obj, string text)
+        {
+            using (var menu = new ContextMenuStrip())
+            {
+                obj.AppendMenuItems(menu);
+                menu.Items.OfType<ToolStripMenuItem>().First(i => i.Text == text).PerformClick();
+            }
+        }
+
+        private static void Drag(Host host, PointF from, PointF to)
+        {
+            host.Canvas.SendMouseDown(from);
+            host.Canvas.SendMouseMove(to, MouseButtons.Left);
+            host.Canvas.SendMouseUp(to);
+        }
+
+        [Fact]
+        public void SpaceRoundsCornersPlacesDoorsAndOpeningsMovesAndResizes()
+        {
+            var host = TestHost.Start("Architectural Space");
+            var space = host.Object;
+            host.Menu("Show Corner Handles");
+            host.Click("8.5,8.5>30,30");
+            Assert.InRange(((float[])Get(space, "CornerRadii"))[0], 40f, 44f);
+
+            host.Menu("Place Door");
+            host.Click("75,2>90,30");
+            host.Click("90,30");
+            var door = ((IList)Get(space, "Doors")).Cast<object>().Single();
+            Assert.Equal("Top", Get(door, "Edge").ToString());
+            Assert.InRange((float)Get(door, "RelativePosition"), 0.49f, 0.51f);
+            Assert.True((bool)Get(door, "IsOpenInward"));
+
+            host.Menu("Place Opening");
+            host.Click("2,60>20,60");
+            host.Click("20,60");
+            Assert.Equal("Left", Get(((IList)Get(space, "Openings"))[0], "Edge").ToString());
+
+            host.Click("75,100>95,120");
+            Assert.Equal(new RectangleF(120, 120, 150, 150), space.Attributes.Bounds);
+            host.Click("148,75>168,75");
+            Assert.Equal(170, space.Attributes.Bounds.Width);
+
+            host.Menu("Delete All Doors and Openings");
+            Assert.Empty((IList)Get(space, "Doors"));
+            Assert.Empty((IList)Get(space, "Openings"));
+        }
+
+        [Fact]
+        public void ExtractorFollowsEverySpaceAsItChanges()
+        {
+            var host = TestHost.Start("Extract All Space Geometry", "Up=true");
+            Assert.Contains("No ArchitecturalSpaceComponent found on the canvas.", ((IGH_ActiveObject)host.Object).RuntimeMessages(GH_RuntimeMessageLevel.Remark));
+
+            var space = host.Add("Architectural Space");
+            var bounds = (Curve)host.Values("Space Bounds").Single();
+            var box = bounds.GetBoundingBox(true);
+            Assert.Equal(new Point3d(-100, -250, 0), box.Min);
+            Assert.Equal(new Point3d(50, -100, 0), box.Max);
+            Assert.Equal("Space", host.Values("Labels").Single());
+
+            Menu(space, "Place Door");
+            Drag(host, new PointF(-25, 102), new PointF(-10, 130));
+            host.Canvas.SendMouseDown(new PointF(-10, 130));
+            host.Canvas.SendMouseUp(new PointF(-10, 130));
+            var panel = (Curve)host.Values("Door Panels").Single();
+            Assert.Equal(new Point3d(-25, -100, 0), panel.PointAtStart);
+            Assert.Equal(new Point3d(-25, -130, 0), panel.PointAtEnd);
+            var arc = (Curve)host.Values("Door Arcs").Single();
+            Assert.Equal(30, arc.PointAtStart.DistanceTo(panel.PointAtStart), 3);
+            Assert.Equal(30, arc.PointAtEnd.DistanceTo(panel.PointAtStart), 3);
+            var hole = ((Curve)host.Values("Door Bounds").Single()).GetBoundingBox(true);
+            Assert.Equal(new Point3d(-25, -102, 0), hole.Min);
+            Assert.Equal(new Point3d(5, -98, 0), hole.Max);
+
+            Drag(host, new PointF(-25, 175), new PointF(-5, 175));
+            box = ((Curve)host.Values("Space Bounds").Single()).GetBoundingBox(true);
+            Assert.Equal(-80, box.Min.X);
+
+            host.Document.RemoveObject(space, true);
+            Assert.Empty(host.Values("Space Bounds"));
+            host.SetInput("Up", "false");
+            host.Add("Architectural Space");
+            host.Solve();
+            Assert.Empty(host.Values("Labels"));
+        }
+    }
+}
