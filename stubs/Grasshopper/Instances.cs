@@ -19,25 +19,21 @@ namespace Grasshopper
 
         public static GH_ComponentServer ComponentServer { get; } = new GH_ComponentServer();
 
+        /// <summary>The host's settings, kept for the session.</summary>
+        public static GH_SettingsServer Settings { get; } = new GH_SettingsServer();
+
+        /// <summary>The editor window that holds the canvas; the host never shows it.</summary>
+        public static GUI.GH_DocumentEditor DocumentEditor { get; internal set; }
+
         public static GH_DocumentServer DocumentServer { get; } = new GH_DocumentServer();
-
-        private static Grasshopper.GUI.GH_DocumentEditor _editor;
-
-        /// <summary>The editor window that holds the canvas.</summary>
-        public static Grasshopper.GUI.GH_DocumentEditor DocumentEditor => _editor ?? (_editor = new Grasshopper.GUI.GH_DocumentEditor());
 
         internal static void OnCanvasCreated(GH_Canvas canvas)
         {
             ActiveCanvas = canvas;
+            if (DocumentEditor == null) DocumentEditor = new GUI.GH_DocumentEditor();
             CanvasCreated?.Invoke(canvas);
         }
     }
-}
-
-namespace Grasshopper.GUI
-{
-    /// <summary>The editor window; the stand-in never shows it.</summary>
-    public class GH_DocumentEditor : System.Windows.Forms.Form { }
 }
 
 namespace Grasshopper.Kernel
@@ -66,6 +62,14 @@ namespace Grasshopper.Kernel
         {
             if (_documents.Remove(document)) DocumentRemoved?.Invoke(this, document);
         }
+    }
+
+    public class GH_SettingsServer
+    {
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        public string GetValue(string key, string @default) => _values.TryGetValue(key, out var v) && v is string s ? s : @default;
+        public void SetValue(string key, string value) => _values[key] = value;
     }
 
     public enum GH_LoadingInstruction { Proceed, Abort }

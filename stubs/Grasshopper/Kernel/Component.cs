@@ -85,6 +85,10 @@ namespace Grasshopper.Kernel
         public GH_ComponentParamServer Params { get; }
         public string Message { get; set; }
         public bool Hidden { get; set; }
+        protected virtual string HelpDescription => Description;
+        public Bitmap IconOverride { get; private set; }
+
+        public void SetIconOverride(Bitmap icon) => IconOverride = icon;
         public virtual bool IsPreviewCapable => Params.Output.Any(p => typeof(IGH_GeometricGoo).IsAssignableFrom(p.Type));
 
         /// <summary>The box around everything this component previews.</summary>
@@ -101,9 +105,6 @@ namespace Grasshopper.Kernel
         }
 
         public virtual bool IsBakeCapable => false;
-        public Bitmap IconOverride { get; private set; }
-
-        public void SetIconOverride(Bitmap icon) => IconOverride = icon;
         public virtual void DrawViewportWires(IGH_PreviewArgs args) { }
         public virtual void DrawViewportMeshes(IGH_PreviewArgs args) { }
 
@@ -175,6 +176,11 @@ namespace Grasshopper.Kernel
             protected abstract void Register(IGH_Param param);
 
             public int ParamCount => Target.Count;
+
+            public void HideParameter(int index)
+            {
+                if (Target[index] is IGH_PreviewObject preview) preview.Hidden = true;
+            }
             public IGH_Param this[int index] => Target[index];
 
             public int AddParameter(IGH_Param param, string name, string nickname, string description, GH_ParamAccess access)
@@ -210,6 +216,7 @@ namespace Grasshopper.Kernel
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => Add(new Param_String(), name, nickname, description, access, new object[] { @default });
             public int AddTimeParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Time(), name, nickname, description, access, null);
             public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_GenericObject(), name, nickname, description, access, null);
+
             public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Colour(), name, nickname, description, access, null);
             public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access, System.Drawing.Color @default) => Add(new Param_Colour(), name, nickname, description, access, new object[] { @default });
             public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Point(), name, nickname, description, access, null);
