@@ -255,7 +255,7 @@ namespace Grasshopper.Kernel
                 if (to == typeof(Arc) && source is ArcCurve arc) { target = (Q)(object)arc.Arc; return true; }
                 if (to == typeof(Brep) && source is Box box) { target = (Q)(object)Brep.CreateFromBox(box); return true; }
                 if (to == typeof(Brep) && source is Curve closed && Brep.CreatePlanarBreps(closed, 1e-6) is Brep[] regions) { target = (Q)(object)regions[0]; return true; }
-                if (to == typeof(Mesh) && source is Brep brep)
+                if (to == typeof(Mesh) && (source as Brep ?? (source is Box meshBox ? Brep.CreateFromBox(meshBox) : null)) is Brep brep)
                 {
                     var mesh = new Mesh();
                     mesh.Append(Mesh.CreateFromBrep(brep, MeshingParameters.Default));
