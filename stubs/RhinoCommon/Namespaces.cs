@@ -23,3 +23,8 @@ namespace Rhino.Input.Custom
 {
     public class GetPoint { }
 }
+
+namespace Rhino.Render.ChangeQueue
+{
+    public abstract class ChangeQueue { }
+}

@@ -8,9 +8,21 @@ namespace Grasshopper.GUI.Base
 
     public enum GH_SliderGripDisplay { Shape, Numeric, ShapeAndText }
 
+    public class GH_SliderEventArgs : EventArgs
+    {
+        public GH_SliderEventArgs(decimal value) { Value = value; }
+
+        public decimal Value { get; }
+    }
+
     public class GH_SliderBase
     {
         private decimal _value;
+
+        public delegate void ValueChangedEventHandler(object sender, GH_SliderEventArgs e);
+
+        /// <summary>Raised when the value changes.</summary>
+        public event ValueChangedEventHandler ValueChanged;
 
         public RectangleF Bounds { get; set; }
         public decimal Minimum { get; set; }
@@ -32,7 +44,9 @@ namespace Grasshopper.GUI.Base
                     case GH_SliderAccuracy.Odd: v = 2 * Math.Round((v - 1) / 2) + 1; break;
                     default: v = Math.Round(v, DecimalPlaces); break;
                 }
+                if (_value == v) return;
                 _value = v;
+                ValueChanged?.Invoke(this, new GH_SliderEventArgs(v));
             }
         }
     }
