@@ -53,6 +53,7 @@ namespace NorriNex.Example
             Canvas = new GH_Canvas();
             Document = new GH_Document();
             Canvas.Document = Document;
+            Instances.DocumentServer.AddDocument(Document);
         }
 
         /// <summary>Creates an object by name or nickname and places it on the canvas.</summary>

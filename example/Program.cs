@@ -31,7 +31,7 @@ namespace NorriNex.Example
                     case "--click": { var spec = args[++i]; actions.Add(() => host.Click(spec)); break; }
                     case "--menu": { var text = args[++i]; actions.Add(() => host.Menu(text)); break; }
                     case "--group": { var name = args[++i]; actions.Add(() => host.Group(name)); break; }
-                    case "--add": { var spec = args[++i]; actions.Add(() => { host.Add(spec); host.Solve(); }); break; }
+                    case "--add": { var spec = args[++i]; if (actions.Count == 0) host.Add(spec); else actions.Add(() => { host.Add(spec); host.Solve(); }); break; }
                     case "--type": { var text = args[++i]; actions.Add(() => host.Type(text)); break; }
                     case "--rhino": host.AddToRhino(args[++i]); break;
                     case "--png": png = args[++i]; break;
