@@ -256,13 +256,41 @@ namespace NorriNex.Example
             else field.Text = value;
         }
 
-        /// <summary>Types text into the text box open on the canvas and presses Enter.</summary>
+        /// <summary>Answers the next dialog that opens, as a user would: "Button" clicks that button, "Button:text" first types
+        /// the text into the dialog's first text field (a file name, a value).</summary>
+        public void Answer(string spec)
+        {
+            int colon = spec.IndexOf(':');
+            string button = colon < 0 ? spec : spec.Substring(0, colon), text = colon < 0 ? null : spec.Substring(colon + 1);
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
+                var target = form == null ? null : Descendants(form).FirstOrDefault(c => c is Button && c.Text.Replace("&", "") == button) as Button;
+                if (target == null) return;
+                timer.Stop();
+                timer.Dispose();
+                if (text != null)
+                {
+                    var field = Descendants(form).FirstOrDefault(c => (c is TextBoxBase box && !box.ReadOnly) || (c is ComboBox combo && combo.DropDownStyle != ComboBoxStyle.DropDownList));
+                    if (field != null) field.Text = text;
+                }
+                target.PerformClick();
+            };
+            timer.Start();
+        }
+
+        private static IEnumerable<Control> Descendants(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
+        /// <summary>Types text into the text box open on the canvas and presses Enter (Ctrl+Enter where a multi-line box stays open).</summary>
         public void Type(string text)
         {
             var box = Canvas.Controls.OfType<TextBox>().LastOrDefault() ?? throw new InvalidOperationException("No text box is open on the canvas");
             box.Text = text;
-            typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+            var keyDown = typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            keyDown.Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+            if (box.Multiline && box.Parent == Canvas) keyDown.Invoke(box, new object[] { new KeyEventArgs(Keys.Enter | Keys.Control) });
             Solve();
         }
 

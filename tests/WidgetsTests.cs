@@ -109,5 +109,49 @@ namespace NorriNex.Tests
             host.Menu("Width=600");
             Assert.Equal(600, host.Object.Attributes.Bounds.Width);
         }
+    
+        [Fact]
+        public void InputTextRunsPromptsAndOutputsTextOrLines()
+        {
+            var host = TestHost.Start("Input Text");
+            host.Click("50,50");
+            host.Type("hello\nworld");
+            Assert.Equal(new object[] { "hello\nworld" }, host.Values("Input Text").ToArray());
+            host.Click("10,10");
+            Assert.Equal(new object[] { "hello", "world" }, host.Values("Input Text").ToArray());
+            host.Click("50,50");
+            host.Type("//primes(4)");
+            Assert.Equal(new object[] { "2", "3", "5", "7" }, host.Values("Input Text").ToArray());
+            host.Click("50,50");
+            host.Type("//fib(5)");
+            host.Click("50,50");
+            host.Type("plain");
+            host.Answer("Use Prompt");
+            host.Menu("Show Prompts History");
+            Assert.Equal(new object[] { "0", "1", "1", "2", "3" }, host.Values("Input Text").ToArray());
+
+            Grasshopper.Instances.Settings.SetValue("NorriNex.CustomPrompts", "twice|//2*(3+4)\nwall|W-01\n");
+            host.Menu("Use 'twice'");
+            Assert.Equal(new object[] { "14" }, host.Values("Input Text").ToArray());
+            host.Click("50,50");
+            host.Type("//wall");
+            Assert.Equal(new object[] { "W-01" }, host.Values("Input Text").ToArray());
+            Grasshopper.Instances.Settings.SetValue("NorriNex.CustomPrompts", "");
+        }
+
+        [Theory]
+        [InlineData("//range(0,1,0.25)", "0;0.25;0.5;0.75;1")]
+        [InlineData("//series(10,-2.5,3)", "10;7.5;5")]
+        [InlineData("//sqrt16+2*(1+2)", "10")]
+        [InlineData("//rad 180", "3.14159265358979")]
+        [InlineData("//no such command", "//no such command")]
+        public void PromptCommands(string command, string lines)
+        {
+            var host = TestHost.Start("Input Text");
+            host.Click("10,10");
+            host.Click("50,50");
+            host.Type(command);
+            Assert.Equal(lines.Split(';'), host.Values("Input Text").Cast<string>().ToArray());
+        }
     }
 }
