@@ -12,6 +12,12 @@ namespace Grasshopper
 {
     public delegate void CanvasCreatedEventHandler(GH_Canvas canvas);
 
+    /// <summary>The host's display settings.</summary>
+    public static class CentralSettings
+    {
+        public static bool PreviewMeshEdges { get; set; } = true;
+    }
+
     public static class Instances
     {
         public static GH_Canvas ActiveCanvas { get; internal set; }
@@ -23,12 +29,15 @@ namespace Grasshopper
         /// <summary>The host's settings, kept for the session.</summary>
         public static GH_SettingsServer Settings { get; } = new GH_SettingsServer();
 
-        /// <summary>The editor window; the example host has none, so dialogs open without an owner.</summary>
+        /// <summary>The editor window that holds the canvas; the host never shows it.</summary>
         public static GUI.GH_DocumentEditor DocumentEditor { get; internal set; }
+
+        public static GH_DocumentServer DocumentServer { get; } = new GH_DocumentServer();
 
         internal static void OnCanvasCreated(GH_Canvas canvas)
         {
             ActiveCanvas = canvas;
+            if (DocumentEditor == null) DocumentEditor = new GUI.GH_DocumentEditor();
             CanvasCreated?.Invoke(canvas);
         }
     }
@@ -36,6 +45,32 @@ namespace Grasshopper
 
 namespace Grasshopper.Kernel
 {
+    /// <summary>The open documents; adding and removing one raises the events.</summary>
+    public class GH_DocumentServer
+    {
+        public delegate void DocumentAddedEventHandler(GH_DocumentServer sender, GH_Document doc);
+        public delegate void DocumentRemovedEventHandler(GH_DocumentServer sender, GH_Document doc);
+
+        private readonly List<GH_Document> _documents = new List<GH_Document>();
+
+        public event DocumentAddedEventHandler DocumentAdded;
+        public event DocumentRemovedEventHandler DocumentRemoved;
+
+        public int DocumentCount => _documents.Count;
+
+        public void AddDocument(GH_Document document)
+        {
+            if (document == null || _documents.Contains(document)) return;
+            _documents.Add(document);
+            DocumentAdded?.Invoke(this, document);
+        }
+
+        public void RemoveDocument(GH_Document document)
+        {
+            if (_documents.Remove(document)) DocumentRemoved?.Invoke(this, document);
+        }
+    }
+
     public class GH_SettingsServer
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
