@@ -5,6 +5,7 @@ using System.Linq;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using Grasshopper.Kernel.Data;
+using Grasshopper;
 using Accord.MachineLearning;
 using Accord.Statistics.Distributions.DensityKernels;
 

@@ -87,6 +87,14 @@ namespace Grasshopper.Kernel.Data
 
         public IEnumerable<IGH_Goo> AllData(bool skipNulls) => FlattenData().Cast<IGH_Goo>().Where(g => !skipNulls || g != null);
 
+        /// <summary>Puts all items, in path order, into one branch (path {0} when none is given).</summary>
+        public void Flatten(GH_Path path)
+        {
+            var all = FlattenData();
+            _branches.Clear();
+            EnsurePath(path ?? new GH_Path(0)).AddRange(all);
+        }
+
         public void Clear() => _branches.Clear();
 
         public void MergeStructure(GH_Structure<T> other)

@@ -121,14 +121,18 @@ namespace Grasshopper.Kernel.Types
         public override string ToString() => $"{m_value.A},{m_value.R},{m_value.G},{m_value.B}";
     }
 
-    public class GH_Point : GH_Goo<Point3d>
+    public class GH_Point : GH_GeometricGoo<Point3d>
     {
         public GH_Point() { }
         public GH_Point(Point3d value) : base(value) { }
         public override bool IsValid => m_value.IsValid;
         public override string TypeName => "Point";
         public override string TypeDescription => "A 3D point";
-        public override IGH_Goo Duplicate() => new GH_Point(m_value);
+        public override BoundingBox Boundingbox => new BoundingBox(m_value, m_value);
+        public override IGH_GeometricGoo DuplicateGeometry() => new GH_Point(m_value);
+        public override BoundingBox GetBoundingBox(Transform xform) => new BoundingBox(xform * m_value, xform * m_value);
+        public override IGH_GeometricGoo Transform(Transform xform) => new GH_Point(xform * m_value);
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph) => new GH_Point(xmorph.MorphPoint(m_value));
         public override string ToString() => "{" + m_value + "}";
     }
 

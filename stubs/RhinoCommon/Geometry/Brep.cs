@@ -6,7 +6,8 @@ using System.Linq;
 
 namespace Rhino.Geometry
 {
-    public class BrepFace
+    /// <summary>A planar Brep face; its Brep is a copy of the face alone.</summary>
+    public class BrepFace : Surface
     {
         internal BrepFace(Brep brep, Polyline outline) { Brep = brep; Outline = outline; }
 
@@ -14,20 +15,86 @@ namespace Rhino.Geometry
         internal Polyline Outline { get; private set; }
         public Curve OuterLoopCurve => new PolylineCurve(Outline);
 
-        internal void Transform(Transform xform)
+        public bool TryGetPlane(out Plane plane) => OuterLoopCurve.TryGetPlane(out plane);
+
+        public override bool Transform(Transform xform)
         {
             var o = Outline.Duplicate();
             o.Transform(xform);
             Outline = o;
+            return true;
         }
+
+        public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Outline);
+        public override GeometryBase Duplicate() => ToBrep().Faces[0];
+
+        public override Brep ToBrep()
+        {
+            var b = new Brep();
+            b.AddFace(Outline.Duplicate());
+            return b;
+        }
+    }
+
+    public class BrepVertex
+    {
+        internal BrepVertex(Point3d location) { Location = location; }
+        public Point3d Location { get; }
+    }
+
+    namespace Collections
+    {
+        public class BrepFaceList : List<BrepFace> { }
+        public class BrepVertexList : List<BrepVertex> { }
+    }
+
+    public enum BrepLoopType { Unknown, Outer, Inner, Slit, CurveOnSurface, PointOnSurface }
+
+    /// <summary>A face's boundary loop; the stand-in's faces hold their outer loop only.</summary>
+    public class BrepLoop
+    {
+        internal BrepLoop(BrepFace face, BrepLoopType type) { Face = face; LoopType = type; }
+
+        public BrepFace Face { get; }
+        public BrepLoopType LoopType { get; }
+        public Curve To3dCurve() => Face.OuterLoopCurve;
+    }
+
+    /// <summary>Surfaces other than planar Brep faces are not part of this stand-in; only faces convert to a Brep.</summary>
+    public abstract class Surface : GeometryBase
+    {
+        public virtual Brep ToBrep() => null;
     }
 
     public class Brep : GeometryBase
     {
-        private readonly List<BrepFace> _faces = new List<BrepFace>();
+        private readonly Collections.BrepFaceList _faces = new Collections.BrepFaceList();
 
-        public IList<BrepFace> Faces => _faces;
+        public Collections.BrepFaceList Faces => _faces;
+
+        /// <summary>The distinct corners of the faces' outlines, in the order the faces run through them.</summary>
+        public Collections.BrepVertexList Vertices
+        {
+            get
+            {
+                var list = new Collections.BrepVertexList();
+                foreach (var p in _faces.SelectMany(f => f.Outline.Take(f.Outline.Count - 1)))
+                    if (!list.Any(v => v.Location.DistanceTo(p) < 1e-9)) list.Add(new BrepVertex(p));
+                return list;
+            }
+        }
         public bool IsSolid => _faces.Count >= 4;
+        public IList<BrepLoop> Loops => _faces.Select(f => new BrepLoop(f, BrepLoopType.Outer)).ToList();
+
+        /// <summary>The outline edges that belong to one face only, joined into curves.</summary>
+        public Curve[] DuplicateNakedEdgeCurves(bool nakedOuter, bool nakedInner)
+        {
+            if (!nakedOuter) return new Curve[0];
+            var edges = _faces.SelectMany(f => f.Outline.GetSegments()).ToList();
+            bool Same(Line a, Line b) => (a.From.DistanceTo(b.From) < 1e-9 && a.To.DistanceTo(b.To) < 1e-9) || (a.From.DistanceTo(b.To) < 1e-9 && a.To.DistanceTo(b.From) < 1e-9);
+            var naked = edges.Where(e => edges.Count(o => Same(o, e)) == 1).Select(e => (Curve)new LineCurve(e)).ToList();
+            return naked.Count == 0 ? new Curve[0] : Curve.JoinCurves(naked);
+        }
 
         internal void AddFace(Polyline outline) => _faces.Add(new BrepFace(this, outline));
 
@@ -36,11 +103,12 @@ namespace Rhino.Geometry
 
         public static Brep CreateFromBox(Box box) => CreateFromBox(box.GetCorners());
 
+        /// <summary>Faces in Rhino's order: front, right, back, left, bottom, top.</summary>
         public static Brep CreateFromBox(IEnumerable<Point3d> corners)
         {
             var c = corners.ToArray();
             var b = new Brep();
-            foreach (var f in new[] { new[] { 0, 3, 2, 1 }, new[] { 4, 5, 6, 7 }, new[] { 0, 1, 5, 4 }, new[] { 1, 2, 6, 5 }, new[] { 2, 3, 7, 6 }, new[] { 3, 0, 4, 7 } })
+            foreach (var f in new[] { new[] { 0, 1, 5, 4 }, new[] { 1, 2, 6, 5 }, new[] { 2, 3, 7, 6 }, new[] { 3, 0, 4, 7 }, new[] { 0, 3, 2, 1 }, new[] { 4, 5, 6, 7 } })
                 b.AddFace(new Polyline(f.Select(i => c[i]).Concat(new[] { c[f[0]] })));
             return b;
         }

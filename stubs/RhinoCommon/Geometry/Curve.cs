@@ -193,6 +193,24 @@ namespace Rhino.Geometry
 
         public Curve DuplicateCurve() => (Curve)Duplicate();
 
+        /// <summary>The pieces between the given parameters, as polylines.</summary>
+        public Curve[] Split(IEnumerable<double> t)
+        {
+            var samples = Samples();
+            var cuts = t.Where(x => x > Domain.Min && x < Domain.Max).Distinct().OrderBy(x => x).Concat(new[] { Domain.Max }).ToList();
+            var pieces = new List<Curve>();
+            double from = Domain.Min;
+            foreach (var to in cuts)
+            {
+                var pts = new List<Point3d> { PointAt(from) };
+                pts.AddRange(samples.Where(s => s.Key > from && s.Key < to).Select(s => s.Value));
+                pts.Add(PointAt(to));
+                pieces.Add(new PolylineCurve(pts));
+                from = to;
+            }
+            return pieces.ToArray();
+        }
+
         public virtual bool Reverse() => false;
 
         /// <summary>Joins curves whose ends meet within the tolerance into polylines.</summary>

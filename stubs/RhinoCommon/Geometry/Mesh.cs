@@ -36,6 +36,29 @@ namespace Rhino.Geometry
             public void AddVertices(IEnumerable<Point3f> vertices) => Items.AddRange(vertices);
             public int Capacity { get => Items.Capacity; set => Items.Capacity = Math.Max(value, Items.Count); }
             public Point3d Point3dAt(int index) => Items[index];
+
+            /// <summary>Moves vertices closer than the distance onto the first of them; returns how many moved.</summary>
+            public int Align(double distance)
+            {
+                var cells = new Dictionary<(long, long, long), List<int>>();
+                (long, long, long) Cell(Point3d p) => ((long)Math.Floor(p.X / distance), (long)Math.Floor(p.Y / distance), (long)Math.Floor(p.Z / distance));
+                int moved = 0;
+                for (int i = 0; i < Items.Count; i++)
+                {
+                    Point3d p = Items[i];
+                    var c = Cell(p);
+                    int target = -1;
+                    for (long x = c.Item1 - 1; x <= c.Item1 + 1 && target < 0; x++)
+                        for (long y = c.Item2 - 1; y <= c.Item2 + 1 && target < 0; y++)
+                            for (long z = c.Item3 - 1; z <= c.Item3 + 1 && target < 0; z++)
+                                if (cells.TryGetValue((x, y, z), out var list))
+                                    foreach (var k in list) if (((Point3d)Items[k]).DistanceTo(p) < distance) { target = k; break; }
+                    if (target >= 0) { if (!Items[i].Equals(Items[target])) moved++; Items[i] = Items[target]; continue; }
+                    if (!cells.TryGetValue(c, out var own)) cells[c] = own = new List<int>();
+                    own.Add(i);
+                }
+                return moved;
+            }
             internal Mesh Owner;
 
             /// <summary>Merges vertices that share a location.</summary>
@@ -73,6 +96,7 @@ namespace Rhino.Geometry
             public MeshFace GetFace(int index) => Items[index];
             public int Capacity { get => Items.Capacity; set => Items.Capacity = Math.Max(value, Items.Count); }
             internal Mesh Owner;
+            public void RemoveAt(int index) => Items.RemoveAt(index);
 
             public Point3d GetFaceCenter(int index)
             {
@@ -166,6 +190,26 @@ namespace Rhino.Geometry
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         }
 
+        public class MeshFaceNormalList
+        {
+            internal readonly List<Vector3f> Items = new List<Vector3f>();
+            internal Mesh Owner;
+
+            public int Count => Items.Count;
+            public Vector3f this[int index] => Items[index];
+
+            public bool ComputeFaceNormals()
+            {
+                Items.Clear();
+                for (int i = 0; i < Owner.Faces.Count; i++)
+                {
+                    var n = Owner.FaceNormal(i);
+                    Items.Add(new Vector3f((float)n.X, (float)n.Y, (float)n.Z));
+                }
+                return true;
+            }
+        }
+
         public class MeshVertexNormalList : IEnumerable<Vector3f>
         {
             internal readonly List<Vector3f> Items = new List<Vector3f>();
@@ -181,7 +225,9 @@ namespace Rhino.Geometry
 
     public class Mesh : GeometryBase
     {
-        public Mesh() { Normals.Owner = this; Vertices.Owner = this; Faces.Owner = this; VertexColors.Owner = this; }
+        public Mesh() { Normals.Owner = this; Vertices.Owner = this; Faces.Owner = this; VertexColors.Owner = this; FaceNormals.Owner = this; }
+
+        public Collections.MeshFaceNormalList FaceNormals { get; } = new Collections.MeshFaceNormalList();
 
         public Collections.MeshVertexList Vertices { get; } = new Collections.MeshVertexList();
         public Collections.MeshFaceList Faces { get; } = new Collections.MeshFaceList();
@@ -370,6 +416,14 @@ namespace Rhino.Geometry
             Faces.Items.AddRange(newFaces);
             if (Normals.Count > 0) ComputeNormals();
             return merged;
+        }
+
+        /// <summary>The outlines of the mesh seen along the plane's normal: its naked-edge loops flattened onto the plane
+        /// (faces that overlap in that view are not united).</summary>
+        public Polyline[] GetOutlines(Plane plane)
+        {
+            var edges = NakedEdges(Enumerable.Range(0, Faces.Count)).Select(e => (Curve)new LineCurve(plane.ClosestPoint(Vertices[e.Item1]), plane.ClosestPoint(Vertices[e.Item2])));
+            return Curve.JoinCurves(edges, 1e-6).Select(c => c.ToPolyline()).ToArray();
         }
 
         /// <summary>Chains naked edges into one loop; null when they make more than one.</summary>

@@ -67,6 +67,8 @@ namespace Rhino.Geometry
             return true;
         }
 
+        public static double Multiply(Vector3d a, Vector3d b) => a * b;
+
         public static double VectorAngle(Vector3d a, Vector3d b)
         {
             double la = a.Length, lb = b.Length;

@@ -342,6 +342,8 @@ namespace Rhino.Geometry
 
         public bool Contains(Point3d point) => IsValid && point.X >= Min.X && point.X <= Max.X && point.Y >= Min.Y && point.Y <= Max.Y && point.Z >= Min.Z && point.Z <= Max.Z;
 
+        public Brep ToBrep() => Brep.CreateFromBox(this);
+
         public Point3d[] GetCorners() => new[]
         {
             new Point3d(Min.X, Min.Y, Min.Z), new Point3d(Max.X, Min.Y, Min.Z), new Point3d(Max.X, Max.Y, Min.Z), new Point3d(Min.X, Max.Y, Min.Z),
