@@ -6,7 +6,8 @@ using System.Linq;
 
 namespace Rhino.Geometry
 {
-    public class BrepFace
+    /// <summary>A planar Brep face; its Brep is a copy of the face alone.</summary>
+    public class BrepFace : Surface
     {
         internal BrepFace(Brep brep, Polyline outline) { Brep = brep; Outline = outline; }
 
@@ -16,12 +17,35 @@ namespace Rhino.Geometry
 
         public bool TryGetPlane(out Plane plane) => OuterLoopCurve.TryGetPlane(out plane);
 
-        internal void Transform(Transform xform)
+        public override bool Transform(Transform xform)
         {
             var o = Outline.Duplicate();
             o.Transform(xform);
             Outline = o;
+            return true;
         }
+
+        public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Outline);
+        public override GeometryBase Duplicate() => ToBrep().Faces[0];
+
+        public override Brep ToBrep()
+        {
+            var b = new Brep();
+            b.AddFace(Outline.Duplicate());
+            return b;
+        }
+    }
+
+    public class BrepVertex
+    {
+        internal BrepVertex(Point3d location) { Location = location; }
+        public Point3d Location { get; }
+    }
+
+    namespace Collections
+    {
+        public class BrepFaceList : List<BrepFace> { }
+        public class BrepVertexList : List<BrepVertex> { }
     }
 
     public enum BrepLoopType { Unknown, Outer, Inner, Slit, CurveOnSurface, PointOnSurface }
@@ -36,7 +60,7 @@ namespace Rhino.Geometry
         public Curve To3dCurve() => Face.OuterLoopCurve;
     }
 
-    /// <summary>Surfaces other than planar Brep faces are not part of this stand-in; none converts to a Brep.</summary>
+    /// <summary>Surfaces other than planar Brep faces are not part of this stand-in; only faces convert to a Brep.</summary>
     public abstract class Surface : GeometryBase
     {
         public virtual Brep ToBrep() => null;
@@ -44,9 +68,21 @@ namespace Rhino.Geometry
 
     public class Brep : GeometryBase
     {
-        private readonly List<BrepFace> _faces = new List<BrepFace>();
+        private readonly Collections.BrepFaceList _faces = new Collections.BrepFaceList();
 
-        public IList<BrepFace> Faces => _faces;
+        public Collections.BrepFaceList Faces => _faces;
+
+        /// <summary>The distinct corners of the faces' outlines, in the order the faces run through them.</summary>
+        public Collections.BrepVertexList Vertices
+        {
+            get
+            {
+                var list = new Collections.BrepVertexList();
+                foreach (var p in _faces.SelectMany(f => f.Outline.Take(f.Outline.Count - 1)))
+                    if (!list.Any(v => v.Location.DistanceTo(p) < 1e-9)) list.Add(new BrepVertex(p));
+                return list;
+            }
+        }
         public bool IsSolid => _faces.Count >= 4;
         public IList<BrepLoop> Loops => _faces.Select(f => new BrepLoop(f, BrepLoopType.Outer)).ToList();
 
@@ -67,11 +103,12 @@ namespace Rhino.Geometry
 
         public static Brep CreateFromBox(Box box) => CreateFromBox(box.GetCorners());
 
+        /// <summary>Faces in Rhino's order: front, right, back, left, bottom, top.</summary>
         public static Brep CreateFromBox(IEnumerable<Point3d> corners)
         {
             var c = corners.ToArray();
             var b = new Brep();
-            foreach (var f in new[] { new[] { 0, 3, 2, 1 }, new[] { 4, 5, 6, 7 }, new[] { 0, 1, 5, 4 }, new[] { 1, 2, 6, 5 }, new[] { 2, 3, 7, 6 }, new[] { 3, 0, 4, 7 } })
+            foreach (var f in new[] { new[] { 0, 1, 5, 4 }, new[] { 1, 2, 6, 5 }, new[] { 2, 3, 7, 6 }, new[] { 3, 0, 4, 7 }, new[] { 0, 3, 2, 1 }, new[] { 4, 5, 6, 7 } })
                 b.AddFace(new Polyline(f.Select(i => c[i]).Concat(new[] { c[f[0]] })));
             return b;
         }
