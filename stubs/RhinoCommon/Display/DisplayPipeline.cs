@@ -29,6 +29,8 @@ namespace Rhino.Display
         public DisplayMaterial() { }
         public DisplayMaterial(Color diffuse) { Diffuse = diffuse; }
         public DisplayMaterial(Color diffuse, double transparency) { Diffuse = diffuse; Transparency = transparency; }
+        public DisplayMaterial(Rhino.DocObjects.Material material) { Diffuse = material.DiffuseColor; Material = material; }
+        public Rhino.DocObjects.Material Material { get; }
 
         public DisplayMaterial(Color diffuse, Color specular, Color ambient, Color emission, double shine, double transparency)
         {

@@ -528,6 +528,23 @@ namespace Rhino.Geometry
         public bool IsValid => Radius > 0;
         public BoundingBox BoundingBox => new BoundingBox(Center - new Vector3d(Radius, Radius, Radius), Center + new Vector3d(Radius, Radius, Radius));
 
+        public bool Rotate(double angleRadians, Vector3d axis)
+        {
+            EquatorialPlane.Transform(Transform.Rotation(angleRadians, axis, Center));
+            return true;
+        }
+
+        /// <summary>A faceted Brep: one planar face for each quad of a 24 x 12 latitude/longitude mesh.</summary>
+        public Brep ToBrep()
+        {
+            var mesh = Mesh.CreateFromSphere(new Sphere(Center, Radius), 24, 12);
+            mesh.Transform(Transform.PlaneToPlane(new Plane(Center, Vector3d.ZAxis), EquatorialPlane));
+            var brep = new Brep();
+            foreach (var f in mesh.Faces)
+                brep.AddFace(new Polyline(new[] { f.A, f.B, f.C, f.D, f.A }.Select(i => (Point3d)mesh.Vertices[i])));
+            return brep;
+        }
+
         /// <summary>The parallel at a latitude: a circle in a plane parallel to the equator.</summary>
         public Circle LatitudeDegrees(double degrees)
         {
