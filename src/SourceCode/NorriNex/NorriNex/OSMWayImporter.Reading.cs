@@ -81,7 +81,7 @@ namespace NorriNex
             var heights = new List<double>();
             for (int i = 0; i < _cachedBuildingsUTM.Count; i++)
             {
-                if (trim && !IsInside(region, _cachedBuildingsUTM[i].GetBoundingBox(true).Center)) continue;
+                if (trim && !region.BoundingBox.Contains(_cachedBuildingsUTM[i].GetBoundingBox(true).Center)) continue;
                 buildings.Add(_cachedBuildingsUTM[i]);
                 heights.Add(_cachedBuildingHeights[i]);
             }
@@ -178,9 +178,6 @@ namespace NorriNex
             copy.Transform(xform);
             return copy;
         }
-
-        private static bool IsInside(Rectangle3d region, Point3d p) =>
-            region.BoundingBox.Min.X <= p.X && p.X <= region.BoundingBox.Max.X && region.BoundingBox.Min.Y <= p.Y && p.Y <= region.BoundingBox.Max.Y;
 
         /// <summary>The pieces of a polyline that lie inside the region (each segment clipped to the rectangle).</summary>
         private static IEnumerable<Curve> TrimToRegion(Curve curve, Rectangle3d region)
