@@ -198,6 +198,24 @@ namespace Rhino.Geometry
 
         public Curve DuplicateCurve() => (Curve)Duplicate();
 
+        /// <summary>The pieces between the given parameters, as polylines.</summary>
+        public Curve[] Split(IEnumerable<double> t)
+        {
+            var samples = Samples();
+            var cuts = t.Where(x => x > Domain.Min && x < Domain.Max).Distinct().OrderBy(x => x).Concat(new[] { Domain.Max }).ToList();
+            var pieces = new List<Curve>();
+            double from = Domain.Min;
+            foreach (var to in cuts)
+            {
+                var pts = new List<Point3d> { PointAt(from) };
+                pts.AddRange(samples.Where(s => s.Key > from && s.Key < to).Select(s => s.Value));
+                pts.Add(PointAt(to));
+                pieces.Add(new PolylineCurve(pts));
+                from = to;
+            }
+            return pieces.ToArray();
+        }
+
         /// <summary>The curve's polyline form (the stand-in's sampling stands for the given tolerances).</summary>
         public PolylineCurve ToPolyline(int mainSegmentCount, int subSegmentCount, double maxAngleRadians, double maxChordLengthRatio,
             double maxAspectRatio, double tolerance, double minEdgeLength, double maxEdgeLength, bool keepStartPoint) => new PolylineCurve(Points());
