@@ -80,6 +80,15 @@ namespace NorriNex.Example
             return obj;
         }
 
+        /// <summary>Wires the last added object (a parameter, else its first output) into an input, beside its other sources.</summary>
+        public void Wire(string input)
+        {
+            var from = Added.LastOrDefault() ?? throw new InvalidOperationException("No object was added to wire");
+            var source = from as IGH_Param ?? ((IGH_Component)from).Params.Output[0];
+            (Input(input) ?? throw new ArgumentException("No input named " + input)).AddSource(source);
+            (Object as IGH_ActiveObject)?.ExpireSolution(false);
+        }
+
         public IGH_Param Input(string name) => FindParam((Object as IGH_Component)?.Params.Input, name);
         public IGH_Param Output(string name) => FindParam((Object as IGH_Component)?.Params.Output, name);
 
@@ -196,6 +205,7 @@ namespace NorriNex.Example
             var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
             while (DateTime.UtcNow < end)
             {
+                Application.DoEvents(); // work posted to the canvas window
                 if (!Document.RunDueSchedules()) Thread.Sleep(1);
             }
         }

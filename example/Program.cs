@@ -1,5 +1,5 @@
 // Example host: `Example` lists the plug-in's objects; `Example NAME [Input=value ...] [--run-ms N] [--click X,Y]
-// [--menu "Item"] [--add NAME[=NICK]] [--group NAME] [--type TEXT] [--dialog BUTTON[:TEXT]] [--rhino GEOMETRY] [--png FILE]` creates one on a canvas, solves it and prints what it gives.
+// [--menu "Item"] [--add NAME[=NICK]] [--wire INPUT] [--group NAME] [--type TEXT] [--dialog BUTTON[:TEXT]] [--rhino GEOMETRY] [--png FILE]` creates one on a canvas, solves it and prints what it gives.
 // Inputs given after an action are set, in order, once the actions before them have run.
 using System;
 using System.Collections.Generic;
@@ -32,6 +32,7 @@ namespace NorriNex.Example
                     case "--menu": { var text = args[++i]; actions.Add(() => host.Menu(text)); break; }
                     case "--group": { var name = args[++i]; actions.Add(() => host.Group(name)); break; }
                     case "--add": { var spec = args[++i]; if (actions.Count == 0) host.Add(spec); else actions.Add(() => { host.Add(spec); host.Solve(); }); break; }
+                    case "--wire": { var target = args[++i]; if (actions.Count == 0) host.Wire(target); else actions.Add(() => { host.Wire(target); host.Solve(); }); break; }
                     case "--type": { var text = args[++i]; actions.Add(() => host.Type(text)); break; }
                     case "--dialog": { var spec = args[++i]; actions.Add(() => host.Answer(spec)); break; }
                     case "--rhino": host.AddToRhino(args[++i]); break;

@@ -178,5 +178,83 @@ namespace NorriNex.Tests
             host.Run(100);
             Assert.InRange((double)host.Values("Value")[0], 0.01, 2.49);
         }
+
+        [Fact]
+        public void MultiSliderTakesItsConfigDragsPlaysStaggersAndResets()
+        {
+            var host = TestHost.Start("Multi-Slider", "Config Tree=0;10;1;0.2|5;6;2;0.2;0.3|0;1;2;0.2");
+            Assert.Equal(new object[] { 0.0, 5.0, 0.0 }, host.Values("Values"));
+            host.Click("60,36>300,36");
+            Assert.Equal(10.0, host.Values("Values")[0]);
+            host.Click("44,12");
+            host.Click("12,12");
+            host.Run(400);
+            Assert.Equal(new object[] { 10.0, 6.0, 1.0 }, host.Values("Values"));
+            host.Click("44,12");
+            Assert.Equal(new object[] { 0.0, 5.0, 0.0 }, host.Values("Values"));
+            host.Click("60,12");
+            host.Click("12,12");
+            host.Run(150);
+            var values = host.Values("Values");
+            Assert.True((double)values[0] > 0);
+            Assert.Equal(5.0, values[1]);
+        }
+
+        [Fact]
+        public void ConfiguratorBuildsItsTreeFromTheEditedTable()
+        {
+            var host = TestHost.Start("Multi-Slider Configurator");
+            Assert.Equal(25, host.Values("Config Tree").Count);
+            host.Menu("Count=1");
+            host.Click("110,33,2");
+            host.Type("10");
+            host.Click("170,33,2");
+            host.Type("2.6");
+            host.Click("240,33,2");
+            host.Type("0");
+            Assert.Equal(new object[] { 0.0, 10.0, 3.0, 0.01, 0.0 }, host.Values("Config Tree"));
+        }
+
+        [Fact]
+        public void CombinationGeneratorCombinesItsSourcesStepsAndSavesCsv()
+        {
+            var host = TestHost.Start("Combination Generator");
+            Assert.Contains("Connect a valid Source.", ((IGH_ActiveObject)host.Object).RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            host.Add("Number Slider=A");
+            host.Wire("Source");
+            var b = (GH_NumberSlider)host.Add("Number Slider=B");
+            b.Slider.Maximum = 3;
+            host.Wire("Source");
+            host.Solve();
+            Assert.Equal(32, host.Values("Combinations").Count);
+            host.Click("100,33,2");
+            host.Type("2");
+            var values = host.Values("Combinations");
+            Assert.Equal(16, values.Count);
+            Assert.Equal(new object[] { 1.0, 3.0 }, values.Skip(14).ToArray());
+            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "combinations-" + Guid.NewGuid() + ".csv");
+            host.Answer("Save:" + file);
+            host.Menu("Save Combinations");
+            var lines = System.IO.File.ReadAllLines(file);
+            System.IO.File.Delete(file);
+            Assert.Equal("\"A\",\"B\"", lines[0]);
+            Assert.Equal(9, lines.Length);
+            Assert.Equal("1,3", lines[8]);
+        }
+
+        [Fact]
+        public void CombinationGeneratorTakesAConfiguratorOrAMultiSlider()
+        {
+            var host = TestHost.Start("Combination Generator");
+            host.Add("Multi-Slider Configurator");
+            host.Wire("Source");
+            host.Solve();
+            Assert.Equal(5 * 1024, host.Values("Combinations").Count);
+            var other = TestHost.Start("Combination Generator");
+            other.Add("Multi-Slider");
+            other.Wire("Source");
+            other.Solve();
+            Assert.Equal(4, other.Values("Combinations").Count);
+        }
     }
 }

@@ -151,6 +151,7 @@ namespace Grasshopper.Kernel
             }
             AfterSolveInstance();
             Phase = GH_SolutionPhase.Computed;
+            Attributes?.ExpireLayout(); // a solved component is laid out again (its message, its parts may have changed)
         }
 
         internal override IEnumerable<IGH_ActiveObject> DownStreamObjects()
