@@ -4,6 +4,11 @@ namespace Grasshopper.GUI.Gradient
     public class GH_Gradient { }
 }
 
+namespace Grasshopper.Kernel.Geometry
+{
+    public class Node2 { }
+}
+
 namespace Grasshopper.Kernel.Parameters.Hints
 {
     public class GH_NullHint { }

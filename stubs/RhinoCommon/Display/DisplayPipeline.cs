@@ -16,6 +16,8 @@ namespace Rhino.Display
         public void DrawLine(Line line, Color color, int thickness) { }
         public void DrawPoint(Point3d point, Color color) { }
         public void DrawHatch(Hatch hatch, Color hatchColor, Color boundaryColor) { }
+        public void DrawAnnotation(AnnotationBase annotation, Color color) { }
+        public void AddClippingPlane(Point3d point, Vector3d normal) { }
         public void DrawText(TextEntity text, Color color) { }
         public void DrawDot(Point3d worldPosition, string text) { }
         public void DrawMeshShaded(Mesh mesh, DisplayMaterial material) { }

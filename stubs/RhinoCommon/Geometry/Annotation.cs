@@ -11,17 +11,31 @@ namespace Rhino.Geometry
     public class Hatch : GeometryBase
     {
         private Polyline _boundary;
+        private List<Polyline> _holes = new List<Polyline>();
 
         public int PatternIndex { get; set; }
         public double PatternRotation { get; set; }
         public double PatternScale { get; set; } = 1;
-        public Curve[] Get3dCurves(bool outer) => outer ? new Curve[] { new PolylineCurve(_boundary) } : new Curve[0];
+        public Curve[] Get3dCurves(bool outer) => outer ? new Curve[] { new PolylineCurve(_boundary) } : _holes.Select(h => (Curve)new PolylineCurve(h)).ToArray();
 
         /// <summary>One hatch for a closed planar boundary curve.</summary>
         public static Hatch[] Create(Curve curve, int hatchPatternIndex, double rotationRadians, double scale, double tolerance)
         {
             if (curve == null || !curve.IsClosed || !curve.IsPlanar(Math.Max(tolerance, 1e-6))) return new Hatch[0];
             return new[] { new Hatch { _boundary = curve.ToPolyline(), PatternIndex = hatchPatternIndex, PatternRotation = rotationRadians, PatternScale = scale } };
+        }
+
+        /// <summary>One hatch for each closed planar curve that lies in no other; the curves inside it are its holes.</summary>
+        public static Hatch[] Create(IEnumerable<Curve> curves, int hatchPatternIndex, double rotationRadians, double scale, double tolerance)
+        {
+            var loops = curves.Where(c => c != null && c.IsClosed && c.IsPlanar(Math.Max(tolerance, 1e-6))).ToList();
+            bool Inside(Curve inner, Curve outer) => inner != outer && outer.TryGetPlane(out var plane) && outer.Contains(inner.PointAtStart, plane, tolerance) == PointContainment.Inside;
+            return loops.Where(c => !loops.Any(o => Inside(c, o)))
+                .Select(c => new Hatch
+                {
+                    _boundary = c.ToPolyline(), PatternIndex = hatchPatternIndex, PatternRotation = rotationRadians, PatternScale = scale,
+                    _holes = loops.Where(h => Inside(h, c)).Select(h => h.ToPolyline()).ToList()
+                }).ToArray();
         }
 
         public override BoundingBox GetBoundingBox(bool accurate) => _boundary.BoundingBox;
@@ -32,7 +46,7 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public override GeometryBase Duplicate() => new Hatch { _boundary = _boundary.Duplicate(), PatternIndex = PatternIndex, PatternRotation = PatternRotation, PatternScale = PatternScale };
+        public override GeometryBase Duplicate() => new Hatch { _boundary = _boundary.Duplicate(), _holes = _holes.Select(h => h.Duplicate()).ToList(), PatternIndex = PatternIndex, PatternRotation = PatternRotation, PatternScale = PatternScale };
     }
 
     public abstract class AnnotationBase : GeometryBase
@@ -40,6 +54,36 @@ namespace Rhino.Geometry
         public Plane Plane { get; set; } = Plane.WorldXY;
         public string PlainText { get; set; } = "";
         public double TextHeight { get; set; } = 1;
+        public Guid DimensionStyleId { get; set; }
+    }
+
+    /// <summary>A dimension between two points of its plane, its line through a third.</summary>
+    public class LinearDimension : AnnotationBase
+    {
+        public LinearDimension(Plane dimensionPlane, Point2d extensionLine1End, Point2d extensionLine2End, Point2d pointOnDimensionLine)
+        {
+            Plane = dimensionPlane;
+            ExtensionLine1End = extensionLine1End;
+            ExtensionLine2End = extensionLine2End;
+            DimensionLinePoint = pointOnDimensionLine;
+        }
+
+        public Point2d ExtensionLine1End { get; set; }
+        public Point2d ExtensionLine2End { get; set; }
+        public Point2d DimensionLinePoint { get; set; }
+        public double NumericValue => ExtensionLine1End.DistanceTo(ExtensionLine2End);
+
+        public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(new[] { ExtensionLine1End, ExtensionLine2End, DimensionLinePoint }.Select(p => Plane.PointAt(p.X, p.Y)));
+
+        public override bool Transform(Transform xform)
+        {
+            var p = Plane;
+            p.Transform(xform);
+            Plane = p;
+            return true;
+        }
+
+        public override GeometryBase Duplicate() => new LinearDimension(Plane, ExtensionLine1End, ExtensionLine2End, DimensionLinePoint) { DimensionStyleId = DimensionStyleId, PlainText = PlainText, TextHeight = TextHeight };
     }
 
     public class TextEntity : AnnotationBase
@@ -85,6 +129,27 @@ namespace Rhino.DocObjects
         public int Index { get; internal set; } = -1;
         internal List<double[]> Lines { get; } = new List<double[]>();
 
+        private static HatchPattern Make(string name, params double[][] lines)
+        {
+            var p = new HatchPattern { Name = name, Description = name };
+            p.Lines.AddRange(lines);
+            return p;
+        }
+
+        /// <summary>Rhino's built-in patterns; lines are "angle, x-origin, y-origin, delta-x, delta-y[, dashes...]".</summary>
+        public static class Defaults
+        {
+            public static HatchPattern Solid => Make("Solid");
+            public static HatchPattern Hatch1 => Make("Hatch1", new[] { 0, 0, 0, 0, 0.125 });
+            public static HatchPattern Hatch2 => Make("Hatch2", new[] { 0, 0, 0, 0, 0.25 }, new[] { 0, 0, 0.0625, 0, 0.25 });
+            public static HatchPattern Hatch3 => Make("Hatch3", new[] { 0, 0, 0, 0, 0.25 }, new[] { 90, 0, 0, 0, 0.25 }, new[] { 45, 0, 0, 0, 0.176777 });
+            public static HatchPattern Dash => Make("Dash", new[] { 0, 0, 0, 0.0625, 0.125, 0.125, -0.0625 });
+            public static HatchPattern Grid => Make("Grid", new[] { 0, 0, 0, 0, 0.125 }, new[] { 90, 0, 0, 0, 0.125 });
+            public static HatchPattern Grid60 => Make("Grid60", new[] { 0, 0, 0, 0, 0.125 }, new[] { 60, 0, 0, 0, 0.125 }, new[] { 120, 0, 0, 0, 0.125 });
+            public static HatchPattern Plus => Make("Plus", new[] { 0, 0, 0, 0.25, 0.25, 0.125, -0.125 }, new[] { 90, 0.0625, -0.0625, 0.25, 0.25, 0.125, -0.125 });
+            public static HatchPattern Squares => Make("Squares", new[] { 0, 0, 0, 0, 0.25, 0.125, -0.125 }, new[] { 90, 0, 0, 0, 0.25, 0.125, -0.125 });
+        }
+
         /// <summary>Reads the patterns of an AutoCAD .pat file: "*NAME,description" headers, each followed by
         /// "angle, x-origin, y-origin, delta-x, delta-y[, dashes...]" lines; ';' starts a comment.</summary>
         public static HatchPattern[] ReadFromFile(string filename, bool quiet)
@@ -128,6 +193,7 @@ namespace Rhino.DocObjects
 
         public string Name { get; set; } = "Default";
         public int Index { get; internal set; }
+        public Guid Id { get; } = Guid.NewGuid();
         public double DimensionScale { get; set; } = 1;
         public double TextHeight { get; set; } = 1;
         public TextLocation DimTextLocation { get; set; }
@@ -152,6 +218,7 @@ namespace Rhino.DocObjects.Tables
         private readonly List<HatchPattern> _patterns = new List<HatchPattern>();
 
         public int Count => _patterns.Count(p => p != null);
+        public HatchPattern this[int index] => index >= 0 && index < _patterns.Count ? _patterns[index] : null;
 
         public int Add(HatchPattern pattern)
         {
@@ -178,6 +245,13 @@ namespace Rhino.DocObjects.Tables
 
         public int CurrentIndex { get; set; }
         public DimensionStyle Current => _styles[CurrentIndex].Duplicate();
+
+        public bool SetCurrent(int index, bool quiet)
+        {
+            if (index < 0 || index >= _styles.Count) return false;
+            CurrentIndex = index;
+            return true;
+        }
         public DimensionStyle this[int index] => _styles[index].Duplicate();
 
         public bool Modify(DimensionStyle newSettings, int dimstyleIndex, bool quiet)

@@ -69,6 +69,13 @@ namespace Rhino.Geometry
 
         public static double Multiply(Vector3d a, Vector3d b) => a * b;
 
+        /// <summary>1 when parallel, -1 when anti-parallel, 0 otherwise (within the angle in radians).</summary>
+        public int IsParallelTo(Vector3d other, double angleTolerance)
+        {
+            double angle = VectorAngle(this, other);
+            return Length == 0 || other.Length == 0 ? 0 : angle <= angleTolerance ? 1 : Math.PI - angle <= angleTolerance ? -1 : 0;
+        }
+
         public static double VectorAngle(Vector3d a, Vector3d b)
         {
             double la = a.Length, lb = b.Length;

@@ -11,6 +11,8 @@ namespace Rhino.Geometry
         public double X, Y;
         public Point2d(double x, double y) { X = x; Y = y; }
         public double DistanceTo(Point2d other) => Math.Sqrt((X - other.X) * (X - other.X) + (Y - other.Y) * (Y - other.Y));
+        public static Point2d operator +(Point2d a, Point2d b) => new Point2d(a.X + b.X, a.Y + b.Y);
+        public static Point2d operator *(Point2d p, double t) => new Point2d(p.X * t, p.Y * t);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1}", X, Y);
     }
 
