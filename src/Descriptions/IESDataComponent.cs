@@ -1,4 +1,5 @@
 using System;
+using Wizard;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using System.Drawing;

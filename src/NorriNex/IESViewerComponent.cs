@@ -1,4 +1,5 @@
 using System;
+using Wizard;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;

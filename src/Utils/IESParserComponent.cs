@@ -5,6 +5,7 @@ using Grasshopper.Kernel.Types;
 using Rhino;
 using Rhino.Geometry;
 using System;
+using Wizard;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;

@@ -3,6 +3,7 @@ using Rhino;
 using Rhino.Display;
 using Rhino.Geometry;
 using System;
+using Wizard;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;

@@ -272,5 +272,6 @@ namespace Rhino.Display
     {
         internal RhinoViewport(string name) { Name = name; }
         public string Name { get; set; }
+        public bool IsPlanView => Name == "Top" || Name == "Front" || Name == "Right";
     }
 }

@@ -131,6 +131,8 @@ namespace Grasshopper.Kernel
 
         public void RecordUndoEvent(string name) => OnPingDocument()?.UndoUtil.RecordEvent(name);
 
+        protected virtual string HtmlHelp_Source() => Description;
+
         public virtual void AddedToDocument(GH_Document document) { }
         public virtual void RemovedFromDocument(GH_Document document) { }
 

@@ -28,6 +28,7 @@ namespace Grasshopper.Kernel.Types
         public abstract BoundingBox Boundingbox { get; }
         public Guid ReferenceID { get; set; }
         public virtual bool IsReferencedGeometry => ReferenceID != Guid.Empty;
+        public virtual bool IsGeometryLoaded => m_value != null;
         public abstract IGH_GeometricGoo DuplicateGeometry();
         public abstract BoundingBox GetBoundingBox(Transform xform);
         public abstract IGH_GeometricGoo Transform(Transform xform);
@@ -200,6 +201,36 @@ namespace Grasshopper.Kernel.Types
         public override string TypeDescription => "A transformation";
         public override IGH_Goo Duplicate() => new GH_Transform(m_value);
     }
+
+    /// <summary>A group of geometric goo that moves as one.</summary>
+    public class GH_GeometryGroup : GH_GeometricGoo<object>
+    {
+        public List<IGH_GeometricGoo> Objects { get; } = new List<IGH_GeometricGoo>();
+        public override bool IsValid => Objects.Count > 0;
+        public override string TypeName => "Group";
+        public override string TypeDescription => "A group of geometry";
+
+        public override BoundingBox Boundingbox => GetBoundingBox(Rhino.Geometry.Transform.Identity);
+
+        public override BoundingBox GetBoundingBox(Transform xform)
+        {
+            var box = BoundingBox.Empty;
+            foreach (var g in Objects) box.Union(g.GetBoundingBox(xform));
+            return box;
+        }
+
+        private GH_GeometryGroup With(IEnumerable<IGH_GeometricGoo> objects)
+        {
+            var group = new GH_GeometryGroup();
+            group.Objects.AddRange(objects);
+            return group;
+        }
+
+        public override IGH_GeometricGoo DuplicateGeometry() => With(Objects.ConvertAll(g => g.DuplicateGeometry()));
+        public override IGH_GeometricGoo Transform(Transform xform) => With(Objects.ConvertAll(g => g.Transform(xform)));
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph) => With(Objects.ConvertAll(g => g.Morph(xmorph)));
+        public override string ToString() => $"Group ({Objects.Count} objects)";
+    }
 }
 
 namespace Grasshopper.Kernel
@@ -264,6 +295,21 @@ namespace Grasshopper.Kernel
     public interface IGH_BakeAwareData
     {
         bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid);
+    }
+
+    /// <summary>Bakes the bake-aware goo of a data tree into a Rhino document.</summary>
+    public class GH_BakeUtility
+    {
+        public GH_BakeUtility(GH_Document document) { Document = document; }
+
+        public GH_Document Document { get; }
+        public List<Guid> BakedIds { get; } = new List<Guid>();
+
+        public void BakeObjects(Data.IGH_Structure data, ObjectAttributes att, RhinoDoc doc)
+        {
+            foreach (var goo in data.AllData(true))
+                if (goo is IGH_BakeAwareData bake && bake.BakeGeometry(doc, att, out Guid id)) BakedIds.Add(id);
+        }
     }
 }
 

@@ -12,6 +12,8 @@ namespace Grasshopper.Kernel
 
     public enum GH_ParamKind { unknown, floating, input, output }
 
+    public enum GH_GetterResult { success, cancel, accept }
+
     public interface IGH_Param : IGH_ActiveObject
     {
         GH_ParamAccess Access { get; set; }
@@ -85,6 +87,28 @@ namespace Grasshopper.Kernel
         }
 
         public override void CreateAttributes() => m_attributes = new GH_FloatingParamAttributes(this);
+
+        public virtual void RemoveEffects() { }
+
+        /// <summary>The bounding box of the preview-capable goo this parameter holds.</summary>
+        public Rhino.Geometry.BoundingBox Preview_ComputeClippingBox()
+        {
+            var box = Rhino.Geometry.BoundingBox.Empty;
+            foreach (var goo in m_data.AllData(true).OfType<IGH_PreviewData>()) box.Union(goo.ClippingBox);
+            return box;
+        }
+
+        public void Preview_DrawWires(IGH_PreviewArgs args)
+        {
+            foreach (var goo in m_data.AllData(true).OfType<IGH_PreviewData>())
+                goo.DrawViewportWires(new GH_PreviewWireArgs(args.Display, args.WireColour, args.DefaultCurveThickness));
+        }
+
+        public void Preview_DrawMeshes(IGH_PreviewArgs args)
+        {
+            foreach (var goo in m_data.AllData(true).OfType<IGH_PreviewData>())
+                goo.DrawViewportMeshes(new GH_PreviewMeshArgs(args.Display, args.ShadeMaterial));
+        }
 
         public override void ClearData()
         {
@@ -191,6 +215,10 @@ namespace Grasshopper.Kernel
         }
 
         public void ClearPersistentData() => _persistent.Clear();
+
+        /// <summary>Asks the user for one value in Rhino (the host's picking).</summary>
+        protected virtual GH_GetterResult Prompt_Singular(ref T value) => GH_GetterResult.cancel;
+        protected virtual GH_GetterResult Prompt_Plural(ref List<T> values) => GH_GetterResult.cancel;
 
         protected override void CollectVolatileData_Custom()
         {

@@ -187,6 +187,8 @@ namespace Grasshopper.Kernel
             }
         }
 
+        public static IGH_GeometricGoo ToGeometricGoo(object data) => ToGoo(data) as IGH_GeometricGoo;
+
         /// <summary>The conversions that Grasshopper makes between the common value types.</summary>
         public static bool TryConvert<Q>(object source, out Q target)
         {

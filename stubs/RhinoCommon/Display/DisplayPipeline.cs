@@ -13,10 +13,22 @@ namespace Rhino.Display
         public void DrawLine(Line line, Color color) { }
         public void DrawLine(Line line, Color color, int thickness) { }
         public void DrawPoint(Point3d point, Color color) { }
+        public void DrawPoint(Point3d point, PointStyle style, Color strokeColor, Color fillColor, float radius, float strokeWidth, float secondarySize, float rotationRadians, bool diameterIsInPixels, bool autoScaleForDpi) { }
+        public void DrawSprite(DisplayBitmap bitmap, Point3d worldLocation, float size, bool sizeInWorld) { }
         public void DrawMeshShaded(Mesh mesh, DisplayMaterial material) { }
         public void DrawMeshFalseColors(Mesh mesh) { }
         public void DrawPointCloud(PointCloud cloud, float size) { }
         public void DrawPointCloud(PointCloud cloud, float size, Color color) { }
+    }
+
+    public enum PointStyle { Simple, ControlPoint, ActivePoint, X, Circle, Square, Triangle }
+
+    /// <summary>A bitmap handed to the display; it keeps the image and its size.</summary>
+    public class DisplayBitmap
+    {
+        public DisplayBitmap(Bitmap bitmap) { Bitmap = bitmap; Size = bitmap.Size; }
+        public Bitmap Bitmap { get; }
+        public Size Size { get; }
     }
 
     public class DisplayMaterial
