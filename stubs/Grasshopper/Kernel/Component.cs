@@ -108,6 +108,7 @@ namespace Grasshopper.Kernel
         protected abstract void SolveInstance(IGH_DataAccess DA);
         protected virtual void BeforeSolveInstance() { }
         protected virtual void AfterSolveInstance() { }
+        protected virtual void AppendAdditionalComponentMenuItems(System.Windows.Forms.ToolStripDropDown menu) { }
 
         public override void CreateAttributes() => m_attributes = new GH_ComponentAttributes(this);
 
@@ -171,6 +172,11 @@ namespace Grasshopper.Kernel
             protected abstract void Register(IGH_Param param);
 
             public int ParamCount => Target.Count;
+
+            public void HideParameter(int index)
+            {
+                if (Target[index] is IGH_PreviewObject preview) preview.Hidden = true;
+            }
             public IGH_Param this[int index] => Target[index];
 
             public int AddParameter(IGH_Param param, string name, string nickname, string description, GH_ParamAccess access)
@@ -202,6 +208,7 @@ namespace Grasshopper.Kernel
             public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int @default) => Add(new Param_Integer(), name, nickname, description, access, new object[] { @default });
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Number(), name, nickname, description, access, null);
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double @default) => Add(new Param_Number(), name, nickname, description, access, new object[] { @default });
+            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, IEnumerable<double> @default) => Add(new Param_Number(), name, nickname, description, access, @default.Cast<object>().ToArray());
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_String(), name, nickname, description, access, null);
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => Add(new Param_String(), name, nickname, description, access, new object[] { @default });
             public int AddTimeParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Time(), name, nickname, description, access, null);

@@ -66,11 +66,11 @@ namespace Grasshopper.Kernel
         void DrawViewportMeshes(IGH_PreviewArgs args);
     }
 
-    public abstract class GH_InstanceDescription : IGH_InstanceDescription
+    public class GH_InstanceDescription : IGH_InstanceDescription
     {
         protected GH_InstanceDescription() { }
 
-        protected GH_InstanceDescription(string name, string nickname, string description, string category, string subCategory)
+        public GH_InstanceDescription(string name, string nickname, string description, string category, string subCategory)
         {
             Name = name;
             NickName = nickname;

@@ -68,6 +68,7 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Curve() { }
         public GH_Curve(Curve curve) : base(curve) { }
+        public GH_Curve(GH_Curve other) : base(other.m_value?.DuplicateCurve()) { }
         protected override GH_GeometryBaseGoo<Curve> Wrap(Curve value) => new GH_Curve(value);
         public override string TypeName => "Curve";
         public override string TypeDescription => "A curve";
