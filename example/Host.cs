@@ -74,23 +74,45 @@ namespace NorriNex.Example
                 ?? list.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>Wires a source holding the given values into an input (';' separates items, '|' branches).</summary>
-        public void SetInput(string name, string text)
+        /// <summary>Wires a source holding the given values into an input (';' separates items, '|' branches);
+        /// "@NAME[/OUTPUT][?Input=value&amp;Input=value]" wires the output (first by default) of another object placed upstream.</summary>
+        public void SetInput(string name, string text) => SetInput(Object as IGH_Component, name, text);
+
+        private void SetInput(IGH_Component target, string name, string text)
         {
-            var input = Input(name) ?? throw new ArgumentException("No input named " + name);
-            var source = new Param_GenericObject { NickName = name };
-            var branches = text.Split('|');
-            for (int b = 0; b < branches.Length; b++)
-                foreach (var item in SplitItems(branches[b]))
-                    source.PersistentData.Append(GH_Convert.ToGoo(Parse(item)), new GH_Path(b));
+            var input = FindParam(target?.Params.Input, name) ?? throw new ArgumentException("No input named " + name);
+            IGH_Param source = text.StartsWith("@") ? Upstream(text.Substring(1)) : null;
+            if (source == null)
+            {
+                var values = new Param_GenericObject { NickName = name };
+                var branches = text.Split('|');
+                for (int b = 0; b < branches.Length; b++)
+                    foreach (var item in SplitItems(branches[b]))
+                        values.PersistentData.Append(GH_Convert.ToGoo(Parse(item)), new GH_Path(b));
+                Document.AddObject(values, false);
+                source = values;
+            }
             foreach (var old in input.Sources.ToList())
             {
                 input.RemoveSource(old);
                 Document.RemoveObject(old, false);
             }
-            Document.AddObject(source, false);
             input.AddSource(source);
-            (Object as IGH_ActiveObject)?.ExpireSolution(false);
+            (target as IGH_ActiveObject)?.ExpireSolution(false);
+        }
+
+        private IGH_Param Upstream(string spec)
+        {
+            int q = spec.IndexOf('?');
+            var head = (q < 0 ? spec : spec.Substring(0, q)).Split('/');
+            var proxy = Instances.ComponentServer.FindObjectByName(head[0]) ?? throw new ArgumentException("No object named " + head[0]);
+            var component = proxy.CreateInstance() as IGH_Component ?? throw new ArgumentException(head[0] + " is not a component");
+            component.Attributes.Pivot = new PointF(-100, 100);
+            Document.AddObject(component, false);
+            if (q >= 0)
+                foreach (var pair in spec.Substring(q + 1).Split('&'))
+                    SetInput(component, pair.Substring(0, pair.IndexOf('=')), pair.Substring(pair.IndexOf('=') + 1));
+            return head.Length > 1 ? FindParam(component.Params.Output, head[1]) ?? throw new ArgumentException("No output named " + head[1]) : component.Params.Output[0];
         }
 
         /// <summary>Splits a list on ';'; the bare points after a "polyline:" or "mesh:" item belong to it.</summary>

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
@@ -84,6 +85,10 @@ namespace Grasshopper.Kernel
         public GH_ComponentParamServer Params { get; }
         public string Message { get; set; }
         public bool Hidden { get; set; }
+        protected virtual string HelpDescription => Description;
+        public Bitmap IconOverride { get; private set; }
+
+        public void SetIconOverride(Bitmap icon) => IconOverride = icon;
         public virtual bool IsPreviewCapable => Params.Output.Any(p => typeof(IGH_GeometricGoo).IsAssignableFrom(p.Type));
 
         /// <summary>The box around everything this component previews.</summary>
@@ -213,6 +218,7 @@ namespace Grasshopper.Kernel
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => Add(new Param_String(), name, nickname, description, access, new object[] { @default });
             public int AddTimeParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Time(), name, nickname, description, access, null);
             public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_GenericObject(), name, nickname, description, access, null);
+
             public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Colour(), name, nickname, description, access, null);
             public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access, System.Drawing.Color @default) => Add(new Param_Colour(), name, nickname, description, access, new object[] { @default });
             public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Point(), name, nickname, description, access, null);

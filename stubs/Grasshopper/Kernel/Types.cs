@@ -274,5 +274,6 @@ namespace Grasshopper.Kernel
         }
 
         public static Rectangle ToRectangle(RectangleF rectangle) => Rectangle.Round(rectangle);
+        public static System.Drawing.Point ToPoint(PointF point) => System.Drawing.Point.Round(point);
     }
 }
