@@ -15,6 +15,9 @@ namespace Rhino.Display
         public void DrawPoint(Point3d point, Color color) { }
         public void DrawPoint(Point3d point, PointStyle style, Color strokeColor, Color fillColor, float radius, float strokeWidth, float secondarySize, float rotationRadians, bool diameterIsInPixels, bool autoScaleForDpi) { }
         public void DrawSprite(DisplayBitmap bitmap, Point3d worldLocation, float size, bool sizeInWorld) { }
+        public void DrawHatch(Hatch hatch, Color hatchColor, Color boundaryColor) { }
+        public void DrawText(TextEntity text, Color color) { }
+        public void DrawDot(Point3d worldPosition, string text) { }
         public void DrawMeshShaded(Mesh mesh, DisplayMaterial material) { }
         public void DrawMeshFalseColors(Mesh mesh) { }
         public void DrawPointCloud(PointCloud cloud, float size) { }
