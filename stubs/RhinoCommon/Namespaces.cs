@@ -13,3 +13,23 @@ namespace Rhino.Geometry.Intersect
 {
     public class MeshClash { }
 }
+
+namespace Rhino.PlugIns
+{
+    public abstract class PlugIn { }
+}
+
+namespace Rhino.Input
+{
+    public static class RhinoGet { }
+}
+
+namespace Rhino.Input.Custom
+{
+    public class GetPoint { }
+}
+
+namespace Rhino.Render.ChangeQueue
+{
+    public abstract class ChangeQueue { }
+}
