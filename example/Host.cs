@@ -357,12 +357,16 @@ namespace NorriNex.Example
             }
         }
 
-        /// <summary>Puts the object into a new group with the given nickname.</summary>
+        /// <summary>Puts the last placed object (the last added, else the object) into the group with the given nickname, made when missing.</summary>
         public GH_Group Group(string nickname)
         {
-            var group = new GH_Group { NickName = nickname };
-            group.AddObject(Object.InstanceGuid);
-            Document.AddObject(group, false, 0);
+            var group = Document.Objects.OfType<GH_Group>().FirstOrDefault(g => g.NickName == nickname);
+            if (group == null)
+            {
+                group = new GH_Group { NickName = nickname };
+                Document.AddObject(group, false, 0);
+            }
+            group.AddObject((Added.LastOrDefault() ?? Object).InstanceGuid);
             return group;
         }
 
@@ -383,26 +387,37 @@ namespace NorriNex.Example
 
         public static string Describe(IGH_Goo goo) => goo == null ? "<null>" : goo.ToString();
 
-        /// <summary>Every output's data tree, then the runtime messages.</summary>
-        public string Report()
+        private static void ReportOutputs(StringBuilder sb, IGH_DocumentObject obj, string indent)
         {
-            var sb = new StringBuilder();
-            var outputs = Object is IGH_Component component ? component.Params.Output : new List<IGH_Param> { Object as IGH_Param };
+            var outputs = obj is IGH_Component component ? component.Params.Output : new List<IGH_Param> { obj as IGH_Param };
             foreach (var p in outputs.Where(p => p != null))
             {
-                sb.AppendLine($"{p.Name} ({p.NickName}):");
+                sb.AppendLine($"{indent}{p.Name} ({p.NickName}):");
                 foreach (var path in p.VolatileData.Paths)
                 {
                     var branch = p.VolatileData.get_Branch(path);
                     for (int i = 0; i < branch.Count; i++)
-                        sb.AppendLine($"  {path} [{i}] {Describe(branch[i] as IGH_Goo)}");
+                        sb.AppendLine($"{indent}  {path} [{i}] {Describe(branch[i] as IGH_Goo)}");
                 }
             }
+        }
+
+        /// <summary>Every output's data tree, then the runtime messages, then the added objects' outputs.</summary>
+        public string Report()
+        {
+            var sb = new StringBuilder();
+            ReportOutputs(sb, Object, "");
             if (Object is IGH_ActiveObject active)
                 foreach (var level in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
                     foreach (var m in active.RuntimeMessages(level))
                         sb.AppendLine($"{level}: {m}");
             if (Object is IGH_Component c && !string.IsNullOrEmpty(c.Message)) sb.AppendLine("Message: " + c.Message);
+            foreach (var obj in Added)
+            {
+                sb.AppendLine($"Added {obj.Name} \"{obj.NickName}\":");
+                ReportOutputs(sb, obj, "  ");
+                if (obj is IGH_Component ac && !string.IsNullOrEmpty(ac.Message)) sb.AppendLine("  Message: " + ac.Message);
+            }
             foreach (var obj in Rhino.RhinoDoc.ActiveDoc.Objects.Where(o => !_rhinoObjectsBefore.Contains(o.Id)))
                 sb.AppendLine($"Rhino document: {obj.ObjectType} {Describe(GH_Convert.ToGoo(obj.Geometry))} {obj.Attributes.Name}".TrimEnd());
             return sb.ToString();
