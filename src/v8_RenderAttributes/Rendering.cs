@@ -473,9 +473,9 @@ namespace Wizard
             else
             {
                 Vector3 lightPoint = new Vector3(
-                    (float)distance.GetValueOrDefault(),
                     (float)renderAttrs.CenterInMeters,
-                    (float)renderAttrs.CenterInMeters);
+                    (float)renderAttrs.CenterInMeters,
+                    (float)distance.GetValueOrDefault());
                 for (int x = 0; x < size; x++)
                 {
                     Vector3 lightDir = new Vector3(
@@ -486,7 +486,9 @@ namespace Wizard
                     Vector3 lightXAxisN = Vector3.Normalize(renderAttrs.LightXAxis);
 
                     double dot = IESMath.Clamp(Vector3.Dot(lightDirN, lightXAxisN), -1.0f, 1.0f);
-                    horizontalAngles[x] = Math.Acos(dot) * 180.0 / Math.PI;
+                    double angle = Math.Acos(dot) * 180.0 / Math.PI;
+                    // quadrant symmetry: the far side mirrors the 0-90 data
+                    horizontalAngles[x] = angle > 90 ? 180 - angle : angle;
                 }
             }
 

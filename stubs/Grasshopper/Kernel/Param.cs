@@ -112,6 +112,7 @@ namespace Grasshopper.Kernel
             foreach (var goo in m_data.AllData(true).OfType<IGH_PreviewData>())
                 goo.DrawViewportMeshes(new GH_PreviewMeshArgs(args.Display, args.ShadeMaterial));
         }
+
         public GH_ParamWireDisplay WireDisplay { get; set; } = GH_ParamWireDisplay.@default;
 
         protected void Menu_AppendWireDisplay(ToolStripDropDown menu)
