@@ -125,7 +125,8 @@ namespace NorriNex.Example
                     var dot = t.Substring(colon + 1).Split(new[] { ',' }, 4);
                     return new TextDot(dot[3], new Point3d(double.Parse(dot[0], inv), double.Parse(dot[1], inv), double.Parse(dot[2], inv)));
                 }
-                var n = kind == "polyline" || kind == "mesh" || kind == "circle" || kind == "box" || kind == "line" || kind == "plane" ? Numbers(t.Substring(colon + 1)) : null;
+                if (kind == "image") return new System.Drawing.Bitmap(t.Substring(colon + 1));
+                var n = kind == "polyline" || kind == "mesh" || kind == "circle" || kind == "box" || kind == "line" || kind == "plane" || kind == "rect" ? Numbers(t.Substring(colon + 1)) : null;
                 switch (kind)
                 {
                     case "polyline": return new PolylineCurve(Enumerable.Range(0, n.Length / 3).Select(k => new Point3d(n[3 * k], n[3 * k + 1], n[3 * k + 2])));
@@ -136,6 +137,7 @@ namespace NorriNex.Example
                         else mesh.Faces.AddFace(0, 1, 2);
                         return mesh;
                     case "circle": return new Circle(new Point3d(n[0], n[1], n[2]), n[3]);
+                    case "rect": return new Rectangle3d(Plane.WorldXY, new Point3d(n[0], n[1], 0), new Point3d(n[2], n[3], 0));
                     case "box": return new Box(new BoundingBox(n[0], n[1], n[2], n[3], n[4], n[5]));
                     case "line": return new Line(n[0], n[1], n[2], n[3], n[4], n[5]);
                     case "plane": return n.Length >= 6 ? new Plane(new Point3d(n[0], n[1], n[2]), new Vector3d(n[3], n[4], n[5])) : new Plane(new Point3d(n[0], n[1], n[2]), Vector3d.ZAxis);

@@ -91,5 +91,71 @@ namespace NorriNex.Tests
             host.Menu("Send to Rhino");
             Assert.Equal(new SizeF(20, 15), LastFrame());
         }
+
+        [Fact]
+        public void TextToImageIsReadBackByTesseract()
+        {
+            var dir = Folder();
+            var png = Path.Combine(dir, "text.png");
+            TestHost.Start("Text To Image", "Text=Hello World", "Font=DejaVu Sans", "Size=36", "File name=" + png, "Export=true");
+            var ocr = TestHost.Start("Tesseract OCR", "Image FilePath=" + png, "TessData=/usr/share/tesseract-ocr/5/tessdata");
+            Assert.Equal("Hello World", ((string)ocr.Values("OCR Result")[0]).Trim());
+            ocr.SetInput("TessData", dir);
+            ocr.Solve();
+            Assert.Empty(ocr.Values("OCR Result"));
+            Assert.Single(((IGH_ActiveObject)ocr.Object).RuntimeMessages(GH_RuntimeMessageLevel.Error));
+        }
+
+        [Fact]
+        public void ImageToPdfPagesAreReadBackByPdfToImage()
+        {
+            var dir = Folder();
+            var pdf = Path.Combine(dir, "doc.pdf");
+            var images = "image:" + SavePng(dir, "red", 40, 30, Color.Red) + ";image:" + SavePng(dir, "blue", 40, 30, Color.Blue);
+            var host = TestHost.Start("Image To PDF", "Image=" + images, "FileName=" + pdf, "Orientaion=false", "Size=6", "Page Preview=1", "Create=true");
+            var preview = (Bitmap)host.Values("PDF")[0];
+            Assert.Equal(new Size(420, 297), preview.Size);
+            Assert.NotEqual(Color.Blue.ToArgb(), preview.GetPixel(210, 148).ToArgb());
+            host.Menu("Image Preview");
+            Assert.Equal(Color.Blue.ToArgb(), ((Bitmap)host.Values("PDF")[0]).GetPixel(210, 148).ToArgb());
+
+            var reader = TestHost.Start("PDF To Image", "Pdf=" + pdf, "Enable=true", "Dpi=72");
+            Assert.Equal("2 pages\n420 x 297", ((GH_Component)reader.Object).Message);
+            var pages = reader.Values("Image").Cast<Bitmap>().ToList();
+            Assert.Equal(2, pages.Count);
+            var middle = pages[1].GetPixel(210, 148);
+            Assert.True(middle.B > 200 && middle.R < 50, middle.ToString());
+            reader.SetInput("Pages", "2;5");
+            reader.Solve();
+            Assert.Single(reader.Values("Image"));
+            Assert.Contains("Invalid page number: 5", Warnings(reader));
+        }
+
+        [Fact]
+        public void CurveToImageDrawsScaledMirroredCurves()
+        {
+            var host = TestHost.Start("Curve To Image", "Curves=circle:50,-40,0,30", "Rectangle=rect:0,0,100,80", "Scale=2", "Thickness=3");
+            var image = (Bitmap)host.Values("Image")[0];
+            Assert.Equal(new Size(200, 160), image.Size);
+            Assert.Equal("200x160", ((GH_Component)host.Object).Message);
+            Assert.Equal(Color.White.ToArgb(), image.GetPixel(100, 80).ToArgb());
+            Assert.True(image.GetPixel(160, 80).R < 100);
+        }
+
+        [Fact]
+        public void DrawImageShowsTheImageOnTheCanvas()
+        {
+            var png = SavePng(Folder(), "red", 40, 30, Color.Red);
+            var host = TestHost.Start("Draw Image", "Image=" + png, "Point=300,-300,0", "Scale=2", "Opacity=1", "Show=true");
+            using (var canvas = new Bitmap(500, 500))
+            {
+                using (var g = Graphics.FromImage(canvas)) host.Canvas.Render(g);
+                Assert.Equal(Color.Red.ToArgb(), canvas.GetPixel(370, 350).ToArgb());
+                host.SetInput("Show", "false");
+                host.Solve();
+                using (var g = Graphics.FromImage(canvas)) { g.Clear(Color.White); host.Canvas.Render(g); }
+                Assert.Equal(Color.White.ToArgb(), canvas.GetPixel(370, 350).ToArgb());
+            }
+        }
     }
 }

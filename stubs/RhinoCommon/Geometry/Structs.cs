@@ -422,7 +422,7 @@ namespace Rhino.Geometry
         public double Diameter => 2 * Radius;
         public bool IsValid => Radius > 0 && Plane.IsValid;
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
-        public bool Transform(Transform xform) { Plane.Transform(xform); return true; }
+        public bool Transform(Transform xform) { Radius *= (xform * Plane.XAxis).Length; Plane.Transform(xform); return true; }
         public ArcCurve ToNurbsCurve() => new ArcCurve(this);
     }
 
@@ -460,7 +460,7 @@ namespace Rhino.Geometry
         public Point3d EndPoint => PointAt(AngleDomain.T1);
         public Point3d MidPoint => PointAt(AngleDomain.Mid);
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
-        public bool Transform(Transform xform) { Plane.Transform(xform); return true; }
+        public bool Transform(Transform xform) { Radius *= (xform * Plane.XAxis).Length; Plane.Transform(xform); return true; }
         public ArcCurve ToNurbsCurve() => new ArcCurve(this);
     }
 
@@ -491,7 +491,15 @@ namespace Rhino.Geometry
         public BoundingBox BoundingBox => new BoundingBox(Enumerable.Range(0, 4).Select(Corner));
         public Polyline ToPolyline() => new Polyline(new[] { Corner(0), Corner(1), Corner(2), Corner(3), Corner(0) });
         public PolylineCurve ToNurbsCurve() => new PolylineCurve(ToPolyline());
-        public bool Transform(Transform xform) { Plane.Transform(xform); return true; }
+
+        /// <summary>Moves the plane and both opposite corners, so a scale changes the size.</summary>
+        public bool Transform(Transform xform)
+        {
+            Point3d a = xform * Corner(0), c = xform * Corner(2);
+            Plane.Transform(xform);
+            this = new Rectangle3d(Plane, a, c);
+            return true;
+        }
     }
 
     public struct Box
