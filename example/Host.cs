@@ -28,6 +28,7 @@ namespace NorriNex.Example
         public GH_Canvas Canvas { get; }
         public GH_Document Document { get; }
         public IGH_DocumentObject Object { get; private set; }
+        public List<IGH_DocumentObject> Added { get; } = new List<IGH_DocumentObject>();
         private readonly HashSet<Guid> _rhinoObjectsBefore = new HashSet<Guid>(Rhino.RhinoDoc.ActiveDoc.Objects.Select(o => o.Id));
 
         public static GH_AssemblyInfo Info => Load();
@@ -52,6 +53,7 @@ namespace NorriNex.Example
             Canvas = new GH_Canvas();
             Document = new GH_Document();
             Canvas.Document = Document;
+            Instances.DocumentServer.AddDocument(Document);
         }
 
         /// <summary>Creates an object by name or nickname and places it on the canvas.</summary>
@@ -62,6 +64,20 @@ namespace NorriNex.Example
             Object.Attributes.Pivot = new PointF(100, 100);
             Document.AddObject(Object, false);
             return Object;
+        }
+
+        /// <summary>Places another object (the plug-in's or Grasshopper's own, NAME or NAME=NICKNAME) left of the object, one under the other.</summary>
+        public IGH_DocumentObject Add(string spec)
+        {
+            int eq = spec.IndexOf('=');
+            var name = eq < 0 ? spec : spec.Substring(0, eq);
+            var proxy = Instances.ComponentServer.FindObjectByName(name) ?? throw new ArgumentException("No object named " + name);
+            var obj = proxy.CreateInstance();
+            if (eq >= 0) obj.NickName = spec.Substring(eq + 1);
+            obj.Attributes.Pivot = new PointF(-100, 100 + 40 * Added.Count);
+            Document.AddObject(obj, false);
+            Added.Add(obj);
+            return obj;
         }
 
         public IGH_Param Input(string name) => FindParam((Object as IGH_Component)?.Params.Input, name);
@@ -221,16 +237,50 @@ namespace NorriNex.Example
             Solve();
         }
 
-        /// <summary>Opens the object's context menu and clicks the item with the given text.</summary>
+        /// <summary>Opens the object's context menu and clicks the item with the given text; "Name=text" types into a menu text box.</summary>
         public void Menu(string text)
         {
             using (var menu = new ContextMenuStrip())
             {
                 Object.AppendMenuItems(menu);
-                var item = FindItem(menu.Items, text, true) ?? FindItem(menu.Items, text, false)
-                    ?? throw new ArgumentException("No menu item " + text + "; the menu has: " + string.Join(", ", MenuTexts(menu.Items)));
-                item.PerformClick();
+                int eq = text.IndexOf('=');
+                var box = eq > 0 ? menu.Items.OfType<ToolStripTextBox>().FirstOrDefault(b => b.Name == text.Substring(0, eq) || b.ToolTipText == text.Substring(0, eq)) : null;
+                if (box != null) box.Text = text.Substring(eq + 1);
+                else if (eq > 0 && LabelledControl(menu.Items, text.Substring(0, eq)) is Control field) SetField(field, text.Substring(eq + 1));
+                else
+                {
+                    var item = FindItem(menu.Items, text, true) ?? FindItem(menu.Items, text, false)
+                        ?? throw new ArgumentException("No menu item " + text + "; the menu has: " + string.Join(", ", MenuTexts(menu.Items)));
+                    item.PerformClick();
+                }
             }
+            Solve();
+        }
+
+        /// <summary>The input control beside a label with the given text in a menu's custom item.</summary>
+        private static Control LabelledControl(ToolStripItemCollection items, string label)
+        {
+            foreach (var host in items.OfType<ToolStripControlHost>())
+            {
+                var controls = host.Control.Controls.Cast<Control>().ToList();
+                if (controls.Any(c => c is Label && c.Text == label)) return controls.FirstOrDefault(c => !(c is Label));
+            }
+            return null;
+        }
+
+        private static void SetField(Control field, string value)
+        {
+            if (field is NumericUpDown number) number.Value = decimal.Parse(value, CultureInfo.InvariantCulture);
+            else field.Text = value;
+        }
+
+        /// <summary>Types text into the text box open on the canvas and presses Enter.</summary>
+        public void Type(string text)
+        {
+            var box = Canvas.Controls.OfType<TextBox>().LastOrDefault() ?? throw new InvalidOperationException("No text box is open on the canvas");
+            box.Text = text;
+            typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
             Solve();
         }
 

@@ -27,6 +27,8 @@ namespace Rhino.Geometry
     public enum PointContainment { Unset, Inside, Outside, Coincident }
     public enum CurveKnotStyle { Uniform, Chord, ChordSquareRoot, UniformPeriodic, ChordPeriodic, ChordSquareRootPeriodic }
 
+    public enum CurveOrientation { Undefined = 0, Clockwise = -1, CounterClockwise = 1 }
+
     public abstract class Curve : GeometryBase
     {
         /// <summary>The curve's polyline form: points with their curve parameters.</summary>
@@ -37,6 +39,9 @@ namespace Rhino.Geometry
         public Point3d PointAtStart => PointAt(Domain.T0);
         public Point3d PointAtEnd => PointAt(Domain.T1);
         public virtual bool IsClosed => PointAtStart.DistanceTo(PointAtEnd) < 1e-9 && GetLength() > 0;
+
+        /// <summary>Closes a curve whose ends lie within the tolerance (any gap when it is not positive).</summary>
+        public virtual bool MakeClosed(double tolerance) => IsClosed;
 
         private List<Point3d> Points() => Samples().Select(s => s.Value).ToList();
 
@@ -193,10 +198,34 @@ namespace Rhino.Geometry
 
         public Curve DuplicateCurve() => (Curve)Duplicate();
 
+        /// <summary>The curve's polyline form (the stand-in's sampling stands for the given tolerances).</summary>
+        public PolylineCurve ToPolyline(int mainSegmentCount, int subSegmentCount, double maxAngleRadians, double maxChordLengthRatio,
+            double maxAspectRatio, double tolerance, double minEdgeLength, double maxEdgeLength, bool keepStartPoint) => new PolylineCurve(Points());
+
+        /// <summary>The division points, as well as their parameters.</summary>
+        public double[] DivideByCount(int segmentCount, bool includeEnds, out Point3d[] points)
+        {
+            var t = DivideByCount(segmentCount, includeEnds);
+            points = t?.Select(PointAt).ToArray();
+            return t;
+        }
+
+        /// <summary>The winding of a closed curve seen from the plane's Z axis: the sign of its area in the plane.</summary>
+        public CurveOrientation ClosedCurveOrientation(Plane plane)
+        {
+            if (!IsClosed) return CurveOrientation.Undefined;
+            var pts = Points().Select(p => { plane.ClosestParameter(p, out double u, out double v); return new Point2d(u, v); }).ToList();
+            double area = 0;
+            for (int i = 0; i < pts.Count - 1; i++) area += pts[i].X * pts[i + 1].Y - pts[i + 1].X * pts[i].Y;
+            return area > 0 ? CurveOrientation.CounterClockwise : area < 0 ? CurveOrientation.Clockwise : CurveOrientation.Undefined;
+        }
+
         public virtual bool Reverse() => false;
 
         /// <summary>Joins curves whose ends meet within the tolerance into polylines.</summary>
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves) => JoinCurves(inputCurves, 1e-6);
+
+        public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance, bool preserveDirection) => JoinCurves(inputCurves, joinTolerance);
 
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance)
         {
@@ -304,6 +333,15 @@ namespace Rhino.Geometry
         }
 
         public override GeometryBase Duplicate() => new PolylineCurve(_points);
+
+        public override bool MakeClosed(double tolerance)
+        {
+            if (IsClosed) return true;
+            if (_points.Count < 3) return false;
+            if (tolerance > 0 && _points[0].DistanceTo(_points[_points.Count - 1]) > tolerance) return false;
+            _points[_points.Count - 1] = _points[0];
+            return true;
+        }
 
         internal void SetPoints(IEnumerable<Point3d> points)
         {
