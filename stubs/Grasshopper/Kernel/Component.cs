@@ -85,6 +85,7 @@ namespace Grasshopper.Kernel
         public GH_ComponentParamServer Params { get; }
         public string Message { get; set; }
         public bool Hidden { get; set; }
+        public virtual TimeSpan ProcessorTime => TimeSpan.Zero;
         protected virtual string HelpDescription => Description;
         public Bitmap IconOverride { get; private set; }
 
