@@ -190,12 +190,13 @@ namespace NorriNex.Example
             }
         }
 
-        /// <summary>Runs the document's scheduled solutions as they fall due, for the given time.</summary>
+        /// <summary>Runs the window messages (awaited work resumes there) and the document's scheduled solutions as they fall due, for the given time.</summary>
         public void Run(int milliseconds)
         {
             var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
             while (DateTime.UtcNow < end)
             {
+                Application.DoEvents();
                 if (!Document.RunDueSchedules()) Thread.Sleep(1);
             }
         }

@@ -153,5 +153,47 @@ namespace NorriNex.Tests
             host.Type(command);
             Assert.Equal(lines.Split(';'), host.Values("Input Text").Cast<string>().ToArray());
         }
+    
+        [Fact]
+        public void OllamaChatListsModelsStreamsRepliesAndKeepsHistory()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("python3",
+                $"\"{System.IO.Path.GetFullPath(TestData.Path("../../../../../stubs/Ollama/server.py"))}\" {port}") { UseShellExecute = false, RedirectStandardOutput = true });
+            try
+            {
+                server.StandardOutput.ReadLine();
+                var host = TestHost.Start("Ollama Chat");
+                host.Answer("OK:http://127.0.0.1:" + port);
+                host.Menu("Set Ollama Server URL");
+                host.Click("50,50");
+                host.Type("first");
+                host.Run(1000);
+                Assert.Contains("(404) Not Found", ((IGH_ActiveObject)host.Object).RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
+                host.Menu("Refresh Model List");
+                host.Run(500);
+                host.Menu("stand-in:latest");
+                host.Click("50,50");
+                host.Type("first");
+                host.Run(1000);
+                Assert.Equal("You said: first (1 of your messages in this request)", host.Values("Ollama Chat")[0]);
+                host.Click("50,50");
+                host.Type("second");
+                host.Run(1000);
+                Assert.Equal("You said: second (2 of your messages in this request)", host.Values("Ollama Chat")[0]);
+                host.Menu("Clear Chat History");
+                host.Click("50,50");
+                host.Type("third");
+                host.Run(1000);
+                Assert.Equal("You said: third (1 of your messages in this request)", host.Values("Ollama Chat")[0]);
+            }
+            finally
+            {
+                server.Kill();
+            }
+        }
     }
 }
