@@ -122,7 +122,11 @@ namespace Grasshopper.Kernel
                 return;
             }
             foreach (var obj in _objects.ToList()) (obj.Attributes as IGH_LayoutRefresh)?.RefreshLayout();
+            SolutionFinished?.Invoke(this);
         }
+
+        /// <summary>After each solution: the canvas that shows this document paints it again.</summary>
+        internal event Action<GH_Document> SolutionFinished;
 
         private void Solve(IGH_ActiveObject obj, HashSet<IGH_ActiveObject> done)
         {
