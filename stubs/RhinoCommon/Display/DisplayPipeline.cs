@@ -15,6 +15,8 @@ namespace Rhino.Display
         public void DrawLine(Line line, Color color) { }
         public void DrawLine(Line line, Color color, int thickness) { }
         public void DrawPoint(Point3d point, Color color) { }
+        public void DrawPoint(Point3d point, PointStyle style, Color strokeColor, Color fillColor, float radius, float strokeWidth, float secondarySize, float rotationRadians, bool diameterIsInPixels, bool autoScaleForDpi) { }
+        public void DrawSprite(DisplayBitmap bitmap, Point3d worldLocation, float size, bool sizeInWorld) { }
         public void DrawHatch(Hatch hatch, Color hatchColor, Color boundaryColor) { }
         public void DrawText(TextEntity text, Color color) { }
         public void DrawDot(Point3d worldPosition, string text) { }
@@ -22,6 +24,16 @@ namespace Rhino.Display
         public void DrawMeshFalseColors(Mesh mesh) { }
         public void DrawPointCloud(PointCloud cloud, float size) { }
         public void DrawPointCloud(PointCloud cloud, float size, Color color) { }
+    }
+
+    public enum PointStyle { Simple, ControlPoint, ActivePoint, X, Circle, Square, Triangle }
+
+    /// <summary>A bitmap handed to the display; it keeps the image and its size.</summary>
+    public class DisplayBitmap
+    {
+        public DisplayBitmap(Bitmap bitmap) { Bitmap = bitmap; Size = bitmap.Size; }
+        public Bitmap Bitmap { get; }
+        public Size Size { get; }
     }
 
     public class DisplayMaterial

@@ -19,6 +19,7 @@ namespace Rhino.Geometry
         public abstract bool Transform(Transform xform);
         public abstract GeometryBase Duplicate();
         public bool Translate(Vector3d translationVector) => Transform(Rhino.Geometry.Transform.Translation(translationVector));
+        public bool Translate(double x, double y, double z) => Translate(new Vector3d(x, y, z));
         public bool Rotate(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter) => Transform(Rhino.Geometry.Transform.Rotation(angleRadians, rotationAxis, rotationCenter));
         public bool Scale(double scaleFactor) => Transform(Rhino.Geometry.Transform.Scale(Point3d.Origin, scaleFactor));
         public virtual bool IsValid => true;
