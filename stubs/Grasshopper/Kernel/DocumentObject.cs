@@ -194,6 +194,14 @@ namespace Grasshopper.Kernel
             return item;
         }
 
+        public static ToolStripControlHost Menu_AppendCustomItem(ToolStrip menu, Control control, EventHandler keydown, bool enabled, int width)
+        {
+            var item = Menu_AppendCustomItem(menu, control);
+            item.Enabled = enabled;
+            item.Width = width;
+            return item;
+        }
+
         public static ToolStripControlHost Menu_AppendCustomItem(ToolStrip menu, Control control)
         {
             var item = new ToolStripControlHost(control);

@@ -131,6 +131,16 @@ namespace Rhino.Geometry
         }
 
         public Polyline ToPolyline() => new Polyline(Points());
+
+        public bool IsPolyline() => this is PolylineCurve || this is LineCurve || (this is NurbsCurve n && n.Degree == 1);
+
+        /// <summary>The straight segments of a polyline-like curve; for other curves the curve itself.</summary>
+        public Curve[] DuplicateSegments() => IsPolyline()
+            ? ToPolyline().GetSegments().Where(l => l.Length > 0).Select(l => (Curve)new LineCurve(l)).ToArray()
+            : new[] { DuplicateCurve() };
+
+        /// <summary>Curve boolean regions need the CAD kernel; the stand-in finds none.</summary>
+        public static CurveBooleanRegions CreateBooleanRegions(IEnumerable<Curve> curves, Plane plane, bool combineRegions, double tolerance) => new CurveBooleanRegions();
         public PolylineCurve ToPolyline(int mainSegmentCount, double angleTolerance, double minimumLength, double maximumLength) => new PolylineCurve(Points());
 
         /// <summary>The curve's polyline form (the stand-in's sampling stands for the given tolerances).</summary>
@@ -315,6 +325,13 @@ namespace Rhino.Geometry
             if (figure.Count > 1) outlines.Add(new PolylineCurve(figure));
         }
         public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree, CurveKnotStyle knots) => new PolylineCurve(points);
+    }
+
+    public class CurveBooleanRegions
+    {
+        private readonly List<Curve[]> _regions = new List<Curve[]>();
+        public int RegionCount => _regions.Count;
+        public Curve[] RegionCurves(int regionIndex) => _regions[regionIndex];
     }
 
     public class PolylineCurve : Curve
@@ -544,6 +561,8 @@ namespace Rhino.Collections
 
         public void Add(double x, double y, double z) => Add(new Point3d(x, y, z));
         public BoundingBox BoundingBox => new BoundingBox(this);
+
+        public static int ClosestIndexInList(IList<Point3d> list, Point3d testPoint) => new Point3dList(list).ClosestIndex(testPoint);
 
         public int ClosestIndex(Point3d testPoint)
         {
