@@ -222,21 +222,40 @@ namespace NorriNex.Example
         /// <summary>Opens the object's context menu and clicks the item with the given text; "Name=text" types into a menu text box.</summary>
         public void Menu(string text)
         {
-            using (var menu = new ContextMenuStrip())
+            var open = OpenMenus().LastOrDefault();
+            if (open != null)
             {
-                Object.AppendMenuItems(menu);
-                int eq = text.IndexOf('=');
-                var box = eq > 0 ? menu.Items.OfType<ToolStripTextBox>().FirstOrDefault(b => b.Name == text.Substring(0, eq) || b.ToolTipText == text.Substring(0, eq)) : null;
-                if (box != null) box.Text = text.Substring(eq + 1);
-                else if (eq > 0 && LabelledControl(menu.Items, text.Substring(0, eq)) is Control field) SetField(field, text.Substring(eq + 1));
-                else
-                {
-                    var item = FindItem(menu.Items, text, true) ?? FindItem(menu.Items, text, false)
-                        ?? throw new ArgumentException("No menu item " + text + "; the menu has: " + string.Join(", ", MenuTexts(menu.Items)));
-                    item.PerformClick();
-                }
+                Pick(open, text);
+                open.Close();
             }
+            else
+                using (var menu = new ContextMenuStrip())
+                {
+                    Object.AppendMenuItems(menu);
+                    Pick(menu, text);
+                }
             Solve();
+        }
+
+        /// <summary>The drop-down menus the plug-in has shown on the canvas (a click that opens one) and that are still open.</summary>
+        public static List<ToolStripDropDown> OpenMenus()
+        {
+            var strips = typeof(ToolStripManager).GetField("toolstrips", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.GetValue(null) as List<WeakReference>;
+            return strips == null ? new List<ToolStripDropDown>() : strips.ToList().Select(w => w.Target).OfType<ToolStripDropDown>().Where(d => d.Visible).ToList();
+        }
+
+        private static void Pick(ToolStrip menu, string text)
+        {
+            int eq = text.IndexOf('=');
+            var box = eq > 0 ? menu.Items.OfType<ToolStripTextBox>().FirstOrDefault(b => b.Name == text.Substring(0, eq) || b.ToolTipText == text.Substring(0, eq)) : null;
+            if (box != null) box.Text = text.Substring(eq + 1);
+            else if (eq > 0 && LabelledControl(menu.Items, text.Substring(0, eq)) is Control field) SetField(field, text.Substring(eq + 1));
+            else
+            {
+                var item = FindItem(menu.Items, text, true) ?? FindItem(menu.Items, text, false)
+                    ?? throw new ArgumentException("No menu item " + text + "; the menu has: " + string.Join(", ", MenuTexts(menu.Items)));
+                item.PerformClick();
+            }
         }
 
         /// <summary>The input control beside a label with the given text in a menu's custom item.</summary>
@@ -245,7 +264,11 @@ namespace NorriNex.Example
             foreach (var host in items.OfType<ToolStripControlHost>())
             {
                 var controls = host.Control.Controls.Cast<Control>().ToList();
-                if (controls.Any(c => c is Label && c.Text == label)) return controls.FirstOrDefault(c => !(c is Label));
+                var caption = controls.FirstOrDefault(c => c is Label && c.Text.Trim() == label);
+                if (caption == null) continue;
+                if (host.Control is TableLayoutPanel table)
+                    return table.GetControlFromPosition(1, table.GetPositionFromControl(caption).Row);
+                return controls.FirstOrDefault(c => !(c is Label));
             }
             return null;
         }
@@ -253,7 +276,25 @@ namespace NorriNex.Example
         private static void SetField(Control field, string value)
         {
             if (field is NumericUpDown number) number.Value = decimal.Parse(value, CultureInfo.InvariantCulture);
+            else if (field is CheckBox check) check.Checked = bool.Parse(value);
+            else if (field is TrackBar track)
+            {
+                track.Value = int.Parse(value, CultureInfo.InvariantCulture);
+                Raise(track, "OnScroll", EventArgs.Empty);
+            }
+            else if (field is ComboBox combo)
+            {
+                combo.SelectedIndex = combo.Items.IndexOf(value);
+                Raise(combo, "OnSelectionChangeCommitted", EventArgs.Empty);
+            }
             else field.Text = value;
+        }
+
+        /// <summary>Raises a control's event as the user's action would.</summary>
+        private static void Raise(Control control, string method, EventArgs e)
+        {
+            control.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { e.GetType() }, null)
+                .Invoke(control, new object[] { e });
         }
 
         /// <summary>Types text into the text box open on the canvas and presses Enter.</summary>

@@ -20,7 +20,7 @@ namespace Grasshopper.Kernel.Types
         IGH_GeometricGoo Morph(SpaceMorph xmorph);
     }
 
-    public abstract class GH_GeometricGoo<T> : GH_Goo<T>, IGH_GeometricGoo
+    public abstract class GH_GeometricGoo<T> : GH_Goo<T>, IGH_GeometricGoo, IGH_PreviewData
     {
         protected GH_GeometricGoo() { }
         protected GH_GeometricGoo(T value) : base(value) { }
@@ -34,6 +34,11 @@ namespace Grasshopper.Kernel.Types
         public abstract IGH_GeometricGoo Transform(Transform xform);
         public abstract IGH_GeometricGoo Morph(SpaceMorph xmorph);
         public override IGH_Goo Duplicate() => DuplicateGeometry();
+
+        /// <summary>Previewing draws through the host's pipeline, which draws nothing.</summary>
+        public BoundingBox ClippingBox => Boundingbox;
+        public virtual void DrawViewportWires(GH_PreviewWireArgs args) { }
+        public virtual void DrawViewportMeshes(GH_PreviewMeshArgs args) { }
     }
 
     /// <summary>Goo around a RhinoCommon geometry object, transformed and morphed on a copy.</summary>
