@@ -73,6 +73,7 @@ namespace Grasshopper.Kernel.Types
     {
         public GH_Curve() { }
         public GH_Curve(Curve curve) : base(curve) { }
+        public GH_Curve(GH_Curve other) : base(other.m_value?.DuplicateCurve()) { }
         protected override GH_GeometryBaseGoo<Curve> Wrap(Curve value) => new GH_Curve(value);
         public override string TypeName => "Curve";
         public override string TypeDescription => "A curve";
@@ -205,6 +206,36 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Transform";
         public override string TypeDescription => "A transformation";
         public override IGH_Goo Duplicate() => new GH_Transform(m_value);
+    }
+
+    /// <summary>A group of geometric goo that moves as one.</summary>
+    public class GH_GeometryGroup : GH_GeometricGoo<object>
+    {
+        public List<IGH_GeometricGoo> Objects { get; } = new List<IGH_GeometricGoo>();
+        public override bool IsValid => Objects.Count > 0;
+        public override string TypeName => "Group";
+        public override string TypeDescription => "A group of geometry";
+
+        public override BoundingBox Boundingbox => GetBoundingBox(Rhino.Geometry.Transform.Identity);
+
+        public override BoundingBox GetBoundingBox(Transform xform)
+        {
+            var box = BoundingBox.Empty;
+            foreach (var g in Objects) box.Union(g.GetBoundingBox(xform));
+            return box;
+        }
+
+        private GH_GeometryGroup With(IEnumerable<IGH_GeometricGoo> objects)
+        {
+            var group = new GH_GeometryGroup();
+            group.Objects.AddRange(objects);
+            return group;
+        }
+
+        public override IGH_GeometricGoo DuplicateGeometry() => With(Objects.ConvertAll(g => g.DuplicateGeometry()));
+        public override IGH_GeometricGoo Transform(Transform xform) => With(Objects.ConvertAll(g => g.Transform(xform)));
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph) => With(Objects.ConvertAll(g => g.Morph(xmorph)));
+        public override string ToString() => $"Group ({Objects.Count} objects)";
     }
 }
 

@@ -112,6 +112,7 @@ namespace Grasshopper.Kernel
             foreach (var goo in m_data.AllData(true).OfType<IGH_PreviewData>())
                 goo.DrawViewportMeshes(new GH_PreviewMeshArgs(args.Display, args.ShadeMaterial));
         }
+
         public GH_ParamWireDisplay WireDisplay { get; set; } = GH_ParamWireDisplay.@default;
 
         protected void Menu_AppendWireDisplay(ToolStripDropDown menu)
@@ -207,6 +208,7 @@ namespace Grasshopper.Kernel
 
         internal override IEnumerable<IGH_ActiveObject> DownStreamObjects()
         {
+            if (Attributes?.Parent?.DocObject is IGH_Component owner && owner.Params.Input.Contains(this)) yield return owner;
             foreach (var r in _recipients)
                 yield return r.Attributes?.Parent?.DocObject as IGH_ActiveObject ?? r;
         }
@@ -320,6 +322,12 @@ namespace Grasshopper.Kernel.Parameters
     {
         public Param_Guid() : base("Guid", "ID", "Contains a collection of Globally Unique Identifiers", "Params", "Primitive") { }
         public override Guid ComponentGuid => new Guid("faf6e3bb-4c84-4cbf-bd88-6d6a0db5667a");
+    }
+
+    public class Param_FilePath : GH_PersistentParam<GH_String>
+    {
+        public Param_FilePath() : base("File Path", "File", "Contains a collection of file paths", "Params", "Primitive") { }
+        public override Guid ComponentGuid => new Guid("06953bda-1d37-4d58-9b38-4b3c74e54c8f");
     }
 
     public class Param_Time : GH_PersistentParam<GH_Time>

@@ -121,14 +121,18 @@ namespace Grasshopper.Kernel.Types
         public override string ToString() => $"{m_value.A},{m_value.R},{m_value.G},{m_value.B}";
     }
 
-    public class GH_Point : GH_Goo<Point3d>
+    public class GH_Point : GH_GeometricGoo<Point3d>
     {
         public GH_Point() { }
         public GH_Point(Point3d value) : base(value) { }
         public override bool IsValid => m_value.IsValid;
         public override string TypeName => "Point";
         public override string TypeDescription => "A 3D point";
-        public override IGH_Goo Duplicate() => new GH_Point(m_value);
+        public override BoundingBox Boundingbox => new BoundingBox(m_value, m_value);
+        public override IGH_GeometricGoo DuplicateGeometry() => new GH_Point(m_value);
+        public override BoundingBox GetBoundingBox(Transform xform) => new BoundingBox(xform * m_value, xform * m_value);
+        public override IGH_GeometricGoo Transform(Transform xform) => new GH_Point(xform * m_value);
+        public override IGH_GeometricGoo Morph(SpaceMorph xmorph) => new GH_Point(xmorph.MorphPoint(m_value));
         public override string ToString() => "{" + m_value + "}";
     }
 
@@ -162,8 +166,28 @@ namespace Grasshopper.Kernel
 {
     using Grasshopper.Kernel.Types;
 
+    /// <summary>Primary conversions keep the value's own type; secondary ones cast between types (a number to a domain).</summary>
+    public enum GH_Conversion { Primary, Secondary, Both }
+
     public static class GH_Convert
     {
+        public static bool ToDouble(object data, out double target, GH_Conversion type) => ConvertAs(data, out target, type);
+
+        public static bool ToInterval(object data, ref Interval target, GH_Conversion type)
+        {
+            if (!ConvertAs(data, out Interval value, type)) return false;
+            target = value;
+            return true;
+        }
+
+        private static bool ConvertAs<Q>(object data, out Q target, GH_Conversion type)
+        {
+            var value = data is IGH_Goo goo ? goo.ScriptVariable() : data;
+            if (type == GH_Conversion.Primary && !(value is Q)) { target = default; return false; }
+            if (type == GH_Conversion.Secondary && value is Q) { target = default; return false; }
+            return TryConvert(value, out target);
+        }
+
         /// <summary>Wraps a plain value in the goo that carries it.</summary>
         public static IGH_Goo ToGoo(object data)
         {

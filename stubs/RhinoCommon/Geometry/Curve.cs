@@ -19,6 +19,7 @@ namespace Rhino.Geometry
         public abstract bool Transform(Transform xform);
         public abstract GeometryBase Duplicate();
         public bool Translate(Vector3d translationVector) => Transform(Rhino.Geometry.Transform.Translation(translationVector));
+        public bool Translate(double x, double y, double z) => Translate(new Vector3d(x, y, z));
         public bool Rotate(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter) => Transform(Rhino.Geometry.Transform.Rotation(angleRadians, rotationAxis, rotationCenter));
         public bool Scale(double scaleFactor) => Transform(Rhino.Geometry.Transform.Scale(Point3d.Origin, scaleFactor));
         public virtual bool IsValid => true;
@@ -39,6 +40,9 @@ namespace Rhino.Geometry
         public Point3d PointAtStart => PointAt(Domain.T0);
         public Point3d PointAtEnd => PointAt(Domain.T1);
         public virtual bool IsClosed => PointAtStart.DistanceTo(PointAtEnd) < 1e-9 && GetLength() > 0;
+
+        /// <summary>Closes a curve whose ends lie within the tolerance (any gap when it is not positive).</summary>
+        public virtual bool MakeClosed(double tolerance) => IsClosed;
 
         private List<Point3d> Points() => Samples().Select(s => s.Value).ToList();
 
@@ -195,6 +199,24 @@ namespace Rhino.Geometry
 
         public Curve DuplicateCurve() => (Curve)Duplicate();
 
+        /// <summary>The pieces between the given parameters, as polylines.</summary>
+        public Curve[] Split(IEnumerable<double> t)
+        {
+            var samples = Samples();
+            var cuts = t.Where(x => x > Domain.Min && x < Domain.Max).Distinct().OrderBy(x => x).Concat(new[] { Domain.Max }).ToList();
+            var pieces = new List<Curve>();
+            double from = Domain.Min;
+            foreach (var to in cuts)
+            {
+                var pts = new List<Point3d> { PointAt(from) };
+                pts.AddRange(samples.Where(s => s.Key > from && s.Key < to).Select(s => s.Value));
+                pts.Add(PointAt(to));
+                pieces.Add(new PolylineCurve(pts));
+                from = to;
+            }
+            return pieces.ToArray();
+        }
+
         /// <summary>The curve's polyline form (the stand-in's sampling stands for the given tolerances).</summary>
         public PolylineCurve ToPolyline(int mainSegmentCount, int subSegmentCount, double maxAngleRadians, double maxChordLengthRatio,
             double maxAspectRatio, double tolerance, double minEdgeLength, double maxEdgeLength, bool keepStartPoint) => new PolylineCurve(Points());
@@ -221,6 +243,8 @@ namespace Rhino.Geometry
 
         /// <summary>Joins curves whose ends meet within the tolerance into polylines.</summary>
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves) => JoinCurves(inputCurves, 1e-6);
+
+        public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance, bool preserveDirection) => JoinCurves(inputCurves, joinTolerance);
 
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance)
         {
@@ -328,6 +352,15 @@ namespace Rhino.Geometry
         }
 
         public override GeometryBase Duplicate() => new PolylineCurve(_points);
+
+        public override bool MakeClosed(double tolerance)
+        {
+            if (IsClosed) return true;
+            if (_points.Count < 3) return false;
+            if (tolerance > 0 && _points[0].DistanceTo(_points[_points.Count - 1]) > tolerance) return false;
+            _points[_points.Count - 1] = _points[0];
+            return true;
+        }
 
         internal void SetPoints(IEnumerable<Point3d> points)
         {

@@ -342,6 +342,8 @@ namespace Rhino.Geometry
 
         public bool Contains(Point3d point) => IsValid && point.X >= Min.X && point.X <= Max.X && point.Y >= Min.Y && point.Y <= Max.Y && point.Z >= Min.Z && point.Z <= Max.Z;
 
+        public Brep ToBrep() => Brep.CreateFromBox(this);
+
         public Point3d[] GetCorners() => new[]
         {
             new Point3d(Min.X, Min.Y, Min.Z), new Point3d(Max.X, Min.Y, Min.Z), new Point3d(Max.X, Max.Y, Min.Z), new Point3d(Min.X, Max.Y, Min.Z),
@@ -422,6 +424,16 @@ namespace Rhino.Geometry
         public double Diameter => 2 * Radius;
         public bool IsValid => Radius > 0 && Plane.IsValid;
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
+
+        /// <summary>The angle (0 to 2π) of the circle point nearest to the test point.</summary>
+        public bool ClosestParameter(Point3d testPoint, out double t)
+        {
+            Plane.ClosestParameter(testPoint, out double u, out double v);
+            t = Math.Atan2(v, u);
+            if (t < 0) t += 2 * Math.PI;
+            return u != 0 || v != 0;
+        }
+
         public bool Transform(Transform xform) { Plane.Transform(xform); return true; }
         public ArcCurve ToNurbsCurve() => new ArcCurve(this);
     }
@@ -527,6 +539,23 @@ namespace Rhino.Geometry
         public Sphere(Plane equatorialPlane, double radius) { Center = equatorialPlane.Origin; Radius = radius; EquatorialPlane = equatorialPlane; }
         public bool IsValid => Radius > 0;
         public BoundingBox BoundingBox => new BoundingBox(Center - new Vector3d(Radius, Radius, Radius), Center + new Vector3d(Radius, Radius, Radius));
+
+        public bool Rotate(double angleRadians, Vector3d axis)
+        {
+            EquatorialPlane.Transform(Transform.Rotation(angleRadians, axis, Center));
+            return true;
+        }
+
+        /// <summary>A faceted Brep: one planar face for each quad of a 24 x 12 latitude/longitude mesh.</summary>
+        public Brep ToBrep()
+        {
+            var mesh = Mesh.CreateFromSphere(new Sphere(Center, Radius), 24, 12);
+            mesh.Transform(Transform.PlaneToPlane(new Plane(Center, Vector3d.ZAxis), EquatorialPlane));
+            var brep = new Brep();
+            foreach (var f in mesh.Faces)
+                brep.AddFace(new Polyline(new[] { f.A, f.B, f.C, f.D, f.A }.Select(i => (Point3d)mesh.Vertices[i])));
+            return brep;
+        }
 
         /// <summary>The parallel at a latitude: a circle in a plane parallel to the equator.</summary>
         public Circle LatitudeDegrees(double degrees)
