@@ -335,7 +335,6 @@ namespace NorriNex.Example
                 .Invoke(control, new object[] { e });
         }
 
-        /// <summary>Types text into the text box open on the canvas and presses Enter.</summary>
         /// <summary>Answers the next dialog that opens, as a user would: "Button" clicks that button, "Button:text" first types
         /// the text into the dialog's first text field (a file name, a value).</summary>
         public void Answer(string spec)
