@@ -80,8 +80,12 @@ namespace NorriNex.Example
             return obj;
         }
 
-        public IGH_Param Input(string name) => FindParam((Object as IGH_Component)?.Params.Input, name);
-        public IGH_Param Output(string name) => FindParam((Object as IGH_Component)?.Params.Output, name);
+        public IGH_Param Input(string name) => FindParam(Inputs(Object), name);
+        public IGH_Param Output(string name) => FindParam((Object as IGH_Component)?.Params.Output ?? Inputs(Object), name);
+
+        /// <summary>A component's inputs; a floating parameter is its own input (and output).</summary>
+        private static List<IGH_Param> Inputs(IGH_DocumentObject obj) =>
+            (obj as IGH_Component)?.Params.Input ?? (obj is IGH_Param param ? new List<IGH_Param> { param } : null);
 
         private static IGH_Param FindParam(List<IGH_Param> list, string name)
         {
@@ -92,11 +96,11 @@ namespace NorriNex.Example
 
         /// <summary>Wires a source holding the given values into an input (';' separates items, '|' branches);
         /// "@NAME[/OUTPUT][?Input=value&amp;Input=value]" wires the output (first by default) of another object placed upstream.</summary>
-        public void SetInput(string name, string text) => SetInput(Object as IGH_Component, name, text);
+        public void SetInput(string name, string text) => SetInput(Object, name, text);
 
-        private void SetInput(IGH_Component target, string name, string text)
+        private void SetInput(IGH_DocumentObject target, string name, string text)
         {
-            var input = FindParam(target?.Params.Input, name) ?? throw new ArgumentException("No input named " + name);
+            var input = FindParam(Inputs(target), name) ?? throw new ArgumentException("No input named " + name);
             IGH_Param source = text.StartsWith("@") ? Upstream(text.Substring(1)) : null;
             if (source == null)
             {

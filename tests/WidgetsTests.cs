@@ -108,6 +108,10 @@ namespace NorriNex.Tests
             Assert.Equal("Width", chunk.GetString("Header", 0));
             host.Menu("Width=600");
             Assert.Equal(600, host.Object.Attributes.Bounds.Width);
+            var csv = System.IO.Path.Combine(TestData.NewFolder(), "table.csv");
+            host.Answer("Save:" + csv);
+            host.Menu("Save to CSV...");
+            Assert.Equal(new[] { "\"Width\",\"Header B\"", "\"1.5\",\"\"", "\"\",\"hello\"" }, System.IO.File.ReadAllLines(csv));
         }
     
         [Fact]
@@ -194,6 +198,47 @@ namespace NorriNex.Tests
             {
                 server.Kill();
             }
+        }
+    
+        private static string Mask(Host host) => string.Concat(host.Values("Display Table").Select(v => (string)v == "True" ? "1" : "0"));
+
+        [Fact]
+        public void DisplayTableSelectsCellsRowsColumnsAndPatterns()
+        {
+            var host = TestHost.Start("Display Table", "Display Table=a;b;c|d;e;f");
+            host.Click("142,55");
+            host.Click("347,77");
+            Assert.Equal("100010", Mask(host));
+            host.Click("347,35");
+            Assert.Equal("100111", Mask(host));
+            host.Click("20,99");
+            Assert.Equal("101111", Mask(host));
+            host.Click("347,35");
+            Assert.Equal("101000", Mask(host));
+            host.Menu("Clear Selection");
+            Assert.Equal("000000", Mask(host));
+            host.Answer("OK:10");
+            host.Menu("Apply Column Pattern to All");
+            Assert.Equal("101101", Mask(host));
+            host.Answer("OK:01");
+            host.Menu("Apply Row Pattern to All");
+            Assert.Equal("000111", Mask(host));
+            host.Click("20,35");
+            host.Click("142,77");
+            Assert.Equal("000111", Mask(host));
+        }
+
+        [Fact]
+        public void DisplayTableFlipsAndSavesCsv()
+        {
+            var host = TestHost.Start("Display Table", "Display Table=a;b;c|d;e;f");
+            host.Menu("Flip DataTree");
+            Assert.Equal(6, host.Values("Display Table").Count);
+            Assert.Equal(3, host.Output("Display Table").VolatileData.PathCount);
+            var csv = System.IO.Path.Combine(TestData.NewFolder(), "display.csv");
+            host.Answer("Save:" + csv);
+            host.Menu("Save CSV File");
+            Assert.Equal(new[] { "\"a\",\"b\",\"c\"", "\"a\",\"b\",\"c\"", "\"d\",\"e\",\"f\"" }, System.IO.File.ReadAllLines(csv));
         }
     }
 }
