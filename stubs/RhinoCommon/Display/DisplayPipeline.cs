@@ -18,6 +18,8 @@ namespace Rhino.Display
         public void DrawPoint(Point3d point, PointStyle style, Color strokeColor, Color fillColor, float radius, float strokeWidth, float secondarySize, float rotationRadians, bool diameterIsInPixels, bool autoScaleForDpi) { }
         public void DrawSprite(DisplayBitmap bitmap, Point3d worldLocation, float size, bool sizeInWorld) { }
         public void DrawHatch(Hatch hatch, Color hatchColor, Color boundaryColor) { }
+        public void DrawAnnotation(AnnotationBase annotation, Color color) { }
+        public void AddClippingPlane(Point3d point, Vector3d normal) { }
         public void DrawText(TextEntity text, Color color) { }
         public void DrawDot(Point3d worldPosition, string text) { }
         public void DrawMeshShaded(Mesh mesh, DisplayMaterial material) { }
