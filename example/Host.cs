@@ -89,8 +89,12 @@ namespace NorriNex.Example
             (Object as IGH_ActiveObject)?.ExpireSolution(false);
         }
 
-        public IGH_Param Input(string name) => FindParam((Object as IGH_Component)?.Params.Input, name);
-        public IGH_Param Output(string name) => FindParam((Object as IGH_Component)?.Params.Output, name);
+        public IGH_Param Input(string name) => FindParam(Inputs(Object), name);
+        public IGH_Param Output(string name) => FindParam((Object as IGH_Component)?.Params.Output ?? Inputs(Object), name);
+
+        /// <summary>A component's inputs; a floating parameter is its own input (and output).</summary>
+        private static List<IGH_Param> Inputs(IGH_DocumentObject obj) =>
+            (obj as IGH_Component)?.Params.Input ?? (obj is IGH_Param param ? new List<IGH_Param> { param } : null);
 
         private static IGH_Param FindParam(List<IGH_Param> list, string name)
         {
@@ -99,23 +103,45 @@ namespace NorriNex.Example
                 ?? list.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>Wires a source holding the given values into an input (';' separates items, '|' branches).</summary>
-        public void SetInput(string name, string text)
+        /// <summary>Wires a source holding the given values into an input (';' separates items, '|' branches);
+        /// "@NAME[/OUTPUT][?Input=value&amp;Input=value]" wires the output (first by default) of another object placed upstream.</summary>
+        public void SetInput(string name, string text) => SetInput(Object, name, text);
+
+        private void SetInput(IGH_DocumentObject target, string name, string text)
         {
-            var input = Input(name) ?? throw new ArgumentException("No input named " + name);
-            var source = new Param_GenericObject { NickName = name };
-            var branches = text.Split('|');
-            for (int b = 0; b < branches.Length; b++)
-                foreach (var item in SplitItems(branches[b]))
-                    source.PersistentData.Append(GH_Convert.ToGoo(Parse(item)), new GH_Path(b));
+            var input = FindParam(Inputs(target), name) ?? throw new ArgumentException("No input named " + name);
+            IGH_Param source = text.StartsWith("@") ? Upstream(text.Substring(1)) : null;
+            if (source == null)
+            {
+                var values = new Param_GenericObject { NickName = name };
+                var branches = text.Split('|');
+                for (int b = 0; b < branches.Length; b++)
+                    foreach (var item in SplitItems(branches[b]))
+                        values.PersistentData.Append(GH_Convert.ToGoo(Parse(item)), new GH_Path(b));
+                Document.AddObject(values, false);
+                source = values;
+            }
             foreach (var old in input.Sources.ToList())
             {
                 input.RemoveSource(old);
                 Document.RemoveObject(old, false);
             }
-            Document.AddObject(source, false);
             input.AddSource(source);
-            (Object as IGH_ActiveObject)?.ExpireSolution(false);
+            (target as IGH_ActiveObject)?.ExpireSolution(false);
+        }
+
+        private IGH_Param Upstream(string spec)
+        {
+            int q = spec.IndexOf('?');
+            var head = (q < 0 ? spec : spec.Substring(0, q)).Split('/');
+            var proxy = Instances.ComponentServer.FindObjectByName(head[0]) ?? throw new ArgumentException("No object named " + head[0]);
+            var component = proxy.CreateInstance() as IGH_Component ?? throw new ArgumentException(head[0] + " is not a component");
+            component.Attributes.Pivot = new PointF(-100, 100);
+            Document.AddObject(component, false);
+            if (q >= 0)
+                foreach (var pair in spec.Substring(q + 1).Split('&'))
+                    SetInput(component, pair.Substring(0, pair.IndexOf('=')), pair.Substring(pair.IndexOf('=') + 1));
+            return head.Length > 1 ? FindParam(component.Params.Output, head[1]) ?? throw new ArgumentException("No output named " + head[1]) : component.Params.Output[0];
         }
 
         /// <summary>Splits a list on ';'; the bare points after a "polyline:" or "mesh:" item belong to it.</summary>
@@ -150,7 +176,8 @@ namespace NorriNex.Example
                     var dot = t.Substring(colon + 1).Split(new[] { ',' }, 4);
                     return new TextDot(dot[3], new Point3d(double.Parse(dot[0], inv), double.Parse(dot[1], inv), double.Parse(dot[2], inv)));
                 }
-                var n = kind == "polyline" || kind == "mesh" || kind == "circle" || kind == "box" || kind == "line" || kind == "plane" ? Numbers(t.Substring(colon + 1)) : null;
+                if (kind == "image") return new System.Drawing.Bitmap(t.Substring(colon + 1));
+                var n = kind == "polyline" || kind == "mesh" || kind == "circle" || kind == "box" || kind == "line" || kind == "plane" || kind == "rect" ? Numbers(t.Substring(colon + 1)) : null;
                 switch (kind)
                 {
                     case "polyline": return new PolylineCurve(Enumerable.Range(0, n.Length / 3).Select(k => new Point3d(n[3 * k], n[3 * k + 1], n[3 * k + 2])));
@@ -161,6 +188,7 @@ namespace NorriNex.Example
                         else mesh.Faces.AddFace(0, 1, 2);
                         return mesh;
                     case "circle": return new Circle(new Point3d(n[0], n[1], n[2]), n[3]);
+                    case "rect": return new Rectangle3d(Plane.WorldXY, new Point3d(n[0], n[1], 0), new Point3d(n[2], n[3], 0));
                     case "box": return new Box(new BoundingBox(n[0], n[1], n[2], n[3], n[4], n[5]));
                     case "line": return new Line(n[0], n[1], n[2], n[3], n[4], n[5]);
                     case "plane": return n.Length >= 6 ? new Plane(new Point3d(n[0], n[1], n[2]), new Vector3d(n[3], n[4], n[5])) : new Plane(new Point3d(n[0], n[1], n[2]), Vector3d.ZAxis);
@@ -199,13 +227,13 @@ namespace NorriNex.Example
             }
         }
 
-        /// <summary>Runs the document's scheduled solutions as they fall due, for the given time.</summary>
+        /// <summary>Runs the window messages (awaited work resumes there) and the document's scheduled solutions as they fall due, for the given time.</summary>
         public void Run(int milliseconds)
         {
             var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
             while (DateTime.UtcNow < end)
             {
-                Application.DoEvents(); // work posted to the canvas window
+                Application.DoEvents();
                 if (!Document.RunDueSchedules()) Thread.Sleep(1);
             }
         }
@@ -248,21 +276,40 @@ namespace NorriNex.Example
         /// <summary>Opens the object's context menu and clicks the item with the given text; "Name=text" types into a menu text box.</summary>
         public void Menu(string text)
         {
-            using (var menu = new ContextMenuStrip())
+            var open = OpenMenus().LastOrDefault();
+            if (open != null)
             {
-                Object.AppendMenuItems(menu);
-                int eq = text.IndexOf('=');
-                var box = eq > 0 ? menu.Items.OfType<ToolStripTextBox>().FirstOrDefault(b => b.Name == text.Substring(0, eq) || b.ToolTipText == text.Substring(0, eq)) : null;
-                if (box != null) box.Text = text.Substring(eq + 1);
-                else if (eq > 0 && LabelledControl(menu.Items, text.Substring(0, eq)) is Control field) SetField(field, text.Substring(eq + 1));
-                else
-                {
-                    var item = FindItem(menu.Items, text, true) ?? FindItem(menu.Items, text, false)
-                        ?? throw new ArgumentException("No menu item " + text + "; the menu has: " + string.Join(", ", MenuTexts(menu.Items)));
-                    item.PerformClick();
-                }
+                Pick(open, text);
+                open.Close();
             }
+            else
+                using (var menu = new ContextMenuStrip())
+                {
+                    Object.AppendMenuItems(menu);
+                    Pick(menu, text);
+                }
             Solve();
+        }
+
+        /// <summary>The drop-down menus the plug-in has shown on the canvas (a click that opens one) and that are still open.</summary>
+        public static List<ToolStripDropDown> OpenMenus()
+        {
+            var strips = typeof(ToolStripManager).GetField("toolstrips", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.GetValue(null) as List<WeakReference>;
+            return strips == null ? new List<ToolStripDropDown>() : strips.ToList().Select(w => w.Target).OfType<ToolStripDropDown>().Where(d => d.Visible).ToList();
+        }
+
+        private static void Pick(ToolStrip menu, string text)
+        {
+            int eq = text.IndexOf('=');
+            var box = eq > 0 ? menu.Items.OfType<ToolStripTextBox>().FirstOrDefault(b => b.Name == text.Substring(0, eq) || b.ToolTipText == text.Substring(0, eq)) : null;
+            if (box != null) box.Text = text.Substring(eq + 1);
+            else if (eq > 0 && LabelledControl(menu.Items, text.Substring(0, eq)) is Control field) SetField(field, text.Substring(eq + 1));
+            else
+            {
+                var item = FindItem(menu.Items, text, true) ?? FindItem(menu.Items, text, false)
+                    ?? throw new ArgumentException("No menu item " + text + "; the menu has: " + string.Join(", ", MenuTexts(menu.Items)));
+                item.PerformClick();
+            }
         }
 
         /// <summary>The input control beside a label with the given text in a menu's custom item.</summary>
@@ -271,7 +318,11 @@ namespace NorriNex.Example
             foreach (var host in items.OfType<ToolStripControlHost>())
             {
                 var controls = host.Control.Controls.Cast<Control>().ToList();
-                if (controls.Any(c => c is Label && c.Text == label)) return controls.FirstOrDefault(c => !(c is Label));
+                var caption = controls.FirstOrDefault(c => c is Label && c.Text.Trim() == label);
+                if (caption == null) continue;
+                if (host.Control is TableLayoutPanel table)
+                    return table.GetControlFromPosition(1, table.GetPositionFromControl(caption).Row);
+                return controls.FirstOrDefault(c => !(c is Label));
             }
             return null;
         }
@@ -279,7 +330,25 @@ namespace NorriNex.Example
         private static void SetField(Control field, string value)
         {
             if (field is NumericUpDown number) number.Value = decimal.Parse(value, CultureInfo.InvariantCulture);
+            else if (field is CheckBox check) check.Checked = bool.Parse(value);
+            else if (field is TrackBar track)
+            {
+                track.Value = int.Parse(value, CultureInfo.InvariantCulture);
+                Raise(track, "OnScroll", EventArgs.Empty);
+            }
+            else if (field is ComboBox combo)
+            {
+                combo.SelectedIndex = combo.Items.IndexOf(value);
+                Raise(combo, "OnSelectionChangeCommitted", EventArgs.Empty);
+            }
             else field.Text = value;
+        }
+
+        /// <summary>Raises a control's event as the user's action would.</summary>
+        private static void Raise(Control control, string method, EventArgs e)
+        {
+            control.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { e.GetType() }, null)
+                .Invoke(control, new object[] { e });
         }
 
         /// <summary>Answers the next dialog that opens, as a user would: "Button" clicks that button, "Button:text" first types

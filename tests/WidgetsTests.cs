@@ -108,6 +108,10 @@ namespace NorriNex.Tests
             Assert.Equal("Width", chunk.GetString("Header", 0));
             host.Menu("Width=600");
             Assert.Equal(600, host.Object.Attributes.Bounds.Width);
+            var csv = System.IO.Path.Combine(TestData.NewFolder(), "table.csv");
+            host.Answer("Save:" + csv);
+            host.Menu("Save to CSV...");
+            Assert.Equal(new[] { "\"Width\",\"Header B\"", "\"1.5\",\"\"", "\"\",\"hello\"" }, System.IO.File.ReadAllLines(csv));
         }
     
         [Fact]
@@ -152,6 +156,89 @@ namespace NorriNex.Tests
             host.Click("50,50");
             host.Type(command);
             Assert.Equal(lines.Split(';'), host.Values("Input Text").Cast<string>().ToArray());
+        }
+    
+        [Fact]
+        public void OllamaChatListsModelsStreamsRepliesAndKeepsHistory()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("python3",
+                $"\"{System.IO.Path.GetFullPath(TestData.Path("../../../../../stubs/Ollama/server.py"))}\" {port}") { UseShellExecute = false, RedirectStandardOutput = true });
+            try
+            {
+                server.StandardOutput.ReadLine();
+                var host = TestHost.Start("Ollama Chat");
+                host.Answer("OK:http://127.0.0.1:" + port);
+                host.Menu("Set Ollama Server URL");
+                host.Click("50,50");
+                host.Type("first");
+                host.Run(1000);
+                Assert.Contains("(404) Not Found", ((IGH_ActiveObject)host.Object).RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
+                host.Menu("Refresh Model List");
+                host.Run(500);
+                host.Menu("stand-in:latest");
+                host.Click("50,50");
+                host.Type("first");
+                host.Run(1000);
+                Assert.Equal("You said: first (1 of your messages in this request)", host.Values("Ollama Chat")[0]);
+                host.Click("50,50");
+                host.Type("second");
+                host.Run(1000);
+                Assert.Equal("You said: second (2 of your messages in this request)", host.Values("Ollama Chat")[0]);
+                host.Menu("Clear Chat History");
+                host.Click("50,50");
+                host.Type("third");
+                host.Run(1000);
+                Assert.Equal("You said: third (1 of your messages in this request)", host.Values("Ollama Chat")[0]);
+            }
+            finally
+            {
+                server.Kill();
+            }
+        }
+    
+        private static string Mask(Host host) => string.Concat(host.Values("Display Table").Select(v => (string)v == "True" ? "1" : "0"));
+
+        [Fact]
+        public void DisplayTableSelectsCellsRowsColumnsAndPatterns()
+        {
+            var host = TestHost.Start("Display Table", "Display Table=a;b;c|d;e;f");
+            host.Click("142,55");
+            host.Click("347,77");
+            Assert.Equal("100010", Mask(host));
+            host.Click("347,35");
+            Assert.Equal("100111", Mask(host));
+            host.Click("20,99");
+            Assert.Equal("101111", Mask(host));
+            host.Click("347,35");
+            Assert.Equal("101000", Mask(host));
+            host.Menu("Clear Selection");
+            Assert.Equal("000000", Mask(host));
+            host.Answer("OK:10");
+            host.Menu("Apply Column Pattern to All");
+            Assert.Equal("101101", Mask(host));
+            host.Answer("OK:01");
+            host.Menu("Apply Row Pattern to All");
+            Assert.Equal("000111", Mask(host));
+            host.Click("20,35");
+            host.Click("142,77");
+            Assert.Equal("000111", Mask(host));
+        }
+
+        [Fact]
+        public void DisplayTableFlipsAndSavesCsv()
+        {
+            var host = TestHost.Start("Display Table", "Display Table=a;b;c|d;e;f");
+            host.Menu("Flip DataTree");
+            Assert.Equal(6, host.Values("Display Table").Count);
+            Assert.Equal(3, host.Output("Display Table").VolatileData.PathCount);
+            var csv = System.IO.Path.Combine(TestData.NewFolder(), "display.csv");
+            host.Answer("Save:" + csv);
+            host.Menu("Save CSV File");
+            Assert.Equal(new[] { "\"a\",\"b\",\"c\"", "\"a\",\"b\",\"c\"", "\"d\",\"e\",\"f\"" }, System.IO.File.ReadAllLines(csv));
         }
     }
 }

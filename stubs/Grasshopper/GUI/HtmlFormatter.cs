@@ -10,6 +10,8 @@ namespace Grasshopper.GUI.HTML
     {
         private readonly List<string> _remarks = new List<string>();
 
+        public GH_HtmlFormatter() { }
+
         public GH_HtmlFormatter(IGH_InstanceDescription obj)
         {
             Title = obj?.Name;

@@ -19,6 +19,7 @@ namespace Rhino.Geometry
         public abstract bool Transform(Transform xform);
         public abstract GeometryBase Duplicate();
         public bool Translate(Vector3d translationVector) => Transform(Rhino.Geometry.Transform.Translation(translationVector));
+        public bool Translate(double x, double y, double z) => Translate(new Vector3d(x, y, z));
         public bool Rotate(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter) => Transform(Rhino.Geometry.Transform.Rotation(angleRadians, rotationAxis, rotationCenter));
         public bool Scale(double scaleFactor) => Transform(Rhino.Geometry.Transform.Scale(Point3d.Origin, scaleFactor));
         public virtual bool IsValid => true;
@@ -130,6 +131,16 @@ namespace Rhino.Geometry
         }
 
         public Polyline ToPolyline() => new Polyline(Points());
+
+        public bool IsPolyline() => this is PolylineCurve || this is LineCurve || (this is NurbsCurve n && n.Degree == 1);
+
+        /// <summary>The straight segments of a polyline-like curve; for other curves the curve itself.</summary>
+        public Curve[] DuplicateSegments() => IsPolyline()
+            ? ToPolyline().GetSegments().Where(l => l.Length > 0).Select(l => (Curve)new LineCurve(l)).ToArray()
+            : new[] { DuplicateCurve() };
+
+        /// <summary>Curve boolean regions need the CAD kernel; the stand-in finds none.</summary>
+        public static CurveBooleanRegions CreateBooleanRegions(IEnumerable<Curve> curves, Plane plane, bool combineRegions, double tolerance) => new CurveBooleanRegions();
         public PolylineCurve ToPolyline(int mainSegmentCount, double angleTolerance, double minimumLength, double maximumLength) => new PolylineCurve(Points());
 
         /// <summary>The curve's polyline form (the stand-in's sampling stands for the given tolerances).</summary>
@@ -314,6 +325,13 @@ namespace Rhino.Geometry
             if (figure.Count > 1) outlines.Add(new PolylineCurve(figure));
         }
         public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree, CurveKnotStyle knots) => new PolylineCurve(points);
+    }
+
+    public class CurveBooleanRegions
+    {
+        private readonly List<Curve[]> _regions = new List<Curve[]>();
+        public int RegionCount => _regions.Count;
+        public Curve[] RegionCurves(int regionIndex) => _regions[regionIndex];
     }
 
     public class PolylineCurve : Curve
@@ -543,6 +561,8 @@ namespace Rhino.Collections
 
         public void Add(double x, double y, double z) => Add(new Point3d(x, y, z));
         public BoundingBox BoundingBox => new BoundingBox(this);
+
+        public static int ClosestIndexInList(IList<Point3d> list, Point3d testPoint) => new Point3dList(list).ClosestIndex(testPoint);
 
         public int ClosestIndex(Point3d testPoint)
         {

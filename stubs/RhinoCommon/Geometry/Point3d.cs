@@ -19,6 +19,15 @@ namespace Rhino.Geometry
 
         public void Transform(Transform xform) => this = xform * this;
 
+        /// <summary>The points less those within tolerance of an earlier one, in their order.</summary>
+        public static Point3d[] CullDuplicates(System.Collections.Generic.IEnumerable<Point3d> points, double tolerance)
+        {
+            var kept = new System.Collections.Generic.List<Point3d>();
+            foreach (var p in points)
+                if (!kept.Exists(k => k.DistanceTo(p) <= tolerance)) kept.Add(p);
+            return kept.ToArray();
+        }
+
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
         public static Point3d operator +(Point3d p, Point3d q) => new Point3d(p.X + q.X, p.Y + q.Y, p.Z + q.Z);
         public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
@@ -68,6 +77,13 @@ namespace Rhino.Geometry
         }
 
         public static double Multiply(Vector3d a, Vector3d b) => a * b;
+
+        /// <summary>1 when parallel, -1 when anti-parallel, 0 otherwise (within the angle in radians).</summary>
+        public int IsParallelTo(Vector3d other, double angleTolerance)
+        {
+            double angle = VectorAngle(this, other);
+            return Length == 0 || other.Length == 0 ? 0 : angle <= angleTolerance ? 1 : Math.PI - angle <= angleTolerance ? -1 : 0;
+        }
 
         public static double VectorAngle(Vector3d a, Vector3d b)
         {
