@@ -29,6 +29,11 @@ namespace NorriNex.Tests
             host.Click("6,12");
             Assert.Equal(24, host.Object.Attributes.Bounds.Height);
             Assert.Equal(new object[] { "banana" }, host.Values("Selected Items").ToArray());
+            host.SetInput("Items", string.Join(";", Enumerable.Range(0, 20).Select(i => "i" + i)));
+            host.Click("6,12");
+            host.Click("145,40>145,300");
+            host.Click("50,37");
+            Assert.Equal(new object[] { "i8" }, host.Values("Selected Items").ToArray());
         }
 
         [Fact]
@@ -188,6 +193,16 @@ namespace NorriNex.Tests
                 host.Type("second");
                 host.Run(1000);
                 Assert.Equal("You said: second (2 of your messages in this request)", host.Values("Ollama Chat")[0]);
+                var saved = System.IO.Path.Combine(TestData.NewFolder(), "chat.txt");
+                host.Answer("Save:" + saved);
+                host.Menu("Save Chat History...");
+                Assert.Contains("USER:\nfirst", System.IO.File.ReadAllText(saved));
+                host.Answer("OK:1");
+                host.Menu("Set Chat History Limit");
+                host.Click("50,50");
+                host.Type("limited");
+                host.Run(1000);
+                Assert.Equal("You said: limited (1 of your messages in this request)", host.Values("Ollama Chat")[0]);
                 host.Menu("Clear Chat History");
                 host.Click("50,50");
                 host.Type("third");
