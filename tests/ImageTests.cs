@@ -157,5 +157,44 @@ namespace NorriNex.Tests
                 Assert.Equal(Color.White.ToArgb(), canvas.GetPixel(370, 350).ToArgb());
             }
         }
+
+        /// <summary>A circle, a square and a triangle in one colour on a background of another.</summary>
+        public static string SaveShapes(string dir, Color background, Color shapes)
+        {
+            var path = Path.Combine(dir, "shapes.png");
+            using (var bmp = new Bitmap(320, 140))
+            {
+                using (var g = Graphics.FromImage(bmp))
+                using (var brush = new SolidBrush(shapes))
+                {
+                    g.Clear(background);
+                    g.FillEllipse(brush, 30, 40, 60, 60);
+                    g.FillRectangle(brush, 130, 40, 60, 60);
+                    g.FillPolygon(brush, new[] { new PointF(230, 100), new PointF(300, 100), new PointF(265, 30) });
+                }
+                bmp.Save(path, ImageFormat.Png);
+            }
+            return path;
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ShapeDetectionFindsCirclesQuadrilateralsAndOtherCorners(bool darkBackground)
+        {
+            var dir = Folder();
+            var image = darkBackground ? SaveShapes(dir, Color.Black, Color.White) : SaveShapes(dir, Color.White, Color.Black);
+            var host = TestHost.Start("Shape Detection", "Image Path=" + image, "Method=" + darkBackground);
+            var shapes = host.Values("Shapes").Cast<Rhino.Geometry.Curve>().ToList();
+            Assert.Equal(3, shapes.Count);
+            var circle = Assert.Single(shapes.OfType<Rhino.Geometry.ArcCurve>());
+            Assert.InRange(circle.Radius, 29, 31);
+            Assert.InRange(circle.Arc.Center.DistanceTo(new Rhino.Geometry.Point3d(60, -70, 0)), 0, 1.5);
+            var polylines = shapes.OfType<Rhino.Geometry.PolylineCurve>().Select(c => c.ToPolyline()).OrderBy(p => p.Count).ToList();
+            Assert.Equal(new[] { 4, 5 }, polylines.Select(p => p.Count));
+            Assert.InRange(polylines[1].Length, 4 * 58, 4 * 61);
+            host.Menu("Send to Rhino");
+            Assert.Equal(new SizeF(320, 140), LastFrame());
+        }
     }
 }

@@ -71,7 +71,7 @@ namespace Accord.MachineLearning
                     var members = x.Where((p, i) => labels[i] == c).ToList();
                     if (members.Count == 0) continue;
                     var mean = Enumerable.Range(0, x[0].Length).Select(j => members.Average(p => p[j])).ToArray();
-                    moved = Math.Max(moved, Vectors.Distance2(mean, centroids[c]));
+                    moved = System.Math.Max(moved, Vectors.Distance2(mean, centroids[c]));
                     centroids[c] = mean;
                 }
                 if (moved <= Tolerance * Tolerance) break;
@@ -93,7 +93,7 @@ namespace Accord.MachineLearning
             var counts = new int[K];
             for (int iteration = 0; iteration < MaxIterations; iteration++)
             {
-                var batch = Enumerable.Range(0, Math.Max(1, Math.Min(BatchSize, x.Length))).Select(_ => x[Random.Next(x.Length)]).ToList();
+                var batch = Enumerable.Range(0, System.Math.Max(1, System.Math.Min(BatchSize, x.Length))).Select(_ => x[Random.Next(x.Length)]).ToList();
                 foreach (var p in batch)
                 {
                     int c = Vectors.Nearest(centroids, p);

@@ -40,9 +40,9 @@ namespace WpfMath.Rendering
 {
     public class WpfBrush : XamlMath.IBrush
     {
-        private WpfBrush(System.Windows.Media.Brush brush) { Brush = brush; }
+        private readonly object _brush; // kept untyped, so that listing the stand-ins' types needs no WPF
 
-        public System.Windows.Media.Brush Brush { get; }
+        private WpfBrush(object brush) { _brush = brush; }
 
         public static WpfBrush FromBrush(System.Windows.Media.Brush brush) => new WpfBrush(brush);
     }
