@@ -11,7 +11,7 @@ namespace NorriNex
         }
         public override GH_ObjectResponse RespondToMouseDoubleClick(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
-            var comp = Owner as CoordinatesFromAddress;
+            var comp = Owner as AddressFromCoordinatesAdvanced;
             if (comp != null)
             {
                 comp.ShowMapWindow();

@@ -286,6 +286,7 @@ namespace NorriNex
             if (_geocodingTask == null)
             {
                 _geocodingTask = GetGeocodingDataAsync(lat, lon);
+                _geocodingTask.ContinueWith(t => Eto.Forms.Application.Instance.Invoke(() => OnPingDocument()?.ScheduleSolution(1, d => ExpireSolution(false))), TaskScheduler.Default);
                 ExpireSolution(true);
                 return;
             }
@@ -297,7 +298,10 @@ namespace NorriNex
                 if (_geocodingTask.IsFaulted)
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Address lookup failed: " + _geocodingTask.Exception?.InnerException?.Message);
                 else
+                {
                     _lastGeocodingResult = _geocodingTask.Result;
+                    SetAllOutputs(DA, _lastGeocodingResult, _lastOSMFilePath, _lastImageFilePath, _lastOSMBounds);
+                }
 
                 _geocodingTask = null;
             }
@@ -519,7 +523,7 @@ namespace NorriNex
 
             private async Task<GeocodingResult> GetGeocodingDataAsync(double lat, double lon)
             {
-                string url = $"https://nominatim.openstreetmap.org/reverse?format=xml&lat={lat.ToString(System.Globalization.CultureInfo.InvariantCulture)}&lon={lon.ToString(System.Globalization.CultureInfo.InvariantCulture)}&zoom=18&addressdetails=1";
+                string url = $"{Properties.Settings.Default.NominatimBaseUrl}/reverse?format=xml&lat={lat.ToString(System.Globalization.CultureInfo.InvariantCulture)}&lon={lon.ToString(System.Globalization.CultureInfo.InvariantCulture)}&zoom=18&addressdetails=1";
 
                 string xmlResponse = await httpClient.GetStringAsync(url);
                 if (string.IsNullOrEmpty(xmlResponse))
@@ -557,7 +561,7 @@ namespace NorriNex
                     $"relation({south.ToString(System.Globalization.CultureInfo.InvariantCulture)},{west.ToString(System.Globalization.CultureInfo.InvariantCulture)},{north.ToString(System.Globalization.CultureInfo.InvariantCulture)},{east.ToString(System.Globalization.CultureInfo.InvariantCulture)})" +
                     $");out meta;>;out meta skel qt;";
 
-                string apiUrl = $"https://overpass-api.de/api/interpreter";
+                string apiUrl = Properties.Settings.Default.OverpassApiUrl;
 
                 HttpContent content = new StringContent(overpassQuery, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
                 HttpResponseMessage response = await httpClient.PostAsync(apiUrl, content);
@@ -688,7 +692,7 @@ namespace NorriNex
             {
                 try
                 {
-                    string tileUrl = $"https://tile.openstreetmap.org/{zoom}/{tileX}/{tileY}.png";
+                    string tileUrl = $"{Properties.Settings.Default.TileServerBaseUrl}/{zoom}/{tileX}/{tileY}.png";
                     await Task.Delay(50);
 
                     using (HttpResponseMessage response = await httpClient.GetAsync(tileUrl))

@@ -6,5 +6,17 @@ namespace NorriNex.Properties
         private static Settings defaultInstance = (Settings)Synchronized(new Settings());
 
         public static Settings Default => defaultInstance;
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://nominatim.openstreetmap.org")]
+        public string NominatimBaseUrl => (string)this["NominatimBaseUrl"];
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://overpass-api.de/api/interpreter")]
+        public string OverpassApiUrl => (string)this["OverpassApiUrl"];
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://tile.openstreetmap.org")]
+        public string TileServerBaseUrl => (string)this["TileServerBaseUrl"];
     }
 }

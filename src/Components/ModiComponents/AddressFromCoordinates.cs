@@ -12,7 +12,7 @@ namespace NorriNex
 
         public override Grasshopper.GUI.Canvas.GH_ObjectResponse RespondToMouseDoubleClick(Grasshopper.GUI.Canvas.GH_Canvas sender, Grasshopper.GUI.GH_CanvasMouseEvent e)
         {
-            if (this.Owner is AddressFromCoordinates component)
+            if (this.Owner is AddressFromCoordinatesAdvanced component)
             {
                 component.ShowMapWindow();
                 return Grasshopper.GUI.Canvas.GH_ObjectResponse.Handled;

@@ -138,16 +138,20 @@ namespace Grasshopper.Kernel
 
         public void ScheduleSolution(int delay, GH_ScheduleDelegate callback)
         {
-            _schedules.Add(new KeyValuePair<DateTime, GH_ScheduleDelegate>(DateTime.UtcNow.AddMilliseconds(Math.Max(0, delay)), callback));
+            lock (_schedules) _schedules.Add(new KeyValuePair<DateTime, GH_ScheduleDelegate>(DateTime.UtcNow.AddMilliseconds(Math.Max(0, delay)), callback));
         }
 
         /// <summary>The host's timer: runs the callbacks that are due, then a new solution. False when none was due.</summary>
         public bool RunDueSchedules()
         {
             var now = DateTime.UtcNow;
-            var due = _schedules.Where(s => s.Key <= now).ToList();
+            List<KeyValuePair<DateTime, GH_ScheduleDelegate>> due;
+            lock (_schedules)
+            {
+                due = _schedules.Where(s => s.Key <= now).ToList();
+                foreach (var s in due) _schedules.Remove(s);
+            }
             if (due.Count == 0) return false;
-            foreach (var s in due) _schedules.Remove(s);
             foreach (var s in due) s.Value?.Invoke(this);
             NewSolution(false);
             return true;
