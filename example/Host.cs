@@ -90,23 +90,45 @@ namespace NorriNex.Example
                 ?? list.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>Wires a source holding the given values into an input (';' separates items, '|' branches).</summary>
-        public void SetInput(string name, string text)
+        /// <summary>Wires a source holding the given values into an input (';' separates items, '|' branches);
+        /// "@NAME[/OUTPUT][?Input=value&amp;Input=value]" wires the output (first by default) of another object placed upstream.</summary>
+        public void SetInput(string name, string text) => SetInput(Object as IGH_Component, name, text);
+
+        private void SetInput(IGH_Component target, string name, string text)
         {
-            var input = Input(name) ?? throw new ArgumentException("No input named " + name);
-            var source = new Param_GenericObject { NickName = name };
-            var branches = text.Split('|');
-            for (int b = 0; b < branches.Length; b++)
-                foreach (var item in SplitItems(branches[b]))
-                    source.PersistentData.Append(GH_Convert.ToGoo(Parse(item)), new GH_Path(b));
+            var input = FindParam(target?.Params.Input, name) ?? throw new ArgumentException("No input named " + name);
+            IGH_Param source = text.StartsWith("@") ? Upstream(text.Substring(1)) : null;
+            if (source == null)
+            {
+                var values = new Param_GenericObject { NickName = name };
+                var branches = text.Split('|');
+                for (int b = 0; b < branches.Length; b++)
+                    foreach (var item in SplitItems(branches[b]))
+                        values.PersistentData.Append(GH_Convert.ToGoo(Parse(item)), new GH_Path(b));
+                Document.AddObject(values, false);
+                source = values;
+            }
             foreach (var old in input.Sources.ToList())
             {
                 input.RemoveSource(old);
                 Document.RemoveObject(old, false);
             }
-            Document.AddObject(source, false);
             input.AddSource(source);
-            (Object as IGH_ActiveObject)?.ExpireSolution(false);
+            (target as IGH_ActiveObject)?.ExpireSolution(false);
+        }
+
+        private IGH_Param Upstream(string spec)
+        {
+            int q = spec.IndexOf('?');
+            var head = (q < 0 ? spec : spec.Substring(0, q)).Split('/');
+            var proxy = Instances.ComponentServer.FindObjectByName(head[0]) ?? throw new ArgumentException("No object named " + head[0]);
+            var component = proxy.CreateInstance() as IGH_Component ?? throw new ArgumentException(head[0] + " is not a component");
+            component.Attributes.Pivot = new PointF(-100, 100);
+            Document.AddObject(component, false);
+            if (q >= 0)
+                foreach (var pair in spec.Substring(q + 1).Split('&'))
+                    SetInput(component, pair.Substring(0, pair.IndexOf('=')), pair.Substring(pair.IndexOf('=') + 1));
+            return head.Length > 1 ? FindParam(component.Params.Output, head[1]) ?? throw new ArgumentException("No output named " + head[1]) : component.Params.Output[0];
         }
 
         /// <summary>Splits a list on ';'; the bare points after a "polyline:" or "mesh:" item belong to it.</summary>
@@ -141,7 +163,8 @@ namespace NorriNex.Example
                     var dot = t.Substring(colon + 1).Split(new[] { ',' }, 4);
                     return new TextDot(dot[3], new Point3d(double.Parse(dot[0], inv), double.Parse(dot[1], inv), double.Parse(dot[2], inv)));
                 }
-                var n = kind == "polyline" || kind == "mesh" || kind == "circle" || kind == "box" || kind == "line" || kind == "plane" ? Numbers(t.Substring(colon + 1)) : null;
+                if (kind == "image") return new System.Drawing.Bitmap(t.Substring(colon + 1));
+                var n = kind == "polyline" || kind == "mesh" || kind == "circle" || kind == "box" || kind == "line" || kind == "plane" || kind == "rect" ? Numbers(t.Substring(colon + 1)) : null;
                 switch (kind)
                 {
                     case "polyline": return new PolylineCurve(Enumerable.Range(0, n.Length / 3).Select(k => new Point3d(n[3 * k], n[3 * k + 1], n[3 * k + 2])));
@@ -152,6 +175,7 @@ namespace NorriNex.Example
                         else mesh.Faces.AddFace(0, 1, 2);
                         return mesh;
                     case "circle": return new Circle(new Point3d(n[0], n[1], n[2]), n[3]);
+                    case "rect": return new Rectangle3d(Plane.WorldXY, new Point3d(n[0], n[1], 0), new Point3d(n[2], n[3], 0));
                     case "box": return new Box(new BoundingBox(n[0], n[1], n[2], n[3], n[4], n[5]));
                     case "line": return new Line(n[0], n[1], n[2], n[3], n[4], n[5]);
                     case "plane": return n.Length >= 6 ? new Plane(new Point3d(n[0], n[1], n[2]), new Vector3d(n[3], n[4], n[5])) : new Plane(new Point3d(n[0], n[1], n[2]), Vector3d.ZAxis);
@@ -190,12 +214,13 @@ namespace NorriNex.Example
             }
         }
 
-        /// <summary>Runs the document's scheduled solutions as they fall due, for the given time.</summary>
+        /// <summary>Runs the window messages (awaited work resumes there) and the document's scheduled solutions as they fall due, for the given time.</summary>
         public void Run(int milliseconds)
         {
             var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
             while (DateTime.UtcNow < end)
             {
+                Application.DoEvents();
                 if (!Document.RunDueSchedules()) Thread.Sleep(1);
             }
         }
@@ -335,12 +360,16 @@ namespace NorriNex.Example
             }
         }
 
-        /// <summary>Puts the object into a new group with the given nickname.</summary>
+        /// <summary>Puts the last placed object (the last added, else the object) into the group with the given nickname, made when missing.</summary>
         public GH_Group Group(string nickname)
         {
-            var group = new GH_Group { NickName = nickname };
-            group.AddObject(Object.InstanceGuid);
-            Document.AddObject(group, false, 0);
+            var group = Document.Objects.OfType<GH_Group>().FirstOrDefault(g => g.NickName == nickname);
+            if (group == null)
+            {
+                group = new GH_Group { NickName = nickname };
+                Document.AddObject(group, false, 0);
+            }
+            group.AddObject((Added.LastOrDefault() ?? Object).InstanceGuid);
             return group;
         }
 
@@ -361,26 +390,37 @@ namespace NorriNex.Example
 
         public static string Describe(IGH_Goo goo) => goo == null ? "<null>" : goo.ToString();
 
-        /// <summary>Every output's data tree, then the runtime messages.</summary>
-        public string Report()
+        private static void ReportOutputs(StringBuilder sb, IGH_DocumentObject obj, string indent)
         {
-            var sb = new StringBuilder();
-            var outputs = Object is IGH_Component component ? component.Params.Output : new List<IGH_Param> { Object as IGH_Param };
+            var outputs = obj is IGH_Component component ? component.Params.Output : new List<IGH_Param> { obj as IGH_Param };
             foreach (var p in outputs.Where(p => p != null))
             {
-                sb.AppendLine($"{p.Name} ({p.NickName}):");
+                sb.AppendLine($"{indent}{p.Name} ({p.NickName}):");
                 foreach (var path in p.VolatileData.Paths)
                 {
                     var branch = p.VolatileData.get_Branch(path);
                     for (int i = 0; i < branch.Count; i++)
-                        sb.AppendLine($"  {path} [{i}] {Describe(branch[i] as IGH_Goo)}");
+                        sb.AppendLine($"{indent}  {path} [{i}] {Describe(branch[i] as IGH_Goo)}");
                 }
             }
+        }
+
+        /// <summary>Every output's data tree, then the runtime messages, then the added objects' outputs.</summary>
+        public string Report()
+        {
+            var sb = new StringBuilder();
+            ReportOutputs(sb, Object, "");
             if (Object is IGH_ActiveObject active)
                 foreach (var level in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
                     foreach (var m in active.RuntimeMessages(level))
                         sb.AppendLine($"{level}: {m}");
             if (Object is IGH_Component c && !string.IsNullOrEmpty(c.Message)) sb.AppendLine("Message: " + c.Message);
+            foreach (var obj in Added)
+            {
+                sb.AppendLine($"Added {obj.Name} \"{obj.NickName}\":");
+                ReportOutputs(sb, obj, "  ");
+                if (obj is IGH_Component ac && !string.IsNullOrEmpty(ac.Message)) sb.AppendLine("  Message: " + ac.Message);
+            }
             foreach (var obj in Rhino.RhinoDoc.ActiveDoc.Objects.Where(o => !_rhinoObjectsBefore.Contains(o.Id)))
                 sb.AppendLine($"Rhino document: {obj.ObjectType} {Describe(GH_Convert.ToGoo(obj.Geometry))} {obj.Attributes.Name}".TrimEnd());
             return sb.ToString();

@@ -112,6 +112,7 @@ namespace Grasshopper.Kernel
             foreach (var goo in m_data.AllData(true).OfType<IGH_PreviewData>())
                 goo.DrawViewportMeshes(new GH_PreviewMeshArgs(args.Display, args.ShadeMaterial));
         }
+
         public GH_ParamWireDisplay WireDisplay { get; set; } = GH_ParamWireDisplay.@default;
 
         protected void Menu_AppendWireDisplay(ToolStripDropDown menu)
@@ -207,6 +208,7 @@ namespace Grasshopper.Kernel
 
         internal override IEnumerable<IGH_ActiveObject> DownStreamObjects()
         {
+            if (Attributes?.Parent?.DocObject is IGH_Component owner && owner.Params.Input.Contains(this)) yield return owner;
             foreach (var r in _recipients)
                 yield return r.Attributes?.Parent?.DocObject as IGH_ActiveObject ?? r;
         }

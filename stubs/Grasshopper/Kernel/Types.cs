@@ -166,8 +166,28 @@ namespace Grasshopper.Kernel
 {
     using Grasshopper.Kernel.Types;
 
+    /// <summary>Primary conversions keep the value's own type; secondary ones cast between types (a number to a domain).</summary>
+    public enum GH_Conversion { Primary, Secondary, Both }
+
     public static class GH_Convert
     {
+        public static bool ToDouble(object data, out double target, GH_Conversion type) => ConvertAs(data, out target, type);
+
+        public static bool ToInterval(object data, ref Interval target, GH_Conversion type)
+        {
+            if (!ConvertAs(data, out Interval value, type)) return false;
+            target = value;
+            return true;
+        }
+
+        private static bool ConvertAs<Q>(object data, out Q target, GH_Conversion type)
+        {
+            var value = data is IGH_Goo goo ? goo.ScriptVariable() : data;
+            if (type == GH_Conversion.Primary && !(value is Q)) { target = default; return false; }
+            if (type == GH_Conversion.Secondary && value is Q) { target = default; return false; }
+            return TryConvert(value, out target);
+        }
+
         /// <summary>Wraps a plain value in the goo that carries it.</summary>
         public static IGH_Goo ToGoo(object data)
         {
