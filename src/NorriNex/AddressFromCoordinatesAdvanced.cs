@@ -299,8 +299,8 @@ namespace NorriNex
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Address lookup failed: " + _geocodingTask.Exception?.InnerException?.Message);
                 else
                 {
+                    if (!_lastGeocodingResult.IsValid) SetAllOutputs(DA, _geocodingTask.Result, _lastOSMFilePath, _lastImageFilePath, _lastOSMBounds);
                     _lastGeocodingResult = _geocodingTask.Result;
-                    SetAllOutputs(DA, _lastGeocodingResult, _lastOSMFilePath, _lastImageFilePath, _lastOSMBounds);
                 }
 
                 _geocodingTask = null;
