@@ -52,6 +52,14 @@ namespace NorriNex.Tests
             host.Click("20,60");
             Assert.Equal("Left", Get(((IList)Get(space, "Openings"))[0], "Edge").ToString());
 
+            var chunk = new GH_IO.Serialization.GH_LooseChunk("Space");
+            space.Write(chunk);
+            var copy = Grasshopper.Instances.ComponentServer.FindObjectByName("Architectural Space").CreateInstance();
+            copy.Read(chunk);
+            Assert.Equal(((float[])Get(space, "CornerRadii"))[0], ((float[])Get(copy, "CornerRadii"))[0]);
+            Assert.Equal("Top", Get(((IList)Get(copy, "Doors"))[0], "Edge").ToString());
+            Assert.Equal("Left", Get(((IList)Get(copy, "Openings"))[0], "Edge").ToString());
+
             host.Click("75,100>95,120");
             Assert.Equal(new RectangleF(120, 120, 150, 150), space.Attributes.Bounds);
             host.Click("148,75>168,75");
@@ -60,6 +68,34 @@ namespace NorriNex.Tests
             host.Menu("Delete All Doors and Openings");
             Assert.Empty((IList)Get(space, "Doors"));
             Assert.Empty((IList)Get(space, "Openings"));
+
+            using (var menu = new ContextMenuStrip())
+            {
+                space.AppendMenuItems(menu);
+                var controls = menu.Items.OfType<ToolStripControlHost>().Select(h => h.Control).ToList();
+                controls.OfType<Grasshopper.GUI.GH_ColourPicker>().Single().Colour = Color.White;
+                int plain = InkedPixels(host);
+                controls.OfType<TableLayoutPanel>().Single().Controls.OfType<ComboBox>().ElementAt(1).SelectedItem = "Cross";
+                Assert.True(InkedPixels(host) > plain + 1000);
+            }
+            Assert.Equal(Color.White, Get(space, "FillColor"));
+        }
+
+        /// <summary>Paints the canvas and counts the pixels inside the space that are not white.</summary>
+        private static int InkedPixels(Host host)
+        {
+            var b = host.Object.Attributes.Bounds;
+            using (var bitmap = new Bitmap((int)b.Width, (int)b.Height))
+            using (var g = Graphics.FromImage(bitmap))
+            {
+                g.TranslateTransform(-b.X, -b.Y);
+                host.Canvas.Render(g);
+                int dark = 0;
+                for (int x = 10; x < bitmap.Width - 10; x++)
+                    for (int y = 10; y < bitmap.Height - 10; y++)
+                        if (bitmap.GetPixel(x, y).GetBrightness() < 0.97f) dark++;
+                return dark;
+            }
         }
 
         [Fact]
@@ -92,6 +128,13 @@ namespace NorriNex.Tests
             Drag(host, new PointF(-25, 175), new PointF(-5, 175));
             box = ((Curve)host.Values("Space Bounds").Single()).GetBoundingBox(true);
             Assert.Equal(-80, box.Min.X);
+
+            var label = new PointF(0, 175);
+            host.Canvas.SendMouseDown(label);
+            host.Canvas.SendMouseUp(label);
+            host.Canvas.SendMouseDoubleClick(label);
+            host.Type("Kitchen");
+            Assert.Equal("Kitchen", host.Values("Labels").Single());
 
             host.Document.RemoveObject(space, true);
             Assert.Empty(host.Values("Space Bounds"));
