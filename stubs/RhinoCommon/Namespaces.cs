@@ -4,6 +4,11 @@ namespace Rhino.UI
     public static class Dialogs { }
 }
 
+namespace Rhino.UI.Gumball
+{
+    public class GumballObject { }
+}
+
 namespace Rhino.Geometry.Intersect
 {
     public class MeshClash { }

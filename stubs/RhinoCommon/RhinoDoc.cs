@@ -295,6 +295,7 @@ namespace Rhino.Display
     {
         internal RhinoViewport(string name) { Name = name; }
         public string Name { get; set; }
+        public bool IsPlanView => Name == "Top" || Name == "Front" || Name == "Right";
         public DefinedViewportProjection Projection { get; private set; } = DefinedViewportProjection.Perspective;
         public DisplayModeDescription DisplayMode { get; set; } = DisplayModeDescription.GetDisplayModes()[0];
         public double Camera35mmLensLength { get; set; } = 50;

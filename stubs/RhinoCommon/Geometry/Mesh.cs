@@ -647,6 +647,7 @@ namespace Rhino.Geometry
         public void Add(Point3d point) => _items.Add(new PointCloudItem { Location = point });
         public void Add(Point3d point, Color color) => _items.Add(new PointCloudItem { Location = point, Color = color });
         public void AddRange(IEnumerable<Point3d> points) { foreach (var p in points) Add(p); }
+        public void Merge(PointCloud other) { foreach (var i in other._items) _items.Add(new PointCloudItem { Location = i.Location, Color = i.Color }); }
         public Point3d[] GetPoints() => _items.Select(i => i.Location).ToArray();
         public Color[] GetColors() => _items.Select(i => i.Color).ToArray();
         public void ClearColors() { foreach (var i in _items) i.Color = Color.Empty; }
