@@ -117,7 +117,7 @@ namespace NorriNex.Tests
             host.Click("100,160");
             var data = ((IGH_Param)host.Object).VolatileData;
             var bitmap = (Bitmap)((IGH_Goo)data.get_Branch(new Grasshopper.Kernel.Data.GH_Path(0))[0]).ScriptVariable();
-            Assert.Equal(new Size(200, 130), bitmap.Size);
+            Assert.Equal(new Size(190, 120), bitmap.Size);
             var line = (Curve)((IGH_Goo)data.get_Branch(new Grasshopper.Kernel.Data.GH_Path(1))[0]).ScriptVariable();
             Assert.Equal(new Point3d(30, -40, 0), line.PointAtStart);
             Assert.Equal(25.5f, (float)Member(host.Object, "BrushThickness"), 1);
@@ -135,6 +135,13 @@ namespace NorriNex.Tests
             Assert.Equal("Polygon", Member(host.Object, "CurrentShape").ToString());
             Assert.Equal(5, Member(host.Object, "PolygonSides"));
             Assert.Equal(true, Member(host.Object, "EnableShadow"));
+            using (var menu = new ContextMenuStrip())
+            {
+                host.Object.AppendMenuItems(menu);
+                var fill = menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Fill Color...");
+                ((GH_ColourPicker)fill.DropDownItems.OfType<ToolStripControlHost>().Single().Control).Colour = Color.Teal;
+            }
+            Assert.Equal(Color.Teal, Member(host.Object, "FillColor"));
 
             var doc = Rhino.RhinoDoc.ActiveDoc;
             foreach (var id in doc.Objects.Select(o => o.Id).ToList()) doc.Objects.Delete(id, true);
@@ -145,6 +152,13 @@ namespace NorriNex.Tests
             Assert.Equal(new SizeF(100, 50), custom.Attributes.Bounds.Size);
             var path = (System.Drawing.Drawing2D.GraphicsPath)Member(custom, "CustomPath");
             Assert.Equal(new RectangleF(-20, -10, 40, 20), path.GetBounds());
+
+            var chunk = new GH_IO.Serialization.GH_LooseChunk("shape");
+            custom.Write(chunk);
+            var copy = TestHost.Start("Simple Shape").Object;
+            copy.Read(chunk);
+            Assert.Equal("Custom", Member(copy, "CurrentShape").ToString());
+            Assert.Equal(path.PathPoints, ((System.Drawing.Drawing2D.GraphicsPath)Member(copy, "CustomPath")).PathPoints);
         }
 
         [Fact]

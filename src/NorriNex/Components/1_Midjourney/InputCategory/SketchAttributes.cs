@@ -53,7 +53,7 @@ namespace NorriNex
             HeaderBounds = new RectangleF(componentBounds.X, componentBounds.Y, componentBounds.Width, HEADER_HEIGHT);
             SketchArea = new RectangleF(componentBounds.X, componentBounds.Y + HEADER_HEIGHT, componentBounds.Width, componentBounds.Height - HEADER_HEIGHT - SLIDER_HEIGHT);
             _sliderArea = new RectangleF(componentBounds.X, SketchArea.Bottom, componentBounds.Width, SLIDER_HEIGHT);
-            SketchArea.Inflate(-PADDING, -PADDING);
+            SketchArea = RectangleF.Inflate(SketchArea, -PADDING, -PADDING);
         }
 
         protected override void Render(GH_Canvas canvas, Graphics g, GH_CanvasChannel channel)
