@@ -342,10 +342,19 @@ namespace NorriNex.Example
                 .Invoke(control, new object[] { e });
         }
 
+        private readonly Queue<string> _answers = new Queue<string>();
+
         /// <summary>Answers the next dialog that opens, as a user would: "Button" clicks that button, "Button:text" first types
-        /// the text into the dialog's first text field (a file name, a value).</summary>
+        /// the text into the dialog's text fields ('|' between fields, top to bottom). Several answers go to dialogs in turn.</summary>
         public void Answer(string spec)
         {
+            _answers.Enqueue(spec);
+            if (_answers.Count == 1) AnswerNext();
+        }
+
+        private void AnswerNext()
+        {
+            var spec = _answers.Peek();
             int colon = spec.IndexOf(':');
             string button = colon < 0 ? spec : spec.Substring(0, colon), text = colon < 0 ? null : spec.Substring(colon + 1);
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
@@ -356,11 +365,15 @@ namespace NorriNex.Example
                 if (target == null) return;
                 timer.Stop();
                 timer.Dispose();
+                _answers.Dequeue();
                 if (text != null)
                 {
-                    var field = Descendants(form).FirstOrDefault(c => (c is TextBoxBase box && !box.ReadOnly) || (c is ComboBox combo && combo.DropDownStyle != ComboBoxStyle.DropDownList));
-                    if (field != null) field.Text = text;
+                    var fields = Descendants(form).Where(c => (c is TextBoxBase box && !box.ReadOnly) || (c is ComboBox combo && combo.DropDownStyle != ComboBoxStyle.DropDownList))
+                        .OrderBy(c => form.PointToClient(c.PointToScreen(System.Drawing.Point.Empty)).Y).ThenBy(c => form.PointToClient(c.PointToScreen(System.Drawing.Point.Empty)).X).ToList();
+                    var texts = text.Split('|');
+                    for (int i = 0; i < texts.Length && i < fields.Count; i++) fields[i].Text = texts[i];
                 }
+                if (_answers.Count > 0) AnswerNext();
                 target.PerformClick();
             };
             timer.Start();

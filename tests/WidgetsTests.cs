@@ -139,7 +139,9 @@ namespace NorriNex.Tests
             host.Menu("Show Prompts History");
             Assert.Equal(new object[] { "0", "1", "1", "2", "3" }, host.Values("Input Text").ToArray());
 
-            Grasshopper.Instances.Settings.SetValue("NorriNex.CustomPrompts", "twice|//2*(3+4)\nwall|W-01\n");
+            foreach (var answer in new[] { "Add...", "OK:twice|//2*(3+4)", "Add...", "OK:wall|W-01", "Close" })
+                host.Answer(answer);
+            host.Menu("Manage Custom Prompts...");
             host.Menu("Use 'twice'");
             Assert.Equal(new object[] { "14" }, host.Values("Input Text").ToArray());
             host.Click("50,50");
