@@ -13,3 +13,8 @@ namespace Grasshopper.Kernel.Parameters.Hints
 {
     public class GH_NullHint { }
 }
+
+namespace Grasshopper.Kernel.Types.Transforms
+{
+    public class Translation { }
+}

@@ -274,6 +274,10 @@ namespace Rhino.DocObjects.Tables
 
         public IEnumerator<RhinoView> GetEnumerator() => _views.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        /// <summary>The view whose camera is shown as an icon in the other views (none when null).</summary>
+        public RhinoView CameraIconView { get; private set; }
+        public void EnableCameraIcon(RhinoView view) => CameraIconView = view;
     }
 }
 
@@ -300,6 +304,36 @@ namespace Rhino.Display
         public DisplayModeDescription DisplayMode { get; set; } = DisplayModeDescription.GetDisplayModes()[0];
         public double Camera35mmLensLength { get; set; } = 50;
         public Rhino.Geometry.Point3d CameraTarget { get; private set; }
+        public Rhino.Geometry.Point3d CameraLocation { get; private set; }
+        public Rhino.Geometry.Vector3d CameraUp { get; set; } = Rhino.Geometry.Vector3d.ZAxis;
+
+        public void SetCameraLocations(Rhino.Geometry.Point3d targetLocation, Rhino.Geometry.Point3d cameraLocation)
+        {
+            CameraTarget = targetLocation;
+            CameraLocation = cameraLocation;
+        }
+
+        public bool ChangeToPerspectiveProjection(bool symmetricFrustum, double lensLength)
+        {
+            Projection = DefinedViewportProjection.Perspective;
+            Camera35mmLensLength = lensLength;
+            return true;
+        }
+
+        /// <summary>The image shown behind the viewport (null when none), grey or in colour, shown or hidden.</summary>
+        public string WallpaperFilename { get; private set; }
+        public bool WallpaperGrayscale { get; private set; }
+        public bool WallpaperVisible { get; private set; }
+        public bool SetWallpaper(string imageFilename, bool grayscale) => SetWallpaper(imageFilename, grayscale, true);
+
+        public bool SetWallpaper(string imageFilename, bool grayscale, bool visible)
+        {
+            if (!System.IO.File.Exists(imageFilename)) return false;
+            WallpaperFilename = imageFilename;
+            WallpaperGrayscale = grayscale;
+            WallpaperVisible = visible;
+            return true;
+        }
 
         public bool SetProjection(DefinedViewportProjection projection, string viewName, bool updateConstructionPlane)
         {
@@ -321,7 +355,9 @@ namespace Rhino.Display
         }
 
         private string _traceImage;
-        public ConstructionPlane GetConstructionPlane() => new ConstructionPlane { Plane = Rhino.Geometry.Plane.WorldXY };
+        private Rhino.Geometry.Plane _constructionPlane = Rhino.Geometry.Plane.WorldXY;
+        public ConstructionPlane GetConstructionPlane() => new ConstructionPlane { Plane = _constructionPlane };
+        public void SetConstructionPlane(Rhino.Geometry.Plane plane) => _constructionPlane = plane;
         public bool SetTraceImage(string bitmapFileName, Rhino.Geometry.Plane plane, double width, double height, bool grayscale, bool filtered)
         {
             if (!System.IO.File.Exists(bitmapFileName)) return false;

@@ -137,10 +137,10 @@ namespace NorriNex
                 double principalX = principalPointData?["x"]?.ToObject<double>() ?? 0;
                 double principalY = principalPointData?["y"]?.ToObject<double>() ?? 0;
 
-                double relativeFocalLength = fspyData["relativeFocalLength"]?.ToObject<double>() ?? 0.0;
+                double relativeFocalLength = cameraParams["relativeFocalLength"]?.ToObject<double>() ?? 0.0;
 
                 // Extract vanishing points
-                var vanishingPointsData = fspyData["vanishingPoints"] as JArray;
+                var vanishingPointsData = cameraParams["vanishingPoints"] as JArray;
 
 
                 // Calculate lens length: use fSpy calculation if user input is 0

@@ -324,9 +324,11 @@ namespace Grasshopper.Kernel
             return i >= 0 ? i : list.FindIndex(p => p.NickName == name);
         }
 
+        /// <summary>Item and list access hand out copies of geometry, so a component may change what it gets.</summary>
         private bool Convert<T>(IGH_Goo goo, ref T destination)
         {
             if (goo == null) return false;
+            if (goo is IGH_GeometricGoo geometry) goo = geometry.DuplicateGeometry();
             if (goo is T same) { destination = same; return true; }
             if (typeof(IGH_Goo).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract && !typeof(T).IsInterface)
             {

@@ -44,7 +44,12 @@ namespace Grasshopper.Kernel.Types
 
         protected abstract GH_GeometryBaseGoo<T> Wrap(T value);
         public override BoundingBox Boundingbox => m_value?.GetBoundingBox(true) ?? BoundingBox.Empty;
-        public override IGH_GeometricGoo DuplicateGeometry() => Wrap((T)m_value?.Duplicate());
+        public override IGH_GeometricGoo DuplicateGeometry()
+        {
+            var copy = Wrap((T)m_value?.Duplicate());
+            copy.ReferenceID = ReferenceID;
+            return copy;
+        }
         public override BoundingBox GetBoundingBox(Transform xform) => m_value?.GetBoundingBox(xform) ?? BoundingBox.Empty;
 
         public override IGH_GeometricGoo Transform(Transform xform)

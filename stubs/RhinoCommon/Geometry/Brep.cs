@@ -15,7 +15,25 @@ namespace Rhino.Geometry
         internal Polyline Outline { get; private set; }
         public Curve OuterLoopCurve => new PolylineCurve(Outline);
 
-        public bool TryGetPlane(out Plane plane) => OuterLoopCurve.TryGetPlane(out plane);
+        /// <summary>The face's plane: origin at its first corner, X along its first edge (the U direction), Z its normal.</summary>
+        public bool TryGetPlane(out Plane plane)
+        {
+            bool planar = OuterLoopCurve.TryGetPlane(out plane);
+            var u = Outline[1] - Outline[0];
+            plane = new Plane(Outline[0], u, Vector3d.CrossProduct(plane.ZAxis, u));
+            return planar;
+        }
+
+        /// <summary>The curve of a four-sided face along U (direction 0, from the first corner to the second) or V (direction 1,
+        /// from the first corner to the last) at the given distance along the other direction; null for other faces.</summary>
+        public Curve IsoCurve(int direction, double constantParameter)
+        {
+            if (Outline.Count != 5) return null;
+            Point3d Along(Point3d a, Point3d b) => a + (b - a) * (constantParameter / Math.Max(1e-12, a.DistanceTo(b)));
+            return direction == 0
+                ? new LineCurve(Along(Outline[0], Outline[3]), Along(Outline[1], Outline[2]))
+                : new LineCurve(Along(Outline[0], Outline[1]), Along(Outline[3], Outline[2]));
+        }
 
         public override bool Transform(Transform xform)
         {
@@ -36,6 +54,12 @@ namespace Rhino.Geometry
         }
     }
 
+    /// <summary>A Brep edge: the stand-in's faces are planar polygons, so every edge is a line.</summary>
+    public class BrepEdge : LineCurve
+    {
+        internal BrepEdge(Line line) : base(line) { }
+    }
+
     public class BrepVertex
     {
         internal BrepVertex(Point3d location) { Location = location; }
@@ -46,6 +70,7 @@ namespace Rhino.Geometry
     {
         public class BrepFaceList : List<BrepFace> { }
         public class BrepVertexList : List<BrepVertex> { }
+        public class BrepEdgeList : List<BrepEdge> { }
     }
 
     public enum BrepLoopType { Unknown, Outer, Inner, Slit, CurveOnSurface, PointOnSurface }
@@ -66,6 +91,49 @@ namespace Rhino.Geometry
         public virtual Brep ToBrep() => null;
     }
 
+    /// <summary>A planar profile swept straight along its plane's normal; its Brep has a planar face per side and the caps.</summary>
+    public class Extrusion : Surface
+    {
+        private Polyline _profile;
+        private Vector3d _path;
+        private readonly bool _capped;
+
+        private Extrusion(Polyline profile, Vector3d path, bool capped) { _profile = profile; _path = path; _capped = capped; }
+
+        /// <summary>Extrudes a planar curve by the height along the normal its direction winds around; null when not planar.</summary>
+        public static Extrusion Create(Curve planarCurve, double height, bool cap)
+        {
+            if (planarCurve == null || !planarCurve.TryGetPlane(out Plane plane)) return null;
+            return new Extrusion(planarCurve.ToPolyline(), plane.ZAxis * height, cap && planarCurve.IsClosed);
+        }
+
+        public override Brep ToBrep()
+        {
+            var b = new Brep();
+            var top = _profile.Duplicate();
+            top.Transform(Rhino.Geometry.Transform.Translation(_path));
+            for (int i = 0; i + 1 < _profile.Count; i++)
+                b.AddFace(new Polyline(new[] { _profile[i], _profile[i + 1], top[i + 1], top[i], _profile[i] }));
+            if (_capped)
+            {
+                b.AddFace(new Polyline(Enumerable.Reverse(_profile)));
+                b.AddFace(top);
+            }
+            return b;
+        }
+
+        public override BoundingBox GetBoundingBox(bool accurate) => ToBrep().GetBoundingBox(accurate);
+
+        public override bool Transform(Transform xform)
+        {
+            _path = xform * (_profile[0] + _path) - xform * _profile[0];
+            _profile.Transform(xform);
+            return true;
+        }
+
+        public override GeometryBase Duplicate() => new Extrusion(_profile.Duplicate(), _path, _capped);
+    }
+
     public class Brep : GeometryBase
     {
         private readonly Collections.BrepFaceList _faces = new Collections.BrepFaceList();
@@ -83,6 +151,28 @@ namespace Rhino.Geometry
                 return list;
             }
         }
+        /// <summary>The distinct sides of the faces' outlines; a box's in Rhino's order: bottom, top, then upright edges.</summary>
+        public Collections.BrepEdgeList Edges
+        {
+            get
+            {
+                var list = new Collections.BrepEdgeList();
+                if (_boxCorners != null)
+                {
+                    for (int i = 0; i < 12; i++)
+                        list.Add(new BrepEdge(i < 8 ? new Line(_boxCorners[i], _boxCorners[i / 4 * 4 + (i + 1) % 4]) : new Line(_boxCorners[i - 8], _boxCorners[i - 4])));
+                    return list;
+                }
+                bool Same(Line a, Line b) => (a.From.DistanceTo(b.From) < 1e-9 && a.To.DistanceTo(b.To) < 1e-9) || (a.From.DistanceTo(b.To) < 1e-9 && a.To.DistanceTo(b.From) < 1e-9);
+                foreach (var e in _faces.SelectMany(f => f.Outline.GetSegments()))
+                    if (!list.Any(o => Same(o.Line, e))) list.Add(new BrepEdge(e));
+                return list;
+            }
+        }
+
+        /// <summary>A box's corners (Box.GetCorners order) while the Brep is one.</summary>
+        private Point3d[] _boxCorners;
+
         public bool IsSolid => _faces.Count >= 4;
         public IList<BrepLoop> Loops => _faces.Select(f => new BrepLoop(f, BrepLoopType.Outer)).ToList();
 
@@ -107,7 +197,7 @@ namespace Rhino.Geometry
         public static Brep CreateFromBox(IEnumerable<Point3d> corners)
         {
             var c = corners.ToArray();
-            var b = new Brep();
+            var b = new Brep { _boxCorners = c };
             foreach (var f in new[] { new[] { 0, 1, 5, 4 }, new[] { 1, 2, 6, 5 }, new[] { 2, 3, 7, 6 }, new[] { 3, 0, 4, 7 }, new[] { 0, 3, 2, 1 }, new[] { 4, 5, 6, 7 } })
                 b.AddFace(new Polyline(f.Select(i => c[i]).Concat(new[] { c[f[0]] })));
             return b;
@@ -136,6 +226,7 @@ namespace Rhino.Geometry
         public override bool Transform(Transform xform)
         {
             foreach (var f in _faces) f.Transform(xform);
+            if (_boxCorners != null) _boxCorners = _boxCorners.Select(p => xform * p).ToArray();
             return true;
         }
 
@@ -143,7 +234,7 @@ namespace Rhino.Geometry
 
         public Brep DuplicateBrep()
         {
-            var b = new Brep();
+            var b = new Brep { _boxCorners = _boxCorners?.ToArray() };
             foreach (var f in _faces) b.AddFace(f.Outline.Duplicate());
             return b;
         }

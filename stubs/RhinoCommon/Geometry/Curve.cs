@@ -29,6 +29,9 @@ namespace Rhino.Geometry
     public enum CurveKnotStyle { Uniform, Chord, ChordSquareRoot, UniformPeriodic, ChordPeriodic, ChordSquareRootPeriodic }
 
     public enum CurveOrientation { Undefined = 0, Clockwise = -1, CounterClockwise = 1 }
+    [Flags] public enum CurveEnd { None = 0, Start = 1, End = 2, Both = 3 }
+    public enum CurveExtensionStyle { Line = 0, Arc = 1, Smooth = 2 }
+    public enum CurveOffsetCornerStyle { None = 0, Sharp = 1, Round = 2, Smooth = 3, Chamfer = 4 }
 
     public abstract class Curve : GeometryBase
     {
@@ -131,6 +134,13 @@ namespace Rhino.Geometry
         }
 
         public Polyline ToPolyline() => new Polyline(Points());
+
+        public bool IsPolyline() => this is PolylineCurve || this is LineCurve || (this is NurbsCurve n && n.Degree == 1);
+
+        /// <summary>The straight segments of a polyline-like curve; for other curves the curve itself.</summary>
+        public Curve[] DuplicateSegments() => IsPolyline()
+            ? ToPolyline().GetSegments().Where(l => l.Length > 0).Select(l => (Curve)new LineCurve(l)).ToArray()
+            : new[] { DuplicateCurve() };
         public PolylineCurve ToPolyline(int mainSegmentCount, double angleTolerance, double minimumLength, double maximumLength) => new PolylineCurve(Points());
 
         /// <summary>The curve's polyline form (the stand-in's sampling stands for the given tolerances).</summary>
@@ -230,6 +240,8 @@ namespace Rhino.Geometry
         }
 
         /// <summary>The winding of a closed curve seen from the plane's Z axis: the sign of its area in the plane.</summary>
+        public CurveOrientation ClosedCurveOrientation(Vector3d upDirection) => ClosedCurveOrientation(new Plane(Point3d.Origin, upDirection));
+
         public CurveOrientation ClosedCurveOrientation(Plane plane)
         {
             if (!IsClosed) return CurveOrientation.Undefined;
@@ -240,6 +252,68 @@ namespace Rhino.Geometry
         }
 
         public virtual bool Reverse() => false;
+
+        /// <summary>The curve as a NURBS curve: its polyline form as a degree 1 curve (NURBS curves stay as they are).</summary>
+        public NurbsCurve ToNurbsCurve() => this is NurbsCurve ? (NurbsCurve)Duplicate() : NurbsCurve.Create(false, 1, Points());
+
+        /// <summary>The curve less the given length at the chosen ends, as a polyline; null when nothing is left.</summary>
+        public Curve Trim(CurveEnd side, double length)
+        {
+            double total = GetLength();
+            double from = (side & CurveEnd.Start) != 0 ? length : 0, to = (side & CurveEnd.End) != 0 ? total - length : total;
+            if (to - from <= 1e-12) return null;
+            double t0 = ParameterAtLength(from), t1 = ParameterAtLength(to);
+            var pts = new List<Point3d> { PointAt(t0) };
+            pts.AddRange(Samples().Where(s => s.Key > t0 && s.Key < t1).Select(s => s.Value));
+            pts.Add(PointAt(t1));
+            return new PolylineCurve(pts);
+        }
+
+        /// <summary>The curve lengthened at the chosen ends along its end tangents (straight extensions), as a polyline.</summary>
+        public Curve Extend(CurveEnd side, double length, CurveExtensionStyle style)
+        {
+            var pts = Points();
+            if (pts.Count < 2 || style != CurveExtensionStyle.Line) return null;
+            Point3d MovedOut(Point3d end, Point3d inner)
+            {
+                var dir = end - inner;
+                dir.Unitize();
+                return end + dir * length;
+            }
+            if ((side & CurveEnd.Start) != 0) pts[0] = MovedOut(pts[0], pts[1]);
+            if ((side & CurveEnd.End) != 0) pts[pts.Count - 1] = MovedOut(pts[pts.Count - 1], pts[pts.Count - 2]);
+            return new PolylineCurve(pts);
+        }
+
+        /// <summary>The polyline form offset in the plane by the distance (positive to the right of the curve's direction,
+        /// i.e. outward for a counter-clockwise loop), with sharp corners; other corner styles need the CAD kernel.</summary>
+        public Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle)
+        {
+            if (cornerStyle != CurveOffsetCornerStyle.Sharp) return null;
+            var pts = Points().Select(p => { plane.ClosestParameter(p, out double u, out double v); return new Point2d(u, v); }).ToList();
+            bool closed = IsClosed;
+            int n = pts.Count - 1;
+            if (n < 1) return null;
+            // each segment moved sideways: (a, b) with its direction d
+            var moved = Enumerable.Range(0, n).Select(i =>
+            {
+                double dx = pts[i + 1].X - pts[i].X, dy = pts[i + 1].Y - pts[i].Y, l = Math.Sqrt(dx * dx + dy * dy);
+                double ox = l == 0 ? 0 : dy / l * distance, oy = l == 0 ? 0 : -dx / l * distance;
+                return new[] { new Point2d(pts[i].X + ox, pts[i].Y + oy), new Point2d(pts[i + 1].X + ox, pts[i + 1].Y + oy) };
+            }).ToList();
+            Point2d Corner(Point2d[] s0, Point2d[] s1)
+            {
+                double d0x = s0[1].X - s0[0].X, d0y = s0[1].Y - s0[0].Y, d1x = s1[1].X - s1[0].X, d1y = s1[1].Y - s1[0].Y;
+                double den = d0x * d1y - d0y * d1x;
+                if (Math.Abs(den) < 1e-12) return s1[0];
+                double t = ((s1[0].X - s0[0].X) * d1y - (s1[0].Y - s0[0].Y) * d1x) / den;
+                return new Point2d(s0[0].X + d0x * t, s0[0].Y + d0y * t);
+            }
+            var result = new List<Point2d> { closed ? Corner(moved[n - 1], moved[0]) : moved[0][0] };
+            for (int i = 1; i < n; i++) result.Add(Corner(moved[i - 1], moved[i]));
+            result.Add(closed ? result[0] : moved[n - 1][1]);
+            return new Curve[] { new PolylineCurve(result.Select(p => plane.PointAt(p.X, p.Y))) };
+        }
 
         /// <summary>Joins curves whose ends meet within the tolerance into polylines.</summary>
         public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves) => JoinCurves(inputCurves, 1e-6);

@@ -56,6 +56,7 @@ namespace Rhino.Geometry
         public static Vector3d YAxis => new Vector3d(0, 1, 0);
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
         public static Vector3d Zero => new Vector3d(0, 0, 0);
+        public static Vector3d Unset => new Vector3d(-1.23432101234321e+308, -1.23432101234321e+308, -1.23432101234321e+308);
 
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
         public bool IsZero => X == 0 && Y == 0 && Z == 0;

@@ -290,6 +290,15 @@ namespace Rhino.Geometry
 
         public double DistanceTo(Point3d point) => (point - Origin) * ZAxis;
 
+        /// <summary>Swaps the X and Y axes and reverses the Z axis.</summary>
+        public void Flip()
+        {
+            var x = XAxis;
+            XAxis = YAxis;
+            YAxis = x;
+            ZAxis = -ZAxis;
+        }
+
         public bool Transform(Transform xform)
         {
             var o = xform * Origin;
