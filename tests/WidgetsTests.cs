@@ -29,6 +29,11 @@ namespace NorriNex.Tests
             host.Click("6,12");
             Assert.Equal(24, host.Object.Attributes.Bounds.Height);
             Assert.Equal(new object[] { "banana" }, host.Values("Selected Items").ToArray());
+            host.SetInput("Items", string.Join(";", Enumerable.Range(0, 20).Select(i => "i" + i)));
+            host.Click("6,12");
+            host.Click("145,40>145,300");
+            host.Click("50,37");
+            Assert.Equal(new object[] { "i8" }, host.Values("Selected Items").ToArray());
         }
 
         [Fact]
@@ -108,6 +113,10 @@ namespace NorriNex.Tests
             Assert.Equal("Width", chunk.GetString("Header", 0));
             host.Menu("Width=600");
             Assert.Equal(600, host.Object.Attributes.Bounds.Width);
+            var csv = System.IO.Path.Combine(TestData.NewFolder(), "table.csv");
+            host.Answer("Save:" + csv);
+            host.Menu("Save to CSV...");
+            Assert.Equal(new[] { "\"Width\",\"Header B\"", "\"1.5\",\"\"", "\"\",\"hello\"" }, System.IO.File.ReadAllLines(csv));
         }
     
         [Fact]
@@ -184,6 +193,16 @@ namespace NorriNex.Tests
                 host.Type("second");
                 host.Run(1000);
                 Assert.Equal("You said: second (2 of your messages in this request)", host.Values("Ollama Chat")[0]);
+                var saved = System.IO.Path.Combine(TestData.NewFolder(), "chat.txt");
+                host.Answer("Save:" + saved);
+                host.Menu("Save Chat History...");
+                Assert.Contains("USER:\nfirst", System.IO.File.ReadAllText(saved));
+                host.Answer("OK:1");
+                host.Menu("Set Chat History Limit");
+                host.Click("50,50");
+                host.Type("limited");
+                host.Run(1000);
+                Assert.Equal("You said: limited (1 of your messages in this request)", host.Values("Ollama Chat")[0]);
                 host.Menu("Clear Chat History");
                 host.Click("50,50");
                 host.Type("third");
@@ -194,6 +213,47 @@ namespace NorriNex.Tests
             {
                 server.Kill();
             }
+        }
+    
+        private static string Mask(Host host) => string.Concat(host.Values("Display Table").Select(v => (string)v == "True" ? "1" : "0"));
+
+        [Fact]
+        public void DisplayTableSelectsCellsRowsColumnsAndPatterns()
+        {
+            var host = TestHost.Start("Display Table", "Display Table=a;b;c|d;e;f");
+            host.Click("142,55");
+            host.Click("347,77");
+            Assert.Equal("100010", Mask(host));
+            host.Click("347,35");
+            Assert.Equal("100111", Mask(host));
+            host.Click("20,99");
+            Assert.Equal("101111", Mask(host));
+            host.Click("347,35");
+            Assert.Equal("101000", Mask(host));
+            host.Menu("Clear Selection");
+            Assert.Equal("000000", Mask(host));
+            host.Answer("OK:10");
+            host.Menu("Apply Column Pattern to All");
+            Assert.Equal("101101", Mask(host));
+            host.Answer("OK:01");
+            host.Menu("Apply Row Pattern to All");
+            Assert.Equal("000111", Mask(host));
+            host.Click("20,35");
+            host.Click("142,77");
+            Assert.Equal("000111", Mask(host));
+        }
+
+        [Fact]
+        public void DisplayTableFlipsAndSavesCsv()
+        {
+            var host = TestHost.Start("Display Table", "Display Table=a;b;c|d;e;f");
+            host.Menu("Flip DataTree");
+            Assert.Equal(6, host.Values("Display Table").Count);
+            Assert.Equal(3, host.Output("Display Table").VolatileData.PathCount);
+            var csv = System.IO.Path.Combine(TestData.NewFolder(), "display.csv");
+            host.Answer("Save:" + csv);
+            host.Menu("Save CSV File");
+            Assert.Equal(new[] { "\"a\",\"b\",\"c\"", "\"a\",\"b\",\"c\"", "\"d\",\"e\",\"f\"" }, System.IO.File.ReadAllLines(csv));
         }
     }
 }

@@ -141,6 +141,9 @@ namespace Rhino.Geometry
         public Curve[] DuplicateSegments() => IsPolyline()
             ? ToPolyline().GetSegments().Where(l => l.Length > 0).Select(l => (Curve)new LineCurve(l)).ToArray()
             : new[] { DuplicateCurve() };
+
+        /// <summary>Curve boolean regions need the CAD kernel; the stand-in finds none.</summary>
+        public static CurveBooleanRegions CreateBooleanRegions(IEnumerable<Curve> curves, Plane plane, bool combineRegions, double tolerance) => new CurveBooleanRegions();
         public PolylineCurve ToPolyline(int mainSegmentCount, double angleTolerance, double minimumLength, double maximumLength) => new PolylineCurve(Points());
 
         /// <summary>The curve's polyline form (the stand-in's sampling stands for the given tolerances).</summary>
@@ -391,6 +394,13 @@ namespace Rhino.Geometry
         public static Curve CreateInterpolatedCurve(IEnumerable<Point3d> points, int degree, CurveKnotStyle knots) => new PolylineCurve(points);
     }
 
+    public class CurveBooleanRegions
+    {
+        private readonly List<Curve[]> _regions = new List<Curve[]>();
+        public int RegionCount => _regions.Count;
+        public Curve[] RegionCurves(int regionIndex) => _regions[regionIndex];
+    }
+
     public class PolylineCurve : Curve
     {
         private readonly List<Point3d> _points;
@@ -618,6 +628,8 @@ namespace Rhino.Collections
 
         public void Add(double x, double y, double z) => Add(new Point3d(x, y, z));
         public BoundingBox BoundingBox => new BoundingBox(this);
+
+        public static int ClosestIndexInList(IList<Point3d> list, Point3d testPoint) => new Point3dList(list).ClosestIndex(testPoint);
 
         public int ClosestIndex(Point3d testPoint)
         {
