@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -195,6 +196,61 @@ namespace NorriNex.Tests
             Assert.InRange(polylines[1].Length, 4 * 58, 4 * 61);
             host.Menu("Send to Rhino");
             Assert.Equal(new SizeF(320, 140), LastFrame());
+        }
+
+        /// <summary>A black disc, a black square with a white hole, a grey disc and a one-pixel dot on white.</summary>
+        public static string SaveDrawing(string dir)
+        {
+            var path = Path.Combine(dir, "drawing.png");
+            using (var bmp = new Bitmap(260, 120))
+            {
+                using (var g = Graphics.FromImage(bmp))
+                {
+                    g.Clear(Color.White);
+                    g.FillEllipse(Brushes.Black, 15, 25, 70, 70);
+                    g.FillRectangle(Brushes.Black, 110, 25, 70, 70);
+                    g.FillEllipse(Brushes.White, 130, 45, 30, 30);
+                    using (var grey = new SolidBrush(Color.FromArgb(128, 128, 128))) g.FillEllipse(grey, 200, 40, 40, 40);
+                }
+                bmp.SetPixel(5, 5, Color.Black);
+                bmp.Save(path, ImageFormat.Png);
+            }
+            return path;
+        }
+
+        [Fact]
+        public void PotraceTracesOutlinesIntoPointsSvgAndRhino()
+        {
+            var dir = Folder();
+            var svg = Path.Combine(dir, "out.svg");
+            var host = TestHost.Start("Potrace", "Image=" + SaveDrawing(dir), "Threshold=0.4", "Fill=true", "File name=" + svg, "Export=true");
+            var tree = host.Output("Points").VolatileData;
+            Assert.Equal(3, tree.PathCount);
+            var square = tree.get_Branch(1).Cast<Grasshopper.Kernel.Types.IGH_Goo>().Select(g => g.ToString()).ToList();
+            Assert.Subset(new HashSet<string>(square), new HashSet<string> { "{110,-25,0}", "{110,-95,0}", "{180,-95,0}", "{180,-25,0}" });
+            var text = File.ReadAllText(svg);
+            Assert.Equal(3, text.Count(c => c == 'M'));
+            Assert.Contains("fill=\"black\" fill-rule=\"evenodd\"", text);
+            Assert.Contains(" C ", text);
+
+            int before = RhinoDoc.ActiveDoc.Objects.Count();
+            host.Menu("Send to Rhino");
+            var added = RhinoDoc.ActiveDoc.Objects.Skip(before).ToList();
+            Assert.Equal(3, added.Count);
+            Assert.InRange(((Rhino.Geometry.Curve)added[0].Geometry).GetLength(), 210, 230);
+            Assert.All(added, o => Assert.Single(o.Attributes.GetGroupList()));
+        }
+
+        [Fact]
+        public void PotraceThresholdTurdSizeAndCornersChangeTheTrace()
+        {
+            var dir = Folder();
+            var svg = Path.Combine(dir, "out.svg");
+            var host = TestHost.Start("Potrace", "Image=" + SaveDrawing(dir), "Threshold=0.6", "Ignore area=0", "Corner threshold=0", "File name=" + svg, "Export=true");
+            Assert.Equal(5, host.Output("Points").VolatileData.PathCount);
+            var text = File.ReadAllText(svg);
+            Assert.DoesNotContain(" C ", text);
+            Assert.Contains("stroke=\"black\" fill=\"none\"", text);
         }
     }
 }

@@ -60,6 +60,8 @@ namespace Rhino.DocObjects
         private readonly Dictionary<string, string> _userStrings = new Dictionary<string, string>();
 
         public string Name { get; set; }
+        /// <summary>The id the object gets when added to the document (a new one when empty).</summary>
+        public Guid ObjectId { get; set; }
         public int LayerIndex { get; set; }
         public System.Drawing.Color ObjectColor { get; set; } = System.Drawing.Color.Black;
         public ObjectColorSource ColorSource { get; set; }
@@ -84,7 +86,7 @@ namespace Rhino.DocObjects
             Attributes = attributes ?? new ObjectAttributes();
         }
 
-        public Guid Id { get; } = Guid.NewGuid();
+        public Guid Id { get; internal set; } = Guid.NewGuid();
         public GeometryBase Geometry { get; internal set; }
         public ObjectAttributes Attributes { get; set; }
         public bool IsDeleted { get; internal set; }
@@ -146,6 +148,7 @@ namespace Rhino.DocObjects.Tables
         {
             if (geometry == null) return Guid.Empty;
             var obj = new RhinoObject(geometry.Duplicate(), attributes?.Duplicate());
+            if (attributes != null && attributes.ObjectId != Guid.Empty && FindId(attributes.ObjectId) == null) obj.Id = attributes.ObjectId;
             _objects.Add(obj);
             return obj.Id;
         }

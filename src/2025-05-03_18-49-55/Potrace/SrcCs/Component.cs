@@ -13,7 +13,7 @@ using Rhino;
 
 namespace NorriNex
 {
-    public class NorriNex : GH_Component
+    public class PotraceComponent : GH_Component
     {
         private Bitmap image;        
         private string svg_out;
@@ -22,7 +22,7 @@ namespace NorriNex
         List<List<GHCsPotrace.Curve>> ListOfPathes = new List<List<GHCsPotrace.Curve>>();
         List<TurnPolicy> turnPolicy = new List<TurnPolicy> { TurnPolicy.minority, TurnPolicy.majority, TurnPolicy.right, TurnPolicy.black, TurnPolicy.white };
         List<PolylineCurve> polylines = new List<PolylineCurve>();
-        public NorriNex()
+        public PotraceComponent()
           : base("Potrace", "Potrace",
               "Vectorize image",
               "Wizard", "A | Legacy")
