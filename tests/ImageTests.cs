@@ -45,6 +45,24 @@ namespace NorriNex.Tests
         }
 
         [Fact]
+        public void ConvertImageQualityMenuSetsTheJpegQuality()
+        {
+            var dir = Folder();
+            var png = Path.Combine(dir, "noise.png");
+            var random = new Random(1);
+            using (var bmp = new Bitmap(64, 64))
+            {
+                for (int x = 0; x < 64; x++)
+                    for (int y = 0; y < 64; y++) bmp.SetPixel(x, y, Color.FromArgb(random.Next(256), random.Next(256), random.Next(256)));
+                bmp.Save(png, ImageFormat.Png);
+            }
+            var host = TestHost.Start("Convert Image", "Input Image=" + png, "Output Folder=" + dir, "Image Name=fine", "Type=20", "Save=true");
+            host.SetInput("Image Name", "coarse");
+            host.Menu("Quality=10");
+            Assert.True(new FileInfo(Path.Combine(dir, "coarse.Jpeg")).Length * 2 < new FileInfo(Path.Combine(dir, "fine.Jpeg")).Length);
+        }
+
+        [Fact]
         public void ConvertImageWarnsOnMissingAndUnknownFiles()
         {
             var dir = Folder();
