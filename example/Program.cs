@@ -1,5 +1,5 @@
 // Example host: `Example` lists the plug-in's objects; `Example NAME [Input=value ...] [--run-ms N] [--click X,Y]
-// [--menu "Item"] [--group NAME] [--rhino GEOMETRY] [--png FILE]` creates one on a canvas, solves it and prints what it gives.
+// [--menu "Item"] [--group NAME] [--rhino GEOMETRY] [--open FILE.3dm] [--png FILE]` creates one on a canvas, solves it and prints what it gives.
 // Inputs given after an action are set, in order, once the actions before them have run.
 using System;
 using System.Collections.Generic;
@@ -18,6 +18,8 @@ namespace NorriNex.Example
                 Console.Write(Host.List());
                 return 0;
             }
+            for (int i = 1; i + 1 < args.Length; i++)
+                if (args[i] == "--open" && Rhino.RhinoDoc.OpenFile(args[i + 1]) == null) throw new ArgumentException("Cannot open " + args[i + 1]);
             var host = new Host();
             host.Create(args[0]);
             var actions = new List<Action>();
@@ -32,6 +34,7 @@ namespace NorriNex.Example
                     case "--menu": { var text = args[++i]; actions.Add(() => host.Menu(text)); break; }
                     case "--group": { var name = args[++i]; actions.Add(() => host.Group(name)); break; }
                     case "--rhino": host.AddToRhino(args[++i]); break;
+                    case "--open": i++; break;
                     case "--png": png = args[++i]; break;
                     default:
                         int eq = a.IndexOf('=');

@@ -22,12 +22,28 @@ namespace Rhino
 
         public static RhinoDoc ActiveDoc { get; set; } = new RhinoDoc();
 
+        /// <summary>Opens a 3dm file (the stand-in's format) as the active document: its layers, objects and blocks.</summary>
+        public static RhinoDoc OpenFile(string path)
+        {
+            var file = Rhino.FileIO.File3dm.Read(path);
+            if (file == null) return null;
+            var doc = new RhinoDoc();
+            foreach (var layer in file.AllLayers) doc.Layers.Add(layer.Name, layer.Color);
+            var inBlocks = new HashSet<Guid>(file.AllInstanceDefinitions.SelectMany(d => d.GetObjectIds()));
+            foreach (var obj in file.Objects.Where(o => !inBlocks.Contains(o.Id))) doc.Objects.Add(obj.Geometry, obj.Attributes);
+            foreach (var d in file.AllInstanceDefinitions)
+                doc.InstanceDefinitions.Add(d.Name, d.Description, Point3d.Origin, d.GetObjectIds().Select(id => file.Objects.FindId(id)?.Geometry));
+            ActiveDoc = doc;
+            return doc;
+        }
+
         public Guid DocumentId { get; } = Guid.NewGuid();
         public ObjectTable Objects { get; }
         public LayerTable Layers { get; } = new LayerTable();
         public GroupTable Groups { get; } = new GroupTable();
         public ViewTable Views { get; } = new ViewTable();
         public HatchPatternTable HatchPatterns { get; } = new HatchPatternTable();
+        public InstanceDefinitionTable InstanceDefinitions { get; } = new InstanceDefinitionTable();
         public DimStyleTable DimStyles { get; } = new DimStyleTable();
         public double ModelAbsoluteTolerance { get; set; } = 0.001;
         public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180;
@@ -273,9 +289,50 @@ namespace Rhino.Display
         public void Redraw() { }
     }
 
+    public enum DefinedViewportProjection { None, Top, Bottom, Left, Right, Front, Back, Perspective, TwoPointPerspective }
+
     public class RhinoViewport
     {
         internal RhinoViewport(string name) { Name = name; }
         public string Name { get; set; }
+        public DefinedViewportProjection Projection { get; private set; } = DefinedViewportProjection.Perspective;
+        public DisplayModeDescription DisplayMode { get; set; } = DisplayModeDescription.GetDisplayModes()[0];
+        public double Camera35mmLensLength { get; set; } = 50;
+        public Rhino.Geometry.Point3d CameraTarget { get; private set; }
+
+        public bool SetProjection(DefinedViewportProjection projection, string viewName, bool updateConstructionPlane)
+        {
+            if (projection == DefinedViewportProjection.None) return false;
+            Projection = projection;
+            if (viewName != null) Name = viewName;
+            return true;
+        }
+
+        /// <summary>Aims the camera at the middle of the active document's objects; false when it holds none.</summary>
+        public bool ZoomExtents()
+        {
+            var box = Rhino.Geometry.BoundingBox.Empty;
+            foreach (var obj in RhinoDoc.ActiveDoc.Objects)
+                if (obj.Geometry != null) box.Union(obj.Geometry.GetBoundingBox(true));
+            if (!box.IsValid) return false;
+            CameraTarget = box.Center;
+            return true;
+        }
+    }
+
+    /// <summary>A display mode of the viewports (wireframe, shaded...); the stand-in's renderer draws nothing in any.</summary>
+    public class DisplayModeDescription
+    {
+        private static readonly DisplayModeDescription[] Modes =
+            new[] { "Wireframe", "Shaded", "Rendered", "Ghosted", "X-Ray", "Technical", "Artistic", "Pen" }
+                .Select(n => new DisplayModeDescription(n)).ToArray();
+
+        private DisplayModeDescription(string name) { EnglishName = name; }
+
+        public string EnglishName { get; }
+
+        public static DisplayModeDescription[] GetDisplayModes() => (DisplayModeDescription[])Modes.Clone();
+
+        public override string ToString() => EnglishName;
     }
 }

@@ -128,12 +128,12 @@ namespace NorriNex
                             continue;
                         }
 
-                        idef.UserDictionary.Set("Wizard_UpdateType", (int)idef.UpdateType);
+                        file.AllInstanceDefinitions[index].UserDictionary.Set("Wizard_UpdateType", (int)idef.UpdateType);
                         if (idef.UpdateType == InstanceDefinitionUpdateType.LinkedAndEmbedded || idef.UpdateType == InstanceDefinitionUpdateType.Linked)
                         {
                             if (!string.IsNullOrEmpty(idef.SourceArchive))
                             {
-                                idef.UserDictionary.Set("Wizard_LinkedPath", idef.SourceArchive);
+                                file.AllInstanceDefinitions[index].UserDictionary.Set("Wizard_LinkedPath", idef.SourceArchive);
                             }
                         }
                     }

@@ -177,9 +177,10 @@ namespace Grasshopper.Kernel
 
             public int ParamCount => Target.Count;
 
+            /// <summary>Turns off the preview of a parameter; an index without a parameter is passed over, as the host does.</summary>
             public void HideParameter(int index)
             {
-                if (Target[index] is IGH_PreviewObject preview) preview.Hidden = true;
+                if (index >= 0 && index < Target.Count && Target[index] is IGH_PreviewObject preview) preview.Hidden = true;
             }
             public IGH_Param this[int index] => Target[index];
 

@@ -322,6 +322,12 @@ namespace Grasshopper.Kernel.Parameters
         public override Guid ComponentGuid => new Guid("faf6e3bb-4c84-4cbf-bd88-6d6a0db5667a");
     }
 
+    public class Param_FilePath : GH_PersistentParam<GH_String>
+    {
+        public Param_FilePath() : base("File Path", "File", "Contains a collection of file paths", "Params", "Primitive") { }
+        public override Guid ComponentGuid => new Guid("06953bda-1d37-4d58-9b38-4b3c74e54c8f");
+    }
+
     public class Param_Time : GH_PersistentParam<GH_Time>
     {
         public Param_Time() : base("Time", "Time", "Contains a collection of times", "Params", "Primitive") { }
