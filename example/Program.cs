@@ -35,6 +35,7 @@ namespace NorriNex.Example
                     case "--add": host.Add(args[++i]); break;
                     case "--group": { var name = args[++i]; actions.Add(() => host.Group(name)); break; }
                     case "--type": { var text = args[++i]; actions.Add(() => host.Type(text)); break; }
+                    case "--dialog": { var spec = args[++i]; actions.Add(() => host.Answer(spec)); break; }
                     case "--rhino": host.AddToRhino(args[++i]); break;
                     case "--open": i++; break;
                     case "--png": png = args[++i]; break;
