@@ -32,8 +32,8 @@ namespace NorriNex.Example
                     case "--run-ms": { int ms = int.Parse(args[++i]); actions.Add(() => host.Run(ms)); break; }
                     case "--click": { var spec = args[++i]; actions.Add(() => host.Click(spec)); break; }
                     case "--menu": { var text = args[++i]; actions.Add(() => host.Menu(text)); break; }
-                    case "--add": host.Add(args[++i]); break;
                     case "--group": { var name = args[++i]; actions.Add(() => host.Group(name)); break; }
+                    case "--add": { var spec = args[++i]; if (actions.Count == 0) host.Add(spec); else actions.Add(() => { host.Add(spec); host.Solve(); }); break; }
                     case "--type": { var text = args[++i]; actions.Add(() => host.Type(text)); break; }
                     case "--dialog": { var spec = args[++i]; actions.Add(() => host.Answer(spec)); break; }
                     case "--rhino": host.AddToRhino(args[++i]); break;
