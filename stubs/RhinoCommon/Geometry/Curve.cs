@@ -142,8 +142,58 @@ namespace Rhino.Geometry
             ? ToPolyline().GetSegments().Where(l => l.Length > 0).Select(l => (Curve)new LineCurve(l)).ToArray()
             : new[] { DuplicateCurve() };
 
-        /// <summary>Curve boolean regions need the CAD kernel; the stand-in finds none.</summary>
-        public static CurveBooleanRegions CreateBooleanRegions(IEnumerable<Curve> curves, Plane plane, bool combineRegions, double tolerance) => new CurveBooleanRegions();
+        /// <summary>The bounded faces that the curves' polyline forms cut the plane into, each one region (an
+        /// arrangement of the segments split where they cross); combined regions are not merged.</summary>
+        public static CurveBooleanRegions CreateBooleanRegions(IEnumerable<Curve> curves, Plane plane, bool combineRegions, double tolerance)
+        {
+            var segments = curves.Where(c => c != null).SelectMany(c => c.ToPolyline().GetSegments()).Where(l => l.Length > tolerance)
+                .Select(l => new Line(plane.ClosestPoint(l.From), plane.ClosestPoint(l.To))).ToList();
+            var nodes = new List<Point3d>();
+            int Node(Point3d p)
+            {
+                int i = nodes.FindIndex(n => n.DistanceTo(p) <= tolerance);
+                if (i < 0) { nodes.Add(p); i = nodes.Count - 1; }
+                return i;
+            }
+            var edges = new HashSet<(int, int)>();
+            foreach (var seg in segments)
+            {
+                var cuts = new List<double> { 0, 1 };
+                foreach (var other in segments)
+                    if (Intersect.Intersection.LineLine(seg, other, out double a, out double b) && a > 0 && a < 1 && b >= -1e-9 && b <= 1 + 1e-9
+                        && seg.PointAt(a).DistanceTo(other.PointAt(b)) <= tolerance)
+                        cuts.Add(a);
+                var ids = cuts.OrderBy(t => t).Select(t => Node(seg.PointAt(t))).ToList();
+                for (int k = 1; k < ids.Count; k++)
+                    if (ids[k] != ids[k - 1]) { edges.Add((ids[k - 1], ids[k])); edges.Add((ids[k], ids[k - 1])); }
+            }
+            double Angle(int from, int to)
+            {
+                plane.ClosestParameter(nodes[to], out double u, out double v);
+                plane.ClosestParameter(nodes[from], out double u0, out double v0);
+                return Math.Atan2(v - v0, u - u0);
+            }
+            var outgoing = edges.GroupBy(e => e.Item1).ToDictionary(g => g.Key, g => g.Select(e => e.Item2).OrderBy(t => Angle(g.Key, t)).ToList());
+            var used = new HashSet<(int, int)>();
+            var result = new CurveBooleanRegions();
+            foreach (var start in edges)
+            {
+                if (used.Contains(start)) continue;
+                var loop = new List<int>();
+                var e = start;
+                while (used.Add(e))
+                {
+                    loop.Add(e.Item1);
+                    var around = outgoing[e.Item2];
+                    int back = around.IndexOf(e.Item1);
+                    e = (e.Item2, around[(back - 1 + around.Count) % around.Count]);
+                }
+                if (e != start || loop.Count < 3) continue;
+                var outline = new Polyline(loop.Select(i => nodes[i])) { nodes[loop[0]] };
+                if (new PolylineCurve(outline).SignedArea(plane) > tolerance * tolerance) result.Add(new PolylineCurve(outline));
+            }
+            return result;
+        }
         public PolylineCurve ToPolyline(int mainSegmentCount, double angleTolerance, double minimumLength, double maximumLength) => new PolylineCurve(Points());
 
         /// <summary>The curve's polyline form (the stand-in's sampling stands for the given tolerances).</summary>
@@ -397,6 +447,7 @@ namespace Rhino.Geometry
     public class CurveBooleanRegions
     {
         private readonly List<Curve[]> _regions = new List<Curve[]>();
+        internal void Add(Curve region) => _regions.Add(new[] { region });
         public int RegionCount => _regions.Count;
         public Curve[] RegionCurves(int regionIndex) => _regions[regionIndex];
     }
