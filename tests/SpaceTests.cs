@@ -79,10 +79,26 @@ namespace NorriNex.Tests
                 Assert.True(InkedPixels(host) > plain + 1000);
             }
             Assert.Equal(Color.White, Get(space, "FillColor"));
+
+            var withImage = new GH_IO.Serialization.GH_LooseChunk("Space");
+            space.Write(withImage);
+            using (var red = new Bitmap(8, 8))
+            using (var png = new System.IO.MemoryStream())
+            {
+                using (var g = Graphics.FromImage(red)) g.Clear(Color.Red);
+                red.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                withImage.SetByteArray("ImageData", png.ToArray());
+            }
+            withImage.SetInt32("ImageStyle", 2);
+            withImage.SetInt32("ImageTransparency", 0);
+            space.Read(withImage);
+            Assert.True(Pixels(host, c => c.R > 200 && c.G < 80) > 10000);
         }
 
-        /// <summary>Paints the canvas and counts the pixels inside the space that are not white.</summary>
-        private static int InkedPixels(Host host)
+        private static int InkedPixels(Host host) => Pixels(host, c => c.GetBrightness() < 0.97f);
+
+        /// <summary>Paints the canvas and counts the pixels inside the space that match.</summary>
+        private static int Pixels(Host host, System.Func<Color, bool> match)
         {
             var b = host.Object.Attributes.Bounds;
             using (var bitmap = new Bitmap((int)b.Width, (int)b.Height))
@@ -93,7 +109,7 @@ namespace NorriNex.Tests
                 int dark = 0;
                 for (int x = 10; x < bitmap.Width - 10; x++)
                     for (int y = 10; y < bitmap.Height - 10; y++)
-                        if (bitmap.GetPixel(x, y).GetBrightness() < 0.97f) dark++;
+                        if (match(bitmap.GetPixel(x, y))) dark++;
                 return dark;
             }
         }
