@@ -97,6 +97,9 @@ namespace iTextSharp.text
             _open = false;
             using (var pdf = new PdfDocument())
             {
+                // PDFsharp's deflated streams carry a wrong zlib check under Mono, so they are written uncompressed
+                pdf.Options.NoCompression = true;
+                pdf.Options.CompressContentStreams = false;
                 foreach (var images in _pages)
                 {
                     var page = pdf.AddPage();
