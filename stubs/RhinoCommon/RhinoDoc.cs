@@ -22,12 +22,28 @@ namespace Rhino
 
         public static RhinoDoc ActiveDoc { get; set; } = new RhinoDoc();
 
+        /// <summary>Opens a 3dm file (the stand-in's format) as the active document: its layers, objects and blocks.</summary>
+        public static RhinoDoc OpenFile(string path)
+        {
+            var file = Rhino.FileIO.File3dm.Read(path);
+            if (file == null) return null;
+            var doc = new RhinoDoc();
+            foreach (var layer in file.AllLayers) doc.Layers.Add(layer.Name, layer.Color);
+            var inBlocks = new HashSet<Guid>(file.AllInstanceDefinitions.SelectMany(d => d.GetObjectIds()));
+            foreach (var obj in file.Objects.Where(o => !inBlocks.Contains(o.Id))) doc.Objects.Add(obj.Geometry, obj.Attributes);
+            foreach (var d in file.AllInstanceDefinitions)
+                doc.InstanceDefinitions.Add(d.Name, d.Description, Point3d.Origin, d.GetObjectIds().Select(id => file.Objects.FindId(id)?.Geometry));
+            ActiveDoc = doc;
+            return doc;
+        }
+
         public Guid DocumentId { get; } = Guid.NewGuid();
         public ObjectTable Objects { get; }
         public LayerTable Layers { get; } = new LayerTable();
         public GroupTable Groups { get; } = new GroupTable();
         public ViewTable Views { get; } = new ViewTable();
         public HatchPatternTable HatchPatterns { get; } = new HatchPatternTable();
+        public InstanceDefinitionTable InstanceDefinitions { get; } = new InstanceDefinitionTable();
         public DimStyleTable DimStyles { get; } = new DimStyleTable();
         public double ModelAbsoluteTolerance { get; set; } = 0.001;
         public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180;

@@ -270,6 +270,7 @@ namespace Grasshopper.Kernel
                 {
                     var curve = ToCurve(source);
                     if (curve is Q qc) { target = qc; return true; }
+                    if (to == typeof(GeometryBase) && source is Box gb) { target = (Q)(object)Brep.CreateFromBox(gb); return true; }
                     if (to == typeof(GeometryBase) && source is Point3d gp) { target = (Q)(object)new Rhino.Geometry.Point(gp); return true; }
                 }
                 if (to == typeof(Polyline) && ToCurve(source) is Curve pc && pc.TryGetPolyline(out var polyline)) { target = (Q)(object)polyline; return true; }
