@@ -32,27 +32,12 @@ namespace Grasshopper.Kernel.Special
         }
     }
 
-    /// <summary>The strokes of a markup: polylines whose X and Y are canvas coordinates.</summary>
-    public class GH_MarkupMarks : List<Polyline>
-    {
-        public GraphicsPath ToGraphicsPath()
-        {
-            var path = new GraphicsPath();
-            foreach (var mark in this.Where(m => m != null && m.Count >= 2))
-            {
-                path.StartFigure();
-                path.AddLines(mark.Select(p => new PointF((float)p.X, (float)p.Y)).ToArray());
-            }
-            return path;
-        }
-    }
-
     public class GH_Markup : GH_DocumentObject
     {
         public GH_Markup() : base("Markup", "Markup", "A canvas sketch", "Params", "Util") { }
 
         public override Guid ComponentGuid => new Guid("2a8ac1b0-3b1a-4b4a-8d63-54e8f3c3c4a1");
-        public GH_MarkupMarks Marks { get; } = new GH_MarkupMarks();
+        public GH_MarkupCollection Marks { get; } = new GH_MarkupCollection();
 
         /// <summary>Lays the attributes out again around the marks.</summary>
         public void UpdateAttributeData() => Attributes.ExpireLayout();
