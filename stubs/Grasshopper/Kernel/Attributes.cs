@@ -196,10 +196,14 @@ namespace Grasshopper.Kernel.Attributes
     {
         public GH_ComponentAttributes(IGH_Component owner) : base(owner) { }
 
+        /// <summary>The component's own box, as this class lays it out; attributes with a layout of their own that
+        /// never call the base layout leave it empty, and the base rendering then draws no box over their drawing.</summary>
+        protected RectangleF m_innerBounds;
+
         protected override void Layout()
         {
             int rows = Math.Max(1, Math.Max(Owner.Params.Input.Count, Owner.Params.Output.Count));
-            Bounds = new RectangleF(Pivot.X, Pivot.Y, 120, rows * 20f);
+            Bounds = m_innerBounds = new RectangleF(Pivot.X, Pivot.Y, 120, rows * 20f);
             LayoutInputParams(Owner, Bounds);
             LayoutOutputParams(Owner, Bounds);
         }
@@ -218,10 +222,10 @@ namespace Grasshopper.Kernel.Attributes
 
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
-            if (channel != GH_CanvasChannel.Objects) return;
+            if (channel != GH_CanvasChannel.Objects || m_innerBounds.IsEmpty) return;
             var palette = Owner.RuntimeMessageLevel == GH_RuntimeMessageLevel.Error ? GH_Palette.Error
                 : Owner.RuntimeMessageLevel == GH_RuntimeMessageLevel.Warning ? GH_Palette.Warning : GH_Palette.Normal;
-            using (var capsule = GH_Capsule.CreateCapsule(Bounds, palette))
+            using (var capsule = GH_Capsule.CreateCapsule(m_innerBounds, palette))
                 capsule.Render(graphics, Selected, Owner.Locked, Owner.Hidden);
             var font = GH_FontServer.Standard;
             using (var brush = new SolidBrush(Color.Black))
@@ -229,9 +233,9 @@ namespace Grasshopper.Kernel.Attributes
                 foreach (var p in Owner.Params.Input.Concat(Owner.Params.Output))
                     graphics.DrawString(p.NickName ?? "", font, brush, p.Attributes.Bounds.Location);
                 var center = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
-                graphics.DrawString(Owner.NickName ?? "", font, brush, Bounds, center);
+                graphics.DrawString(Owner.NickName ?? "", font, brush, m_innerBounds, center);
                 if (!string.IsNullOrEmpty(Owner.Message))
-                    graphics.DrawString(Owner.Message, font, brush, new PointF(Bounds.Left, Bounds.Bottom + 2));
+                    graphics.DrawString(Owner.Message, font, brush, new PointF(m_innerBounds.Left, m_innerBounds.Bottom + 2));
             }
         }
     }
