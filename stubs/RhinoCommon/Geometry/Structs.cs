@@ -544,7 +544,16 @@ namespace Rhino.Geometry
             Plane.PointAt(X.T0, Y.T0, Z.T1), Plane.PointAt(X.T1, Y.T0, Z.T1), Plane.PointAt(X.T1, Y.T1, Z.T1), Plane.PointAt(X.T0, Y.T1, Z.T1)
         };
 
-        public bool Transform(Transform xform) { Plane.Transform(xform); return true; }
+        /// <summary>Moves the box's plane and scales its intervals by the stretch of each axis.</summary>
+        public bool Transform(Transform xform)
+        {
+            double sx = (xform * Plane.XAxis).Length, sy = (xform * Plane.YAxis).Length, sz = (xform * Plane.ZAxis).Length;
+            Plane.Transform(xform);
+            X = new Interval(X.T0 * sx, X.T1 * sx);
+            Y = new Interval(Y.T0 * sy, Y.T1 * sy);
+            Z = new Interval(Z.T0 * sz, Z.T1 * sz);
+            return true;
+        }
     }
 
     public struct Sphere
