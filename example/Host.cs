@@ -57,25 +57,24 @@ namespace NorriNex.Example
         }
 
         /// <summary>Creates an object by name or nickname and places it on the canvas.</summary>
-        public IGH_DocumentObject Create(string name)
+        public IGH_DocumentObject Create(string name) => Object = Place(name, new PointF(100, 100));
+
+        /// <summary>Creates an object by name or nickname and adds it to the document at a pivot.</summary>
+        private IGH_DocumentObject Place(string name, PointF pivot)
         {
             var proxy = Instances.ComponentServer.FindObjectByName(name) ?? throw new ArgumentException("No object named " + name);
-            Object = proxy.CreateInstance();
-            Object.Attributes.Pivot = new PointF(100, 100);
-            Document.AddObject(Object, false);
-            return Object;
+            var obj = proxy.CreateInstance();
+            obj.Attributes.Pivot = pivot;
+            Document.AddObject(obj, false);
+            return obj;
         }
 
         /// <summary>Places another object (the plug-in's or Grasshopper's own, NAME or NAME=NICKNAME) left of the object, one under the other.</summary>
         public IGH_DocumentObject Add(string spec)
         {
             int eq = spec.IndexOf('=');
-            var name = eq < 0 ? spec : spec.Substring(0, eq);
-            var proxy = Instances.ComponentServer.FindObjectByName(name) ?? throw new ArgumentException("No object named " + name);
-            var obj = proxy.CreateInstance();
+            var obj = Place(eq < 0 ? spec : spec.Substring(0, eq), new PointF(-100, 100 + 40 * Added.Count));
             if (eq >= 0) obj.NickName = spec.Substring(eq + 1);
-            obj.Attributes.Pivot = new PointF(-100, 100 + 40 * Added.Count);
-            Document.AddObject(obj, false);
             Added.Add(obj);
             return obj;
         }
@@ -134,10 +133,7 @@ namespace NorriNex.Example
         {
             int q = spec.IndexOf('?');
             var head = (q < 0 ? spec : spec.Substring(0, q)).Split('/');
-            var proxy = Instances.ComponentServer.FindObjectByName(head[0]) ?? throw new ArgumentException("No object named " + head[0]);
-            var component = proxy.CreateInstance() as IGH_Component ?? throw new ArgumentException(head[0] + " is not a component");
-            component.Attributes.Pivot = new PointF(-100, 100);
-            Document.AddObject(component, false);
+            var component = Place(head[0], new PointF(-100, 100)) as IGH_Component ?? throw new ArgumentException(head[0] + " is not a component");
             if (q >= 0)
                 foreach (var pair in spec.Substring(q + 1).Split('&'))
                     SetInput(component, pair.Substring(0, pair.IndexOf('=')), pair.Substring(pair.IndexOf('=') + 1));
@@ -396,9 +392,8 @@ namespace NorriNex.Example
         {
             var box = Canvas.Controls.OfType<TextBox>().LastOrDefault() ?? throw new InvalidOperationException("No text box is open on the canvas");
             box.Text = text;
-            var keyDown = typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-            keyDown.Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
-            if (box.Multiline && box.Parent == Canvas) keyDown.Invoke(box, new object[] { new KeyEventArgs(Keys.Enter | Keys.Control) });
+            Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+            if (box.Multiline && box.Parent == Canvas) Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Enter | Keys.Control));
             Solve();
         }
 

@@ -24,6 +24,12 @@ namespace NorriNex.Example
             host.Create(args[0]);
             var actions = new List<Action>();
             string png = null;
+            // A step given before any action sets up the first solution; a later one runs in turn and solves again.
+            void Setup(Action step)
+            {
+                if (actions.Count == 0) step();
+                else actions.Add(() => { step(); host.Solve(); });
+            }
             for (int i = 1; i < args.Length; i++)
             {
                 var a = args[i];
@@ -33,8 +39,8 @@ namespace NorriNex.Example
                     case "--click": { var spec = args[++i]; actions.Add(() => host.Click(spec)); break; }
                     case "--menu": { var text = args[++i]; actions.Add(() => host.Menu(text)); break; }
                     case "--group": { var name = args[++i]; actions.Add(() => host.Group(name)); break; }
-                    case "--add": { var spec = args[++i]; if (actions.Count == 0) host.Add(spec); else actions.Add(() => { host.Add(spec); host.Solve(); }); break; }
-                    case "--wire": { var target = args[++i]; if (actions.Count == 0) host.Wire(target); else actions.Add(() => { host.Wire(target); host.Solve(); }); break; }
+                    case "--add": { var spec = args[++i]; Setup(() => host.Add(spec)); break; }
+                    case "--wire": { var target = args[++i]; Setup(() => host.Wire(target)); break; }
                     case "--type": { var text = args[++i]; actions.Add(() => host.Type(text)); break; }
                     case "--dialog": { var spec = args[++i]; actions.Add(() => host.Answer(spec)); break; }
                     case "--rhino": host.AddToRhino(args[++i]); break;
@@ -44,8 +50,7 @@ namespace NorriNex.Example
                         int eq = a.IndexOf('=');
                         if (eq < 0) throw new ArgumentException("Expected Name=value, got " + a);
                         string input = a.Substring(0, eq), value = a.Substring(eq + 1);
-                        if (actions.Count == 0) host.SetInput(input, value);
-                        else actions.Add(() => { host.SetInput(input, value); host.Solve(); });
+                        Setup(() => host.SetInput(input, value));
                         break;
                 }
             }
