@@ -118,10 +118,8 @@ namespace Grasshopper.Kernel
         private readonly List<GH_ObjectProxy> _proxies = new List<GH_ObjectProxy>();
         private readonly Dictionary<string, Bitmap> _categoryIcons = new Dictionary<string, Bitmap>();
         private readonly Dictionary<string, char> _categorySymbols = new Dictionary<string, char>();
-        private readonly List<GH_AssemblyInfo> _libraries = new List<GH_AssemblyInfo>();
 
         public IList<GH_ObjectProxy> ObjectProxies => _proxies;
-        public IList<GH_AssemblyInfo> Libraries => _libraries;
 
         public void AddCategoryIcon(string category, Bitmap icon) => _categoryIcons[category] = icon;
         public void AddCategorySymbolName(string category, char symbol) => _categorySymbols[category] = symbol;
@@ -149,7 +147,6 @@ namespace Grasshopper.Kernel
             catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
             var info = types.Where(t => typeof(GH_AssemblyInfo).IsAssignableFrom(t) && !t.IsAbstract)
                 .Select(t => (GH_AssemblyInfo)Activator.CreateInstance(t)).FirstOrDefault();
-            if (info != null) _libraries.Add(info);
             foreach (var t in types.Where(t => typeof(GH_AssemblyPriority).IsAssignableFrom(t) && !t.IsAbstract))
             {
                 var priority = (GH_AssemblyPriority)Activator.CreateInstance(t);

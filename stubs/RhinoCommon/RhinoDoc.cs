@@ -52,13 +52,7 @@ namespace Rhino
 
     public static class RhinoApp
     {
-        public static List<string> CommandHistory { get; } = new List<string>();
-
-        public static void WriteLine(string message)
-        {
-            CommandHistory.Add(message);
-            Console.WriteLine(message);
-        }
+        public static void WriteLine(string message) => Console.WriteLine(message);
 
         public static void WriteLine(string format, params object[] args) => WriteLine(string.Format(format, args));
     }
@@ -283,8 +277,7 @@ namespace Rhino.DocObjects.Tables
 
         internal ViewTable() { ActiveView = _views[0]; }
 
-        public int RedrawCount { get; private set; }
-        public void Redraw() => RedrawCount++;
+        public void Redraw() { }
 
         public RhinoView Find(string mainViewportName, bool compareCase) =>
             _views.FirstOrDefault(v => string.Equals(v.MainViewport.Name, mainViewportName, compareCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase));

@@ -52,7 +52,6 @@ namespace Grasshopper.Kernel
 
         public Guid DocumentID { get; } = Guid.NewGuid();
         public List<IGH_DocumentObject> Objects => _objects;
-        public int ObjectCount => _objects.Count;
         public GH_ProcessStep SolutionState { get; private set; } = GH_ProcessStep.Prepare;
         public GH_UndoUtil UndoUtil { get; } = new GH_UndoUtil();
         public bool Enabled { get; set; } = true;
@@ -160,8 +159,6 @@ namespace Grasshopper.Kernel
             NewSolution(false);
             return true;
         }
-
-        public bool HasScheduledSolutions => _schedules.Count > 0;
     }
 }
 
@@ -169,13 +166,8 @@ namespace Grasshopper.Kernel.Undo
 {
     public class GH_UndoUtil
     {
-        public List<string> Events { get; } = new List<string>();
-
-        public Guid RecordEvent(string name)
-        {
-            Events.Add(name);
-            return Guid.NewGuid();
-        }
+        /// <summary>The stand-in keeps no undo history: each record gets its id only.</summary>
+        public Guid RecordEvent(string name) => Guid.NewGuid();
 
         public Guid RecordLayoutEvent(string name, IGH_DocumentObject obj) => RecordEvent(name);
         public Guid RecordAddObjectEvent(string name, IGH_DocumentObject obj) => RecordEvent(name);

@@ -102,8 +102,7 @@ namespace Grasshopper.Kernel
         public string Description { get; set; }
         public string Category { get; set; }
         public string SubCategory { get; set; }
-        public Guid InstanceGuid { get; private set; } = Guid.NewGuid();
-        public void NewInstanceGuid() => InstanceGuid = Guid.NewGuid();
+        public Guid InstanceGuid { get; } = Guid.NewGuid();
     }
 
     public abstract class GH_DocumentObject : GH_InstanceDescription, IGH_DocumentObject

@@ -230,7 +230,6 @@ namespace Grasshopper.Kernel
         protected GH_PersistentParam(GH_InstanceDescription tag) : base(tag) { }
 
         public GH_Structure<T> PersistentData => _persistent;
-        public int PersistentDataCount => _persistent.DataCount;
 
         public void SetPersistentData(params object[] values)
         {
@@ -242,7 +241,6 @@ namespace Grasshopper.Kernel
             }
         }
 
-        public void ClearPersistentData() => _persistent.Clear();
 
         /// <summary>Asks the user for one value in Rhino (the host's picking).</summary>
         protected virtual GH_GetterResult Prompt_Singular(ref T value) => GH_GetterResult.cancel;
