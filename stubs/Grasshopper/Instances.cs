@@ -56,8 +56,6 @@ namespace Grasshopper.Kernel
         public event DocumentAddedEventHandler DocumentAdded;
         public event DocumentRemovedEventHandler DocumentRemoved;
 
-        public int DocumentCount => _documents.Count;
-
         public void AddDocument(GH_Document document)
         {
             if (document == null || _documents.Contains(document)) return;
@@ -152,8 +150,7 @@ namespace Grasshopper.Kernel
                 var priority = (GH_AssemblyPriority)Activator.CreateInstance(t);
                 if (priority.PriorityLoad() == GH_LoadingInstruction.Abort) return info;
             }
-            foreach (var t in types.Where(t => t.IsPublic && !t.IsAbstract && typeof(IGH_DocumentObject).IsAssignableFrom(t)
-                                               && t.GetConstructor(Type.EmptyTypes) != null).OrderBy(t => t.FullName))
+            foreach (var t in types.Where(IsCreatableObject).OrderBy(t => t.FullName))
             {
                 IGH_DocumentObject sample;
                 try { sample = (IGH_DocumentObject)Activator.CreateInstance(t); }
@@ -169,10 +166,13 @@ namespace Grasshopper.Kernel
 
         /// <summary>Grasshopper's own objects (sliders, toggles, buttons, swatches, groups, data dams, parameters).</summary>
         private List<GH_ObjectProxy> BuiltIns => _builtIns ?? (_builtIns = typeof(GH_ComponentServer).Assembly.GetTypes()
-            .Where(t => t.IsPublic && !t.IsAbstract && typeof(IGH_DocumentObject).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+            .Where(IsCreatableObject)
             .Select(t => new GH_ObjectProxy(t, (IGH_DocumentObject)Activator.CreateInstance(t))).ToList());
 
         private List<GH_ObjectProxy> _builtIns;
+
+        private static bool IsCreatableObject(Type t) =>
+            t.IsPublic && !t.IsAbstract && typeof(IGH_DocumentObject).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null;
 
         public GH_ObjectProxy FindObjectByName(string name) => FindObjectByName(_proxies, name) ?? FindObjectByName(BuiltIns, name);
 

@@ -229,10 +229,10 @@ namespace Grasshopper.Kernel.Attributes
                 capsule.Render(graphics, Selected, Owner.Locked, Owner.Hidden);
             var font = GH_FontServer.Standard;
             using (var brush = new SolidBrush(Color.Black))
+            using (var center = GH_TextRenderingConstants.CenterCenter)
             {
                 foreach (var p in Owner.Params.Input.Concat(Owner.Params.Output))
                     graphics.DrawString(p.NickName ?? "", font, brush, p.Attributes.Bounds.Location);
-                var center = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
                 graphics.DrawString(Owner.NickName ?? "", font, brush, m_innerBounds, center);
                 if (!string.IsNullOrEmpty(Owner.Message))
                     graphics.DrawString(Owner.Message, font, brush, new PointF(m_innerBounds.Left, m_innerBounds.Bottom + 2));

@@ -56,12 +56,6 @@ namespace Grasshopper.Kernel
             return true;
         }
 
-        public bool UnregisterInputParameter(IGH_Param param)
-        {
-            param.RemoveAllSources();
-            return Input.Remove(param);
-        }
-
         public bool UnregisterOutputParameter(IGH_Param param)
         {
             foreach (var r in param.Recipients.ToList()) r.RemoveSource(param);
@@ -85,7 +79,6 @@ namespace Grasshopper.Kernel
         public GH_ComponentParamServer Params { get; }
         public string Message { get; set; }
         public bool Hidden { get; set; }
-        public virtual TimeSpan ProcessorTime => TimeSpan.Zero;
         protected virtual string HelpDescription => Description;
         public Bitmap IconOverride { get; private set; }
 
@@ -133,9 +126,10 @@ namespace Grasshopper.Kernel
         {
             foreach (var p in Params.Output) p.ClearData();
             if (Locked) { Phase = GH_SolutionPhase.Computed; return; }
-            foreach (var p in Params.Input.Where(p => !p.Optional && p.VolatileDataCount == 0))
+            var missing = Params.Input.Where(p => !p.Optional && p.VolatileDataCount == 0).ToList();
+            foreach (var p in missing)
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Input parameter {p.NickName} failed to collect data");
-            if (RuntimeMessageLevel == GH_RuntimeMessageLevel.Warning && Params.Input.Any(p => !p.Optional && p.VolatileDataCount == 0))
+            if (missing.Count > 0 && RuntimeMessageLevel == GH_RuntimeMessageLevel.Warning)
             {
                 Phase = GH_SolutionPhase.Computed;
                 return;
@@ -155,19 +149,9 @@ namespace Grasshopper.Kernel
             Attributes?.ExpireLayout(); // a solved component is laid out again (its message, its parts may have changed)
         }
 
-        internal override IEnumerable<IGH_ActiveObject> DownStreamObjects()
-        {
-            foreach (var p in Params.Output)
-                foreach (var r in p.Recipients)
-                    yield return r.Attributes?.Parent?.DocObject as IGH_ActiveObject ?? r;
-        }
+        internal override IEnumerable<IGH_ActiveObject> DownStreamObjects() => Params.Output.SelectMany(p => p.Recipients).Select(TopLevel);
 
-        internal override IEnumerable<IGH_ActiveObject> UpStreamObjects()
-        {
-            foreach (var p in Params.Input)
-                foreach (var s in p.Sources)
-                    yield return s.Attributes?.Parent?.DocObject as IGH_ActiveObject ?? s;
-        }
+        internal override IEnumerable<IGH_ActiveObject> UpStreamObjects() => Params.Input.SelectMany(p => p.Sources).Select(TopLevel);
 
         public abstract class GH_ParamManager
         {
@@ -295,13 +279,12 @@ namespace Grasshopper.Kernel
         public IEnumerable<int> Iterations()
         {
             var looping = Inputs.Where(p => p.Access != GH_ParamAccess.tree).ToList();
-            int branches = looping.Count == 0 ? 1 : Math.Max(1, looping.Max(p => p.VolatileData.PathCount));
+            // The input with the most branches gives the branch count and the paths of the outputs.
+            var paths = looping.OrderByDescending(p => p.VolatileData.PathCount).FirstOrDefault()?.VolatileData.Paths;
+            int branches = Math.Max(1, paths?.Count ?? 0);
             for (_branch = 0; _branch < branches; _branch++)
             {
-                var master = looping.OrderByDescending(p => p.VolatileData.PathCount).FirstOrDefault();
-                _path = master != null && master.VolatileData.PathCount > 0
-                    ? master.VolatileData.Paths[Math.Min(_branch, master.VolatileData.PathCount - 1)]
-                    : new GH_Path(0);
+                _path = paths?.Count > 0 ? paths[_branch] : new GH_Path(0);
                 var items = looping.Where(p => p.Access == GH_ParamAccess.item).Select(p => Branch(p)?.Count ?? 0).ToList();
                 _itemCount = items.Count == 0 ? 1 : Math.Max(1, items.Max());
                 for (_item = 0; _item < _itemCount; _item++)

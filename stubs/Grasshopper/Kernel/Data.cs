@@ -80,7 +80,7 @@ namespace Grasshopper.Kernel.Data
         public void AppendRange(IEnumerable<T> data, GH_Path path) => EnsurePath(path).AddRange(data);
 
         public IList get_Branch(GH_Path path) => _branches.TryGetValue(path, out var list) ? list : null;
-        public IList get_Branch(int index) => Branches[index];
+        public IList get_Branch(int index) => _branches.Values.ElementAt(index);
         public bool PathExists(GH_Path path) => _branches.ContainsKey(path);
 
         public List<T> FlattenData() => _branches.Values.SelectMany(b => b).ToList();

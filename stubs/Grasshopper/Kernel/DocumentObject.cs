@@ -19,18 +19,6 @@ namespace Grasshopper.Kernel
 
     public enum GH_ObjectEventType { Custom, NickName, Icon, PersistentData, DataMapping, Options, Layout, Sources, Preview, Enabled }
 
-    public class GH_ObjectChangedEventArgs : EventArgs
-    {
-        public GH_ObjectChangedEventArgs(IGH_DocumentObject sender, GH_ObjectEventType type)
-        {
-            Sender = sender;
-            Type = type;
-        }
-
-        public IGH_DocumentObject Sender { get; }
-        public GH_ObjectEventType Type { get; }
-    }
-
     public enum GH_SolutionPhase { Blank, Collecting, Collected, Computing, Computed, Failed }
 
     public interface IGH_InstanceDescription
@@ -146,9 +134,8 @@ namespace Grasshopper.Kernel
 
         public virtual void OnDisplayExpired(bool redraw) { }
 
-        public event EventHandler<GH_ObjectChangedEventArgs> ObjectChanged;
-
-        public void OnObjectChanged(GH_ObjectEventType type) => ObjectChanged?.Invoke(this, new GH_ObjectChangedEventArgs(this, type));
+        /// <summary>Nothing in the stand-in listens to object changes.</summary>
+        public void OnObjectChanged(GH_ObjectEventType type) { }
 
         public void RecordUndoEvent(string name) => OnPingDocument()?.UndoUtil.RecordEvent(name);
 
@@ -301,6 +288,9 @@ namespace Grasshopper.Kernel
         }
 
         internal abstract IEnumerable<IGH_ActiveObject> DownStreamObjects();
+
+        /// <summary>The object a parameter belongs to on the canvas: its component, or the floating parameter itself.</summary>
+        internal static IGH_ActiveObject TopLevel(IGH_Param param) => param.Attributes?.Parent?.DocObject as IGH_ActiveObject ?? param;
         internal abstract IEnumerable<IGH_ActiveObject> UpStreamObjects();
     }
 }

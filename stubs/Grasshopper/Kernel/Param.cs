@@ -64,7 +64,7 @@ namespace Grasshopper.Kernel
         public GH_ParamKind Kind => Attributes?.Parent == null ? GH_ParamKind.floating
             : (Attributes.Parent.DocObject is IGH_Component c && c.Params.Output.Contains(this) ? GH_ParamKind.output : GH_ParamKind.input);
         public Type Type => typeof(T);
-        public virtual string TypeName => (typeof(T).IsAbstract || typeof(T).IsInterface ? null : InstantiateT()?.TypeName) ?? typeof(T).Name;
+        public virtual string TypeName => InstantiateT()?.TypeName ?? typeof(T).Name;
         public IList<IGH_Param> Sources => _sources;
         public IList<IGH_Param> Recipients => _recipients;
         public int SourceCount => _sources.Count;
@@ -150,7 +150,7 @@ namespace Grasshopper.Kernel
             if (data is T t) return t;
             var goo = InstantiateT();
             if (goo != null && goo.CastFrom(data)) return goo;
-            if (typeof(T).IsAssignableFrom(typeof(GH_ObjectWrapper)) || typeof(T) == typeof(IGH_Goo))
+            if (typeof(T).IsAssignableFrom(typeof(GH_ObjectWrapper)))
                 return GH_Convert.ToGoo(data) as T;
             return null;
         }
@@ -209,15 +209,10 @@ namespace Grasshopper.Kernel
         internal override IEnumerable<IGH_ActiveObject> DownStreamObjects()
         {
             if (Attributes?.Parent?.DocObject is IGH_Component owner && owner.Params.Input.Contains(this)) yield return owner;
-            foreach (var r in _recipients)
-                yield return r.Attributes?.Parent?.DocObject as IGH_ActiveObject ?? r;
+            foreach (var r in _recipients.Select(TopLevel)) yield return r;
         }
 
-        internal override IEnumerable<IGH_ActiveObject> UpStreamObjects()
-        {
-            foreach (var s in _sources)
-                yield return s.Attributes?.Parent?.DocObject as IGH_ActiveObject ?? s;
-        }
+        internal override IEnumerable<IGH_ActiveObject> UpStreamObjects() => _sources.Select(TopLevel);
     }
 
     public abstract class GH_PersistentParam<T> : GH_Param<T>, IGH_PersistentDefaults where T : class, IGH_Goo

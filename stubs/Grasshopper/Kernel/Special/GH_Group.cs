@@ -60,7 +60,8 @@ namespace Grasshopper.Kernel.Special
             protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
             {
                 if (channel != GH_CanvasChannel.Groups) return;
-                using (var capsule = GH_Capsule.CreateTextCapsule(Bounds, new RectangleF(Bounds.X, Bounds.Y, Bounds.Width, 14), GH_Palette.Transparent, Owner.NickName))
+                var bounds = Bounds;
+                using (var capsule = GH_Capsule.CreateTextCapsule(bounds, new RectangleF(bounds.X, bounds.Y, bounds.Width, 14), GH_Palette.Transparent, Owner.NickName))
                     capsule.Render(graphics, Owner.Colour);
             }
         }

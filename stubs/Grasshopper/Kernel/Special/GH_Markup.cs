@@ -1,11 +1,8 @@
 // Stand-in for Grasshopper's markup (canvas sketch): polylines in canvas coordinates drawn with a colour, width and dash pattern.
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using System.Linq;
 using Grasshopper.GUI.Canvas;
-using Rhino.Geometry;
 
 namespace Grasshopper.Kernel.Special
 {
