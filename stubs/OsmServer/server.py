@@ -93,6 +93,9 @@ def blank_png(size=256):
             + chunk(b"IDAT", zlib.compress(rows)) + chunk(b"IEND", b""))
 
 
+BLANK_TILE = blank_png()
+
+
 class Handler(BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.1"
     nodes, ways = {}, []
@@ -110,8 +113,8 @@ class Handler(BaseHTTPRequestHandler):
 
     def do_GET(self):
         url = urlparse(self.path)
+        q = parse_qs(url.query)
         if url.path.rstrip("/").endswith("/reverse"):
-            q = parse_qs(url.query)
             try:
                 lat, lon = float(q["lat"][0]), float(q["lon"][0])
             except (KeyError, ValueError):
@@ -121,9 +124,9 @@ class Handler(BaseHTTPRequestHandler):
         if tile:
             z, x, y = map(int, tile.groups())
             if x < 2 ** z and y < 2 ** z:
-                return self.send(200, blank_png(), "image/png")
-        if url.path.rstrip("/").endswith("/interpreter") and "data" in parse_qs(url.query):
-            return self.answer(parse_qs(url.query)["data"][0])
+                return self.send(200, BLANK_TILE, "image/png")
+        if url.path.rstrip("/").endswith("/interpreter") and "data" in q:
+            return self.answer(q["data"][0])
         self.send(404, "not found", "text/plain")
 
     def do_POST(self):

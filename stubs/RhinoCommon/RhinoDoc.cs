@@ -37,7 +37,6 @@ namespace Rhino
             return doc;
         }
 
-        public Guid DocumentId { get; } = Guid.NewGuid();
         public ObjectTable Objects { get; }
         public LayerTable Layers { get; } = new LayerTable();
         public GroupTable Groups { get; } = new GroupTable();
@@ -46,7 +45,6 @@ namespace Rhino
         public InstanceDefinitionTable InstanceDefinitions { get; } = new InstanceDefinitionTable();
         public DimStyleTable DimStyles { get; } = new DimStyleTable();
         public double ModelAbsoluteTolerance { get; set; } = 0.001;
-        public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180;
         public UnitSystem ModelUnitSystem { get; set; } = UnitSystem.Millimeters;
     }
 
@@ -62,24 +60,17 @@ namespace Rhino.DocObjects
 {
     public enum ObjectType { None = 0, Point = 1, PointSet = 2, Curve = 4, Surface = 8, Brep = 16, Mesh = 32, Annotation = 512, InstanceReference = 4096, TextDot = 8192, Hatch = 65536, AnyObject = -1 }
 
-    public enum ObjectColorSource { ColorFromLayer = 0, ColorFromObject = 1, ColorFromMaterial = 2, ColorFromParent = 3 }
-
     public class ObjectAttributes
     {
         private readonly List<int> _groups = new List<int>();
-        private readonly Dictionary<string, string> _userStrings = new Dictionary<string, string>();
 
         public string Name { get; set; }
         /// <summary>The id the object gets when added to the document (a new one when empty).</summary>
         public Guid ObjectId { get; set; }
         public int LayerIndex { get; set; }
         public System.Drawing.Color ObjectColor { get; set; } = System.Drawing.Color.Black;
-        public ObjectColorSource ColorSource { get; set; }
-        public int GroupCount => _groups.Count;
         public void AddToGroup(int groupIndex) { if (!_groups.Contains(groupIndex)) _groups.Add(groupIndex); }
         public int[] GetGroupList() => _groups.ToArray();
-        public bool SetUserString(string key, string value) { _userStrings[key] = value; return true; }
-        public string GetUserString(string key) => _userStrings.TryGetValue(key, out var v) ? v : null;
 
         public ObjectAttributes Duplicate()
         {
@@ -105,8 +96,6 @@ namespace Rhino.DocObjects
             Geometry is Point ? ObjectType.Point : Geometry is PointCloud ? ObjectType.PointSet : Geometry is Curve ? ObjectType.Curve
             : Geometry is Brep ? ObjectType.Brep : Geometry is Mesh ? ObjectType.Mesh : Geometry is Hatch ? ObjectType.Hatch
             : Geometry is AnnotationBase ? ObjectType.Annotation : Geometry is TextDot ? ObjectType.TextDot : ObjectType.None;
-
-        public bool CommitChanges() => true;
     }
 
     public class Layer
@@ -149,7 +138,6 @@ namespace Rhino.DocObjects.Tables
 
         internal ObjectTable(RhinoDoc doc) { _doc = doc; }
 
-        public RhinoDoc Document => _doc;
         public int Count => _objects.Count(o => !o.IsDeleted);
 
         public Guid Add(GeometryBase geometry) => Add(geometry, null);
@@ -168,7 +156,6 @@ namespace Rhino.DocObjects.Tables
         public Guid AddCurve(Curve curve) => Add(curve, null);
         public Guid AddCurve(Curve curve, ObjectAttributes attributes) => Add(curve, attributes);
         public Guid AddLine(Line line) => Add(new LineCurve(line), null);
-        public Guid AddPolyline(IEnumerable<Point3d> points) => Add(new PolylineCurve(points), null);
         public Guid AddMesh(Mesh mesh) => Add(mesh, null);
         public Guid AddMesh(Mesh mesh, ObjectAttributes attributes) => Add(mesh, attributes);
         public Guid AddBrep(Brep brep) => Add(brep, null);
@@ -181,13 +168,11 @@ namespace Rhino.DocObjects.Tables
         /// <summary>A picture frame: a planar rectangle on the plane, named after the picture file.</summary>
         public Guid AddPictureFrame(Plane plane, string texturePath, bool asMesh, double width, double height, bool selfIllumination, bool embedBitmap)
         {
-            var corners = new[] { plane.PointAt(0, 0), plane.PointAt(width, 0), plane.PointAt(width, height), plane.PointAt(0, height), plane.PointAt(0, 0) };
-            var breps = Brep.CreatePlanarBreps(new PolylineCurve(corners), _doc.ModelAbsoluteTolerance);
+            var breps = Brep.CreatePlanarBreps(new Rectangle3d(plane, width, height).ToNurbsCurve(), _doc.ModelAbsoluteTolerance);
             return breps == null || breps.Length == 0 ? Guid.Empty : Add(breps[0], new ObjectAttributes { Name = texturePath });
         }
 
         public RhinoObject FindId(Guid id) => _objects.FirstOrDefault(o => o.Id == id && !o.IsDeleted);
-        public RhinoObject Find(Guid id) => FindId(id);
 
         public bool Delete(Guid objectId, bool quiet)
         {
@@ -198,14 +183,6 @@ namespace Rhino.DocObjects.Tables
         }
 
         public bool Delete(RhinoObject obj, bool quiet) => obj != null && Delete(obj.Id, quiet);
-
-        public bool Replace(Guid objectId, GeometryBase geometry)
-        {
-            var obj = FindId(objectId);
-            if (obj == null) return false;
-            obj.Geometry = geometry.Duplicate();
-            return true;
-        }
 
         public IEnumerable<RhinoObject> GetObjectList(ObjectType typeFilter) =>
             this.Where(o => typeFilter == ObjectType.AnyObject || (o.ObjectType & typeFilter) != 0).ToList();
@@ -218,11 +195,6 @@ namespace Rhino.DocObjects.Tables
     {
         private readonly List<Layer> _layers = new List<Layer> { new Layer { Name = "Default" } };
 
-        public int Count => _layers.Count;
-        public Layer this[int index] => _layers[index];
-        public int CurrentLayerIndex { get; set; }
-        public Layer CurrentLayer => _layers[CurrentLayerIndex];
-
         public int Add(string layerName, System.Drawing.Color layerColor) => Add(new Layer { Name = layerName, Color = layerColor });
 
         public int Add(Layer layer)
@@ -232,8 +204,6 @@ namespace Rhino.DocObjects.Tables
             _layers.Add(layer);
             return layer.Index;
         }
-
-        public Layer FindName(string layerName) => _layers.FirstOrDefault(l => string.Equals(l.Name, layerName, StringComparison.OrdinalIgnoreCase));
 
         public IEnumerator<Layer> GetEnumerator() => _layers.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -332,18 +302,14 @@ namespace Rhino.Display
             return true;
         }
 
-        /// <summary>The image shown behind the viewport (null when none), grey or in colour, shown or hidden.</summary>
+        /// <summary>The image shown behind the viewport (null when none).</summary>
         public string WallpaperFilename { get; private set; }
-        public bool WallpaperGrayscale { get; private set; }
-        public bool WallpaperVisible { get; private set; }
         public bool SetWallpaper(string imageFilename, bool grayscale) => SetWallpaper(imageFilename, grayscale, true);
 
         public bool SetWallpaper(string imageFilename, bool grayscale, bool visible)
         {
             if (!System.IO.File.Exists(imageFilename)) return false;
             WallpaperFilename = imageFilename;
-            WallpaperGrayscale = grayscale;
-            WallpaperVisible = visible;
             return true;
         }
 

@@ -8,6 +8,5 @@ namespace Rhino
         public const double ZeroTolerance = 1.0e-12;
 
         public static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
-        public static double ToDegrees(double radians) => radians * 180.0 / Math.PI;
     }
 }

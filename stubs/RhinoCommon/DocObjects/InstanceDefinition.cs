@@ -133,16 +133,18 @@ namespace Rhino.DocObjects.Tables
             }
         }
 
+        private bool Valid(int idefIndex) => idefIndex >= 0 && idefIndex < _definitions.Count;
+
         public bool ModifyGeometry(int idefIndex, IEnumerable<GeometryBase> newGeometry, IEnumerable<ObjectAttributes> newAttributes)
         {
-            if (idefIndex < 0 || idefIndex >= _definitions.Count || _definitions[idefIndex].IsDeleted) return false;
+            if (!Valid(idefIndex) || _definitions[idefIndex].IsDeleted) return false;
             SetGeometry(_definitions[idefIndex], newGeometry, newAttributes, Point3d.Origin);
             return true;
         }
 
         public bool Modify(int idefIndex, string newName, string newDescription, bool quiet)
         {
-            if (idefIndex < 0 || idefIndex >= _definitions.Count || _definitions[idefIndex].IsDeleted) return false;
+            if (!Valid(idefIndex) || _definitions[idefIndex].IsDeleted) return false;
             var other = Find(newName);
             if (other != null && other.Index != idefIndex) return false;
             _definitions[idefIndex].Name = newName;
@@ -152,7 +154,7 @@ namespace Rhino.DocObjects.Tables
 
         public bool ModifySourceArchive(int idefIndex, FileReference sourceArchive, InstanceDefinitionUpdateType updateType, bool quiet)
         {
-            if (idefIndex < 0 || idefIndex >= _definitions.Count || sourceArchive == null || !System.IO.File.Exists(sourceArchive.FullPath)) return false;
+            if (!Valid(idefIndex) || sourceArchive == null || !System.IO.File.Exists(sourceArchive.FullPath)) return false;
             _definitions[idefIndex].SourceArchive = sourceArchive.FullPath;
             _definitions[idefIndex].UpdateType = updateType;
             return true;
@@ -160,7 +162,7 @@ namespace Rhino.DocObjects.Tables
 
         public bool Delete(int idefIndex, bool deleteReferences, bool quiet)
         {
-            if (idefIndex < 0 || idefIndex >= _definitions.Count) return false;
+            if (!Valid(idefIndex)) return false;
             _definitions[idefIndex].IsDeleted = true;
             return true;
         }

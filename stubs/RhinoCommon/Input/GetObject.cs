@@ -37,26 +37,21 @@ namespace Rhino.Input.Custom
         private Rhino.Commands.Result _result = Rhino.Commands.Result.Nothing;
 
         public ObjectType GeometryFilter { get; set; } = ObjectType.AnyObject;
-        public string CommandPrompt { get; private set; }
-
-        public void SetCommandPrompt(string prompt) => CommandPrompt = prompt;
+        /// <summary>No user reads the prompt: the get answers from the document.</summary>
+        public void SetCommandPrompt(string prompt) { }
         public void EnablePreSelect(bool enable, bool ignoreUnacceptablePreselectedObjects) { }
-
-        private IEnumerable<ObjRef> Candidates() =>
-            RhinoDoc.ActiveDoc.Objects.Where(o => GeometryFilter == ObjectType.AnyObject || (o.ObjectType & GeometryFilter) != 0).Select(o => new ObjRef(o));
 
         public GetResult Get() => GetMultiple(1, 1);
 
         public GetResult GetMultiple(int minimumNumber, int maximumNumber)
         {
-            var candidates = Candidates().ToList();
+            var candidates = RhinoDoc.ActiveDoc.Objects.GetObjectList(GeometryFilter).Select(o => new ObjRef(o)).ToList();
             _picked = maximumNumber > 0 ? candidates.Take(maximumNumber).ToList() : candidates;
             _result = _picked.Count >= minimumNumber && _picked.Count > 0 ? Rhino.Commands.Result.Success : Rhino.Commands.Result.Cancel;
             return _result == Rhino.Commands.Result.Success ? GetResult.Object : GetResult.Cancel;
         }
 
         public Rhino.Commands.Result CommandResult() => _result;
-        public int ObjectCount => _picked.Count;
         public ObjRef Object(int index) => _picked[index];
         public ObjRef[] Objects() => _picked.ToArray();
     }
