@@ -55,6 +55,14 @@ namespace Rhino.Geometry
         public string PlainText { get; set; } = "";
         public double TextHeight { get; set; } = 1;
         public Guid DimensionStyleId { get; set; }
+
+        public override bool Transform(Transform xform)
+        {
+            var p = Plane;
+            p.Transform(xform);
+            Plane = p;
+            return true;
+        }
     }
 
     /// <summary>A dimension between two points of its plane, its line through a third.</summary>
@@ -75,14 +83,6 @@ namespace Rhino.Geometry
 
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(new[] { ExtensionLine1End, ExtensionLine2End, DimensionLinePoint }.Select(p => Plane.PointAt(p.X, p.Y)));
 
-        public override bool Transform(Transform xform)
-        {
-            var p = Plane;
-            p.Transform(xform);
-            Plane = p;
-            return true;
-        }
-
         public override GeometryBase Duplicate() => new LinearDimension(Plane, ExtensionLine1End, ExtensionLine2End, DimensionLinePoint) { DimensionStyleId = DimensionStyleId, PlainText = PlainText, TextHeight = TextHeight };
     }
 
@@ -90,14 +90,6 @@ namespace Rhino.Geometry
     {
         public override BoundingBox GetBoundingBox(bool accurate) =>
             new BoundingBox(new[] { Plane.Origin, Plane.PointAt(PlainText.Length * TextHeight * 0.6, TextHeight) });
-
-        public override bool Transform(Transform xform)
-        {
-            var p = Plane;
-            p.Transform(xform);
-            Plane = p;
-            return true;
-        }
 
         public override GeometryBase Duplicate() => new TextEntity { Plane = Plane, PlainText = PlainText, TextHeight = TextHeight };
     }

@@ -163,7 +163,6 @@ namespace Rhino.Geometry
                         list.Add(new BrepEdge(i < 8 ? new Line(_boxCorners[i], _boxCorners[i / 4 * 4 + (i + 1) % 4]) : new Line(_boxCorners[i - 8], _boxCorners[i - 4])));
                     return list;
                 }
-                bool Same(Line a, Line b) => (a.From.DistanceTo(b.From) < 1e-9 && a.To.DistanceTo(b.To) < 1e-9) || (a.From.DistanceTo(b.To) < 1e-9 && a.To.DistanceTo(b.From) < 1e-9);
                 foreach (var e in _faces.SelectMany(f => f.Outline.GetSegments()))
                     if (!list.Any(o => Same(o.Line, e))) list.Add(new BrepEdge(e));
                 return list;
@@ -173,7 +172,6 @@ namespace Rhino.Geometry
         /// <summary>A box's corners (Box.GetCorners order) while the Brep is one.</summary>
         private Point3d[] _boxCorners;
 
-        public bool IsSolid => _faces.Count >= 4;
         public IList<BrepLoop> Loops => _faces.Select(f => new BrepLoop(f, BrepLoopType.Outer)).ToList();
 
         /// <summary>The outline edges that belong to one face only, joined into curves.</summary>
@@ -181,10 +179,13 @@ namespace Rhino.Geometry
         {
             if (!nakedOuter) return new Curve[0];
             var edges = _faces.SelectMany(f => f.Outline.GetSegments()).ToList();
-            bool Same(Line a, Line b) => (a.From.DistanceTo(b.From) < 1e-9 && a.To.DistanceTo(b.To) < 1e-9) || (a.From.DistanceTo(b.To) < 1e-9 && a.To.DistanceTo(b.From) < 1e-9);
             var naked = edges.Where(e => edges.Count(o => Same(o, e)) == 1).Select(e => (Curve)new LineCurve(e)).ToList();
             return naked.Count == 0 ? new Curve[0] : Curve.JoinCurves(naked);
         }
+
+        /// <summary>Whether two segments join the same points, in either direction.</summary>
+        private static bool Same(Line a, Line b) =>
+            (a.From.DistanceTo(b.From) < 1e-9 && a.To.DistanceTo(b.To) < 1e-9) || (a.From.DistanceTo(b.To) < 1e-9 && a.To.DistanceTo(b.From) < 1e-9);
 
         internal void AddFace(Polyline outline) => _faces.Add(new BrepFace(this, outline));
 

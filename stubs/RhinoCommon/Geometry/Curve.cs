@@ -71,9 +71,10 @@ namespace Rhino.Geometry
         }
 
         /// <summary>The parameter at a given arc length from the start.</summary>
-        public double ParameterAtLength(double length)
+        public double ParameterAtLength(double length) => ParameterAtLength(Samples(), length);
+
+        private static double ParameterAtLength(List<KeyValuePair<double, Point3d>> s, double length)
         {
-            var s = Samples();
             double run = 0;
             for (int i = 1; i < s.Count; i++)
             {
@@ -88,22 +89,11 @@ namespace Rhino.Geometry
         public double[] DivideByCount(int segmentCount, bool includeEnds)
         {
             if (segmentCount < 1) return null;
+            var samples = Samples();
             double length = GetLength();
+            int last = includeEnds && !IsClosed ? segmentCount : segmentCount - 1;
             var result = new List<double>();
-            for (int i = includeEnds ? 0 : 1; i <= (includeEnds ? segmentCount : segmentCount - 1); i++)
-            {
-                if (IsClosed && includeEnds && i == segmentCount) break;
-                result.Add(ParameterAtLength(length * i / segmentCount));
-            }
-            return result.ToArray();
-        }
-
-        public double[] DivideByLength(double segmentLength, bool includeEnds)
-        {
-            if (segmentLength <= 0) return null;
-            double length = GetLength();
-            var result = new List<double>();
-            for (double l = includeEnds ? 0 : segmentLength; l <= length + 1e-9; l += segmentLength) result.Add(ParameterAtLength(Math.Min(l, length)));
+            for (int i = includeEnds ? 0 : 1; i <= last; i++) result.Add(ParameterAtLength(samples, length * i / segmentCount));
             return result.ToArray();
         }
 
@@ -315,9 +305,10 @@ namespace Rhino.Geometry
             double total = GetLength();
             double from = (side & CurveEnd.Start) != 0 ? length : 0, to = (side & CurveEnd.End) != 0 ? total - length : total;
             if (to - from <= 1e-12) return null;
-            double t0 = ParameterAtLength(from), t1 = ParameterAtLength(to);
+            var samples = Samples();
+            double t0 = ParameterAtLength(samples, from), t1 = ParameterAtLength(samples, to);
             var pts = new List<Point3d> { PointAt(t0) };
-            pts.AddRange(Samples().Where(s => s.Key > t0 && s.Key < t1).Select(s => s.Value));
+            pts.AddRange(samples.Where(s => s.Key > t0 && s.Key < t1).Select(s => s.Value));
             pts.Add(PointAt(t1));
             return new PolylineCurve(pts);
         }
@@ -657,7 +648,6 @@ namespace Rhino.Geometry
         public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
         public PolylineCurve ToNurbsCurve() => new PolylineCurve(this);
         public Point3d CenterPoint() => Count == 0 ? Point3d.Unset : new Point3d(this.Average(p => p.X), this.Average(p => p.Y), this.Average(p => p.Z));
-        public BoundingBox BoundingBox => new BoundingBox(this);
         public Polyline Duplicate() => new Polyline(this);
 
         public void Transform(Transform xform)

@@ -10,7 +10,6 @@ namespace Rhino.Geometry.Intersect
     public class IntersectionEvent
     {
         public bool IsPoint => true;
-        public bool IsOverlap => false;
         public Point3d PointA { get; internal set; }
         public Point3d PointB { get; internal set; }
         public double ParameterA { get; internal set; }

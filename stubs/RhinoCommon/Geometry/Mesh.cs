@@ -77,7 +77,6 @@ namespace Rhino.Geometry
                 return before - Count;
             }
             public bool SetVertex(int index, Point3d vertex) { Items[index] = new Point3f((float)vertex.X, (float)vertex.Y, (float)vertex.Z); return true; }
-            public Point3d[] ToPoint3dArray() => Items.Select(p => (Point3d)p).ToArray();
             public void Clear() => Items.Clear();
             public IEnumerator<Point3f> GetEnumerator() => Items.GetEnumerator();
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -93,7 +92,6 @@ namespace Rhino.Geometry
             public int AddFace(int a, int b, int c) => AddFace(new MeshFace(a, b, c));
             public int AddFace(int a, int b, int c, int d) => AddFace(new MeshFace(a, b, c, d));
             public void AddFaces(IEnumerable<MeshFace> faces) { foreach (var f in faces) AddFace(f); }
-            public MeshFace GetFace(int index) => Items[index];
             public int Capacity { get => Items.Capacity; set => Items.Capacity = Math.Max(value, Items.Count); }
             internal Mesh Owner;
             public void RemoveAt(int index) => Items.RemoveAt(index);
@@ -287,18 +285,24 @@ namespace Rhino.Geometry
             var index = new Dictionary<Point3d, int>();
             var map = new int[Vertices.Count];
             var kept = new List<Point3f>();
+            var keptColours = new List<Color>();
+            bool coloured = VertexColors.Count == Vertices.Count;
             for (int i = 0; i < Vertices.Count; i++)
             {
                 Point3d p = Vertices[i];
-                if (!index.TryGetValue(p, out int k)) { index[p] = k = kept.Count; kept.Add(Vertices[i]); }
+                if (!index.TryGetValue(p, out int k))
+                {
+                    index[p] = k = kept.Count;
+                    kept.Add(Vertices[i]);
+                    if (coloured) keptColours.Add(VertexColors[i]);
+                }
                 map[i] = k;
             }
             if (kept.Count == Vertices.Count) return;
             var faces = Faces.Select(f => new MeshFace(map[f.A], map[f.B], map[f.C], map[f.D])).ToList();
             Vertices.Items.Clear(); Vertices.Items.AddRange(kept);
             Faces.Items.Clear(); Faces.Items.AddRange(faces);
-            var colours = VertexColors.Count == map.Length ? Enumerable.Range(0, kept.Count).Select(k => VertexColors[Array.IndexOf(map, k)]).ToList() : new List<Color>();
-            VertexColors.Items.Clear(); VertexColors.Items.AddRange(colours);
+            VertexColors.Items.Clear(); VertexColors.Items.AddRange(keptColours);
             if (Normals.Count > 0) ComputeNormals();
         }
 
@@ -557,12 +561,7 @@ namespace Rhino.Geometry
             for (int j = 0; j <= yCount; j++)
                 for (int i = 0; i <= xCount; i++)
                     m.Vertices.Add(plane.PointAt(xInterval.ParameterAt((double)i / xCount), yInterval.ParameterAt((double)j / yCount)));
-            for (int j = 0; j < yCount; j++)
-                for (int i = 0; i < xCount; i++)
-                {
-                    int a = j * (xCount + 1) + i;
-                    m.Faces.AddFace(a, a + 1, a + xCount + 2, a + xCount + 1);
-                }
+            m.AddGridFaces(xCount, yCount);
             return m;
         }
 
@@ -579,13 +578,19 @@ namespace Rhino.Geometry
                     m.Vertices.Add(sphere.Center + new Vector3d(Math.Cos(lat) * Math.Cos(lon), Math.Cos(lat) * Math.Sin(lon), Math.Sin(lat)) * sphere.Radius);
                 }
             }
+            m.AddGridFaces(xCount, yCount);
+            return m;
+        }
+
+        /// <summary>Quads over a grid of (xCount + 1) x (yCount + 1) vertices laid out row by row.</summary>
+        private void AddGridFaces(int xCount, int yCount)
+        {
             for (int j = 0; j < yCount; j++)
                 for (int i = 0; i < xCount; i++)
                 {
                     int a = j * (xCount + 1) + i;
-                    m.Faces.AddFace(a, a + 1, a + xCount + 2, a + xCount + 1);
+                    Faces.AddFace(a, a + 1, a + xCount + 2, a + xCount + 1);
                 }
-            return m;
         }
 
         /// <summary>Fills a closed planar polyline with triangles (ear clipping; a fan from its centre when that fails).</summary>
@@ -622,9 +627,6 @@ namespace Rhino.Geometry
         public double GridAngle { get; set; }
         public double RefineAngle { get; set; }
         public static MeshingParameters Default => new MeshingParameters();
-        public static MeshingParameters FastRenderMesh => new MeshingParameters();
-        public static MeshingParameters QualityRenderMesh => new MeshingParameters();
-        public static MeshingParameters Coarse => new MeshingParameters();
         public static MeshingParameters Smooth => new MeshingParameters();
     }
 
@@ -643,14 +645,11 @@ namespace Rhino.Geometry
 
         public int Count => _items.Count;
         public PointCloudItem this[int index] => _items[index];
-        public bool ContainsColors => _items.Any(i => !i.Color.IsEmpty);
         public void Add(Point3d point) => _items.Add(new PointCloudItem { Location = point });
         public void Add(Point3d point, Color color) => _items.Add(new PointCloudItem { Location = point, Color = color });
         public void AddRange(IEnumerable<Point3d> points) { foreach (var p in points) Add(p); }
         public void Merge(PointCloud other) { foreach (var i in other._items) _items.Add(new PointCloudItem { Location = i.Location, Color = i.Color }); }
         public Point3d[] GetPoints() => _items.Select(i => i.Location).ToArray();
-        public Color[] GetColors() => _items.Select(i => i.Color).ToArray();
-        public void ClearColors() { foreach (var i in _items) i.Color = Color.Empty; }
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(GetPoints());
 
         public override bool Transform(Transform xform)

@@ -91,7 +91,7 @@ namespace Rhino.Geometry.Morphs
     public class FlowSpaceMorph : SpaceMorph
     {
         private readonly Curve _base, _target;
-        private readonly bool _stretch;
+        private readonly double _ratio;
 
         public FlowSpaceMorph(Curve curve0, Curve curve1, bool reverseCurve0, bool reverseCurve1, bool stretch)
         {
@@ -99,7 +99,7 @@ namespace Rhino.Geometry.Morphs
             _target = curve1.DuplicateCurve();
             if (reverseCurve0) _base.Reverse();
             if (reverseCurve1) _target.Reverse();
-            _stretch = stretch;
+            _ratio = stretch ? _target.GetLength() / _base.GetLength() : 1;
         }
 
         public bool IsValid => _base.GetLength() > 0 && _target.GetLength() > 0;
@@ -117,8 +117,7 @@ namespace Rhino.Geometry.Morphs
             _base.ClosestPoint(point, out double t);
             var from = Frame(_base, t);
             double length = LengthAt(_base, t);
-            if (_stretch) length *= _target.GetLength() / _base.GetLength();
-            var to = Frame(_target, _target.ParameterAtLength(length));
+            var to = Frame(_target, _target.ParameterAtLength(length * _ratio));
             from.ClosestParameter(point, out double u, out double v);
             return to.PointAt(u, v, from.DistanceTo(point));
         }

@@ -33,8 +33,6 @@ namespace Rhino.Geometry
                 case LineCurve lc:
                     lc.Line = new Line(MorphPoint(lc.Line.From), MorphPoint(lc.Line.To));
                     return true;
-                case Curve curve:
-                    return false;
                 default: return false;
             }
         }

@@ -50,8 +50,6 @@ namespace Rhino.Geometry
         public double Mid => (T0 + T1) / 2;
         public bool IsValid => !double.IsNaN(T0) && !double.IsNaN(T1);
         public double ParameterAt(double normalized) => T0 + normalized * (T1 - T0);
-        public double NormalizedParameterAt(double t) => T1 == T0 ? 0 : (t - T0) / (T1 - T0);
-        public bool IncludesParameter(double t) => t >= Min && t <= Max;
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0} To {1}", T0, T1);
     }
 
@@ -199,35 +197,6 @@ namespace Rhino.Geometry
         public static Vector3d operator *(Transform t, Vector3d v) =>
             new Vector3d(t.M00 * v.X + t.M01 * v.Y + t.M02 * v.Z, t.M10 * v.X + t.M11 * v.Y + t.M12 * v.Z, t.M20 * v.X + t.M21 * v.Y + t.M22 * v.Z);
 
-        public bool TryGetInverse(out Transform inverse)
-        {
-            var a = new double[4, 8];
-            for (int i = 0; i < 4; i++)
-            {
-                for (int j = 0; j < 4; j++) a[i, j] = this[i, j];
-                a[i, 4 + i] = 1;
-            }
-            for (int c = 0; c < 4; c++)
-            {
-                int pivot = c;
-                for (int r = c + 1; r < 4; r++) if (Math.Abs(a[r, c]) > Math.Abs(a[pivot, c])) pivot = r;
-                if (Math.Abs(a[pivot, c]) < 1e-14) { inverse = Identity; return false; }
-                for (int j = 0; j < 8; j++) { var tmp = a[c, j]; a[c, j] = a[pivot, j]; a[pivot, j] = tmp; }
-                double d = a[c, c];
-                for (int j = 0; j < 8; j++) a[c, j] /= d;
-                for (int r = 0; r < 4; r++)
-                {
-                    if (r == c) continue;
-                    double f = a[r, c];
-                    for (int j = 0; j < 8; j++) a[r, j] -= f * a[c, j];
-                }
-            }
-            inverse = new Transform();
-            for (int i = 0; i < 4; i++)
-                for (int j = 0; j < 4; j++) inverse[i, j] = a[i, 4 + j];
-            return true;
-        }
-
         public override string ToString()
         {
             var m = this;
@@ -245,8 +214,7 @@ namespace Rhino.Geometry
             Origin = origin;
             ZAxis = normal;
             ZAxis.Unitize();
-            XAxis = Math.Abs(ZAxis.Z) > 0.9999 ? Vector3d.XAxis * Math.Sign(ZAxis.Z) : Vector3d.CrossProduct(Vector3d.ZAxis, ZAxis);
-            if (Math.Abs(ZAxis.Z) > 0.9999) XAxis = Vector3d.XAxis;
+            XAxis = Math.Abs(ZAxis.Z) > 0.9999 ? Vector3d.XAxis : Vector3d.CrossProduct(Vector3d.ZAxis, ZAxis);
             XAxis.Unitize();
             YAxis = Vector3d.CrossProduct(ZAxis, XAxis);
         }
@@ -388,7 +356,6 @@ namespace Rhino.Geometry
         public static Line Unset => new Line(Point3d.Unset, Point3d.Unset);
         public double Length => From.DistanceTo(To);
         public Vector3d Direction => To - From;
-        public Vector3d UnitTangent { get { var d = Direction; d.Unitize(); return d; } }
         public bool IsValid => From.IsValid && To.IsValid;
         public Point3d PointAt(double t) => From + (To - From) * t;
 
@@ -431,7 +398,6 @@ namespace Rhino.Geometry
 
         public Point3d Center { get => Plane.Origin; set => Plane.Origin = value; }
         public Vector3d Normal => Plane.ZAxis;
-        public double Circumference => 2 * Math.PI * Radius;
         public double Diameter => 2 * Radius;
         public bool IsValid => Radius > 0 && Plane.IsValid;
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
@@ -535,7 +501,6 @@ namespace Rhino.Geometry
 
         public bool IsValid => Plane.IsValid && X.IsValid && Y.IsValid && Z.IsValid;
         public Point3d Center => Plane.PointAt(X.Mid, Y.Mid, Z.Mid);
-        public double Volume => Math.Abs(X.Length * Y.Length * Z.Length);
         public BoundingBox BoundingBox => new BoundingBox(GetCorners());
 
         public Point3d[] GetCorners() => new[]
