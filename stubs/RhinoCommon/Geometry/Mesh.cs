@@ -550,7 +550,6 @@ namespace Rhino.Geometry
         {
             var m = new Mesh();
             m.Append(this);
-            if (VertexColors.Count == Vertices.Count) m.VertexColors.Items.AddRange(VertexColors);
             return m;
         }
 
