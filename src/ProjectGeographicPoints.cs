@@ -1,6 +1,4 @@
 using Grasshopper.Kernel;
-using ProjNet.CoordinateSystems;
-using ProjNet.CoordinateSystems.Transformations;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
@@ -54,15 +52,14 @@ namespace NorriNex
             if (lats.Count == 0) return;
 
             // All points go to the UTM zone and hemisphere of the first point
-            int zone = (int)Math.Floor((lons[0] + 180.0) / 6.0) % 60 + 1;
+            int zone = GeoUtils.UtmZone(lons[0]);
             bool north = lats[0] >= 0;
-            var utm = new CoordinateSystemFactory().CreateFromWkt(CreateUtmWkt(zone, north));
-            var transform = new CoordinateTransformationFactory().CreateFromCoordinateSystems(GeographicCoordinateSystem.WGS84, utm);
+            var transform = GeoUtils.FromWgs84(CreateUtmWkt(zone, north));
 
             List<Point3d> points = new List<Point3d>();
             for (int i = 0; i < lats.Count; i++)
             {
-                double[] xy = transform.MathTransform.Transform(new[] { lons[i], lats[i] });
+                double[] xy = transform.Transform(new[] { lons[i], lats[i] });
                 points.Add(new Point3d(xy[0], xy[1], 0));
             }
             Message = $"UTM {zone}{(north ? "N" : "S")}";

@@ -2,12 +2,21 @@
 using Rhino.Geometry;
 using System;
 using System.Linq;
+using ProjNet.CoordinateSystems;
+using ProjNet.CoordinateSystems.Transformations;
 
 namespace NorriNex
 {
     internal static class GeoUtils
     {
         private const double EarthRadiusMetres = 6_371_000.0;
+
+        /// <summary>The UTM zone (1 to 60) whose 6-degree band holds a longitude.</summary>
+        public static int UtmZone(double lonDeg) => (int)Math.Floor((lonDeg + 180.0) / 6.0) % 60 + 1;
+
+        /// <summary>The transform from WGS84 longitude/latitude to the projected system a WKT text describes.</summary>
+        public static MathTransform FromWgs84(string wkt) =>
+            new CoordinateTransformationFactory().CreateFromCoordinateSystems(GeographicCoordinateSystem.WGS84, new CoordinateSystemFactory().CreateFromWkt(wkt)).MathTransform;
 
         /// <summary>Haversine distance in metres between two lat/lon points.</summary>
         public static double Distance(

@@ -1,6 +1,4 @@
 using Grasshopper.Kernel;
-using ProjNet.CoordinateSystems;
-using ProjNet.CoordinateSystems.Transformations;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
@@ -129,11 +127,8 @@ namespace NorriNex
                 throw new InvalidDataException(nodes.Count == 0 ? "the file holds no nodes." : "it has no <bounds>; supply Latitude and Longitude.");
             }
 
-            int zone = (int)Math.Floor((lon + 180.0) / 6.0) % 60 + 1;
-            bool northern = lat >= 0;
-            _cachedCoordinateSystem = CreateUtmWkt(zone, northern);
-            var utm = new CoordinateSystemFactory().CreateFromWkt(_cachedCoordinateSystem);
-            var toUtm = new CoordinateTransformationFactory().CreateFromCoordinateSystems(GeographicCoordinateSystem.WGS84, utm).MathTransform;
+            _cachedCoordinateSystem = CreateUtmWkt(GeoUtils.UtmZone(lon), lat >= 0);
+            var toUtm = GeoUtils.FromWgs84(_cachedCoordinateSystem);
             Point3d Project(double la, double lo)
             {
                 double[] xy = toUtm.Transform(new[] { lo, la });
