@@ -52,7 +52,7 @@ namespace GHCsPotrace
             public int N;
             public bool[] Corner;
             public P[] C, Vertex;
-            public double[] Alpha, Alpha0, Beta;
+            public double[] Alpha;
 
             public TraceCurve(int n)
             {
@@ -61,8 +61,6 @@ namespace GHCsPotrace
                 C = new P[n * 3];
                 Vertex = new P[n];
                 Alpha = new double[n];
-                Alpha0 = new double[n];
-                Beta = new double[n];
             }
         }
 
@@ -78,7 +76,7 @@ namespace GHCsPotrace
 
         private class Opti
         {
-            public double Pen, T, S, Alpha;
+            public double Pen, S, Alpha;
             public P[] C = new P[2];
         }
 
@@ -318,14 +316,25 @@ namespace GHCsPotrace
             for (int i = n - 1; Cyclic(Mod(i + 1, n), jj, path.Lon[i]); i--) path.Lon[i] = jj;
         }
 
+        /// <summary>The sums of x, y, x², xy and y² over the points i..j (wrapping r times past the end), and their count k.</summary>
+        private static Sum RangeSums(TracePath path, int i, int j, int r, out double k)
+        {
+            int n = path.Len;
+            var s = path.Sums;
+            k = j + 1 - i + r * n;
+            return new Sum
+            {
+                X = s[j + 1].X - s[i].X + r * s[n].X, Y = s[j + 1].Y - s[i].Y + r * s[n].Y,
+                X2 = s[j + 1].X2 - s[i].X2 + r * s[n].X2, XY = s[j + 1].XY - s[i].XY + r * s[n].XY, Y2 = s[j + 1].Y2 - s[i].Y2 + r * s[n].Y2
+            };
+        }
+
         private static double Penalty3(TracePath path, int i, int j)
         {
             int n = path.Len, r = 0;
-            var sums = path.Sums;
             if (j >= n) { j -= n; r = 1; }
-            double x = sums[j + 1].X - sums[i].X + r * sums[n].X, y = sums[j + 1].Y - sums[i].Y + r * sums[n].Y;
-            double x2 = sums[j + 1].X2 - sums[i].X2 + r * sums[n].X2, xy = sums[j + 1].XY - sums[i].XY + r * sums[n].XY;
-            double y2 = sums[j + 1].Y2 - sums[i].Y2 + r * sums[n].Y2, k = j + 1 - i + r * n;
+            var m = RangeSums(path, i, j, r, out double k);
+            double x = m.X, y = m.Y, x2 = m.X2, xy = m.XY, y2 = m.Y2;
             double px = (path.Pt[i].X + path.Pt[j].X) / 2.0 - path.Pt[0].X, py = (path.Pt[i].Y + path.Pt[j].Y) / 2.0 - path.Pt[0].Y;
             double ey = path.Pt[j].X - path.Pt[i].X, ex = -(path.Pt[j].Y - path.Pt[i].Y);
             double a = (x2 - 2 * x * px) / k + px * px, b = (xy - x * py - y * px) / k + px * py, c = (y2 - 2 * y * py) / k + py * py;
@@ -378,14 +387,12 @@ namespace GHCsPotrace
         private static void PointSlope(TracePath path, int i, int j, out P ctr, out P dir)
         {
             int n = path.Len, r = 0;
-            var sums = path.Sums;
             while (j >= n) { j -= n; r += 1; }
             while (i >= n) { i -= n; r -= 1; }
             while (j < 0) { j += n; r -= 1; }
             while (i < 0) { i += n; r += 1; }
-            double x = sums[j + 1].X - sums[i].X + r * sums[n].X, y = sums[j + 1].Y - sums[i].Y + r * sums[n].Y;
-            double x2 = sums[j + 1].X2 - sums[i].X2 + r * sums[n].X2, xy = sums[j + 1].XY - sums[i].XY + r * sums[n].XY;
-            double y2 = sums[j + 1].Y2 - sums[i].Y2 + r * sums[n].Y2, k = j + 1 - i + r * n;
+            var m = RangeSums(path, i, j, r, out double k);
+            double x = m.X, y = m.Y, x2 = m.X2, xy = m.XY, y2 = m.Y2;
             ctr = new P(x / k, y / k);
             double a = (x2 - x * x / k) / k, b = (xy - x * y / k) / k, c = (y2 - y * y / k) / k;
             double lambda2 = (a + c + Math.Sqrt((a - c) * (a - c) + 4 * b * b)) / 2, l;
@@ -517,7 +524,6 @@ namespace GHCsPotrace
                     alpha = (dd > 1 ? 1 - 1.0 / dd : 0) / 0.75;
                 }
                 else alpha = 4 / 3.0;
-                curve.Alpha0[j] = alpha;
                 if (alpha >= alphamax)
                 {
                     curve.Corner[j] = true;
@@ -533,7 +539,6 @@ namespace GHCsPotrace
                     curve.C[3 * j + 2] = p4;
                 }
                 curve.Alpha[j] = alpha;
-                curve.Beta[j] = 0.5;
             }
         }
 
@@ -569,7 +574,6 @@ namespace GHCsPotrace
             res.C[0] = Interval(t * alpha, p0, p1);
             res.C[1] = Interval(s * alpha, p3, p2);
             res.Alpha = alpha;
-            res.T = t;
             res.S = s;
             p1 = res.C[0];
             p2 = res.C[1];
@@ -653,8 +657,6 @@ namespace GHCsPotrace
             }
             int om = len[m];
             var ocurve = new TraceCurve(om);
-            var s = new double[om];
-            var t = new double[om];
             for (int i = om - 1, j = m; i >= 0; i--, j = pt[j])
             {
                 int jm = Mod(j, m);
@@ -664,9 +666,6 @@ namespace GHCsPotrace
                     for (int c = 0; c < 3; c++) ocurve.C[i * 3 + c] = curve.C[jm * 3 + c];
                     ocurve.Vertex[i] = curve.Vertex[jm];
                     ocurve.Alpha[i] = curve.Alpha[jm];
-                    ocurve.Alpha0[i] = curve.Alpha0[jm];
-                    ocurve.Beta[i] = curve.Beta[jm];
-                    s[i] = t[i] = 1.0;
                 }
                 else
                 {
@@ -675,12 +674,9 @@ namespace GHCsPotrace
                     ocurve.C[i * 3 + 1] = opt[j].C[1];
                     ocurve.C[i * 3 + 2] = curve.C[jm * 3 + 2];
                     ocurve.Vertex[i] = Interval(opt[j].S, curve.C[jm * 3 + 2], vert[jm]);
-                    ocurve.Alpha[i] = ocurve.Alpha0[i] = opt[j].Alpha;
-                    s[i] = opt[j].S;
-                    t[i] = opt[j].T;
+                    ocurve.Alpha[i] = opt[j].Alpha;
                 }
             }
-            for (int i = 0; i < om; i++) ocurve.Beta[i] = s[i] / (s[i] + t[Mod(i + 1, om)]);
             path.Curve = ocurve;
         }
 
