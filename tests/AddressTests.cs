@@ -16,13 +16,7 @@ namespace NorriNex.Tests
 
         public OsmServerFixture()
         {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            _server = Process.Start(new ProcessStartInfo("python3",
-                $"\"{Path.GetFullPath(TestData.Path("../../../../../stubs/OsmServer/server.py"))}\" {port}") { UseShellExecute = false, RedirectStandardOutput = true });
-            _server.StandardOutput.ReadLine();
+            _server = TestData.StartServer("OsmServer", out int port);
             var settings = (ApplicationSettingsBase)NorriNex.Example.Host.Load().GetType().Assembly
                 .GetType("NorriNex.Properties.Settings").GetProperty("Default", BindingFlags.Public | BindingFlags.Static).GetValue(null);
             settings["NominatimBaseUrl"] = $"http://127.0.0.1:{port}";
@@ -39,9 +33,6 @@ namespace NorriNex.Tests
 
     public class AddressTests : IClassFixture<OsmServerFixture>
     {
-        private static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-
         [Fact]
         public void AddressLookupDownloadsOsmAndMapImageThatTheImporterReads()
         {
@@ -83,7 +74,7 @@ namespace NorriNex.Tests
         {
             var host = TestHost.Start("Address from Coordinates", "Lat=52.5192", "Lon=13.4041", "Rad=300");
             host.Click("10,10,2");
-            var form = Field<Eto.Forms.Form>(host.Object, "_mapForm");
+            var form = TestData.Field<Eto.Forms.Form>(host.Object, "_mapForm");
             Assert.True(form.Visible);
             Assert.Same(Rhino.UI.RhinoEtoApp.MainWindow, form.Owner);
             var html = ((Eto.Forms.WebView)form.Content).Html;
@@ -92,7 +83,7 @@ namespace NorriNex.Tests
             host.Solve();
             Assert.Contains("center: [52.52, 13.4041]", ((Eto.Forms.WebView)form.Content).Html);
             form.Close();
-            Assert.Null(Field<Eto.Forms.Form>(host.Object, "_mapForm"));
+            Assert.Null(TestData.Field<Eto.Forms.Form>(host.Object, "_mapForm"));
         }
     }
 }

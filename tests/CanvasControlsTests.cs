@@ -232,11 +232,10 @@ namespace NorriNex.Tests
             var values = host.Values("Combinations");
             Assert.Equal(16, values.Count);
             Assert.Equal(new object[] { 1.0, 3.0 }, values.Skip(14).ToArray());
-            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "combinations-" + Guid.NewGuid() + ".csv");
+            var file = System.IO.Path.Combine(TestData.NewFolder(), "combinations.csv");
             host.Answer("Save:" + file);
             host.Menu("Save Combinations");
             var lines = System.IO.File.ReadAllLines(file);
-            System.IO.File.Delete(file);
             Assert.Equal("\"A\",\"B\"", lines[0]);
             Assert.Equal(9, lines.Length);
             Assert.Equal("1,3", lines[8]);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Grasshopper.Kernel;
 using Rhino.Display;
@@ -10,9 +9,6 @@ namespace NorriNex.Tests
 {
     public class GlobeTests
     {
-        private static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-
         [Fact]
         public void EarthGlobeLoadsItsLayersAndSwitchesToTheChosenTexture()
         {
@@ -20,8 +16,8 @@ namespace NorriNex.Tests
             var globe = (GH_Component)host.Object;
             Assert.Empty(globe.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
             Assert.Empty(globe.RuntimeMessages(GH_RuntimeMessageLevel.Error));
-            Assert.True(Field<bool>(globe, "_geographyLoaded"));
-            Assert.Equal(13, Field<List<Rhino.Geometry.Curve>>(globe, "_latitudeCurves").Count);
+            Assert.True(TestData.Field<bool>(globe, "_geographyLoaded"));
+            Assert.Equal(13, TestData.Field<List<Rhino.Geometry.Curve>>(globe, "_latitudeCurves").Count);
             Assert.Equal(11.25, globe.ClippingBox.Max.X, 6);
 
             using (var menu = new ContextMenuStrip())
@@ -32,15 +28,15 @@ namespace NorriNex.Tests
             host.Menu("Use Textured Sphere");
             host.Menu("Earthnight");
             host.Preview();
-            var material = Field<Dictionary<string, DisplayMaterial>>(globe, "_loadedMaterials")["earthnight.jpg"];
+            var material = TestData.Field<Dictionary<string, DisplayMaterial>>(globe, "_loadedMaterials")["earthnight.jpg"];
             Assert.EndsWith("earthnight.jpg", material.Material.BitmapTexturePath);
 
             var chunk = new GH_IO.Serialization.GH_LooseChunk("globe");
             globe.Write(chunk);
             var copy = (GH_Component)System.Activator.CreateInstance(globe.GetType());
             copy.Read(chunk);
-            Assert.True(Field<bool>(copy, "_useTexturedSphere"));
-            Assert.Equal(1, Field<int>(copy, "_selectedTextureIndex"));
+            Assert.True(TestData.Field<bool>(copy, "_useTexturedSphere"));
+            Assert.Equal(1, TestData.Field<int>(copy, "_selectedTextureIndex"));
         }
     }
 }

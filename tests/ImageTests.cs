@@ -12,14 +12,6 @@ namespace NorriNex.Tests
 {
     public class ImageTests
     {
-        /// <summary>A fresh folder for one test's files.</summary>
-        public static string Folder()
-        {
-            var dir = Path.Combine(Path.GetTempPath(), "norrinex-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
-
         public static string SavePng(string dir, string name, int width, int height, Color color)
         {
             var path = Path.Combine(dir, name + ".png");
@@ -37,7 +29,7 @@ namespace NorriNex.Tests
         [Fact]
         public void ConvertImageSavesInTheChosenFormat()
         {
-            var dir = Folder();
+            var dir = TestData.NewFolder();
             var png = SavePng(dir, "red", 40, 30, Color.Red);
             var host = TestHost.Start("Convert Image", "Input Image=" + png, "Output Folder=" + dir, "Image Name=out", "Type=19", "Save=true");
             Assert.Equal(new Size(40, 30), ((Bitmap)host.Values("Output Image")[0]).Size);
@@ -47,7 +39,7 @@ namespace NorriNex.Tests
         [Fact]
         public void ConvertImageQualityMenuSetsTheJpegQuality()
         {
-            var dir = Folder();
+            var dir = TestData.NewFolder();
             var png = Path.Combine(dir, "noise.png");
             var random = new Random(1);
             using (var bmp = new Bitmap(64, 64))
@@ -65,7 +57,7 @@ namespace NorriNex.Tests
         [Fact]
         public void ConvertImageWarnsOnMissingAndUnknownFiles()
         {
-            var dir = Folder();
+            var dir = TestData.NewFolder();
             var host = TestHost.Start("Convert Image", "Input Image=" + Path.Combine(dir, "none.png"));
             Assert.Contains("File not found.", Warnings(host));
             var text = Path.Combine(dir, "a.txt");
@@ -78,7 +70,7 @@ namespace NorriNex.Tests
         [Fact]
         public void CreateGifThenReadItsFrames()
         {
-            var dir = Folder();
+            var dir = TestData.NewFolder();
             var frames = SavePng(dir, "a", 20, 10, Color.Red) + ";" + SavePng(dir, "b", 20, 10, Color.Blue);
             TestHost.Start("Create Gif", "Input Images=" + frames, "Output Folder=" + dir, "File Name=anim", "Delay ms=200", "Save=true");
             var reader = TestHost.Start("GIF Frame Reader", "File Path=" + Path.Combine(dir, "anim.gif"), "Frame Index=7");
@@ -99,7 +91,7 @@ namespace NorriNex.Tests
         [Fact]
         public void ImagePreviewZoomsAndSendsItsPictureToRhino()
         {
-            var png = SavePng(Folder(), "red", 40, 30, Color.Red);
+            var png = SavePng(TestData.NewFolder(), "red", 40, 30, Color.Red);
             var host = TestHost.Start("Image Preview", "=" + png);
             Assert.Equal(new Size(40, 30), ((Bitmap)host.Values("")[0]).Size);
             host.Menu("Zoom 50%");
@@ -114,7 +106,7 @@ namespace NorriNex.Tests
         [Fact]
         public void TextToImageIsReadBackByTesseract()
         {
-            var dir = Folder();
+            var dir = TestData.NewFolder();
             var png = Path.Combine(dir, "text.png");
             TestHost.Start("Text To Image", "Text=Hello World", "Font=DejaVu Sans", "Size=36", "File name=" + png, "Export=true");
             var ocr = TestHost.Start("Tesseract OCR", "Image FilePath=" + png, "TessData=/usr/share/tesseract-ocr/5/tessdata");
@@ -128,7 +120,7 @@ namespace NorriNex.Tests
         [Fact]
         public void ImageToPdfPagesAreReadBackByPdfToImage()
         {
-            var dir = Folder();
+            var dir = TestData.NewFolder();
             var pdf = Path.Combine(dir, "doc.pdf");
             var images = "image:" + SavePng(dir, "red", 40, 30, Color.Red) + ";image:" + SavePng(dir, "blue", 40, 30, Color.Blue);
             var host = TestHost.Start("Image To PDF", "Image=" + images, "FileName=" + pdf, "Orientaion=false", "Size=6", "Page Preview=1", "Create=true");
@@ -164,7 +156,7 @@ namespace NorriNex.Tests
         [Fact]
         public void DrawImageShowsTheImageOnTheCanvas()
         {
-            var png = SavePng(Folder(), "red", 40, 30, Color.Red);
+            var png = SavePng(TestData.NewFolder(), "red", 40, 30, Color.Red);
             var host = TestHost.Start("Draw Image", "Image=" + png, "Point=300,-300,0", "Scale=2", "Opacity=1", "Show=true");
             using (var canvas = new Bitmap(500, 500))
             {
@@ -201,7 +193,7 @@ namespace NorriNex.Tests
         [InlineData(false)]
         public void ShapeDetectionFindsCirclesQuadrilateralsAndOtherCorners(bool darkBackground)
         {
-            var dir = Folder();
+            var dir = TestData.NewFolder();
             var image = darkBackground ? SaveShapes(dir, Color.Black, Color.White) : SaveShapes(dir, Color.White, Color.Black);
             var host = TestHost.Start("Shape Detection", "Image Path=" + image, "Method=" + darkBackground);
             var shapes = host.Values("Shapes").Cast<Rhino.Geometry.Curve>().ToList();
@@ -239,7 +231,7 @@ namespace NorriNex.Tests
         [Fact]
         public void PotraceTracesOutlinesIntoPointsSvgAndRhino()
         {
-            var dir = Folder();
+            var dir = TestData.NewFolder();
             var svg = Path.Combine(dir, "out.svg");
             var host = TestHost.Start("Potrace", "Image=" + SaveDrawing(dir), "Threshold=0.4", "Fill=true", "File name=" + svg, "Export=true");
             var tree = host.Output("Points").VolatileData;
@@ -262,7 +254,7 @@ namespace NorriNex.Tests
         [Fact]
         public void PotraceThresholdTurdSizeAndCornersChangeTheTrace()
         {
-            var dir = Folder();
+            var dir = TestData.NewFolder();
             var svg = Path.Combine(dir, "out.svg");
             var host = TestHost.Start("Potrace", "Image=" + SaveDrawing(dir), "Threshold=0.6", "Ignore area=0", "Corner threshold=0", "File name=" + svg, "Export=true");
             Assert.Equal(5, host.Output("Points").VolatileData.PathCount);

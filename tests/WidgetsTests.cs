@@ -168,15 +168,9 @@ namespace NorriNex.Tests
         [Fact]
         public void OllamaChatListsModelsStreamsRepliesAndKeepsHistory()
         {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("python3",
-                $"\"{System.IO.Path.GetFullPath(TestData.Path("../../../../../stubs/Ollama/server.py"))}\" {port}") { UseShellExecute = false, RedirectStandardOutput = true });
+            var server = TestData.StartServer("Ollama", out int port);
             try
             {
-                server.StandardOutput.ReadLine();
                 var host = TestHost.Start("Ollama Chat");
                 host.Answer("OK:http://127.0.0.1:" + port);
                 host.Menu("Set Ollama Server URL");
