@@ -314,13 +314,14 @@ namespace NorriNex.Example
             foreach (var host in items.OfType<ToolStripControlHost>())
             {
                 var controls = host.Control.Controls.Cast<Control>().ToList();
-                var caption = controls.FirstOrDefault(c => c is Label && c.Text.Trim() == label);
+                var caption = controls.FirstOrDefault(c => (c is Label || c is CheckBox) && c.Text.Trim() == label);
                 if (caption == null) continue;
+                if (caption is CheckBox) return caption;
                 if (host.Control is TableLayoutPanel table)
                     return table.GetControlFromPosition(1, table.GetPositionFromControl(caption).Row);
                 return controls.FirstOrDefault(c => !(c is Label));
             }
-            return null;
+            return items.OfType<ToolStripDropDownItem>().Select(drop => LabelledControl(drop.DropDownItems, label)).FirstOrDefault(c => c != null);
         }
 
         private static void SetField(Control field, string value)

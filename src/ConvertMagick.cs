@@ -119,7 +119,7 @@ namespace NorriNex
             if (!DA.GetData(3, ref type)) return;
             if (!DA.GetData(4, ref save)) return;
 
-            type = type % 31;
+            type = type % imageFormats.Count;
             if (save && !string.IsNullOrEmpty(outputSaved) && !string.IsNullOrEmpty(name)) ConvertImg(inputImg, outputSaved, name, type);
             Bitmap output = CreateBmp(inputImg);
             DA.SetData(0, output);

@@ -38,8 +38,6 @@ namespace NorriNex.Tests
             RhinoDoc.ActiveDoc = new RhinoDoc();
             var load = TestHost.Start("Load Blocks", "File Path=" + file, "Load=true");
             load.Run(100);
-            load.SetInput("Load", "false");
-            load.Solve();
             Assert.Contains("Lamp", load.Values("Linked Blocks").Cast<string>());
             Assert.Equal(source, RhinoDoc.ActiveDoc.InstanceDefinitions.Find("Lamp").SourceArchive);
         }

@@ -254,6 +254,8 @@ namespace NorriNex.Tests
             other.Wire("Source");
             other.Solve();
             Assert.Equal(4, other.Values("Combinations").Count);
+            var tree = TestHost.Start("Combination Generator", "Source=0;6|5;7").Values("Combinations");
+            Assert.Equal(new object[] { 0.0, 5.0, 6.0, 7.0 }, tree.Take(2).Concat(tree.Skip(30)).ToArray());
         }
     }
 }

@@ -119,7 +119,7 @@ namespace NorriNex.Tests
             var bitmap = (Bitmap)((IGH_Goo)data.get_Branch(new Grasshopper.Kernel.Data.GH_Path(0))[0]).ScriptVariable();
             Assert.Equal(new Size(190, 120), bitmap.Size);
             var line = (Curve)((IGH_Goo)data.get_Branch(new Grasshopper.Kernel.Data.GH_Path(1))[0]).ScriptVariable();
-            Assert.Equal(new Point3d(30, -40, 0), line.PointAtStart);
+            Assert.Equal(new Point3d(130, -140, 0), line.PointAtStart);
             Assert.Equal(25.5f, (float)Member(host.Object, "BrushThickness"), 1);
             host.Menu("Clear Sketch");
             Assert.Equal(1, ((IGH_Param)host.Object).VolatileData.DataCount);
@@ -129,6 +129,8 @@ namespace NorriNex.Tests
         public void SimpleShapeChangesShapeAndMakesACustomShapeFromTheDocument()
         {
             var host = TestHost.Start("Simple Shape");
+            host.Click("50,50>80,70");
+            Assert.Equal(new PointF(130, 120), host.Object.Attributes.Bounds.Location);
             host.Menu("Polygon");
             host.Menu("Sides=5");
             host.Menu("Drop Shadow=true");

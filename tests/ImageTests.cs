@@ -34,6 +34,9 @@ namespace NorriNex.Tests
             var host = TestHost.Start("Convert Image", "Input Image=" + png, "Output Folder=" + dir, "Image Name=out", "Type=19", "Save=true");
             Assert.Equal(new Size(40, 30), ((Bitmap)host.Values("Output Image")[0]).Size);
             using (var jpg = Image.FromFile(Path.Combine(dir, "out.Jpg"))) Assert.Equal(ImageFormat.Jpeg, jpg.RawFormat);
+            host.SetInput("Type", "31");
+            host.Solve();
+            Assert.True(File.Exists(Path.Combine(dir, "out.Xpm")));
         }
 
         [Fact]

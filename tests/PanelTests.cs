@@ -48,6 +48,14 @@ namespace NorriNex.Tests
 
             host.Click("20,15");
             Assert.False(panel.Enabled);
+
+            var chunk = new GH_IO.Serialization.GH_LooseChunk("Viewport");
+            host.Object.Write(chunk);
+            var reopened = new Host();
+            reopened.Create("Viewport Display").Read(chunk);
+            reopened.Solve();
+            Assert.Equal("Top (Locked)", CanvasPanel().Controls.OfType<Label>().Single().Text);
+            Assert.False(CanvasPanel().Controls.OfType<ViewportControl>().Single().Enabled);
         }
 
         [Fact]
@@ -62,9 +70,11 @@ namespace NorriNex.Tests
             using (var menu = new ContextMenuStrip())
             {
                 var scales = MenuControls(host, menu).OfType<NumericUpDown>().ToList();
-                scales[0].Value = 5;
-                scales[1].Value = 3;
+                scales[0].Value = 1.5m;
+                scales[1].Value = 5;
+                scales[2].Value = 3;
             }
+            Assert.Equal(1.5, panel.Controls.OfType<Microsoft.Web.WebView2.WinForms.WebView2>().Single().ZoomFactor);
             Assert.Equal(50, panel.Width);
             Assert.Equal(30, panel.Height);
 

@@ -140,6 +140,19 @@ namespace NorriNex.Tests
             var hole = ((Curve)host.Values("Door Bounds").Single()).GetBoundingBox(true);
             Assert.Equal(new Point3d(-25, -102, 0), hole.Min);
             Assert.Equal(new Point3d(5, -98, 0), hole.Max);
+            using (var menu = new ContextMenuStrip())
+            {
+                space.AppendMenuItems(menu);
+                var doors = menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Doors");
+                ((ToolStripControlHost)doors.DropDownItems[0]).Control.Controls.OfType<Button>().Single().PerformClick();
+            }
+            Assert.Empty(host.Values("Door Panels"));
+
+            Menu(space, "Show Corner Handles");
+            Drag(host, new PointF(-91.5f, 108.5f), new PointF(-70, 130));
+            double filleted = ((Curve)host.Values("Space Bounds").Single()).GetLength();
+            host.Canvas.SendMouseDoubleClick(new PointF(-70, 130));
+            Assert.True(((Curve)host.Values("Space Bounds").Single()).GetLength() < filleted - 1);
 
             Drag(host, new PointF(-25, 175), new PointF(-5, 175));
             box = ((Curve)host.Values("Space Bounds").Single()).GetBoundingBox(true);

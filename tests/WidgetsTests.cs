@@ -249,7 +249,7 @@ namespace NorriNex.Tests
             var csv = System.IO.Path.Combine(TestData.NewFolder(), "display.csv");
             host.Answer("Save:" + csv);
             host.Menu("Save CSV File");
-            Assert.Equal(new[] { "\"a\",\"b\",\"c\"", "\"a\",\"b\",\"c\"", "\"d\",\"e\",\"f\"" }, System.IO.File.ReadAllLines(csv));
+            Assert.Equal(new[] { "\"a\",\"b\",\"c\"", "\"d\",\"e\",\"f\"" }, System.IO.File.ReadAllLines(csv));
         }
     }
 }

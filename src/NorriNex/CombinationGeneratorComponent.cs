@@ -156,7 +156,7 @@ namespace NorriNex
                     foreach (var goo in dataList)
                     {
                         Interval val = Interval.Unset;
-                        if (GH_Convert.ToInterval(goo, ref val, GH_Conversion.Both))
+                        if (GH_Convert.ToInterval(goo, ref val, GH_Conversion.Primary))
                             intervals.Add(val);
                     }
 

@@ -209,7 +209,6 @@ namespace NorriNex
                 string message = $"Loaded {loadedCount} blocks ({staticBlocks.Count} static, {linkedBlocks.Count} linked).";
 
                 UpdateLastResults(loadedCount > 0, message, loadedCount, staticBlocks, linkedBlocks);
-                _isBusy = false;
 
                 if (loadedCount > 0)
                 {

@@ -938,7 +938,7 @@ namespace NorriNex
                             writer.WriteLine(string.Join(",", headerLine));
 
                             // Write data rows
-                            for (int row = 0; row < maxRows; row++)
+                            for (int row = 1; row < maxRows; row++)
                             {
                                 var dataLine = new List<string>();
                                 for (int col = 0; col < paths.Count; col++)

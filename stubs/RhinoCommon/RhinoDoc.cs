@@ -30,7 +30,7 @@ namespace Rhino
             var doc = new RhinoDoc();
             foreach (var layer in file.AllLayers) doc.Layers.Add(layer.Name, layer.Color);
             var inBlocks = new HashSet<Guid>(file.AllInstanceDefinitions.SelectMany(d => d.GetObjectIds()));
-            foreach (var obj in file.Objects.Where(o => !inBlocks.Contains(o.Id))) doc.Objects.Add(obj.Geometry, obj.Attributes);
+            foreach (var obj in file.Objects.Where(o => !inBlocks.Contains(o.Id))) { obj.Attributes.ObjectId = obj.Id; doc.Objects.Add(obj.Geometry, obj.Attributes); }
             foreach (var d in file.AllInstanceDefinitions)
                 doc.InstanceDefinitions.Add(d.Name, d.Description, Point3d.Origin, d.GetObjectIds().Select(id => file.Objects.FindId(id)?.Geometry));
             ActiveDoc = doc;

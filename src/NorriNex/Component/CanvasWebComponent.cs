@@ -245,6 +245,7 @@ namespace NorriNex
             
             tableLayout2.Controls.Add(labelz, 0, 0);
             tableLayout2.Controls.Add(numericUpDownz, 1, 0);            
+            Menu_AppendCustomItem(menu, tableLayout2);
             Menu_AppendSeparator(menu);
 
             TableLayoutPanel tableLayout = new TableLayoutPanel

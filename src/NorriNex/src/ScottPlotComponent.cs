@@ -161,11 +161,11 @@ namespace NorriNex
                     Message = "PopValuesBox";
                     break;
                 case 6:
-                    plot = RadialGaugePlot(dataY[0], space, plotTitle, labels);
+                    plot = RadialGaugePlot(dataY[0], space, plotTitle, listItems);
                     Message = "RadialGauge";
                     break;
                 case 7:
-                    plot = RadialGaugeNormalizedPlot(dataY[0], space, plotTitle, labels);
+                    plot = RadialGaugeNormalizedPlot(dataY[0], space, plotTitle, listItems);
                     Message = "RadialGauge Normalized";
                     break;
                 default:

@@ -341,14 +341,14 @@ namespace NorriNex
                 
                 panel = new Panel
                 {
-                    BorderStyle = BorderStyle.FixedSingle,
+                    BorderStyle = lockunlock ? BorderStyle.Fixed3D : BorderStyle.FixedSingle,
                     Size = new Size((int)(wfactor * 10), (int)(hfactor * 10)),
                     Visible = showViewport,
                 };
 
                 Label viewportLabel = new Label
                 {
-                    Text = "Perspective",
+                    Text = lockunlock ? $"{viewNames[viewId]} (Locked)" : viewNames[viewId],
                     ForeColor = Color.Black,
                     BackColor = Color.Transparent,
                     AutoSize = true,
@@ -362,6 +362,7 @@ namespace NorriNex
                 panel.Controls.Add(viewportControl);
                 Instances.ActiveCanvas.Controls.Add(panel);
                 m_items.Add(new Tuple<Panel, ViewportControl, Label, bool, bool> (panel, viewportControl, viewportLabel, showViewport, viewportControl.Enabled));
+                if (lockunlock) viewportControl.Enabled = false;
 
                 viewportControl.Viewport.SetProjection(views[viewId], viewNames[viewId], true);
 

@@ -26,6 +26,11 @@ namespace NorriNex
             m_resize_undo = false;
         }
 
+        protected override void Layout()
+        {
+            Bounds = new RectangleF(Pivot, Bounds.Size);
+        }
+
         public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
         {
             if (e.Button == MouseButtons.Left)

@@ -920,6 +920,7 @@ namespace NorriNex
                             doorsMenu.Enabled = false;
                         }
                         Owner.ExpireSolution(true);
+                        Owner.TriggerStateChangeNotification();
                     };
 
                     doorsMenu.DropDownItems.Add(menuItemHost);
@@ -991,6 +992,7 @@ namespace NorriNex
                             openingsMenu.Enabled = false;
                         }
                         Owner.ExpireSolution(true);
+                        Owner.TriggerStateChangeNotification();
                     };
 
                     openingsMenu.DropDownItems.Add(menuItemHost);
@@ -1065,6 +1067,7 @@ namespace NorriNex
                 Owner.RecordUndoEvent("Set Corner Style");
                 Owner.CornerStyles[cornerIndex] = newStyle;
                 Owner.ExpireSolution(true);
+                Owner.TriggerStateChangeNotification();
             }
         }
 

@@ -172,6 +172,7 @@ namespace NorriNex
                 }
             });
             deleteAllMenuItem.Enabled = Doors.Count > 0 || Openings.Count > 0;
+            (m_attributes as ArchitecturalSpaceAttributes)?.AppendSelectionAndDeletionMenuItems(menu);
 
             Menu_AppendSeparator(menu);
 
