@@ -129,17 +129,18 @@ namespace NorriNex
             List<Curve> segments = new List<Curve>();
 
             // 1. Create right involute curve (from base to tip)
-            Curve rightInvolute = CreateInvoluteCurve(baseRadius, tipDiameter, pointsCount, false);
+            Curve rightInvolute = CreateInvoluteCurve(baseRadius, tipDiameter, pointsCount, true);
             debugInvoluteCurve = rightInvolute;
             // 2. Create left involute curve (from base to tip)
-            Curve leftInvolute = CreateInvoluteCurve(baseRadius, tipDiameter, pointsCount, true);
+            Curve leftInvolute = CreateInvoluteCurve(baseRadius, tipDiameter, pointsCount, false);
 
             if (rightInvolute == null || leftInvolute == null)
                 return null;
 
             // 3. Position involutes at correct angular positions in circular pitch
-            Transform rotateRight = Transform.Rotation(halfToothAngle, Point3d.Origin);
-            Transform rotateLeft = Transform.Rotation(-halfToothAngle, Point3d.Origin);
+            double involuteAngle = Math.Tan(Math.PI * pressureAngle / 180.0) - Math.PI * pressureAngle / 180.0;  // Involute function: the flank turns this much from base to pitch circle
+            Transform rotateRight = Transform.Rotation(halfToothAngle + involuteAngle, Point3d.Origin);
+            Transform rotateLeft = Transform.Rotation(-halfToothAngle - involuteAngle, Point3d.Origin);
 
             rightInvolute.Transform(rotateRight);
             leftInvolute.Transform(rotateLeft);
@@ -180,7 +181,7 @@ namespace NorriNex
                     Point3d leftRootEnd = leftTrochoid.PointAtEnd;
 
                     // Create root arc with the root radius
-                    Curve rootArc = CreateRootArc(rightRootEnd, leftRootEnd, rootDiameter);
+                    Curve rootArc = CreateRootArc(rightRootEnd, Transform.Rotation(2 * Math.PI / teethCount, Point3d.Origin) * leftRootEnd, rootDiameter);
                     if (rootArc != null)
                         segments.Add(rootArc);
                 }
@@ -188,7 +189,7 @@ namespace NorriNex
             }
             else
             {
-                Curve rootArc = CreateRootArc(rightInvoluteStart, leftInvoluteStart, rootDiameter);
+                Curve rootArc = CreateRootArc(rightInvoluteStart, Transform.Rotation(2 * Math.PI / teethCount, Point3d.Origin) * leftInvoluteStart, rootDiameter);
                 if (rootArc != null) segments.Add(rootArc);
             }
 
@@ -280,9 +281,11 @@ namespace NorriNex
                 double y = bRadius * Math.Sin(theta) - aRadius * Math.Sin((bRadius / aRadius) * theta);
 
                 // Apply tooth angle and mirroring
+                if (!reverse)
+                    y = -y;
                 double rotatedAngle = toothAngle + (reverse ? -theta : theta);
-                double newX = x * Math.Cos(rotatedAngle) + y * Math.Sin(rotatedAngle);
-                double newY = x * Math.Sin(rotatedAngle) - y * Math.Cos(rotatedAngle);
+                double newX = x * Math.Cos(rotatedAngle) - y * Math.Sin(rotatedAngle);
+                double newY = x * Math.Sin(rotatedAngle) + y * Math.Cos(rotatedAngle);
 
                 // Check if point has reached root circle
                 double pointRadius = Math.Sqrt(newX * newX + newY * newY);
