@@ -141,6 +141,7 @@ namespace NorriNex
             double involuteAngle = Math.Tan(Math.PI * pressureAngle / 180.0) - Math.PI * pressureAngle / 180.0;  // Involute function: the flank turns this much from base to pitch circle
             Transform rotateRight = Transform.Rotation(halfToothAngle + involuteAngle, Point3d.Origin);
             Transform rotateLeft = Transform.Rotation(-halfToothAngle - involuteAngle, Point3d.Origin);
+            Transform nextTooth = Transform.Rotation(2 * Math.PI / teethCount, Point3d.Origin);  // The root arc ends at the next tooth's left flank
 
             rightInvolute.Transform(rotateRight);
             leftInvolute.Transform(rotateLeft);
@@ -181,7 +182,7 @@ namespace NorriNex
                     Point3d leftRootEnd = leftTrochoid.PointAtEnd;
 
                     // Create root arc with the root radius
-                    Curve rootArc = CreateRootArc(rightRootEnd, Transform.Rotation(2 * Math.PI / teethCount, Point3d.Origin) * leftRootEnd, rootDiameter);
+                    Curve rootArc = CreateRootArc(rightRootEnd, nextTooth * leftRootEnd, rootDiameter);
                     if (rootArc != null)
                         segments.Add(rootArc);
                 }
@@ -189,7 +190,7 @@ namespace NorriNex
             }
             else
             {
-                Curve rootArc = CreateRootArc(rightInvoluteStart, Transform.Rotation(2 * Math.PI / teethCount, Point3d.Origin) * leftInvoluteStart, rootDiameter);
+                Curve rootArc = CreateRootArc(rightInvoluteStart, nextTooth * leftInvoluteStart, rootDiameter);
                 if (rootArc != null) segments.Add(rootArc);
             }
 

@@ -1010,7 +1010,6 @@ namespace NorriNex
 
         protected override void Layout()
         {
-            Bounds = new RectangleF(Pivot, Bounds.Size);
             base.Layout();
 
             // Center the label click area in the middle of the rectangle.
