@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Grasshopper;
@@ -74,9 +75,13 @@ namespace NorriNex.Tests
                 scales[1].Value = 5;
                 scales[2].Value = 3;
             }
-            Assert.Equal(1.5, panel.Controls.OfType<Microsoft.Web.WebView2.WinForms.WebView2>().Single().ZoomFactor);
+            var webView = panel.Controls.OfType<Microsoft.Web.WebView2.WinForms.WebView2>().Single();
+            Assert.Equal(1.5, webView.ZoomFactor);
             Assert.Equal(50, panel.Width);
             Assert.Equal(30, panel.Height);
+            using (var bitmap = new Bitmap(100, 100))
+            using (var g = Graphics.FromImage(bitmap)) host.Canvas.Render(g);
+            Assert.Equal(1.5, webView.ZoomFactor);
 
             host.Click("20,15");
             host.Click("20,15");

@@ -654,7 +654,7 @@ namespace NorriNex
             PointF pp = Instances.ActiveCanvas.Viewport.ProjectPoint(boundpoint);
 
             panel.Location = new Point((int)pp.X,(int)pp.Y);
-            webview.ZoomFactor = (double)zoom;
+            webview.ZoomFactor = (double)zoom * zoomWeb;
             urlTextBox.Font = new Font("Arial", 6*zoom, FontStyle.Regular);
             navigateButton.Font = new Font("Arial", 6*zoom, FontStyle.Regular); // Set font size and style
             navigateButton.Height = urlTextBox.Height;
