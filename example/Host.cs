@@ -498,7 +498,7 @@ namespace NorriNex.Example
             {
                 var d = proxy.Desc;
                 sb.Append($"{d.Name} ({d.NickName}) [{d.Category} / {d.SubCategory}]");
-                if (d is IGH_Component c)
+                if (proxy.CreateInstance() is IGH_Component c)
                     sb.Append($"  in: {string.Join(", ", c.Params.Input.Select(p => p.Name))}  out: {string.Join(", ", c.Params.Output.Select(p => p.Name))}");
                 sb.AppendLine();
             }
