@@ -94,7 +94,7 @@ namespace NorriNex
 
         protected override void Render(GH_Canvas canvas, Graphics g, GH_CanvasChannel channel)
         {
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 g.SmoothingMode = SmoothingMode.AntiAlias;
 
