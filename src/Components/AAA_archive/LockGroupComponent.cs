@@ -124,7 +124,7 @@ namespace NorriNex
                 }
                 else  UnselectGrps(comp.groupSelection, comp.childrenSelection); 
 
-                if (comp.groupSelection && comp.isright)  graphics.DrawRectangles(new Pen(Color.OrangeRed, 1),  rectangles.ToArray());
+                if (comp.groupSelection && comp.isright && rectangles.Count > 0)  graphics.DrawRectangles(new Pen(Color.OrangeRed, 1),  rectangles.ToArray());
                     
                 
             }
