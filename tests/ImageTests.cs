@@ -148,7 +148,7 @@ namespace NorriNex.Tests
         [Fact]
         public void CurveToImageDrawsScaledMirroredCurves()
         {
-            var host = TestHost.Start("Curve To Image", "Curves=circle:50,-40,0,30", "Rectangle=rect:0,0,100,80", "Scale=2", "Thickness=3");
+            var host = TestHost.Start("Curve To Image", "Curves=circle:50,40,0,30", "Rectangle=rect:0,0,100,80", "Scale=2", "Thickness=3");
             var image = (Bitmap)host.Values("Image")[0];
             Assert.Equal(new Size(200, 160), image.Size);
             Assert.Equal("200x160", ((GH_Component)host.Object).Message);

@@ -80,7 +80,7 @@ namespace NorriNex
             var curvesPen = new Pen(curveColor, (float)thickness);
 
             var gh_markupCollection = new GH_MarkupCollection();
-            var mirror = Transform.Mirror(Plane.WorldZX);
+            var mirror = Transform.Mirror(Plane.WorldZX) * Transform.Translation(Point3d.Origin - rectangle.Corner(3));
 
             var t = Transform.Scale(Point3d.Origin, scale);
 
@@ -88,9 +88,10 @@ namespace NorriNex
             {
                 foreach (var curve in curves)
                 {
-                    curve.Transform(mirror);
-                    curve.Transform(t);
-                    gh_markupCollection.Add(curve.ToPolyline(0.01, 0.01, 0, 0).ToPolyline());
+                    var copy = curve.DuplicateCurve();
+                    copy.Transform(mirror);
+                    copy.Transform(t);
+                    gh_markupCollection.Add(copy.ToPolyline(0.01, 0.01, 0, 0).ToPolyline());
                 }
 
                 rectangle.Transform(t);
