@@ -282,7 +282,7 @@ namespace NorriNex
       if (dam == null) return;
 
       // Converts user entered seconds into a TimeSpan
-      if (double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out double secs))
+      if (double.TryParse(text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double secs))
       {
         if (secs < 0) secs = 0;
         dam.Delay = TimeSpan.FromSeconds(secs);
