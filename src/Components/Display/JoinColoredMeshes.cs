@@ -56,7 +56,8 @@ namespace NorriNex
                 RhinoObject obj = doc.Objects.FindId(id);
                 if (obj != null)
                 {
-                    Mesh mesh = (Mesh)obj.Geometry;
+                    Mesh mesh = obj.Geometry as Mesh;
+                    if (mesh == null) continue;
                     meshes.Add(mesh);
                     clrs.Add(obj.Attributes.ObjectColor);
                 }
