@@ -108,9 +108,8 @@ namespace NorriNex
             {
                 foreach (var srcObject in doc.Objects)
                 {
-                    if (srcObject.Name == "Group")
+                    if (srcObject is GH_Group group)
                     {
-                        var group = (GH_Group)srcObject;
                         if (GroupContainsComponent(group, componentId))
                         {
                             return group.InstanceGuid;
