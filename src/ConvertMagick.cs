@@ -147,8 +147,9 @@ namespace NorriNex
                         image.Write(outputPath);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Image conversion failed: " + ex.Message);
                 }
             }
         }
@@ -178,7 +179,10 @@ namespace NorriNex
                         {
                             image.Write(outputStream);
                             outputStream.Seek(0, SeekOrigin.Begin);
-                            return new Bitmap(outputStream);
+                            using (Bitmap temp = new Bitmap(outputStream))
+                            {
+                                return new Bitmap(temp);
+                            }
                         }
                     }
                 }
