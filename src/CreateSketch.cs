@@ -18,6 +18,7 @@ namespace NorriNex
         public bool lockunlock = false;
         public bool showhide = true;
         public double tolerance = 1;
+        private bool lastCreate = false;
         protected override System.Drawing.Bitmap Icon { get { return Properties.Resources.sketch_cre; } }
         public override Guid ComponentGuid { get { return new Guid("5CAA6D29-5B17-4D15-8C20-D88B06DA4E4C"); } }
         public override GH_Exposure Exposure { get { return GH_Exposure.tertiary; } }
@@ -128,6 +129,8 @@ namespace NorriNex
             if (!DA.GetData(3, ref pattern)) return;
             if (!DA.GetData(4, ref color)) return;
             if (!DA.GetData(5, ref sketchCreate)) return;
+            bool addSketch = sketchCreate && !lastCreate;
+            lastCreate = sketchCreate;
             pattern = Math.Max(0, Math.Min(pattern, patterns.Count - 1));
 
             this.Message = patterns[pattern].ToString();
@@ -137,10 +140,13 @@ namespace NorriNex
             {
                 GH_Markup sketch = SketchObject(ScaledCurve(curves, scale), color, pattern, width, tolerance);
                 path = sketch.Marks.ToGraphicsPath();
-                if (sketchCreate)
+                if (addSketch)
                 {
-                    Grasshopper.Instances.ActiveCanvas.Document.AddObject(sketch, false, int.MaxValue);
-                    sketch.Attributes.ExpireLayout();
+                    Grasshopper.Instances.ActiveCanvas.Document.ScheduleSolution(1, d =>
+                    {
+                        d.AddObject(sketch, false, int.MaxValue);
+                        sketch.Attributes.ExpireLayout();
+                    });
                 }
             }
             else path = null;

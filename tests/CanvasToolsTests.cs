@@ -76,6 +76,9 @@ namespace NorriNex.Tests
         public void SketchTurnsCurvesIntoACanvasMarkupAndSketchesFreehand()
         {
             var host = TestHost.Start("Sketch", "Curves=polyline:0,0,0;10,-20,0", "Scale=2", "Pattern=9", "Create=true");
+            host.Run(50);
+            host.SetInput("Width", "2");
+            host.Solve();
             var markup = Markups(host).Single();
             Assert.Equal("DoubleDash", ((IGH_Component)host.Object).Message);
             Assert.Equal(new[] { -5.0, -10.0, 15.0, 30.0 }, new[] { markup.Marks[0][0].X, markup.Marks[0][0].Y, markup.Marks[0][1].X, markup.Marks[0][1].Y });
