@@ -68,6 +68,7 @@ namespace NorriNex
             if (m != null)
             {
                 //---meshes need to be treated a little bit differently to avoid deforming them
+                m = m.DuplicateMesh();
                 m.Faces.ConvertQuadsToTriangles();
                 m.Weld(Math.PI);
                 ApplyTransformationsToMesh(ref m, translation, rotationAngle, rotationAxis, scale);
@@ -76,6 +77,7 @@ namespace NorriNex
             else
             {
                 // Apply transformations
+                geo = geo.Duplicate();
                 ApplyTransformationsToGeo(ref geo, translation, rotationAngle, rotationAxis, scale);
                 // Set the output data
                 DA.SetData(0, geo);
