@@ -76,9 +76,9 @@ namespace NorriNex
             var numericUpDownIncl = new System.Windows.Forms.NumericUpDown
             {
                 Minimum = 0,
-                Maximum = 100,
+                Maximum = 90,
                 DecimalPlaces = 0,
-                Value = (decimal)inclination,
+                Value = (decimal)Math.Min(inclination, 90),
                 Increment = 1,
                 Width = 85,
                 Anchor = System.Windows.Forms.AnchorStyles.Left
