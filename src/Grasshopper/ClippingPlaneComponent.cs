@@ -102,7 +102,7 @@ namespace NorriNex
             LoadDefaultHatchPatterns(doc);
             var hatchFill = doc.HatchPatterns;
 
-            Message = hatchFill[hatchIndex].Name;
+            Message = hatchFill[hatchIndex]?.Name;
 
             if (enableClipping) {
                 if (showSection) {
