@@ -128,7 +128,10 @@ namespace NorriNex
                     GH_String filePath = (GH_String)obj;
                     try
                     {
-                        inputImage = (Bitmap)System.Drawing.Image.FromFile(filePath.Value);
+                        using (Image loaded = System.Drawing.Image.FromFile(filePath.Value))
+                        {
+                            inputImage = new Bitmap(loaded);
+                        }
                     }
                     catch
                     {
