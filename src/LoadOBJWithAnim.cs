@@ -6,6 +6,7 @@ using Rhino.Geometry;
 using System.IO;
 using System.Linq;
 using System.IO.Compression;
+using System.Globalization;
 
 namespace NorriNex
 {
@@ -161,9 +162,9 @@ namespace NorriNex
                             if (values.Length != 3)
                                 throw new FormatException("Invalid vertex format in .anim file.");
 
-                            double x = double.Parse(values[0]);
-                            double y = double.Parse(values[1]);
-                            double z = double.Parse(values[2]);
+                            double x = double.Parse(values[0], CultureInfo.InvariantCulture);
+                            double y = double.Parse(values[1], CultureInfo.InvariantCulture);
+                            double z = double.Parse(values[2], CultureInfo.InvariantCulture);
 
                             currentFrame.Add(new Point3d(x, y, z));
                         }
@@ -338,19 +339,19 @@ namespace NorriNex
                         // Parse vertices
                         if (line.StartsWith("v "))
                         {
-                            string[] parts = line.Substring(2).Split(' ');
+                            string[] parts = line.Substring(2).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                             if (parts.Length == 3)
                             {
-                                double x = double.Parse(parts[0]);
-                                double y = double.Parse(parts[1]);
-                                double z = double.Parse(parts[2]);
+                                double x = double.Parse(parts[0], CultureInfo.InvariantCulture);
+                                double y = double.Parse(parts[1], CultureInfo.InvariantCulture);
+                                double z = double.Parse(parts[2], CultureInfo.InvariantCulture);
                                 vertices.Add(new Point3d(x, y, z));
                             }
                         }
                         // Parse faces
                         else if (line.StartsWith("f "))
                         {
-                            string[] parts = line.Substring(2).Split(' ');
+                            string[] parts = line.Substring(2).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                             int[] faceIndices = new int[parts.Length];
                             for (int i = 0; i < parts.Length; i++)
                             {
