@@ -139,7 +139,7 @@ namespace NorriNex.Tests
             host.Menu("Show Prompts History");
             Assert.Equal(new object[] { "0", "1", "1", "2", "3" }, host.Values("Input Text").ToArray());
 
-            foreach (var answer in new[] { "Add...", "OK:twice|//2*(3+4)", "Add...", "OK:wall|W-01", "Close" })
+            foreach (var answer in new[] { "Add...", "OK:twice|//2*(3+4)", "Add...", "OK:wall|W-01", "Add...", "OK:loop|//loop", "Close" })
                 host.Answer(answer);
             host.Menu("Manage Custom Prompts...");
             host.Menu("Use 'twice'");
@@ -147,6 +147,8 @@ namespace NorriNex.Tests
             host.Click("50,50");
             host.Type("//wall");
             Assert.Equal(new object[] { "W-01" }, host.Values("Input Text").ToArray());
+            host.Menu("Use 'loop'");
+            Assert.Equal(new object[] { "//loop" }, host.Values("Input Text").ToArray());
             Grasshopper.Instances.Settings.SetValue("NorriNex.CustomPrompts", "");
         }
 
@@ -155,6 +157,8 @@ namespace NorriNex.Tests
         [InlineData("//series(10,-2.5,3)", "10;7.5;5")]
         [InlineData("//sqrt16+2*(1+2)", "10")]
         [InlineData("//rad 180", "3.14159265358979")]
+        [InlineData("//2pi", "6.28318530717958")]
+        [InlineData("//pow(2)", "//pow(2)")]
         [InlineData("//no such command", "//no such command")]
         public void PromptCommands(string command, string lines)
         {

@@ -14,6 +14,7 @@ namespace NorriNex
         private const string PROMPT_PREFIX = "//";
         private static readonly Random s_random = new Random();
         private static readonly DataTable s_dataTable = new DataTable();
+        [ThreadStatic] private static HashSet<string> s_resolvingPrompts;
 
         public static string Process(string rawInput)
         {
@@ -35,7 +36,10 @@ namespace NorriNex
                 string promptValue = matchedPrompt.Value;
                 if (promptValue.Trim().StartsWith(PROMPT_PREFIX))
                 {
-                    return Process(promptValue);
+                    if (s_resolvingPrompts == null) s_resolvingPrompts = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                    if (!s_resolvingPrompts.Add(matchedPrompt.Name)) return promptValue;
+                    try { return Process(promptValue); }
+                    finally { s_resolvingPrompts.Remove(matchedPrompt.Name); }
                 }
                 return promptValue;
             }
@@ -130,9 +134,10 @@ namespace NorriNex
             try
             {
                 // 1. Normalize standard constants
-                string processedExpression = expression.ToLowerInvariant()
-                    .Replace("pi", Math.PI.ToString(CultureInfo.InvariantCulture))
-                    .Replace("e", Math.E.ToString(CultureInfo.InvariantCulture));
+                string lowered = expression.ToLowerInvariant();
+                string processedExpression = Regex.Replace(lowered, @"pi|(?<!\d\.?)e|e(?![+-]?\d)",
+                    m => (m.Index > 0 && char.IsDigit(lowered[m.Index - 1]) ? "*" : "") +
+                         (m.Value == "pi" ? Math.PI.ToString(CultureInfo.InvariantCulture) : Math.E.ToString(CultureInfo.InvariantCulture)));
 
                 // 2. Handle Degree-aware Trig Functions (no parentheses, e.g., sin90)
                 var degreeRegex = new Regex(@"\b(sin|cos|tan|sqrt|abs)\s*(-?\d*\.?\d+)");
@@ -156,9 +161,10 @@ namespace NorriNex
 
                 // 3. Handle Standard Function Calls recursively (with parentheses)
                 var funcRegex = new Regex(@"\b(sqrt|sin|cos|tan|abs|pow)\s*\(([^()]+)\)");
-                while (funcRegex.IsMatch(processedExpression))
+                string previousExpression = null;
+                while (previousExpression != processedExpression && funcRegex.IsMatch(processedExpression))
                 {
-                    processedExpression = funcRegex.Replace(processedExpression, match =>
+                    processedExpression = funcRegex.Replace(previousExpression = processedExpression, match =>
                     {
                         string func = match.Groups[1].Value;
                         string innerArgs = match.Groups[2].Value;
