@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
+using Rhino.Geometry.Intersect;
 
 namespace NorriNex
 {
@@ -145,6 +146,11 @@ namespace NorriNex
 
             rightInvolute.Transform(rotateRight);
             leftInvolute.Transform(rotateLeft);
+            if (rootDiameter >= baseRadius)
+            {
+                rightInvolute = TrimToRadius(rightInvolute, rootDiameter);
+                leftInvolute = TrimToRadius(leftInvolute, rootDiameter);
+            }
 
             // 4. Adjust both involute endpoints to the same radius (tip diameter)
             Point3d rightTipEnd = rightInvolute.PointAtEnd;
@@ -290,7 +296,7 @@ namespace NorriNex
 
                 // Check if point has reached root circle
                 double pointRadius = Math.Sqrt(newX * newX + newY * newY);
-                if (pointRadius > rootRadius)
+                if (pointRadius < rootRadius)
                 {
                     // Scale point to root circle
                     double scale = rootRadius / pointRadius;
@@ -382,6 +388,14 @@ namespace NorriNex
             Vector3d vec = new Vector3d(point);
             vec.Unitize();
             return Point3d.Origin + vec * radius;
+        }
+
+        private Curve TrimToRadius(Curve curve, double radius)
+        {
+            CurveIntersections events = Intersection.CurveCurve(curve, new Circle(radius).ToNurbsCurve(), 0.001, 0.001);
+            if (events == null || events.Count == 0) return curve;
+            Curve trimmed = curve.Trim(events[0].ParameterA, curve.Domain.Max);
+            return trimmed ?? curve;
         }
 
         /// <summary>

@@ -306,7 +306,14 @@ namespace Rhino.Geometry
             double from = (side & CurveEnd.Start) != 0 ? length : 0, to = (side & CurveEnd.End) != 0 ? total - length : total;
             if (to - from <= 1e-12) return null;
             var samples = Samples();
-            double t0 = ParameterAtLength(samples, from), t1 = ParameterAtLength(samples, to);
+            return Trim(ParameterAtLength(samples, from), ParameterAtLength(samples, to));
+        }
+
+        /// <summary>The part of the curve between two parameters, as a polyline; null when nothing is left.</summary>
+        public Curve Trim(double t0, double t1)
+        {
+            if (t1 - t0 <= 1e-12) return null;
+            var samples = Samples();
             var pts = new List<Point3d> { PointAt(t0) };
             pts.AddRange(samples.Where(s => s.Key > t0 && s.Key < t1).Select(s => s.Value));
             pts.Add(PointAt(t1));
