@@ -30,7 +30,7 @@ namespace NorriNex
             GH_PaletteStyle gH_PaletteStyle8 = null;
             GH_PaletteStyle gH_PaletteStyle9 = null;
             GH_PaletteStyle gH_PaletteStyle10 = null;
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 gH_PaletteStyle = GH_Skin.palette_normal_standard;
                 gH_PaletteStyle2 = GH_Skin.palette_normal_selected;
@@ -54,7 +54,7 @@ namespace NorriNex
                 GH_Skin.palette_warning_selected = new GH_PaletteStyle(Color.FromArgb(200, 150, 255, 150), Color.FromArgb(240, 80, 100, 100), Color.FromArgb(210, 50, 50, 50));
             }
             base.Render(canvas, graphics, channel);
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 GH_Skin.palette_normal_standard = gH_PaletteStyle;
                 GH_Skin.palette_normal_selected = gH_PaletteStyle2;
