@@ -90,7 +90,11 @@ namespace NorriNex
         private List<Point3d> CurvePoints(Rhino.Geometry.Curve curve)
         {
             Rhino.Geometry.Polyline polyin;
-            curve.TryGetPolyline(out polyin);
+            if (!curve.TryGetPolyline(out polyin))
+            {
+                PolylineCurve approx = curve.ToPolyline(DocumentTolerance(), DocumentAngleTolerance(), 0, 0);
+                polyin = approx != null ? approx.ToPolyline() : new Rhino.Geometry.Polyline();
+            }
             List<Point3d> regionPoints = new List<Point3d>();
             regionPoints.AddRange(polyin);
             if (regionPoints.Count > 0)

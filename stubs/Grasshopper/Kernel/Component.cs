@@ -99,6 +99,9 @@ namespace Grasshopper.Kernel
         }
 
         public virtual bool IsBakeCapable => false;
+        public static double DocumentTolerance() => Rhino.RhinoDoc.ActiveDoc?.ModelAbsoluteTolerance ?? 0.001;
+        /// <summary>The document's angle tolerance in radians: one degree, Rhino's default.</summary>
+        public static double DocumentAngleTolerance() => Math.PI / 180;
         public virtual void DrawViewportWires(IGH_PreviewArgs args) { }
         public virtual void DrawViewportMeshes(IGH_PreviewArgs args) { }
 
