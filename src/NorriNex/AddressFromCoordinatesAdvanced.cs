@@ -258,6 +258,9 @@ namespace NorriNex
             _lastRequestLat = lat;
             _lastRequestLon = lon;
 
+            if (_osmDownloadTask != null && _osmDownloadTask.IsFaulted)
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "OSM download failed: " + _osmDownloadTask.Exception?.InnerException?.Message);
+
             if (_lastGeocodingResult.IsValid) SetAllOutputs(DA, _lastGeocodingResult, _lastOSMFilePath, _lastImageFilePath, _lastOSMBounds);
 
             if (_lastGeocodingResult.IsValid)
@@ -337,6 +340,10 @@ namespace NorriNex
                             _lastBitmapBounds = _lastOSMBounds;
                             _bitmapCaptureTask = CaptureRegionBitmapAsync(_lastImageFilePath);
                         }
+                    }
+                    else
+                    {
+                        _lastOSMFilePath = ""; _lastImageFilePath = "";
                     }
                     Eto.Forms.Application.Instance.Invoke(() => {
                         var doc = OnPingDocument();
@@ -596,7 +603,7 @@ namespace NorriNex
                 var sb = new StringBuilder();
                 foreach (char c in input)
                 {
-                    if ((c >= 32 && c <= 126) || (c >= 160 && c <= 255) || (c >= 0x0600 && c <= 0x06FF))
+                    if (!char.IsControl(c))
                     {
                         sb.Append(c);
                     }
@@ -701,8 +708,9 @@ namespace NorriNex
                         {
                             byte[] tileData = await response.Content.ReadAsByteArrayAsync();
                             using (MemoryStream ms = new MemoryStream(tileData))
+                            using (Bitmap decoded = new Bitmap(ms))
                             {
-                                return (tileX, tileY, new Bitmap(ms));
+                                return (tileX, tileY, new Bitmap(decoded));
                             }
                         }
                     }
