@@ -49,7 +49,7 @@ namespace NorriNex
 
             MeshingParameters meshingParams = new MeshingParameters
             {
-                JaggedSeams = stitchSeams,
+                JaggedSeams = !stitchSeams,
                 GridMinCount = 16,
                 GridMaxCount = maxCount,
                 GridAspectRatio = 20.0,
@@ -68,6 +68,7 @@ namespace NorriNex
                 if (brep != null)
                 {
                     Mesh[] segments = Mesh.CreateFromBrep(brep, meshingParams);
+                    if (segments == null) continue;
                     Mesh mergedMesh = new Mesh();
 
                     foreach (var segment in segments)
