@@ -407,6 +407,8 @@ namespace NorriNex
 
             if (savedSteps.Any())
             {
+                Items.Clear();
+                Items.AddRange(savedSteps.Select(kv => new CombinationGeneratorItem { Name = kv.Key, Steps = kv.Value }));
                 GH_Document.GH_ScheduleDelegate del = doc =>
                 {
                     foreach (var item in Items)
