@@ -408,6 +408,9 @@ namespace NorriNex
             else 
             {
                 panel = this.m_items[DA.Iteration].Item1;
+                this.m_items[DA.Iteration].Item2?.Dispose();
+                this.m_items[DA.Iteration].Item3?.Dispose();
+                this.m_items[DA.Iteration].Item4?.Dispose();
                 panel.Controls.Clear();                
             }
             var webView = new WebView2
