@@ -75,7 +75,7 @@ namespace NorriNex
 
         protected override void Render(Grasshopper.GUI.Canvas.GH_Canvas canvas, Graphics g, GH_CanvasChannel channel)
         {
-            if (channel != GH_CanvasChannel.Wires) { base.Render(canvas, g, channel); return; }
+            if (channel != GH_CanvasChannel.Objects) { base.Render(canvas, g, channel); return; }
 
             // Ensure a single outgoing link is represented by a grip at the right edge
             var capsule = GH_Capsule.CreateCapsule(Bounds, GH_Palette.Transparent, BORDER_RADIUS, 0);
@@ -234,6 +234,7 @@ namespace NorriNex
             {
                 if (_columnHeaderBounds[c].Contains(e.CanvasLocation))
                 {
+                    CommitAndDestroyTextBox();
                     _editRow = -1; _editCol = c;
                     ShowTextBox(sender, _columnHeaderBounds[c], Owner.ColumnHeaders[c]);
                     return GH_ObjectResponse.Capture;
@@ -246,6 +247,7 @@ namespace NorriNex
                 {
                     if (_cellBounds[r][c].Contains(e.CanvasLocation))
                     {
+                        CommitAndDestroyTextBox();
                         _editRow = r; _editCol = c;
                         ShowTextBox(sender, _cellBounds[r][c], Owner.TableData[r][c]);
                         return GH_ObjectResponse.Capture;
