@@ -72,8 +72,9 @@ namespace NorriNex
             {
                 foreach (Curve cv in curves)
                 {
-                    cv.Transform(tr);
-                    c.Add(cv);
+                    Curve dup = cv.DuplicateCurve();
+                    dup.Transform(tr);
+                    c.Add(dup);
                 }
             }
             this.enabled = enabled;
