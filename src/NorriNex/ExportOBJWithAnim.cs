@@ -67,6 +67,13 @@ namespace NorriNex
                 return;
             }
 
+            for (int i = 0; i < meshes.Count; i++)
+            {
+                meshes[i] = meshes[i].DuplicateMesh();
+                meshes[i].Faces.ConvertQuadsToTriangles();
+                meshes[i].Weld(Math.PI);
+            }
+
             // Ensure all meshes have the same vertex count (assuming consistent topology).
             int vertexCount = meshes[0].Vertices.Count;
             for (int i = 0; i < meshes.Count; i++)
@@ -76,8 +83,6 @@ namespace NorriNex
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, $"Mesh at frame {i} has inconsistent vertex count.");
                     return;
                 }
-                meshes[i].Faces.ConvertQuadsToTriangles();
-                meshes[i].Weld(Math.PI);
             }
 
             // Build file paths
