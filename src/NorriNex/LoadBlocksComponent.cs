@@ -23,6 +23,7 @@ namespace NorriNex
         private List<string> lastStaticBlocks = new List<string>();
         private List<string> lastLinkedBlocks = new List<string>();
         private bool hasExecuted = false;
+        private string lastError = null;
 
         public LoadBlocksComponent()
           : base(
@@ -115,6 +116,8 @@ namespace NorriNex
 
             List<string> staticBlocks = new List<string>();
             List<string> linkedBlocks = new List<string>();
+            List<string> problems = new List<string>();
+            bool failed = false;
 
             try
             {
@@ -123,6 +126,8 @@ namespace NorriNex
                     if (file3dm == null)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Failed to read 3dm file.");
+                        problems.Add("Failed to read 3dm file.");
+                        failed = true;
                         return;
                     }
 
@@ -190,11 +195,13 @@ namespace NorriNex
                             else
                             {
                                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Failed to link '{blockName}'. It remains a static block.");
+                                problems.Add($"Failed to link '{blockName}'. It remains a static block.");
                             }
                         }
                         else
                         {
                             AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Source for '{blockName}' not found. It remains a static block.");
+                            problems.Add($"Source for '{blockName}' not found. It remains a static block.");
                         }
                     }
                 }
@@ -202,13 +209,17 @@ namespace NorriNex
             catch (Exception ex)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "An error occurred: " + ex.Message);
+                problems.Add("An error occurred: " + ex.Message);
+                failed = true;
             }
             finally
             {
                 int loadedCount = staticBlocks.Count + linkedBlocks.Count;
                 string message = $"Loaded {loadedCount} blocks ({staticBlocks.Count} static, {linkedBlocks.Count} linked).";
+                if (problems.Count > 0) message += " " + string.Join(" ", problems);
 
-                UpdateLastResults(loadedCount > 0, message, loadedCount, staticBlocks, linkedBlocks);
+                UpdateLastResults(loadedCount > 0 && !failed, message, loadedCount, staticBlocks, linkedBlocks);
+                lastError = problems.Count > 0 ? string.Join(" ", problems) : null;
 
                 if (loadedCount > 0)
                 {
@@ -230,6 +241,7 @@ namespace NorriNex
 
         private void SetOutputs(IGH_DataAccess DA)
         {
+            if (lastError != null) AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, lastError);
             DA.SetData(0, lastSuccess);
             DA.SetData(1, lastMessage);
             DA.SetData(2, lastLoadedCount);
