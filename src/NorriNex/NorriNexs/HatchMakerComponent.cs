@@ -144,10 +144,17 @@ namespace NorriNex
             }
 
             var existing = doc.HatchPatterns.FindName(name);
-            if (existing != null)
-                doc.HatchPatterns.Delete(existing.Index);
+            int patIdx;
+            if (existing != null && !doc.HatchPatterns.Delete(existing.Index))
+                patIdx = doc.HatchPatterns.Modify(hatchPatterns[0], existing.Index, true) ? existing.Index : -1;
+            else
+                patIdx = doc.HatchPatterns.Add(hatchPatterns[0]);
 
-            int patIdx = doc.HatchPatterns.Add(hatchPatterns[0]);
+            if (patIdx < 0)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Failed to register the hatch pattern in the document.");
+                return;
+            }
 
             // Create hatch from boundary
             var sampleHatches = Hatch.Create(boundaryPlaceholder, patIdx, 0.0, 1.0, tol);

@@ -222,6 +222,15 @@ namespace Rhino.DocObjects.Tables
 
         public HatchPattern FindName(string name) => _patterns.FirstOrDefault(p => p != null && string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
 
+        /// <summary>Puts the pattern in place of the one at the index, which it keeps.</summary>
+        public bool Modify(HatchPattern pattern, int hatchPatternIndex, bool quiet)
+        {
+            if (pattern == null || this[hatchPatternIndex] == null) return false;
+            pattern.Index = hatchPatternIndex;
+            _patterns[hatchPatternIndex] = pattern;
+            return true;
+        }
+
         public bool Delete(int index)
         {
             if (index < 0 || index >= _patterns.Count || _patterns[index] == null) return false;
