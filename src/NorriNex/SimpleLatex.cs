@@ -115,8 +115,9 @@ namespace NorriNex
             byte[] pngFormula = formula.RenderToPng(resolution, size, size, "Arial");
 
             using (MemoryStream png = new MemoryStream(pngFormula))
+            using (Bitmap decoded = new Bitmap(png))
             {
-                return new Bitmap(png);
+                return new Bitmap(decoded);
             }
         }
 
