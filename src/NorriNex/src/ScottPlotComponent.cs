@@ -102,7 +102,7 @@ namespace NorriNex
             bool save = false;
 
             if (!DA.GetDataTree(0, out dataX)) return;
-            if (!DA.GetDataList(1, dataYnoTree)) return;
+            DA.GetDataList(1, dataYnoTree);
 
             List<List<double>> dataY = new List<List<double>>();
             foreach (List<GH_Number> branch in dataX.Branches)
@@ -217,6 +217,11 @@ namespace NorriNex
             for (int branchIndex = 0; branchIndex < data.Count; branchIndex++)
             {
                 List<double> boxData = data[branchIndex];
+                if (boxData.Count == 0)
+                {
+                    boxDataTree.EnsurePath(new GH_Path(branchIndex));
+                    continue;
+                }
                 List<double> sortedData = boxData.OrderBy(x => x).ToList();
                 double q1 = GetQuartile(sortedData, 0.25);
                 double median = GetQuartile(sortedData, 0.5);
@@ -331,7 +336,7 @@ namespace NorriNex
                 // Plot the single box
                 BoxPlot boxPlot = plot.Add.Boxes(singleBox);
                 // Set legend text for the box plot
-                boxPlot.LegendText = legend[i] + " " + i;
+                boxPlot.LegendText = (i < legend.Count ? legend[i] : $"Series {i + 1}") + " " + i;
             }
 
             // Show the legend
