@@ -51,6 +51,7 @@ namespace NorriNex
             if (!DA.GetDataTree(0, out tree) || tree == null || tree.DataCount == 0)
             {
                 requiredOutputCount = 0;
+                return;
             }
 
             if (!DA.GetDataList(1, paths) || paths == null || paths.Count == 0)
