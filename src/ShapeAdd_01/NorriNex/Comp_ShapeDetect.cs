@@ -98,7 +98,11 @@ namespace NorriNex
             if (!DA.GetData(1, ref method))
                 return;
 
-            Bitmap bitmap = new Bitmap(imagePath);
+            Bitmap bitmap;
+            using (Bitmap source = new Bitmap(imagePath))
+                bitmap = new Bitmap(source);
+            if (this.outputimage != null)
+                this.outputimage.Dispose();
             this.outputimage = bitmap;
 
             curves.Clear();
