@@ -11,6 +11,9 @@ namespace NorriNex
 {
     public partial class OSMImporter
     {
+        private double _lastLat, _lastLon;
+        private bool _lastHasLatLon;
+
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             string path = null;
@@ -40,7 +43,8 @@ namespace NorriNex
 
                 DateTime writeTime = File.GetLastWriteTimeUtc(path);
                 bool changed = !_lastRunState || path != _lastFilePath || writeTime != _lastFileWriteTime
-                    || fallbackHeight != _lastFallbackHeight || heightPerLevel != _lastHeightPerLevel;
+                    || fallbackHeight != _lastFallbackHeight || heightPerLevel != _lastHeightPerLevel
+                    || hasLatLon != _lastHasLatLon || lat != _lastLat || lon != _lastLon;
                 if (changed || _cachedBuildingsUTM == null)
                 {
                     try
@@ -56,6 +60,9 @@ namespace NorriNex
                     _lastFileWriteTime = writeTime;
                     _lastFallbackHeight = fallbackHeight;
                     _lastHeightPerLevel = heightPerLevel;
+                    _lastHasLatLon = hasLatLon;
+                    _lastLat = lat;
+                    _lastLon = lon;
                     UpdateTraceImage();
                 }
             }
