@@ -146,7 +146,7 @@ namespace NorriNex
                 if (centerParam.SourceCount > 0)
                 {
                     centerParam.CollectData();
-                    if (centerParam.VolatileData.get_Branch(0)[0] is Grasshopper.Kernel.Types.GH_Boolean gb)
+                    if (centerParam.VolatileData.PathCount > 0 && centerParam.VolatileData.get_Branch(0).Count > 0 && centerParam.VolatileData.get_Branch(0)[0] is Grasshopper.Kernel.Types.GH_Boolean gb)
                         center = gb.Value;
                 }
 
