@@ -8,8 +8,20 @@ namespace NorriNex
 {
     public class TensileMembraneComponent : GH_Component
     {
-        // 静态膜结构实例，用于在求解实例间保持状态
-        private static MembraneStructure _membrane;
+        // 膜结构实例，用于在求解间保持状态
+        private MembraneStructure _membrane;
+        private List<Curve> _lastBoundaries;
+        private List<Point3d> _lastAnchors;
+        private List<Point3d> _lastHighPoints;
+        private double _lastPrestress;
+
+        private bool InputsChanged(List<Curve> b, List<Point3d> a, List<Point3d> h, double p)
+        {
+            return _lastBoundaries == null || p != _lastPrestress
+                || !a.SequenceEqual(_lastAnchors) || !h.SequenceEqual(_lastHighPoints)
+                || b.Count != _lastBoundaries.Count
+                || b.Where((c, i) => !GeometryBase.GeometryEquals(c, _lastBoundaries[i])).Any();
+        }
 
         public TensileMembraneComponent()
           : base("Tensile Membrane", "TensMem",
@@ -72,10 +84,14 @@ namespace NorriNex
             try
             {
                 // 如果需要重置或膜結構尚未初始化
-                if (_membrane == null || reset)
+                if (_membrane == null || reset || InputsChanged(boundaries, anchors, highPoints, prestress))
                 {
                     _membrane = new MembraneStructure();
                     _membrane.Initialize(boundaries, anchors, highPoints, prestress);
+                    _lastBoundaries = boundaries;
+                    _lastAnchors = anchors;
+                    _lastHighPoints = highPoints;
+                    _lastPrestress = prestress;
                 }
 
                 // 創建並執行動態鬆弛法求解器

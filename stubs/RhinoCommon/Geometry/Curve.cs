@@ -23,6 +23,10 @@ namespace Rhino.Geometry
         public bool Rotate(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter) => Transform(Rhino.Geometry.Transform.Rotation(angleRadians, rotationAxis, rotationCenter));
         public bool Scale(double scaleFactor) => Transform(Rhino.Geometry.Transform.Scale(Point3d.Origin, scaleFactor));
         public virtual bool IsValid => true;
+
+        /// <summary>Whether two curves run through the same points, in the same order, as the same type.</summary>
+        public static bool GeometryEquals(GeometryBase first, GeometryBase second) =>
+            first == second || first is Curve a && second is Curve b && a.GetType() == b.GetType() && a.Points().SequenceEqual(b.Points());
     }
 
     public enum PointContainment { Unset, Inside, Outside, Coincident }
@@ -47,7 +51,7 @@ namespace Rhino.Geometry
         /// <summary>Closes a curve whose ends lie within the tolerance (any gap when it is not positive).</summary>
         public virtual bool MakeClosed(double tolerance) => IsClosed;
 
-        private List<Point3d> Points() => Samples().Select(s => s.Value).ToList();
+        internal List<Point3d> Points() => Samples().Select(s => s.Value).ToList();
 
         public double GetLength()
         {
