@@ -242,7 +242,7 @@ namespace NorriNex
                 // 檢查是否是錨點或高點（固定點）
                 foreach (var anchor in anchors)
                 {
-                    if (node.Position.DistanceTo(anchor) < 1.0)
+                    if (node.Position.DistanceTo(new Point3d(anchor.X, anchor.Y, node.Position.Z)) < 1.0)
                     {
                         node.IsFixed = true;
                         node.Position = anchor; // 使用精確位置
@@ -252,7 +252,7 @@ namespace NorriNex
 
                 foreach (var high in highPoints)
                 {
-                    if (node.Position.DistanceTo(high) < 1.0)
+                    if (node.Position.DistanceTo(new Point3d(high.X, high.Y, node.Position.Z)) < 1.0)
                     {
                         node.IsFixed = true;
                         node.Position = high; // 使用精確位置
