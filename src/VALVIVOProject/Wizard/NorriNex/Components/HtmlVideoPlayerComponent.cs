@@ -150,7 +150,10 @@ namespace NorriNex
             Panel panel;
             docId = OnPingDocument().DocumentID;
             if (isClicked)
+            {
+                isClicked = false;
                 return;
+            }
 
             if (m_items.Count < DA.Iteration + 1)
             {
@@ -336,7 +339,7 @@ namespace NorriNex
                 foreach (var item in m_items)
                 {
                     var webView = item.Item2;
-                    if (webView != null) webView.CoreWebView2.ExecuteScriptAsync("document.querySelector('video').pause();");
+                    if (webView?.CoreWebView2 != null) webView.CoreWebView2.ExecuteScriptAsync("document.querySelector('video').pause();");
                 }
             }
         }
@@ -352,7 +355,7 @@ namespace NorriNex
                 foreach (var item in m_items)
                 {
                     var webView = item.Item2;
-                    if (webView != null) webView.CoreWebView2.ExecuteScriptAsync("document.querySelector('video').pause();");
+                    if (webView?.CoreWebView2 != null) webView.CoreWebView2.ExecuteScriptAsync("document.querySelector('video').pause();");
                 }
             }
         }
@@ -369,7 +372,7 @@ namespace NorriNex
                 foreach (var item in m_items)
                 {
                     var webView = item.Item2;
-                    if (webView != null) webView.CoreWebView2.ExecuteScriptAsync("document.querySelector('video').pause();");
+                    if (webView?.CoreWebView2 != null) webView.CoreWebView2.ExecuteScriptAsync("document.querySelector('video').pause();");
                 }
             }
         }
@@ -385,7 +388,7 @@ namespace NorriNex
                 foreach (var item in m_items)
                 {
                     var webView = item.Item2;
-                    if (webView != null) webView.CoreWebView2.ExecuteScriptAsync("document.querySelector('video').pause();");
+                    if (webView?.CoreWebView2 != null) webView.CoreWebView2.ExecuteScriptAsync("document.querySelector('video').pause();");
                 }
             }
         }
