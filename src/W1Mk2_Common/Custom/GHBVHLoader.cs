@@ -123,6 +123,7 @@ namespace NorriNex
 
                 List<JointData> jointDataList = new List<JointData>();
                 var jointConnectionsTree = new GH_Structure<GH_String>();
+                rootJoint.CalculateCombinedTransforms();
                 ProcessAllChildrenWithConnections(rootJoint, jointDataList, jointConnectionsTree);
 
                 if (jointDataList == null || jointDataList.Count == 0)
