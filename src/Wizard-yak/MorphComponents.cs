@@ -182,7 +182,7 @@ namespace NorriNex
             DA.GetData(5, ref preserve);
             DA.GetData(6, ref quick);
 
-            var morph = new FlowSpaceMorph(baseCurve, targetCurve, reverseBase, reverseTarget, stretch)
+            var morph = new FlowSpaceMorph(baseCurve, targetCurve, reverseBase, reverseTarget, !stretch)
             {
                 PreserveStructure = preserve,
                 QuickPreview = quick

@@ -93,13 +93,13 @@ namespace Rhino.Geometry.Morphs
         private readonly Curve _base, _target;
         private readonly double _ratio;
 
-        public FlowSpaceMorph(Curve curve0, Curve curve1, bool reverseCurve0, bool reverseCurve1, bool stretch)
+        public FlowSpaceMorph(Curve curve0, Curve curve1, bool reverseCurve0, bool reverseCurve1, bool preventStretching)
         {
             _base = curve0.DuplicateCurve();
             _target = curve1.DuplicateCurve();
             if (reverseCurve0) _base.Reverse();
             if (reverseCurve1) _target.Reverse();
-            _ratio = stretch ? _target.GetLength() / _base.GetLength() : 1;
+            _ratio = preventStretching ? 1 : _target.GetLength() / _base.GetLength();
         }
 
         public bool IsValid => _base.GetLength() > 0 && _target.GetLength() > 0;
