@@ -427,6 +427,7 @@ namespace NorriNex
                 if (lstHistory.SelectedItem != null)
                 {
                     SelectedPrompt = lstHistory.SelectedItem.ToString();
+                    this.DialogResult = DialogResult.OK;
                     this.Close();
                 }
                 else
@@ -500,6 +501,7 @@ namespace NorriNex
                 if (lstExamples.SelectedItem != null)
                 {
                     SelectedExample = lstExamples.SelectedItem.ToString();
+                    this.DialogResult = DialogResult.OK;
                     this.Close();
                 }
                 else
