@@ -213,7 +213,7 @@ namespace NorriNex
         {
             if (geo1.GetType() != geo2.GetType()) return false;
             
-            return geo1 == geo2 || geo1.ToString() == geo2.ToString();
+            return geo1 == geo2;
         }
 
         private void RebuildMeshCaches(List<IGH_Goo> geometryList)
@@ -377,7 +377,7 @@ namespace NorriNex
             var facesToRemove = new List<int>();
             for (int i = 0; i < mesh.Faces.Count; i++)
             {
-                if (mesh.FaceNormals[i].Z < 0)
+                if (new Vector3d(mesh.FaceNormals[i]) * _lastProjectionPlane.Normal < 0)
                 {
                     facesToRemove.Add(i);
                 }

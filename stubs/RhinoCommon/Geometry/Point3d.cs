@@ -51,6 +51,7 @@ namespace Rhino.Geometry
 
         public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
         public Vector3d(Point3d p) { X = p.X; Y = p.Y; Z = p.Z; }
+        public Vector3d(Vector3f v) { X = v.X; Y = v.Y; Z = v.Z; }
 
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
         public static Vector3d YAxis => new Vector3d(0, 1, 0);
