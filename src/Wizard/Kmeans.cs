@@ -106,7 +106,7 @@ namespace NorriNex
             double[][] data = new double[points.Count][];
             for (int i = 0; i < points.Count; i++)
             {
-                data[i] = new double[] { points[i].X, points[i].Y };
+                data[i] = new double[] { points[i].X, points[i].Y, points[i].Z };
             }
 
             if (numberOfClusters < 1)
@@ -133,7 +133,7 @@ namespace NorriNex
             double[][] data = new double[points.Count][];
             for (int i = 0; i < points.Count; i++)
             {
-                data[i] = new double[] { points[i].X, points[i].Y };
+                data[i] = new double[] { points[i].X, points[i].Y, points[i].Z };
             }
 
             if (numberOfClusters < 1)
@@ -162,7 +162,7 @@ namespace NorriNex
             double[][] data = new double[points.Count][];
             for (int i = 0; i < points.Count; i++)
             {
-                data[i] = new double[] { points[i].X, points[i].Y };
+                data[i] = new double[] { points[i].X, points[i].Y, points[i].Z };
             }
 
             MeanShift meanShift = new MeanShift()
