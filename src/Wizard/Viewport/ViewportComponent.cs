@@ -446,7 +446,7 @@ namespace NorriNex
                     {
                         try
                         {
-                            item.Item1.Visible = visibility && item.Item4;
+                            item.Item1.Visible = visibility;
                         }
                         catch (ObjectDisposedException)
                         {
