@@ -70,7 +70,7 @@ namespace NorriNex{
         // -------------------------------------------------------
 
         protected override void Render(GH_Canvas canvas, Graphics g, GH_CanvasChannel channel) {
-            if (channel != GH_CanvasChannel.Wires) {
+            if (channel != GH_CanvasChannel.Objects) {
                 base.Render(canvas, g, channel);
                 return;
             }
