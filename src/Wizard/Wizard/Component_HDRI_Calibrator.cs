@@ -63,6 +63,7 @@ namespace NorriNex
                 if (_cachedHdrImage == null || _lastHdrPath != hdrPath)
                 {
                     _cachedHdrImage?.Dispose(); // Safely close the old one
+                    _cachedHdrImage = null;
                     _cachedHdrImage = new MagickImage(hdrPath);
                     _lastHdrPath = hdrPath;
                 }
@@ -259,6 +260,7 @@ namespace NorriNex
         public override void RemovedFromDocument(GH_Document document)
         {
             _cachedHdrImage?.Dispose();
+            _cachedHdrImage = null;
             base.RemovedFromDocument(document);
         }
 
