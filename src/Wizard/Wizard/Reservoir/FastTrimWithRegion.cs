@@ -42,7 +42,8 @@ namespace NorriNex
                 }
 
                 // Check if the curve is completely INSIDE the rectangle (optimization)
-                if (BoundingBoxContains(regionBBox, curveBBox))
+                if (BoundingBoxContains(regionBBox, curveBBox) &&
+                    curveBBox.GetCorners().All(p => IsPointInRectangleFast(p, region)))
                 {
                     // Inside: Add directly to final result without math calculations.
                     finalCurves.Add(curve);
@@ -85,7 +86,8 @@ namespace NorriNex
                 BoundingBox curveBBox = curve.GetBoundingBox(false);
                 if (!curveBBox.IsValid || !BoundingBoxesOverlap(curveBBox, regionBBox)) return;
 
-                if (BoundingBoxContains(regionBBox, curveBBox))
+                if (BoundingBoxContains(regionBBox, curveBBox) &&
+                    curveBBox.GetCorners().All(p => IsPointInRectangleFast(p, region)))
                 {
                     lock (lockObj) { result.Add(curve); }
                     return;
