@@ -90,6 +90,7 @@ namespace NorriNex
                 _value1 = inputNumber;
                 _time0 = DateTime.UtcNow;
                 _time1 = _time0;
+                _pausedValue = inputNumber;
                 _isFirstRun = false;
                 DA.SetData(0, inputNumber);
             }
