@@ -78,7 +78,7 @@ namespace NorriNex
             if (!DA.GetData(4, ref page)) { return; }
             if (!DA.GetData(5, ref create)) { return; }
 
-            size %= 11;
+            size = ((size % 11) + 11) % 11;
 
             if (fileName == null)
             {
@@ -144,7 +144,7 @@ namespace NorriNex
             }
 
             // get the image for the preview page
-            Bitmap image = images[page % images.Count];
+            Bitmap image = images[((page % images.Count) + images.Count) % images.Count];
 
             // get the page size for the target PDF page
             float width, height;
