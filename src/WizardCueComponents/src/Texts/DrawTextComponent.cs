@@ -78,6 +78,7 @@ namespace NorriNex
             int n = 0;
             bool _enabled = false;
 
+            this.enabled = false;
             if (!DA.GetDataList(0, _texts)) return;
             if (!DA.GetDataList(1, _points)) return;
             if (!DA.GetData(2, ref _color)) return;
@@ -172,12 +173,14 @@ namespace NorriNex
                 GH_Skin.palette_warning_standard = gH_PaletteStyle_warning_standard;
                 GH_Skin.palette_warning_selected = gH_PaletteStyle_warning_selected;
 
-                if (drawTextComponent.enabled && drawTextComponent.texts != null && drawTextComponent._points != null)
+                if (drawTextComponent.enabled && drawTextComponent.texts != null && drawTextComponent._points != null && drawTextComponent._size > 0)
                 {
+                    using (Font font = new Font("Arial", drawTextComponent._size))
+                    using (SolidBrush brush = new SolidBrush(drawTextComponent._color))
                     for (int i = 0; i < drawTextComponent.texts.Count; i++)
                     {
                         if (drawTextComponent.texts[i] == null) continue;
-                        SizeF size = graphics.MeasureString(drawTextComponent.texts[i], new Font("Arial", drawTextComponent._size));
+                        SizeF size = graphics.MeasureString(drawTextComponent.texts[i], font);
 
                         float x = (float)(drawTextComponent._points[i].X * drawTextComponent._scale);
                         float y = -(float)(drawTextComponent._points[i].Y * drawTextComponent._scale);
@@ -190,7 +193,7 @@ namespace NorriNex
                             case 4: x = x - size.Width; y = y - size.Height; break;
 
                         }
-                        graphics.DrawString(drawTextComponent.texts[i], new Font("Arial", drawTextComponent._size), new SolidBrush(drawTextComponent._color), new PointF(x,y ));
+                        graphics.DrawString(drawTextComponent.texts[i], font, brush, new PointF(x,y ));
                     }
 
                 }
