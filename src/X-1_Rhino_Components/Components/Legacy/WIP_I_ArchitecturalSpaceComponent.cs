@@ -411,8 +411,8 @@ namespace NorriNex
 
         private void SetImage()
         {
-            // Clear any existing image data first
-            this.ImageData = null;
+            // Keep the existing image data so it remains if no new image is set
+            byte[] previousImageData = this.ImageData;
 
             // Create and show a file dialog for image selection
             using (OpenFileDialog dlg = new OpenFileDialog())
@@ -465,7 +465,15 @@ namespace NorriNex
                                 encoderParams.Param[0] = new EncoderParameter(Encoder.Quality, 75L); // 75% quality
                                 processedImg.Save(ms, jpegCodec, encoderParams);
 
+                                // Record undo event
+                                RecordUndoEvent("Set Background Image");
+
                                 this.ImageData = ms.ToArray();
+                                if (_backgroundImage != null)
+                                {
+                                    _backgroundImage.Dispose();
+                                    _backgroundImage = null;
+                                }
                             }
 
                             if (needToDispose)
@@ -473,9 +481,6 @@ namespace NorriNex
                                 processedImg.Dispose();
                             }
                         }
-
-                        // Record undo event
-                        RecordUndoEvent("Set Background Image");
 
                         // Ensure we're using Tile style as the default when first setting an image
                         if (ImageStyle == SpaceImageStyle.None)
@@ -492,7 +497,7 @@ namespace NorriNex
                                         "Image Load Error",
                                         MessageBoxButtons.OK,
                                         MessageBoxIcon.Error);
-                        this.ImageData = null;
+                        this.ImageData = previousImageData;
                     }
                 }
             }
