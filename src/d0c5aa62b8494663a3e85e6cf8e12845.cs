@@ -13,6 +13,7 @@ namespace NorriNex
         private Grasshopper.Kernel.GH_Document GrasshopperDocument;
         private Grasshopper.Kernel.IGH_Component Component;
         private int maxCount = 100; // Default maximum count
+        private int scheduleGeneration = 0;
 
         public CounterComponent()
           : base("Counter", "Count", "Counts up to a maximum value with configurable update intervals", "Wizard", "C | Controls")
@@ -105,8 +106,21 @@ namespace NorriNex
 
         private void StartCounter()
         {
-            GrasshopperDocument.ScheduleSolution(updateInterval, ScheduleSolutionCallback);
+            scheduleGeneration++;
+            ScheduleNext();
             isScheduled = true;
+        }
+
+        private void ScheduleNext()
+        {
+            int generation = scheduleGeneration;
+            GrasshopperDocument.ScheduleSolution(updateInterval, doc =>
+            {
+                if (generation == scheduleGeneration)
+                {
+                    ScheduleSolutionCallback(doc);
+                }
+            });
         }
 
         private void StopCounter()
@@ -129,7 +143,7 @@ namespace NorriNex
                 if (currentCount < maxCount)
                 {
                     // Reschedule the counter if we haven't reached the max
-                    GrasshopperDocument.ScheduleSolution(updateInterval, ScheduleSolutionCallback);
+                    ScheduleNext();
                 }
             }
         }
