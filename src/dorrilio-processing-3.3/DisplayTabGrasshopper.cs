@@ -957,8 +957,9 @@ namespace NorriNex
                             }
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        MessageBox.Show("Could not save CSV file: " + ex.Message, "Save CSV File", MessageBoxButtons.OK, MessageBoxIcon.Error);
                        
                     }
                 }
