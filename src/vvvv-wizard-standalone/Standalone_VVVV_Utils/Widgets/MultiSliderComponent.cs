@@ -221,7 +221,7 @@ namespace NorriNex
             bool durationEnabled = !isReadOnly && !UseGlobalValues;
 
             var durationLabel = new Label { Text = "Duration (s)", Margin = new Padding(5, 5, 0, 0), Width = 90, Anchor = AnchorStyles.Left, Enabled = durationEnabled };
-            var durationNumeric = new NumericUpDown { Minimum = 0.1M, Maximum = 100.0M, DecimalPlaces = 1, Increment = 0.1M, Width = 80, Value = (decimal)(slider.AnimationDelay / 1000.0), Enabled = durationEnabled };
+            var durationNumeric = new NumericUpDown { Minimum = 0.1M, Maximum = 100.0M, DecimalPlaces = 1, Increment = 0.1M, Width = 80, Value = Math.Max(0.1M, Math.Min(100.0M, (decimal)(slider.AnimationDelay / 1000.0))), Enabled = durationEnabled };
             durationNumeric.ValueChanged += (s, e) => slider.AnimationDelay = Math.Max(100, (int)((double)durationNumeric.Value * 1000));
             durationNumeric.MouseWheel += (sender, e) => ((HandledMouseEventArgs)e).Handled = true;
             var durationPanel = new TableLayoutPanel { ColumnCount = 2, Height = 30, AutoSize = true, BackColor = Color.Transparent };
@@ -333,7 +333,7 @@ namespace NorriNex
                 outputList.Add(outputValue);
             }
 
-            if (needsContinuousUpdate)
+            if (needsContinuousUpdate || Sliders.Any(s => s.ScheduledStartTime.HasValue))
             {
                 OnPingDocument()?.ScheduleSolution(16, doc => ExpireSolution(false));
             }
