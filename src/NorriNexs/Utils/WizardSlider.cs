@@ -471,7 +471,7 @@ namespace NorriNex
         private void UpdateValueFromText(string text)
         {
             if (_editCol < 0) return;
-            if (double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out double value))
+            if (double.TryParse(text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
             {
                 switch (_editCol)
                 {

@@ -641,7 +641,7 @@ namespace NorriNex
             var inputParam = comp?.Params.Input[0];
             if (inputParam is Param_Number numParam)
             {
-                if (double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out double val))
+                if (double.TryParse(text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double val))
                 {
                     // Clear existing persistent data and set new value
                     numParam.PersistentData.Clear();
