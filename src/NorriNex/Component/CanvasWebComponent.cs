@@ -387,7 +387,11 @@ namespace NorriNex
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {            
-            if (isClicked) return;
+            if (isClicked)
+            {
+                isClicked = false;
+                return;
+            }
             Panel panel;
             if (this.m_items.Count < DA.Iteration + 1)
             {

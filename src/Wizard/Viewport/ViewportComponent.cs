@@ -322,7 +322,11 @@ namespace NorriNex
         {
 
             docId = OnPingDocument().DocumentID;
-            if (isClicked) return;
+            if (isClicked)
+            {
+                isClicked = false;
+                return;
+            }
 
             compId = InstanceGuid;
 
