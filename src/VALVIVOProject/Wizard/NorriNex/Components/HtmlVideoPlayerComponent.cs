@@ -403,7 +403,7 @@ namespace NorriNex
                     {
                         try
                         {
-                            item.Item1.Visible = visibility & item.Item3;
+                            item.Item1.Visible = visibility;
                         }
                         catch (System.ObjectDisposedException)
                         {
