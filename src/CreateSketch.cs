@@ -291,7 +291,7 @@ namespace NorriNex
             GH_PaletteStyle warning_standard = null;
             GH_PaletteStyle warning_selected = null;
 
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 normal_standard = GH_Skin.palette_normal_standard;
                 normal_selected = GH_Skin.palette_normal_selected;
@@ -317,7 +317,7 @@ namespace NorriNex
             #endregion
 
             base.Render(canvas, graphics, channel);
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 #region Reset skin color
                 GH_Skin.palette_normal_standard = normal_standard;
@@ -331,6 +331,9 @@ namespace NorriNex
                 GH_Skin.palette_warning_standard = warning_standard;
                 GH_Skin.palette_warning_selected = warning_selected;
                 #endregion
+            }
+            if (channel == GH_CanvasChannel.Wires)
+            {
 
                 GH_PaletteStyle defaultstyle = new GH_PaletteStyle(Color.Transparent, Color.FromArgb(200, 50, 50, 50), Color.Transparent);
                 RectangleF componentRect = new RectangleF(Bounds.Location, new SizeF(this.Bounds.Width + 4, Bounds.Height));

@@ -117,7 +117,7 @@ namespace NorriNex
             GH_PaletteStyle warningStandard = null;
             GH_PaletteStyle warningSelected = null;
 
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 normalStandard = GH_Skin.palette_normal_standard;
                 normalSelected = GH_Skin.palette_normal_selected;
@@ -144,7 +144,7 @@ namespace NorriNex
 
             base.Render(canvas, graphics, channel);
 
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 GH_Skin.palette_normal_standard = normalStandard;
                 GH_Skin.palette_normal_selected = normalSelected;

@@ -97,7 +97,7 @@ namespace NorriNex
             GH_PaletteStyle original_for_warning = null;
             GH_PaletteStyle original_for_warning_selected = null;
 
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 original_for_normal = GH_Skin.palette_normal_standard;
                 original_for_normal_selected = GH_Skin.palette_normal_selected;
@@ -127,7 +127,7 @@ namespace NorriNex
             base.Render(canvas, graphics, channel);
 
 
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 GH_Skin.palette_normal_standard = original_for_normal;
                 GH_Skin.palette_normal_selected = original_for_normal_selected;
@@ -139,6 +139,9 @@ namespace NorriNex
                 GH_Skin.palette_error_selected = original_for_error_selected;
                 GH_Skin.palette_warning_standard = original_for_warning;
                 GH_Skin.palette_warning_selected = original_for_warning_selected;
+            }
+            if (channel == GH_CanvasChannel.Wires)
+            {
 
                 GH_PaletteStyle cap = new GH_PaletteStyle(Color.Transparent, Color.FromArgb(200, 50, 50, 50), Color.Transparent);
                 RectangleF rect = new RectangleF(base.Bounds.Location, new SizeF((float)(base.Bounds.Width + 4f), (float)base.Bounds.Height));

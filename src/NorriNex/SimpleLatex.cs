@@ -281,7 +281,7 @@ namespace NorriNex
                 lockedNormal = null, lockedSelected = null, errorNormal = null, errorSelected = null,
                 warningNormal = null, warningSelected = null;
 
-            if (channel == GH_CanvasChannel.Wires) 
+            if (channel == GH_CanvasChannel.Objects) 
             {
                 normal = GH_Skin.palette_normal_standard;
                 selected = GH_Skin.palette_normal_selected;
@@ -313,7 +313,7 @@ namespace NorriNex
 
             base.Render(canvas, graphics, channel);
 
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 GH_Skin.palette_normal_standard = normal;
                 GH_Skin.palette_normal_selected = selected;
@@ -325,6 +325,9 @@ namespace NorriNex
                 GH_Skin.palette_error_selected = errorSelected;
                 GH_Skin.palette_warning_standard = warningNormal;
                 GH_Skin.palette_warning_selected = warningSelected;
+            }
+            if (channel == GH_CanvasChannel.Wires)
+            {
 
                 GH_PaletteStyle invertPalette = new GH_PaletteStyle(Color.Transparent, Color.FromArgb(200, 50, 50, 50), Color.Transparent);
 

@@ -141,7 +141,7 @@ namespace NorriNex
             GH_PaletteStyle error_std = null, error_sel = null;
             GH_PaletteStyle warning_std = null, warning_sel = null;
 
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 // Store original palettes
                 normal_std = GH_Skin.palette_normal_standard;
@@ -183,7 +183,7 @@ namespace NorriNex
             }
             base.Render(canvas, graphics, channel);
 
-            if (channel == GH_CanvasChannel.Wires)
+            if (channel == GH_CanvasChannel.Objects)
             {
                 GH_Skin.palette_normal_standard = normal_std;
                 GH_Skin.palette_normal_selected = normal_sel;
@@ -199,6 +199,9 @@ namespace NorriNex
 
                 GH_Skin.palette_warning_standard = warning_std;
                 GH_Skin.palette_warning_selected = warning_sel;
+            }
+            if (channel == GH_CanvasChannel.Wires)
+            {
 
                 Pen pen = new Pen(comp.pathcolor);
                 pen.Width = 2;
