@@ -4,10 +4,8 @@ using ImageMagick;
 using System.Collections.Generic;
 using System.Drawing;
 using System;
-using Graphics = Grasshopper.GUI.Canvas.GH_Canvas;
 using Point = System.Drawing.Point; // Correct Point structure
 using Size = System.Drawing.Size; // Correct Size structure
-using GrasshopperGraphics = System.Drawing.Graphics;
 using Grasshopper.GUI;
 using Grasshopper.Kernel.Attributes;
 
@@ -104,7 +102,7 @@ namespace NorriNex
         {
             base.Layout();
         }
-        protected override void Render(GH_Canvas canvas, GrasshopperGraphics graphics, GH_CanvasChannel channel)
+        protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
             GH_PaletteStyle normalStandard = null;
             GH_PaletteStyle normalSelected = null;
