@@ -122,18 +122,18 @@ namespace NorriNex
             double pitchDiameter = teethCount * module;
             double addendum = (1 + profileShift) * module;
             double dedendum = (1.25 - profileShift) * module;
-            double tipDiameter = pitchDiameter / 2 + addendum;     // Tip radius
-            double rootDiameter = pitchDiameter / 2 - dedendum;    // Root radius
+            double tipRadius = pitchDiameter / 2 + addendum;     // Tip radius
+            double rootRadius = pitchDiameter / 2 - dedendum;    // Root radius
             double baseRadius = pitchDiameter / 2 * Math.Cos(Math.PI * pressureAngle / 180.0);  // Base circle radius
 
             // Collection to store curve segments
             List<Curve> segments = new List<Curve>();
 
             // 1. Create right involute curve (from base to tip)
-            Curve rightInvolute = CreateInvoluteCurve(baseRadius, tipDiameter, pointsCount, true);
+            Curve rightInvolute = CreateInvoluteCurve(baseRadius, tipRadius, pointsCount, true);
             debugInvoluteCurve = rightInvolute;
             // 2. Create left involute curve (from base to tip)
-            Curve leftInvolute = CreateInvoluteCurve(baseRadius, tipDiameter, pointsCount, false);
+            Curve leftInvolute = CreateInvoluteCurve(baseRadius, tipRadius, pointsCount, false);
 
             if (rightInvolute == null || leftInvolute == null)
                 return null;
@@ -146,10 +146,10 @@ namespace NorriNex
 
             rightInvolute.Transform(rotateRight);
             leftInvolute.Transform(rotateLeft);
-            if (rootDiameter >= baseRadius)
+            if (rootRadius >= baseRadius)
             {
-                rightInvolute = TrimToRadius(rightInvolute, rootDiameter);
-                leftInvolute = TrimToRadius(leftInvolute, rootDiameter);
+                rightInvolute = TrimToRadius(rightInvolute, rootRadius);
+                leftInvolute = TrimToRadius(leftInvolute, rootRadius);
             }
 
             // 4. Adjust both involute endpoints to the same radius (tip diameter)
@@ -157,11 +157,11 @@ namespace NorriNex
             Point3d leftTipEnd = leftInvolute.PointAtEnd;
 
             // Ensure both tip points have the same radius
-            rightTipEnd = AdjustPointToRadius(rightTipEnd, tipDiameter);
-            leftTipEnd = AdjustPointToRadius(leftTipEnd, tipDiameter);
+            rightTipEnd = AdjustPointToRadius(rightTipEnd, tipRadius);
+            leftTipEnd = AdjustPointToRadius(leftTipEnd, tipRadius);
 
             // 5. Create top arc connecting the two involute endpoints
-            Curve topArc = CreateTipArc(leftTipEnd, rightTipEnd, tipDiameter);
+            Curve topArc = CreateTipArc(leftTipEnd, rightTipEnd, tipRadius);
             if (topArc != null)
             {
                 segments.Add(topArc);     // Add properly aligned top arc first
@@ -173,13 +173,13 @@ namespace NorriNex
             Point3d leftInvoluteStart = leftInvolute.PointAtStart;
 
             // 7. Trochoid only extends when the root circle lies inside the base circle
-            if (rootDiameter < baseRadius)
+            if (rootRadius < baseRadius)
             {
                 // 8. Create trochoid curve using involute start point and root
-                Curve rightTrochoid = CreateTrochoidCurve(baseRadius, rootDiameter, rootFilletRadius * module,
+                Curve rightTrochoid = CreateTrochoidCurve(baseRadius, rootRadius, rootFilletRadius * module,
                     rightInvoluteStart, halfToothAngle, pointsCount / 2, false);
                 debugTrochoidCurve = rightTrochoid;
-                Curve leftTrochoid = CreateTrochoidCurve(baseRadius, rootDiameter, rootFilletRadius * module,
+                Curve leftTrochoid = CreateTrochoidCurve(baseRadius, rootRadius, rootFilletRadius * module,
                     leftInvoluteStart, -halfToothAngle, pointsCount / 2, true);
                 if (rightTrochoid != null) segments.Add(rightTrochoid);  // Add right trochoid
                 if (rightTrochoid != null && leftTrochoid != null)
@@ -188,7 +188,7 @@ namespace NorriNex
                     Point3d leftRootEnd = leftTrochoid.PointAtEnd;
 
                     // Create root arc with the root radius
-                    Curve rootArc = CreateRootArc(rightRootEnd, nextTooth * leftRootEnd, rootDiameter);
+                    Curve rootArc = CreateRootArc(rightRootEnd, nextTooth * leftRootEnd, rootRadius);
                     if (rootArc != null)
                         segments.Add(rootArc);
                 }
@@ -196,7 +196,7 @@ namespace NorriNex
             }
             else
             {
-                Curve rootArc = CreateRootArc(rightInvoluteStart, nextTooth * leftInvoluteStart, rootDiameter);
+                Curve rootArc = CreateRootArc(rightInvoluteStart, nextTooth * leftInvoluteStart, rootRadius);
                 if (rootArc != null) segments.Add(rootArc);
             }
 
