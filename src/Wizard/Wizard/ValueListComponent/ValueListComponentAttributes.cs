@@ -75,26 +75,26 @@ namespace NorriNex
         protected override void Layout()
         {
             base.Pivot = GH_Convert.ToPoint(base.Pivot);
-            float num;
-            float num3;
+            float fitWidth;
+            float itemMargin;
             using (Bitmap image = new Bitmap(1, 1))
             {
                 using (Graphics graphics = Graphics.FromImage(image))
                 {
                     Font standardFont = GH_FontServer.Standard;
                     float width = graphics.MeasureString($"{base.Owner.NickName} ({OwnerComponent.InputItems.Count})", standardFont).Width + 12f + 12f + 16f;
-                    float num2 = 0f;
+                    float itemWidth = 0f;
                     if (OwnerComponent.IsExpanded && OwnerComponent.InputItems.Any())
                     {
-                        num2 = OwnerComponent.InputItems.Max((IGH_Goo item) => graphics.MeasureString((item?.ToString() ?? "null"), standardFont).Width);
+                        itemWidth = OwnerComponent.InputItems.Max((IGH_Goo item) => graphics.MeasureString((item?.ToString() ?? "null"), standardFont).Width);
                     }
-                    num3 = 12f + 16f;
-                    num = Math.Max(width, num2 + num3);
+                    itemMargin = 12f + 16f;
+                    fitWidth = Math.Max(width, itemWidth + itemMargin);
                 }
             }
 
-            float width2 = OwnerComponent.UserDefinedWidth ?? Math.Max(150f, num);
-            float num4 = TITLE_HEIGHT;
+            float componentWidth = OwnerComponent.UserDefinedWidth ?? Math.Max(150f, fitWidth);
+            float height = TITLE_HEIGHT;
             _totalContentHeight = 0f;
             if (OwnerComponent.IsExpanded && OwnerComponent.InputItems.Any())
             {
@@ -113,7 +113,7 @@ namespace NorriNex
                     _scrollRatio = 0f;
                 }
                 
-                num4 += actualContentHeight;
+                height += actualContentHeight;
             }
             else
             {
@@ -121,12 +121,12 @@ namespace NorriNex
                 _scrollRatio = 0f;
             }
 
-            base.Bounds = new RectangleF(base.Pivot.X, base.Pivot.Y, width2, num4);
+            base.Bounds = new RectangleF(base.Pivot.X, base.Pivot.Y, componentWidth, height);
             _titleBounds = new RectangleF(base.Bounds.X, base.Bounds.Y, base.Bounds.Width, TITLE_HEIGHT);
 
-            float num5 = _titleBounds.Y + (_titleBounds.Height - CHECKBOX_SIZE) / 2f;
-            _expandButtonBounds = new RectangleF(base.Bounds.X + PADDING, num5, EXPAND_BUTTON_SIZE, EXPAND_BUTTON_SIZE);
-            _multiSelectCheckBoxBounds = new RectangleF(_expandButtonBounds.Right + PADDING, num5, CHECKBOX_SIZE, CHECKBOX_SIZE);
+            float buttonTop = _titleBounds.Y + (_titleBounds.Height - CHECKBOX_SIZE) / 2f;
+            _expandButtonBounds = new RectangleF(base.Bounds.X + PADDING, buttonTop, EXPAND_BUTTON_SIZE, EXPAND_BUTTON_SIZE);
+            _multiSelectCheckBoxBounds = new RectangleF(_expandButtonBounds.Right + PADDING, buttonTop, CHECKBOX_SIZE, CHECKBOX_SIZE);
 
             _itemBounds.Clear();
             _itemCheckBounds.Clear();
