@@ -25,28 +25,28 @@ namespace NorriNex
 
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
-            GH_PaletteStyle gH_PaletteStyle = null;
-            GH_PaletteStyle gH_PaletteStyle2 = null;
-            GH_PaletteStyle gH_PaletteStyle3 = null;
-            GH_PaletteStyle gH_PaletteStyle4 = null;
-            GH_PaletteStyle gH_PaletteStyle5 = null;
-            GH_PaletteStyle gH_PaletteStyle6 = null;
-            GH_PaletteStyle gH_PaletteStyle7 = null;
-            GH_PaletteStyle gH_PaletteStyle8 = null;
-            GH_PaletteStyle gH_PaletteStyle9 = null;
-            GH_PaletteStyle gH_PaletteStyle10 = null;
+            GH_PaletteStyle normal_standard = null;
+            GH_PaletteStyle normal_selected = null;
+            GH_PaletteStyle hidden_standard = null;
+            GH_PaletteStyle hidden_selected = null;
+            GH_PaletteStyle locked_standard = null;
+            GH_PaletteStyle locked_selected = null;
+            GH_PaletteStyle error_standard = null;
+            GH_PaletteStyle error_selected = null;
+            GH_PaletteStyle warning_standard = null;
+            GH_PaletteStyle warning_selected = null;
             if (channel == GH_CanvasChannel.Objects)
             {
-                gH_PaletteStyle = GH_Skin.palette_normal_standard;
-                gH_PaletteStyle2 = GH_Skin.palette_normal_selected;
-                gH_PaletteStyle3 = GH_Skin.palette_hidden_standard;
-                gH_PaletteStyle4 = GH_Skin.palette_hidden_selected;
-                gH_PaletteStyle5 = GH_Skin.palette_locked_standard;
-                gH_PaletteStyle6 = GH_Skin.palette_locked_selected;
-                gH_PaletteStyle7 = GH_Skin.palette_error_standard;
-                gH_PaletteStyle8 = GH_Skin.palette_error_selected;
-                gH_PaletteStyle9 = GH_Skin.palette_warning_standard;
-                gH_PaletteStyle10 = GH_Skin.palette_warning_selected;
+                normal_standard = GH_Skin.palette_normal_standard;
+                normal_selected = GH_Skin.palette_normal_selected;
+                hidden_standard = GH_Skin.palette_hidden_standard;
+                hidden_selected = GH_Skin.palette_hidden_selected;
+                locked_standard = GH_Skin.palette_locked_standard;
+                locked_selected = GH_Skin.palette_locked_selected;
+                error_standard = GH_Skin.palette_error_standard;
+                error_selected = GH_Skin.palette_error_selected;
+                warning_standard = GH_Skin.palette_warning_standard;
+                warning_selected = GH_Skin.palette_warning_selected;
                 GH_Skin.palette_normal_standard = new GH_PaletteStyle(Color.FromArgb(80, 200, 200, 200), Color.FromArgb(240, 50, 70, 100), Color.Black);
                 GH_Skin.palette_normal_selected = new GH_PaletteStyle(Color.FromArgb(150, 80, 255, 0), Color.FromArgb(240, 40, 100, 100), Color.Black);
                 GH_Skin.palette_hidden_standard = new GH_PaletteStyle(Color.FromArgb(140, 160, 160, 160), Color.FromArgb(240, 80, 80, 80), Color.FromArgb(200, 80, 80, 80));
@@ -62,16 +62,16 @@ namespace NorriNex
             base.Render(canvas, graphics, channel);
             if (channel == GH_CanvasChannel.Objects)
             {
-                GH_Skin.palette_normal_standard = gH_PaletteStyle;
-                GH_Skin.palette_normal_selected = gH_PaletteStyle2;
-                GH_Skin.palette_hidden_standard = gH_PaletteStyle3;
-                GH_Skin.palette_hidden_selected = gH_PaletteStyle4;
-                GH_Skin.palette_locked_standard = gH_PaletteStyle5;
-                GH_Skin.palette_locked_selected = gH_PaletteStyle6;
-                GH_Skin.palette_error_standard = gH_PaletteStyle7;
-                GH_Skin.palette_error_selected = gH_PaletteStyle8;
-                GH_Skin.palette_warning_standard = gH_PaletteStyle9;
-                GH_Skin.palette_warning_selected = gH_PaletteStyle10;
+                GH_Skin.palette_normal_standard = normal_standard;
+                GH_Skin.palette_normal_selected = normal_selected;
+                GH_Skin.palette_hidden_standard = hidden_standard;
+                GH_Skin.palette_hidden_selected = hidden_selected;
+                GH_Skin.palette_locked_standard = locked_standard;
+                GH_Skin.palette_locked_selected = locked_selected;
+                GH_Skin.palette_error_standard = error_standard;
+                GH_Skin.palette_error_selected = error_selected;
+                GH_Skin.palette_warning_standard = warning_standard;
+                GH_Skin.palette_warning_selected = warning_selected;
                 GH_PaletteStyle style = new GH_PaletteStyle(Color.Transparent, Color.FromArgb(200, 50, 50, 50), Color.Transparent);
                 RectangleF recN = new RectangleF(this.Bounds.Location, this.Bounds.Size);
 
