@@ -310,14 +310,15 @@ namespace Rhino.Geometry
             double from = (side & CurveEnd.Start) != 0 ? length : 0, to = (side & CurveEnd.End) != 0 ? total - length : total;
             if (to - from <= 1e-12) return null;
             var samples = Samples();
-            return Trim(ParameterAtLength(samples, from), ParameterAtLength(samples, to));
+            return Trim(samples, ParameterAtLength(samples, from), ParameterAtLength(samples, to));
         }
 
         /// <summary>The part of the curve between two parameters, as a polyline; null when nothing is left.</summary>
-        public Curve Trim(double t0, double t1)
+        public Curve Trim(double t0, double t1) => Trim(Samples(), t0, t1);
+
+        private Curve Trim(List<KeyValuePair<double, Point3d>> samples, double t0, double t1)
         {
             if (t1 - t0 <= 1e-12) return null;
-            var samples = Samples();
             var pts = new List<Point3d> { PointAt(t0) };
             pts.AddRange(samples.Where(s => s.Key > t0 && s.Key < t1).Select(s => s.Value));
             pts.Add(PointAt(t1));
