@@ -40,6 +40,14 @@ namespace NorriNex.Tests
             load.Run(100);
             Assert.Contains("Lamp", load.Values("Linked Blocks").Cast<string>());
             Assert.Equal(source, RhinoDoc.ActiveDoc.InstanceDefinitions.Find("Lamp").SourceArchive);
+
+            // Replacing keeps the document's own definition, and so its placed instances
+            RhinoDoc.ActiveDoc = new RhinoDoc();
+            TestHost.Start("Create Block", "Geometry=box:0,0,0,1,1,1", "Name=Lamp", "Add to Document=true");
+            var lamp = RhinoDoc.ActiveDoc.InstanceDefinitions.Find("Lamp");
+            TestHost.Start("Load Blocks", "File Path=" + file, "Load=true").Run(100);
+            Assert.Same(lamp, RhinoDoc.ActiveDoc.InstanceDefinitions.Find("Lamp"));
+            Assert.IsAssignableFrom<Rhino.Geometry.Curve>(lamp.GetObjects().Single().Geometry);
         }
     }
 }

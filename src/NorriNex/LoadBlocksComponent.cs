@@ -138,6 +138,7 @@ namespace NorriNex
                     foreach (var instanceDef in file3dm.AllInstanceDefinitions)
                     {
                         string blockName = instanceDef.Name;
+                        InstanceDefinition existingDef = null;
 
                         if (existingBlockNames.Contains(blockName))
                         {
@@ -145,9 +146,8 @@ namespace NorriNex
                             {
                                 continue; // Skip replacing, move to the next block
                             }
-                            // Forcefully delete the existing definition to avoid document state issues
-                            InstanceDefinition existingDef = doc.InstanceDefinitions.Find(blockName);
-                            if (existingDef != null) doc.InstanceDefinitions.Delete(existingDef.Index, true, true);
+                            // Replace the existing definition in place so that its placed instances stay
+                            existingDef = doc.InstanceDefinitions.Find(blockName);
                         }
 
                         var objIds = instanceDef.GetObjectIds();
@@ -157,7 +157,8 @@ namespace NorriNex
 
                         if (!geometryObjects.Any()) continue;
 
-                        int newIndex = doc.InstanceDefinitions.Add(blockName, instanceDef.Description, Point3d.Origin, geometryObjects);
+                        int newIndex = existingDef == null ? doc.InstanceDefinitions.Add(blockName, instanceDef.Description, Point3d.Origin, geometryObjects)
+                            : doc.InstanceDefinitions.ModifyGeometry(existingDef.Index, geometryObjects, null) && doc.InstanceDefinitions.Modify(existingDef.Index, blockName, instanceDef.Description, true) ? existingDef.Index : -1;
 
                         if (newIndex >= 0)
                         {
@@ -166,6 +167,11 @@ namespace NorriNex
                             {
                                 blocksToLink.Add(blockName);
                             }
+                        }
+                        else
+                        {
+                            AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Failed to load '{blockName}'.");
+                            problems.Add($"Failed to load '{blockName}'.");
                         }
                     }
 
