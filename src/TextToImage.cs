@@ -48,7 +48,7 @@ namespace NorriNex
             if (!DA.GetData(6, ref export)) return;
             Font font = new Font(fontName, fontSize);
             DrawText(text, font, textcolor, backColor);
-            DA.SetData(0, img);
+            DA.SetData(0, new Bitmap(img)); // a copy: the next solve frees img
             if (export)
             {
                 img.Save(path);

@@ -111,13 +111,17 @@ namespace NorriNex.Tests
         {
             var dir = TestData.NewFolder();
             var png = Path.Combine(dir, "text.png");
-            TestHost.Start("Text To Image", "Text=Hello World", "Font=DejaVu Sans", "Size=36", "File name=" + png, "Export=true");
+            var text = TestHost.Start("Text To Image", "Text=Hello World", "Font=DejaVu Sans", "Size=36", "File name=" + png, "Export=true");
+            var first = (Bitmap)text.Values("Image")[0];
             var ocr = TestHost.Start("Tesseract OCR", "Image FilePath=" + png, "TessData=/usr/share/tesseract-ocr/5/tessdata");
             Assert.Equal("Hello World", ((string)ocr.Values("OCR Result")[0]).Trim());
             ocr.SetInput("TessData", dir);
             ocr.Solve();
             Assert.Empty(ocr.Values("OCR Result"));
             Assert.Single(((IGH_ActiveObject)ocr.Object).RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            text.SetInput("Text", "Hi");
+            text.Solve();
+            Assert.Equal(Color.FromArgb(255, 255, 255), first.GetPixel(0, 0)); // the image handed on stays usable
         }
 
         [Fact]
