@@ -198,6 +198,10 @@ namespace NorriNex.Tests
             lockGroup.Menu("Lock");
             Paint(lockGroup);
             Assert.False(child.Attributes.Selected || group.Attributes.Selected);
+            ((IGH_ActiveObject)child).Locked = true; // disabled by the user, kept when the lock is toggled
+            lockGroup.Menu("Lock");
+            lockGroup.Run(50);
+            Assert.True(((IGH_ActiveObject)child).Locked);
 
             var lockGroups = TestHost.Start("Lock Groups Position", "Groups=A");
             var a = Group(lockGroups, "A", Add(lockGroups, "Draw Points", 300, 100));

@@ -75,12 +75,14 @@ namespace NorriNex
         public void HideComps(object sender, EventArgs e)
         {
             groupHide = !groupHide;
+            HideComps(grp_guid, InstanceGuid, groupHide);
             ExpireSolution(true);
         }
 
         public void DisableComps(object sender, EventArgs e)
         {
             groupDisable = !groupDisable;
+            DisableComps(grp_guid, InstanceGuid, groupDisable);
             ExpireSolution(true);
         }
 
@@ -162,8 +164,8 @@ namespace NorriNex
 
         private void DisableHide(Guid grpId, Guid compId, bool disable, bool hidden)
         {
-            DisableComps(grpId, compId, disable);
-            HideComps(grpId, compId, hidden);
+            if (disable) DisableComps(grpId, compId, disable);
+            if (hidden) HideComps(grpId, compId, hidden);
         }
         private void DisableComps(Guid grpId, Guid compId, bool disable)
         {
