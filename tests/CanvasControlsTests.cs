@@ -1,5 +1,7 @@
 using System;
+using System.Drawing;
 using System.Linq;
+using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Components;
 using Grasshopper.Kernel.Special;
@@ -58,6 +60,9 @@ namespace NorriNex.Tests
             Assert.False((bool)host.Values("Pulse")[0]);
             host.Menu("Switch");
             Assert.True((bool)host.Values("Pulse")[0]);
+            var button = host.Object.Attributes.Bounds; // a press let go outside the button releases the canvas
+            host.Canvas.SendMouseDown(new PointF(button.X + 92, button.Y + 11));
+            Assert.Equal(GH_ObjectResponse.Release, host.Canvas.SendMouseUp(new PointF(button.X + 92, button.Bottom + 40)));
         }
 
         [Fact]

@@ -455,9 +455,9 @@ namespace NorriNex
                 if (_buttonBounds.Contains(e.CanvasLocation))
                 {
                      ((DelayToggleComponent)Owner).Trigger();
-                    sender.Refresh();
-                    return GH_ObjectResponse.Release;
                 }
+                sender.Refresh();
+                return GH_ObjectResponse.Release;
             }
             return base.RespondToMouseUp(sender, e);
         }
