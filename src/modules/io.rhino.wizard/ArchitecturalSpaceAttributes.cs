@@ -367,6 +367,7 @@ namespace NorriNex
                 if (e.Button == MouseButtons.Left)
                 {
                     _draggingCornerIndex = handleIndex;
+                    Owner.RecordUndoEvent("Set Corner Radius");
                     sender.CanvasPostPaintObjects += Canvas_PostPaintObjects_Radius;
                     return GH_ObjectResponse.Capture;
                 }
@@ -590,7 +591,6 @@ namespace NorriNex
                 sender.CanvasPostPaintObjects -= Canvas_PostPaintObjects_Radius;
                 _draggingCornerIndex = -1;
 
-                Owner.RecordUndoEvent("Set Corner Radius");
                 Owner.ExpireSolution(true);
                 Owner.TriggerStateChangeNotification();
                 return GH_ObjectResponse.Release;
