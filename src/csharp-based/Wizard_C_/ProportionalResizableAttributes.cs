@@ -89,7 +89,7 @@ namespace NorriNex
                     switch (m_resize_data.Topology)
                     {
                         case GH_BorderTopology.left:
-                        case GH_BorderTopology.top:
+                        case GH_BorderTopology.right:
                         case GH_BorderTopology.topleft:
                         case GH_BorderTopology.topright:
                         case GH_BorderTopology.bottomleft:
@@ -101,7 +101,7 @@ namespace NorriNex
 
                         // Use the height to calculate the width.
                         case GH_BorderTopology.bottom:
-                        case GH_BorderTopology.right:
+                        case GH_BorderTopology.top:
                             bounds.Width = bounds.Height * originalAspectRatio;
                             break;
                     }
