@@ -47,6 +47,7 @@ namespace NorriNex.Tests
             Assert.Equal(Path.ChangeExtension(osm, ".png"), host.Values("Image File Path")[0]);
             Assert.True(File.Exists(Path.ChangeExtension(osm, ".png")));
             Assert.Equal("550 x 550", host.Values("Image Dimensions")[0]);
+            var map = (System.Drawing.Bitmap)host.Values("Region Bitmap")[0];
 
             host.Menu("Send Bitmap to Rhino");
             Assert.Contains(Rhino.RhinoDoc.ActiveDoc.Objects, o => o.Geometry is Rhino.Geometry.Brep);
@@ -57,6 +58,9 @@ namespace NorriNex.Tests
             Assert.Equal(2, importer.Values("Highways").Count);
             var region = (Rhino.Geometry.Rectangle3d)importer.Values("Region")[0];
             Assert.InRange(region.Height, 195, 205);
+            host.SetInput("Lat", "52.52");
+            host.Solve();
+            Assert.Equal(550, map.Width); // the bitmap handed on outlives a new location
         }
 
         [Fact]

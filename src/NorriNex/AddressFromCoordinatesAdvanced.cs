@@ -268,7 +268,7 @@ namespace NorriNex
                 Message = $"{_lastGeocodingResult.City}\n{_lastGeocodingResult.Country}";
                 if (_regionBitmap != null)
                 {
-                    DA.SetData("Region Bitmap", _regionBitmap);
+                    DA.SetData("Region Bitmap", new Bitmap(_regionBitmap)); // a copy: a new region frees _regionBitmap
                     DA.SetData("Image Dimensions", $"{_regionBitmap.Width} x {_regionBitmap.Height}");
                 }
             }
