@@ -158,7 +158,7 @@ namespace NorriNex
                         if (!geometryObjects.Any()) continue;
 
                         int newIndex = existingDef == null ? doc.InstanceDefinitions.Add(blockName, instanceDef.Description, Point3d.Origin, geometryObjects)
-                            : doc.InstanceDefinitions.ModifyGeometry(existingDef.Index, geometryObjects, null) && doc.InstanceDefinitions.Modify(existingDef.Index, blockName, instanceDef.Description, true) ? existingDef.Index : -1;
+                            : doc.InstanceDefinitions.ModifyGeometry(existingDef.Index, geometryObjects) && doc.InstanceDefinitions.Modify(existingDef.Index, blockName, instanceDef.Description, true) ? existingDef.Index : -1;
 
                         if (newIndex >= 0)
                         {

@@ -135,6 +135,8 @@ namespace Rhino.DocObjects.Tables
 
         private bool Valid(int idefIndex) => idefIndex >= 0 && idefIndex < _definitions.Count;
 
+        public bool ModifyGeometry(int idefIndex, IEnumerable<GeometryBase> newGeometry) => ModifyGeometry(idefIndex, newGeometry, null);
+
         public bool ModifyGeometry(int idefIndex, IEnumerable<GeometryBase> newGeometry, IEnumerable<ObjectAttributes> newAttributes)
         {
             if (!Valid(idefIndex) || _definitions[idefIndex].IsDeleted) return false;
